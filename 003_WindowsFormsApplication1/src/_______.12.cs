@@ -1,0 +1,1087 @@
+using Microsoft.Win32;
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.IO.Ports;
+using System.Linq;
+using System.Management;
+using System.Media;
+using System.Text;
+using System.Windows.Forms;
+using System.Runtime.InteropServices.ComTypes;
+using System.Text.RegularExpressions;
+
+namespace WindowsFormsApplication1
+{
+    public partial class 视觉编辑主界面 : System.Windows.Forms.Form
+    {
+        /// <summary>
+        /// Edits the X centre offset of the first selected fixture in the current centre
+        /// configuration. The box is clamped to 1..255 before the value is stored as one byte.
+        /// </summary>
+        private void 偏移X_TextChanged(Object sender, System.EventArgs e)
+        {
+            // Int32.Parse throws on an empty or non-numeric box, so clearing the field raises
+            // here.
+            if (Int32.Parse(((TextBox)sender).Text) > 255)
+            {
+                ((TextBox)sender).Text = 255.ToString();
+            }
+            if (Int32.Parse(((TextBox)sender).Text) < 1)
+            {
+                ((TextBox)sender).Text = 1.ToString();
+            }
+
+            // The fixture text starts with its group letter and has its address before the first
+            // '-'. Spaces are removed first so that the first character is the group letter.
+            string ccolor = 已选灯具列表.SelectedItems[0].Text;
+            ccolor = ccolor.Replace(" ", "");
+            string group = ccolor.Substring(0, 1);
+            ccolor = ccolor.Substring(0, ccolor.IndexOf('-'));
+            // Keeps only the digits of the part before '-', so any prefix letters fall away.
+            // Example: "B12-..." gives 12.
+            ccolor = Regex.Replace(ccolor, "[^\\d]*", "");
+            int ccolorx = Int32.Parse(ccolor);
+            // Groups B, C and D each take a further 512-byte universe. Example: B12 maps to index
+            // 524 and D1 to 1537.
+            if (group == "B") ccolorx += 512;
+            if (group == "C") ccolorx += 1024;
+            if (group == "D") ccolorx += 1536;
+            //------------------------------------
+            byte[] temp = new byte[fsize];
+            // Each configuration owns one fsize-byte slice of 中心偏移. The slice is copied out, one
+            // byte is patched, and the slice is written back whole.
+            this.ByteCopy(temp, 0, this.中心偏移, this.中心配置.SelectedIndex * fsize, fsize);
+            // X is stored at the fixture's own index, and Y at the next index.
+            temp[ccolorx] = byte.Parse(this.偏移X.Text);
+            this.ByteCopy(this.中心偏移, this.中心配置.SelectedIndex * fsize, temp, 0, fsize);
+        }
+
+        /// <summary>
+        /// Same as the X handler, but it writes the Y offset to the byte after the fixture's X
+        /// offset.
+        /// </summary>
+        private void 偏移Y_TextChanged(Object sender, System.EventArgs e)
+        {
+            if (Int32.Parse(((TextBox)sender).Text) > 255)
+            {
+                ((TextBox)sender).Text = 255.ToString();
+            }
+            if (Int32.Parse(((TextBox)sender).Text) < 1)
+            {
+                ((TextBox)sender).Text = 1.ToString();
+            }
+
+            string ccolor = 已选灯具列表.SelectedItems[0].Text;
+            ccolor = ccolor.Replace(" ", "");
+            string group = ccolor.Substring(0, 1);
+            ccolor = ccolor.Substring(0, ccolor.IndexOf('-'));
+            ccolor = Regex.Replace(ccolor, "[^\\d]*", "");
+            int ccolorx = Int32.Parse(ccolor);
+            if (group == "B") ccolorx += 512;
+            if (group == "C") ccolorx += 1024;
+            if (group == "D") ccolorx += 1536;
+            //------------------------------------
+            byte[] temp = new byte[fsize];
+            this.ByteCopy(temp, 0, this.中心偏移, this.中心配置.SelectedIndex * fsize, fsize);
+            // Index plus one is where the Y offset is stored, so X and Y form an adjacent pair for
+            // each fixture.
+            temp[ccolorx + 1] = byte.Parse(this.偏移Y.Text);
+            this.ByteCopy(this.中心偏移, this.中心配置.SelectedIndex * fsize, temp, 0, fsize);
+        }
+
+        /// <summary>
+        /// Configuration 0 cannot be edited, so the offset boxes are enabled only for the other
+        /// entries. The offsets are reloaded either way.
+        /// </summary>
+        private void 中心配置_SelectedIndexChanged(Object sender, System.EventArgs e)
+        {
+            if (this.中心配置.SelectedIndex != 0)
+            {
+                this.偏移Y.Enabled = this.偏移X.Enabled = true;
+            }
+            else
+            {
+                this.偏移Y.Enabled = this.偏移X.Enabled = false;
+            }
+            加载中心偏移(); ;
+        }
+
+
+        private void comboBox5_SelectedIndexChanged(object sender, EventArgs e)
+        {
+
+        }
+        private void Speed_TextChanged(Object sender, System.EventArgs e)
+        {
+
+        }
+        #region 特殊功能
+        /// <summary>
+        /// Checking applies the offset and sets flag byte 44 of the material file to 1. Unchecking
+        /// rolls the offset back and clears the flag.
+        /// </summary>
+        private void 偏移_Click(Object sender, System.EventArgs e)
+        {
+            if (this.偏移.Checked == true)
+            {
+                this.生成偏移();
+                this.素材文件[44] = 1;
+                this.toolStripButton11_Click(sender, e);
+            }
+            else
+            {
+                this.回退偏移(); ;
+                this.素材文件[44] = 0;
+            }
+
+        }
+        #endregion
+        //
+        #region 选色
+
+
+
+        private void 选定圆心_MouseUp(object sender, MouseEventArgs e)
+        {
+
+        }
+
+        private void 选定圆心_MouseDown(object sender, MouseEventArgs e)
+        {
+
+        }
+
+        /// <summary>
+        /// Each click alternately resets the press point and then the end point to (120,120).
+        /// qizhong records which point comes next.
+        /// </summary>
+        private void 选定圆心_Click(object sender, EventArgs e)
+        {
+            this.播放.Enabled = false;
+            this.button12.Enabled = true;
+            if (this.qizhong == 0)
+            {
+
+                this.按下坐标 = new Point(120, 120);
+                this.qizhong = 1;
+            }
+            else
+            {
+                this.终点坐标 = new Point(120, 120);
+                this.qizhong = 0;
+
+            }
+            this.模拟区.BackgroundImage = Draw模拟(按下坐标, 终点坐标);
+            if (已选灯具列表.Items.Count > 0)
+            {
+                // The list handlers are detached while the selection is forced to the first
+                // fixture, so that the programmatic reselect does not run the click logic. They
+                // are reattached afterwards.
+                this.已选灯具列表.Click -= 已选灯具列表_Click;
+                this.已选灯具列表.SelectedIndexChanged -= 已选灯具列表_SelectedIndexChanged;
+                this.已选灯具列表.SelectedItems.Clear();
+                this.已选灯具列表.Items[0].Selected = true;
+                if (this.选中素材列表 == (int)1 || this.选中素材列表 == (int)3)
+                {
+                    // For list types 1 and 3, the first 16 bytes of each step are gathered into
+                    // 临时步数. Steps are 1024 bytes apart, starting at offset 1024, and 素材文件[32]
+                    // holds the step count.
+                    for (int i = 0; i < this.素材文件[32]; i++)
+                    {
+                        this.ByteCopy(this.临时步数, i * 16, this.素材文件, 1024 + i * 1024, 16);
+                    }
+                }
+                this.已选灯具列表.Click += 已选灯具列表_Click;
+                this.已选灯具列表.SelectedIndexChanged += 已选灯具列表_SelectedIndexChanged;
+            }
+            // The toolbar action runs only after the end point has been set, which means a full
+            // start/end pair exists.
+            if (this.qizhong == 0)
+                this.toolStripButton11_Click(sender, e);
+
+
+        }
+
+        //
+        private void 坐标长度_TextChanged(object sender, System.EventArgs e)
+        {
+            if (this.坐标长度.Text == "")
+            {
+                this.坐标长度.Text = 1.ToString();
+            }
+            if (Int32.Parse(this.坐标长度.Text) < 0)
+            {
+                this.坐标长度.Text = 1.ToString();
+            }
+        }
+
+
+
+        /// <summary>
+        /// Keeps the start coordinate between 0 and 坐标上限. Non-numeric text makes Int32.Parse throw.
+        /// </summary>
+        private void 坐标起点_TextChanged(object sender, System.EventArgs e)
+        {
+            if (Int32.Parse(this.坐标起点.Text) < 0)
+            {
+                this.坐标起点.Text = 0.ToString();
+            }
+            if (Int32.Parse(this.坐标起点.Text) > 坐标上限)
+            {
+                this.坐标起点.Text = 坐标上限.ToString();
+            }
+        }
+        #endregion
+        #region 音频处理
+        //
+        private void button28_Click_1(object sender, EventArgs e)
+        {
+            // Zooms in one step. The zoom is capped at 5, and its value minus 1 (0..4) is stored
+            // in project byte 153.
+            int tempint = this.放大倍率 + 1;
+            if (tempint > 5)
+            {
+                tempint = 5;
+            }
+            this.效果倍率(tempint);
+            this.总工程[153] = (byte)(this.放大倍率 - 1);
+            this.重绘频谱();
+
+        }
+        /// <summary>
+        /// Rescales every block on both timelines from the current zoom to zoom j. Widths and the
+        /// offset to the right of the preview column are divided by the old zoom and then
+        /// multiplied by the new one. Example: width 120 at zoom 2 becomes 120/2*3 = 180 at zoom 3.
+        /// </summary>
+        private void 效果倍率(int j)
+        {
+            List<Control> ff = new List<Control>();
+            #region 效果层刻度线
+            foreach (Control control1 in 效果层背景.Controls)
+            {
+                if (control1 is Label)
+                {
+                    ff.Add(control1);
+                }
+            }
+            ff = ff.OrderBy(o => o.Left).ToList();
+            ff = ff.OrderBy(o => o.Top).ToList();
+            foreach (Label labeltemp in ff)
+            {
+                // The division happens before the multiplication in integer arithmetic. Widths
+                // that are not multiples of the old zoom lose their remainder.
+                labeltemp.Width = labeltemp.Width / this.放大倍率 * j;
+                // Positions are scaled relative to the right edge of 动作预览, because the timeline
+                // starts after that column.
+                labeltemp.Left = (labeltemp.Left - this.动作预览.Width) / this.放大倍率 * j + this.动作预览.Width;
+                foreach (Label Labeltemp in labeltemp.Controls)
+                {
+                    // The 2 pixels are added before scaling and removed after it, so the child's
+                    // 2-pixel difference from its scaled size stays fixed.
+                    Labeltemp.Width = ((Labeltemp.Width + 2) / this.放大倍率 * j) - 2;
+                }
+            }
+            #endregion
+            List<Control> gg = new List<Control>();
+            #region 动作层刻度线
+            foreach (Control control1 in 动作层背景.Controls)
+            {
+                if (control1 is Label)
+                {
+                    gg.Add(control1);
+                }
+            }
+            gg = gg.OrderBy(o => o.Left).ToList();
+            gg = gg.OrderBy(o => o.Top).ToList();
+            foreach (Label labeltemp in gg)
+            {
+                labeltemp.Width = labeltemp.Width / this.放大倍率 * j;
+                labeltemp.Left = (labeltemp.Left - this.动作预览.Width) / this.放大倍率 * j + this.动作预览.Width;
+                foreach (Label Labeltemp in labeltemp.Controls)
+                {
+                    Labeltemp.Width = ((Labeltemp.Width + 2) / this.放大倍率 * j) - 2;
+                }
+            }
+            #endregion
+            // The playback start markers are scaled with the same formula so they stay aligned
+            // with the blocks.
+            播放起始线1.Left = (播放起始线1.Left - this.动作预览.Width) / this.放大倍率 * j + this.动作预览.Width;
+            播放起始线2.Left = (播放起始线2.Left - this.动作预览.Width) / this.放大倍率 * j + this.动作预览.Width;
+            int strint = 放大倍率;
+            // The old zoom has to remain in 放大倍率 until all the scaling above is done. It is
+            // replaced only at this point.
+            this.放大倍率 = j;
+            this.倍率.Text = "当前缩放倍率:" + j.ToString();
+            this.效果刻度.BackgroundImage = this.Draw效果刻度();
+            this.动作刻度.BackgroundImage = this.Draw刻度();
+
+            this.动作层背景.Width = 动作刻度.Width + 动作预览.Width;
+            this.效果播放最大值 = 76;
+            this.动作播放最大值 = 76;
+        }
+
+        /// <summary>
+        /// Zooms out one step, with a floor of 1. The stored byte is again the zoom minus 1.
+        /// </summary>
+        private void button29_Click(object sender, System.EventArgs e)
+        {
+            int tempint = this.放大倍率 - 1;
+            if (tempint < 1)
+            {
+                tempint = 1;
+            }
+            this.效果倍率(tempint);
+            this.总工程[153] = (byte)(this.放大倍率 - 1);
+            this.重绘频谱();
+        }
+
+        /// <summary>
+        /// Creates a copy of the block cc on the same row and layer, with the same size, colour and
+        /// mouse handlers. The copy goes into the first gap that fits, searching from the end of
+        /// cc. Otherwise it is placed after the last block on that row.
+        /// </summary>
+        private Label 复制素材(Label cc)
+        {
+            List<Control> ff = new List<Control>();
+            int csLeft = 0;
+            Label newlabel = new Label();
+            newlabel = cc;
+            this.label53.Text = newlabel.Text;
+            Label eee = new Label();
+            if (newlabel.Parent == 动作层背景)
+            {
+                eee.Parent = this.动作层背景;
+                this.动作层背景.Controls.Add(eee);
+                eee.TextAlign = newlabel.TextAlign;
+                eee.Height = newlabel.Height;
+                eee.Left = csLeft;
+                eee.BackColor = newlabel.BackColor;
+                eee.Top = newlabel.Top;
+                eee.Visible = true;
+                eee.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+                eee.Text = newlabel.Text;
+                eee.Width = newlabel.Width;
+                eee.MouseMove += new MouseEventHandler(label27_MouseMove);
+                eee.MouseDown += new MouseEventHandler(label27_MouseDown);
+                eee.MouseUp += new MouseEventHandler(label27_MouseUp);
+                eee.MouseLeave += new EventHandler(label27_MouseLeave);
+                eee.Show();
+                ff.Clear();
+                foreach (Control control1 in 动作层背景.Controls)
+                {
+                    if ((control1 is Label) && (control1.Top == eee.Top) && (control1 != eee))
+                    {
+                        ff.Add(control1);
+                    }
+                }
+                ff = ff.OrderBy(o => o.Left).ToList();
+                // If there are no other blocks on the row, the copy simply follows the source.
+                if (ff.Count == 0)
+                {
+                    eee.Left = cc.Left + cc.Width;
+                }
+                else if (ff.Count == 1)
+                {
+                    if ((cc.Left + cc.Width + eee.Width) <= ff[0].Left)
+                    {
+                        eee.Left = cc.Left + cc.Width;
+                    }
+                    else
+                    {
+                        eee.Left = ff[ff.Count - 1].Left + ff[ff.Count - 1].Width;
+                    }
+                }
+                else
+                {
+                    eee.Left = ff[ff.Count - 1].Left + ff[ff.Count - 1].Width;
+                }
+                // The copy is placed right after cc when cc ends inside a gap wide enough for it.
+                // Otherwise it goes into the first later gap that fits, which overrides the
+                // end-of-row default.
+                for (int i = 0; i < ff.Count - 1; i++)
+                {
+
+                    if ((cc.Left + cc.Width + eee.Width) <= ff[i + 1].Left && (cc.Left + cc.Width) >= (ff[i].Left + ff[i].Width))
+                    {
+                        eee.Left = cc.Left + cc.Width;
+                        break;
+                    }
+                    else if (((ff[i].Left + ff[i].Width + eee.Width) <= ff[i + 1].Left) && (cc.Left + cc.Width) <= ff[i + 1].Left)
+                    {
+                        eee.Left = ff[i].Left + ff[i].Width;
+                        break;
+                    }
+                }
+            }
+            else
+            {
+
+                eee.Parent = this.效果层背景;
+                this.效果层背景.Controls.Add(eee);
+                eee.TextAlign = newlabel.TextAlign;
+                eee.Height = newlabel.Height;
+                eee.Left = csLeft;
+                eee.BackColor = newlabel.BackColor;
+                eee.Top = newlabel.Top;
+                eee.Visible = true;
+                eee.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+                eee.Text = newlabel.Text;
+                eee.Width = newlabel.Width;
+                eee.MouseMove += new MouseEventHandler(效果素材块_MouseMove);
+                eee.MouseDown += new MouseEventHandler(效果素材块_MouseDown);
+                eee.MouseUp += new MouseEventHandler(效果素材块_MouseUp);
+                eee.MouseLeave += new EventHandler(效果素材块_MouseLeave);
+                eee.Show();
+                ff.Clear();
+                foreach (Control control1 in this.效果层背景.Controls)
+                {
+                    if ((control1 is Label) && (control1.Top == eee.Top) && (control1 != eee))
+                    {
+                        ff.Add(control1);
+                    }
+                }
+                ff = ff.OrderBy(o => o.Left).ToList();
+                if (ff.Count == 0)
+                {
+                    eee.Left = cc.Left + cc.Width;
+                }
+                else if (ff.Count == 1)
+                {
+                    if ((cc.Left + cc.Width + eee.Width) <= ff[0].Left)
+                    {
+                        eee.Left = cc.Left + cc.Width;
+                    }
+                    else
+                    {
+                        eee.Left = ff[ff.Count - 1].Left + ff[ff.Count - 1].Width;
+                    }
+                }
+                else
+                {
+                    eee.Left = ff[ff.Count - 1].Left + ff[ff.Count - 1].Width;
+                }
+                for (int i = 0; i < ff.Count - 1; i++)
+                {
+
+                    if ((cc.Left + cc.Width + eee.Width) <= ff[i + 1].Left && (cc.Left + cc.Width) >= (ff[i].Left + ff[i].Width))
+                    {
+                        eee.Left = cc.Left + cc.Width;
+                        break;
+                    }
+                    else if (((ff[i].Left + ff[i].Width + eee.Width) <= ff[i + 1].Left) && (cc.Left + cc.Width) <= ff[i + 1].Left)
+                    {
+                        eee.Left = ff[i].Left + ff[i].Width;
+                        break;
+                    }
+                }
+            }
+            return eee;
+        }
+        /// <summary>
+        /// With several blocks selected, each one is copied and the selection moves from the
+        /// original to the copy. The loop runs over a snapshot because 素材选中表 changes inside it.
+        /// </summary>
+        private void 复制ToolStripMenuItem2_Click(object sender, EventArgs e)
+        {
+            if (素材选中表.Count > 1)
+            {
+                List<Control> bb = new List<Control>();
+                foreach (Label LB_CONT in 素材选中表)
+                {
+                    bb.Add(LB_CONT);
+                }
+                foreach (Label LB_CONT in bb)
+                {
+                    Label 复制素材2 = new Label();
+                    复制素材2 = 复制素材(LB_CONT);
+                    素材取消选中(LB_CONT);
+                    素材选中表.Remove(LB_CONT);
+                    素材选中(复制素材2);
+                    素材选中表.Add(复制素材2);
+                }
+                bb = null;
+            }
+            else
+                复制素材((Label)素材删除.Tag);
+        }
+
+        private void 通道选择_Leave(object sender, EventArgs e)
+        {
+            通道选择.Visible = false;
+            通道选择框.Visible = false;
+        }
+        #endregion
+        #region 录制功能
+        private void 录制窗口_Load(object sender, EventArgs e)
+        {
+
+
+        }
+
+        private void 录制窗口_Scroll(object sender, ScrollEventArgs e)
+        {
+            Dmx可见区域();
+        }
+        /// <summary>
+        /// AutoScrollPosition.X is negative when scrolled, so it is negated to give the visible
+        /// left offset.
+        /// </summary>
+        private void Dmx可见区域()
+        {
+            this.录制DMX.lef = (-1) * this.录制窗口.AutoScrollPosition.X;
+        }
+
+        /// <summary>
+        /// Creates an empty 262144-byte recording file. The file has the magic "SORR" at 0..3, the
+        /// name at offset 5 cut to 26 bytes, an interval of 1 (×100 ms) at byte 37, and a channel
+        /// count of 512 (all channels) at 34..35.
+        /// </summary>
+        private void 录制加_Click(object sender, EventArgs e)
+        {
+            byte[] temp3 = new byte[262144];
+            string tempstr = "SORR";
+            byte[] tempbyte = Encoding.Default.GetBytes(tempstr);
+            ByteCopy(temp3, 0, tempbyte, 0, 4);
+            string tempstr1 = (录制列表.Items.Count + 1).ToString();
+            string tempstr2 = "录制素材" + tempstr1 + ".SOR";
+            string tempstrjj = tempstr2.Substring(0, tempstr2.Length - 4);
+            byte[] tempbytejj = Encoding.Default.GetBytes(tempstrjj);
+            int tempbytejjlog = tempbytejj.Length;
+            if (tempbytejjlog > 26)
+            {
+                tempbytejjlog = 26;
+            }
+
+            ByteCopy(temp3, 5, tempbytejj, 0, tempbytejjlog);
+
+            SaveFileDialog sa = new SaveFileDialog();
+            sa.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + tempstr2;
+            // The file and list entries are created only when label27 holds more than 3
+            // characters.
+            if (this.label27.Text.Length > 3)
+            {
+                ListViewItem tempLvItem = 录制列表.Items.Add(tempstr1);
+                tempLvItem.SubItems.Add(tempstrjj);
+                tempLvItem.SubItems.Add("1");
+                ListViewItem tempLvjjItem = 动作层素材1.Items.Add(tempstr1);
+                tempLvjjItem.SubItems.Add(tempstrjj);
+                tempLvjjItem.SubItems.Add("1");
+                tempLvjjItem.ForeColor = Color.Blue;
+                this.素材总表.Items.Add(tempstr2);
+                temp3[37] = 1;
+                this.ByteCopy(temp3, 34, 512, 2);
+                FileStream myfs = new FileStream(sa.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
+                myfs.Write(temp3, 0, temp3.Length);
+                myfs.Close();
+                temp3[4] = (byte)素材总表.Items.Count;
+                录制列表.SelectedItems.Clear();
+                录制列表.Items[录制列表.Items.Count - 1].Selected = true;
+                录制列表.Items[录制列表.Items.Count - 1].EnsureVisible();
+            }
+
+        }
+
+        /// <summary>
+        /// Removes the selected recording from both lists by name and deletes its .SOR file if it
+        /// exists.
+        /// </summary>
+        private void 录制减_Click(object sender, EventArgs e)
+        {
+            if (录制列表.SelectedItems.Count > 0)
+            {
+                string ss = Path.GetDirectoryName(文件路径) + "\\素材\\" + 录制列表.SelectedItems[0].SubItems[1].Text + ".SOR";
+                foreach (ListViewItem lsLVitem in 动作层素材1.Items)
+                {
+                    if (lsLVitem.SubItems[1].Text == 录制列表.SelectedItems[0].SubItems[1].Text)
+                    {
+                        动作层素材1.Items.Remove(lsLVitem);
+                    }
+                }
+                录制列表.Items.Remove(录制列表.SelectedItems[0]);
+                if (File.Exists(ss))
+                    File.Delete(ss);
+            }
+        }
+
+        /// <summary>
+        /// Before switching, the edited steps are written back and the byte sum of the file is
+        /// compared with the sum taken at load time. A different sum means there are unsaved edits,
+        /// so the user is asked whether to save.
+        /// </summary>
+        private void 录制列表_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            录制接收.Enabled = false;
+            if (录制列表.SelectedItems.Count > 0)
+            {
+                if (this.录制素材修改保存)
+                {
+                    // The buffer is grown so that it holds the 1024-byte header plus 512 bytes per
+                    // current step.
+                    if (this.录制步数.Items.Count * 512 > this.录制素材文件.Length - 1024)
+                    {
+                        Array.Resize(ref this.录制素材文件, 1024 + this.录制步数.Items.Count * 512);
+                    }
+                    ByteCopy(录制素材文件, 1024, 录制临时步数, 0, 录制步数.Items.Count * 512);
+                    int aa = 0;
+                    foreach (byte temp1 in 录制素材文件)
+                    {
+                        aa += temp1;
+                    }
+
+                    if (aa != 录制素材校验 && this.录制素材修改保存 == true)
+                    {
+                        DialogResult result1 = MessageBox.Show("尚有修改未保存,确认保存?", "保存", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+                        if (result1 == DialogResult.Yes)
+                        {
+                            button30_Click(sender, e);
+                        }
+                    }
+                }
+
+                录制素材修改保存 = true;
+                string tempstr = 录制列表.SelectedItems[0].SubItems[1].Text + ".SOR";
+                OpenFileDialog sa = new OpenFileDialog();
+                sa.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + tempstr;
+                录制列表.Tag = (录制列表.SelectedItems[0].Index);
+                byte[] tempxx = new byte[1];
+                string tempstrx = sa.FileName;
+                // OpenOrCreate makes a missing file come back empty. An empty file stops loading
+                // here without changing the lists.
+                using (FileStream reader = new FileStream(tempstrx, FileMode.OpenOrCreate,
+                    FileAccess.Read))
+                {
+                    tempxx = new Byte[reader.Length];
+                    //读取文件数据到字节数组内
+                    Int32 iLen = reader.Read(tempxx, 0, (int)reader.Length);
+                    reader.Close();
+                    if (tempxx.Length == 0)
+                    {
+                        return;
+                    }
+
+                    this.录制素材文件 = new byte[tempxx.Length];
+
+                    ByteCopy(录制素材文件, 0, tempxx, 0, tempxx.Length);
+                    this.录制素材校验 = 0;
+                    foreach (byte temp in 录制素材文件)
+                    {
+                        this.录制素材校验 += temp;
+                    }
+                    int tempint = 0;
+                    int tempintz = 0;
+                    // Bytes 34..35 hold the channel count, where 512 means all channels. Otherwise
+                    // 48..49 holds the first channel. The UI shows it 1-based: start 9 with count
+                    // 4 shows Qadd 10 and Zadd 13.
+                    tempint = ByteCopy(tempint, 录制素材文件, 34, 2);
+                    if (tempint != 512)
+                    {
+                        tempint = ByteCopy(tempint, 录制素材文件, 34, 2);
+                        tempintz = ByteCopy(tempintz, 录制素材文件, 48, 2);
+                        this.范围录制.Checked = true;
+                        this.Qadd.Text = (tempintz + 1).ToString();
+                        this.Zadd.Text = (tempintz + tempint).ToString();
+                    }
+                    else
+                    {
+                        this.全通道.Checked = true;
+                    }
+                    this.录制步数.Items.Clear();
+                    this.录制时间间隔.Text = tempxx[37].ToString();
+
+                    // 6144000 bytes holds 12000 steps of 512 bytes.
+                    this.录制临时步数 = new byte[6144000];
+                    int hh = 0;
+
+                    // Bytes 32..33 hold the step count. Steps are 512 bytes each, starting at
+                    // offset 1024.
+                    hh = this.ByteCopy(hh, tempxx, 32, 2);
+                    this.ByteCopy(录制临时步数, 0, tempxx, 1024, 512 * hh);
+                    录制列表.SelectedItems[0].SubItems[2].Text = hh.ToString();
+                    this.lTrackBar1.重绘();
+                    for (int i = 0; i < hh; i++)
+                    {
+                        string tempstr3 = (this.录制步数.Items.Count + 1).ToString();
+                        ListViewItem LsView1 = this.录制步数.Items.Add(tempstr3);
+                        // Byte 37 is the step hold time in units of 100 ms. Example: 3 shows as
+                        // 300 ms.
+                        LsView1.SubItems.Add("停留" + (tempxx[37] * 100).ToString() + "ms");
+                    }
+                    if (this.录制步数.Items.Count > 0)
+                        this.录制步数.Items[0].Selected = true;
+                }
+            }
+        }
+
+        private void 开始录制_Click(object sender, EventArgs e)
+        {
+            录制计数 = 0;
+            if (录制列表.Items.Count > 0)
+            {
+                SendDate.Enabled = false;
+                发送录制();
+            }
+        }
+        /// <summary>
+        /// Sends the 6-byte start command: F5 BB, the interval, a 2-byte maximum step count of
+        /// 3600/interval, and a checksum. The receive buffer is then reset and polling is started.
+        /// </summary>
+        public void 发送录制()
+        {
+            int last = 0;
+            byte[] temp = new byte[6];
+            //命令数据准备：
+            temp[0] = 0xf5;
+            temp[1] = 0xbb;
+            temp[2] = 录制素材文件[37];
+            // Example: an interval of 5 allows 720 steps, and 720 steps at 500 ms each make 360 s.
+            // Every interval gives the same 360 s total.
+            last = 3600 / temp[2];
+            ByteCopy(temp, 3, last, 2);
+            temp[5] = 0x00;
+            int l = 0;
+            // The checksum is the low byte of the sum of bytes 2..4, which are the interval and
+            // the count.
+            for (int i = 2; i < 5; i++)
+            {
+                l += temp[i];
+            }
+            temp[5] = (byte)(l & 0XFF);
+            录制步数.Items.Clear();
+            byte[] st1 = new byte[512];
+            ByteCopy(received_buf, 0, st1, 0, 512);
+            串口发送(temp);
+            录制素材文件[20] = 0;
+            串口接收数 = 0;
+            串口录制 = new byte[0];
+            port.DiscardOutBuffer();
+            录制接收.Enabled = true;
+        }
+        /// <summary>
+        /// Decodes at most one 515-byte frame per timer tick from 串口录制. A frame is F8, a type byte,
+        /// 512 DMX bytes and a checksum byte.
+        /// </summary>
+        private void 计算录制()
+        {
+            // limit is the number of whole frames the buffer could hold so far. Decoding stops
+            // once the step list reaches it.
+            int limit = (串口录制.Length + 1) / (512 + 3);
+            if (录制步数.Items.Count < limit)
+            {
+                if (录制步数.Items.Count * 512 > 录制临时步数.Length)
+                {
+                    Array.Resize(ref 录制临时步数, 录制步数.Items.Count * 512);
+                }
+                int i = 录制步数.Items.Count;//记录已经录制的步数
+                byte[] tempyy = new byte[512 + 3];
+                if (录制计数 < (串口录制.Length + 1 - (512 + 3)))
+                {
+
+                    if (串口录制[录制计数] == 0xf8)
+                    {
+                        this.ByteCopy(tempyy, 0, 串口录制, 录制计数, 515);
+                        // Type 00 is a data frame. It is accepted only when the last byte equals
+                        // the low byte of the sum of the 512 DMX bytes.
+                        if (tempyy[1] == 0x00)
+                        {
+                            int a = 0;
+                            for (int j = 0; j < 512; j++)
+                            {
+                                a += tempyy[j + 2];
+                            }
+                            if (tempyy[514] == (byte)(a & 0XFF))
+                            {
+                                录制素材文件[32] = (byte)limit;
+                                this.ByteCopy(录制临时步数, i * 512, tempyy, 2, 512);
+                                string tempstr4 = (this.录制步数.Items.Count + 1).ToString();
+                                ListViewItem LsView4 = this.录制步数.Items.Add(tempstr4);
+                                LsView4.SubItems.Add("停留" + (100 * 录制素材文件[37]).ToString() + "ms");
+                                录制计数 = 录制计数 + 3 + 512;
+                            }
+                            else
+                            {
+                                // On a checksum mismatch the parser advances one byte, so it can
+                                // resynchronise on a later F8.
+                                录制计数++;
+                            }
+                        }
+                        else if (tempyy[1] == 0xBB)
+                        {
+                            this.录制接收.Enabled = false;
+                            录制计数 = 0;
+                            SendDate.Enabled = true;
+                        }
+                        else
+                        {
+                            录制计数++;
+                        }
+
+                    }
+                    else
+                    {
+                        // When the byte is not F8, bytes are skipped until the next F8 or until
+                        // fewer than a frame's bytes remain.
+                        for (int g = 0; g < 512 + 3; g++)
+                        {
+                            录制计数++;
+                            if (录制计数 > 串口录制.Length - 512 - 4 || 串口录制[录制计数] == 0xf8)
+                            {
+                                break;
+                            }
+                        }
+
+                    }
+
+
+                }
+
+                录制列表.Items[int.Parse(录制列表.Tag.ToString())].SubItems[2].Text = 录制步数.Items.Count.ToString();
+            }
+
+        }
+
+        private void 录制接收_Tick(object sender, EventArgs e)
+        {
+            计算录制();
+        }
+
+
+        //
+        private void 录制步数_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            if (this.录制步数.SelectedItems.Count > 0)
+            {
+                // The selected step is shown in the grid and also copied to DMX512 for output.
+                this.ByteCopy(this.录制DMX.DMX, 0, 录制临时步数, 录制步数.SelectedItems[0].Index * 512, 512);
+                this.ByteCopy(DMX512, 0, this.录制DMX.DMX, 0, 512);
+                录制DMX.重绘();
+            }
+        }
+
+        /// <summary>
+        /// Saves the recording. It trims the buffer to 1024 plus 512 bytes per step, then writes
+        /// the interval, channel layout and step count into the header.
+        /// </summary>
+        private void button30_Click(object sender, EventArgs e)
+        {
+            string tempstr = 录制列表.Items[int.Parse(录制列表.Tag.ToString())].SubItems[1].Text + ".SOR";
+            tempstr = Path.GetDirectoryName(文件路径) + "\\素材\\" + tempstr;
+            Array.Resize(ref 录制素材文件, 1024 + 录制步数.Items.Count * 512);
+            ByteCopy(录制素材文件, 1024, 录制临时步数, 0, 录制步数.Items.Count * 512);
+            foreach (ListViewItem tempLS in 动作层素材1.Items)
+            {
+                if (录制列表.Items[int.Parse(录制列表.Tag.ToString())].SubItems[1].Text == tempLS.SubItems[1].Text)
+                {
+                    tempLS.SubItems[2].Text = 录制步数.Items.Count.ToString();
+                    break;
+                }
+            }
+            SaveFileDialog sa = new SaveFileDialog();
+            sa.FileName = tempstr;
+            byte[] buttembyte = new byte[sa.FileName.Length];
+            FileStream fs = new FileStream(sa.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
+            录制素材文件[37] = byte.Parse(this.录制时间间隔.Text);
+            int b = 0;
+            // Groups B, C and D offset the stored channel numbers by 512, 1024 and 1536.
+            if (this.录制分组.Text == "B")
+            {
+                b = 1;
+            }
+            if (this.录制分组.Text == "C")
+            {
+                b = 2;
+            }
+            if (this.录制分组.Text == "D")
+            {
+                b = 3;
+            }
+            录制列表.Items[int.Parse(录制列表.Tag.ToString())].SubItems[2].Text = 录制步数.Items.Count.ToString();
+            if (this.全通道.Checked == true)
+            {
+                ByteCopy(录制素材文件, 34, 512, 2);
+                ByteCopy(录制素材文件, 48, b, 2);
+            }
+            else
+            {
+                // In range mode the count is Zadd−Qadd+1, and each 0-based channel is listed at
+                // 48+2i. Example: Qadd 10, Zadd 12 in group B stores 3 channels: 521, 522 and 523.
+                int ff = Int32.Parse(this.Zadd.Text) - Int32.Parse(this.Qadd.Text);
+                ByteCopy(录制素材文件, 34, ff + 1, 2);
+                ff++;
+                int f = Int32.Parse(this.Qadd.Text) - 1;
+                for (int i = 0; i < ff; i++)
+                {
+                    ByteCopy(录制素材文件, 48 + i * 2, f + i + b * 512, 2);
+                }
+            }
+            ByteCopy(录制素材文件, 32, 录制步数.Items.Count, 2);
+
+
+            fs.Write(录制素材文件, 0, 录制素材文件.Length);
+            fs.Close();
+            this.录制素材修改保存 = false;
+        }
+
+        /// <summary>
+        /// Stops receiving and copies the raw serial bytes, frame markers included, directly into
+        /// the step buffer.
+        /// </summary>
+        private void button31_Click(object sender, EventArgs e)
+        {
+            录制接收.Enabled = false;
+            ByteCopy(录制临时步数, 0, 串口录制, 0, 串口录制.Length);
+            SendDate.Enabled = true;
+        }
+
+        private void 录制列表_MouseUp(object sender, MouseEventArgs e)
+        {
+            if (录制列表.SelectedItems.Count > 0)
+            {
+                if (e.Button == MouseButtons.Right)
+                {
+                    this.contextMenuStrip2.Tag = 录制列表.SelectedItems[0].SubItems[1].Text;
+                    contextMenuStrip2.Show(录制列表, e.Location);
+
+                }
+            }
+        }
+
+        private void 录制DMX_LValueChanged(object sender, LEventArgs e)
+        {
+        }
+
+        /// <summary>
+        /// Advances the preview one step per tick and wraps from the last step back to the first.
+        /// With nothing selected the preview stops.
+        /// </summary>
+        private void 录制预览_Tick(object sender, EventArgs e)
+        {
+            if (录制步数.SelectedItems.Count == 0)
+            {
+                录制预览.Enabled = false;
+                return;
+            }
+            int tempcc = 录制步数.SelectedItems[0].Index;
+            if (tempcc == 录制步数.Items.Count - 1)
+            {
+                tempcc = -1;
+            }
+            录制步数.SelectedItems.Clear();
+            录制步数.Items[tempcc + 1].Selected = true;
+            录制步数.Items[tempcc + 1].EnsureVisible();
+        }
+
+        private void button32_Click(object sender, EventArgs e)
+        {
+            if (录制步数.Items.Count > 0)
+            {
+
+                录制步数.SelectedItems.Clear();
+                录制步数.Items[0].Selected = true;
+                if (录制预览.Enabled == false)
+                {
+                    录制预览.Enabled = true;
+                }
+                else
+                {
+                    录制预览.Enabled = false;
+                }
+            }
+        }
+
+        private void button32_Leave(object sender, EventArgs e)
+        {
+        }
+
+        private void 录制步数_Leave(object sender, EventArgs e)
+        {
+            录制预览.Enabled = false;
+        }
+
+        /// <summary>
+        /// Sets the hold time in 100 ms units. It drives the preview timer and the maximum step
+        /// count, for example 10 gives 1000 ms and 360 steps.
+        /// </summary>
+        private void 录制时间间隔_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            录制素材文件[37] = byte.Parse(this.录制时间间隔.Text);
+            录制预览.Interval = 录制素材文件[37] * 100;
+            this.label63.Text = "录制最大步数:" + (3600 / 录制素材文件[37]).ToString();
+        }
+
+        private void toolStripButton13_Click(object sender, EventArgs e)
+        {
+            if (录制步数.Items.Count > 0)
+            {
+                录制步数.SelectedItems.Clear();
+                录制步数.Items[0].Selected = true;
+                if (录制预览.Enabled == false)
+                {
+                    录制预览.Enabled = true;
+                }
+                else
+                {
+                    录制预览.Enabled = false;
+                }
+            }
+
+        }
+
+        private void toolStripButton14_Click(object sender, EventArgs e)
+        {
+            录制预览.Enabled = false;
+        }
+
+        /// <summary>
+        /// Deletes the selected step by shifting the following 512-byte steps down one slot. The
+        /// next step then becomes the selection.
+        /// </summary>
+        private void toolStripButton5_Click(object sender, EventArgs e)
+        {
+            if (this.录制步数.SelectedItems.Count > 0)
+            {
+                int index = this.录制步数.SelectedItems[0].Index;
+                int limit = this.录制步数.Items.Count;
+                int last = limit - index + 1;
+                byte[] tempn = new byte[512 * last];
+                ByteCopy(tempn, 0, 录制临时步数, (index + 1) * 512, tempn.Length);
+                ByteCopy(录制临时步数, index * 512, tempn, 0, tempn.Length);
+                this.录制步数.SelectedItems[0].Remove();
+
+                if (index < this.录制步数.Items.Count)
+                {
+                    this.录制步数.Items[index].Selected = true;
+                }
+            }
+        }
+
+        #endregion
+        #region 调光功能
+
+        /// <summary>
+        /// Leaving the grid resets the current cell to the top-left and replays its click handler
+        /// for that cell.
+        /// </summary>
+        private void 调光通道1_Leave(object sender, EventArgs e)
+        {
+            this.调光通道1.CurrentCell = this.调光通道1.Rows[0].Cells[0];
+            this.调光通道1_CellClick(调光通道1, new DataGridViewCellEventArgs(调光通道1.SelectedCells[0].ColumnIndex, 调光通道1.SelectedCells[0].RowIndex));
+        }
+
+        private void 调光通道1_CellClick(object sender, DataGridViewCellEventArgs e)
+        {
+        }
+        private void 调光通道2_CellClick(object sender, DataGridViewCellEventArgs e)
+        {
+        }
+
+        private void 调光通道2_Leave(object sender, EventArgs e)
+        {
+            this.调光通道2.CurrentCell = this.调光通道2.Rows[0].Cells[0];
+            this.调光通道2_CellClick(调光通道1, new DataGridViewCellEventArgs(调光通道2.SelectedCells[0].ColumnIndex, 调光通道2.SelectedCells[0].RowIndex));
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,1044 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Media;
+using System.Windows.Forms;
+using Microsoft.CSharp;
+
+namespace WindowsFormsApplication1
+{
+    public partial class 视觉编辑主界面 : Form
+    {
+        private void button14_Click(object sender, EventArgs e)
+        {
+            滑步设置 aaa = new 滑步设置(this);
+            aaa.ShowDialog();
+            if (滑步生成 == true)
+            {
+                #region 滑步步数生成算法
+                占用通道.Text = aaa.临时.Items.Count.ToString();
+
+                // Scratch buffer of 1000 × 1024 bytes; it receives a snapshot of up to 255
+                // existing steps of the material before they are overwritten below.
+                临时步数 = new byte[1024000];
+
+                back.Checked = false;
+                // Step data starts at offset 1024 of 素材文件. Each step is a 1024-byte block of 64
+                // fixtures × 16 channels. So 255 * 1024 copies the first 255 steps.
+                this.ByteCopy(素材文件, 1024, 临时步数, 0, 255 * 1024);
+                // Bytes 176..191 of the material hold the 16-byte channel map. The previous map
+                // goes to the dialog before the map from lTrackBar1 replaces it.
+                this.ByteCopy(素材文件, 176, aaa.选择通道, 0, 16);
+                this.ByteCopy(lTrackBar1.通道图, 0, 素材文件, 176, 16);
+
+                // FillStart is the first channel slot written for each fixture. Every fill index
+                // below is FillStart + f, so slots before it keep what is already there.
+                int FillStart = 0;   //填充步数起始，填充IC为0，道具为1。
+                if (aaa.checkBox1.Checked == false)
+                {
+                    // The checkbox is inverted: unchecked stores 1 in byte 42, and checked stores
+                    // 0.
+                    素材文件[42] = 1;     //录制文件，文件开头，指示灯跳过不录制
+                }
+                else     //指示灯skip不录制，逻辑反着来
+                {
+                    素材文件[42] = 0;
+                }
+                //文件开头，指示灯不录制
+                if (素材文件[42] == 1)
+                {
+                    // When byte 42 is 1, the first two channel slots of every fixture are skipped
+                    // by all fills that follow.
+                    FillStart = 2; //填充步数，IC跳过两行
+                }
+
+                ListStep.Items.Clear();
+
+                // Fixtures per group, rounded to the nearest whole number. For example, 10
+                // fixtures in 3 groups gives 3.33, so TempCount is 3. Group.SelectedIndex is
+                // zero-based, hence the + 1.
+                double temp = (double)aaa.lstRead.Items.Count / (aaa.Group.SelectedIndex + 1);
+                // delay is the number of adjacent fixtures lit together in one step (1 or more),
+                // taken from the zero-based Count selection.
+                int delay = aaa.Count.SelectedIndex + 1;
+                // Byte offsets below are 1024 + fixture * 16 + step * 1024 + channel. For example,
+                // fixture 2, step 3, channel 1 with FillStart 0 gives 1024 + 32 + 3072 + 1 = 4129.
+                int TempCount = (int)System.Math.Round(temp);
+
+                //正常的填充
+                for (int i = 0; i < TempCount; i++)
+                {
+                    // Base pass: every fixture in the first TempCount steps gets the tongMIN value
+                    // in all its channel slots. The pattern passes below then overwrite only the
+                    // lit fixtures.
+                    for (int j = 0; j < aaa.lstRead.Items.Count; j++)
+                    {
+                        for (int k = 0; k < aaa.临时.Items.Count - FillStart; k++)
+                            素材文件[1024 + j * 16 + i * 16 * 64 + FillStart + k] = byte.Parse(aaa.tongMIN.Text);
+                    }
+                }
+
+                // With 渐变 checked, only two steps are listed and the fade is applied per step. The
+                // free and delay branches are skipped entirely.
+                if (aaa.渐变.Checked == true)    //预照true，后面else语句不执行，填充与上面的代码一样进行两步，最后后一步降为flashMIN,前一步渐变到各值
+                {
+                    渐变时间.Text = aaa.渐变时间.Text;
+                    每步渐变.Checked = true;
+                    for (int i = 0; i < 2; i++)
+                    {
+                        string a = (ListStep.Items.Count + 1).ToString();
+                        ListViewItem b = ListStep.Items.Add(a);
+                        // Each list row shows dwell time as byte 37 × 100 ms. For example, byte 37
+                        // = 5 shows "停留500ms".
+                        b.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
+                    }
+                    总步数.Text = 2.ToString();
+                    for (int g = 0; g < aaa.Group.SelectedIndex + 1; g++)     //u
+                    {
+                        for (int h = 0; h < aaa.lstRead.Items.Count; h++)
+                        {
+                            for (int f = 0; f < aaa.临时.Items.Count - FillStart; f++)
+                            {
+                                //在一个组的时间内的步数设置
+                                for (int i = h; i < h + delay; i++)
+                                {
+                                    int ii = i;
+                                    // Wraps a fixture index that runs past the group back to its
+                                    // start. For example, TempCount 4, h 3, delay 2 gives indexes
+                                    // 3 and 0.
+                                    if (i >= TempCount) ii = i - TempCount;
+                                    // The extra + 1024 places this write in step 1 (the second
+                                    // step), with fixture index g * TempCount + ii.
+                                    素材文件[1024 + (g * TempCount + ii) * 16 + 1024 + FillStart + f] = aaa.临时通道数组值[f + FillStart];  //不包括通信部分    
+                                }
+                            }
+                        }
+                    }
+                }
+                else
+                {
+                    每步渐变.Checked = false;
+                    if (aaa.free.Checked == true)
+                    {
+                        byte[] a = new byte[aaa.lstRead.Items.Count];
+                        // In free mode the step count comes from listBox1, and each step has its
+                        // own on/off mask in 虚拟分组.
+                        TempCount = aaa.listBox1.Items.Count;
+                        if (aaa.Style.SelectedIndex == 0 || aaa.Style.SelectedIndex == 3)  //单步跳跃     倒跳
+                        {
+                            for (int h = 0; h < TempCount; h++)
+                            {
+                                string t = (ListStep.Items.Count + 1).ToString();
+                                ListViewItem bbb = this.ListStep.Items.Add(t);
+                                bbb.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
+                            }
+                            for (int i = 0; i < TempCount; i++)
+                            {
+                                // Row i of 虚拟分组 is a mask with one byte per fixture. Only fixtures
+                                // whose mask byte is 1 receive the channel values in step i.
+                                this.ByteCopy(a, 0, aaa.虚拟分组, i * a.Length, a.Length);
+                                for (int f = 0; f < aaa.临时.Items.Count - FillStart; f++)
+                                {
+                                    for (int j = 0; j < a.Length; j++)
+                                    {
+                                        if (a[j] == 1)     //等于1的灯进行跳动
+                                        {
+                                            素材文件[1024 + j * 16 + i * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];  //不包括通信部分
+                                        }
+                                    }
+                                }
+                            }
+
+                            总步数.Text = TempCount.ToString();
+                        }
+
+                        if (aaa.Style.SelectedIndex == 1)  //逐步亮
+                        {
+                            for (int i = 0; i < TempCount; i++)
+                            {
+                                string b = (ListStep.Items.Count + 1).ToString();
+                                ListViewItem bbb = this.ListStep.Items.Add(b);
+                                bbb.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
+                            }
+
+                            for (int i = 0; i < TempCount; i++)
+                            {
+                                // Build-up: step i reads the first (i + 1) mask rows together.
+                                // Fixtures lit in any earlier row stay lit, so the pattern grows
+                                // step by step.
+                                a = new byte[aaa.lstRead.Items.Count * (i + 1)];
+                                this.ByteCopy(a, 0, aaa.虚拟分组, 0, a.Length);    //填充比较全面
+                                for (int f = 0; f < aaa.临时.Items.Count - FillStart; f++)
+                                {
+                                    for (int j = 0; j < a.Length; j++)
+                                    {
+                                        if (a[j] == 1)
+                                        {
+                                            int jj = j;
+                                            // Maps a position in the concatenated mask rows back
+                                            // to a fixture index by taking it modulo the fixture
+                                            // count.
+                                            if (j >= TempCount)
+                                                jj = j % aaa.lstRead.Items.Count;
+                                            素材文件[1024 + jj * 16 + i * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];  //不包括通信部分
+                                        }
+                                    }
+                                }
+                            }
+                            总步数.Text = TempCount.ToString();
+                        }
+                        if (aaa.Style.SelectedIndex == 2)
+                        {
+                            for (int i = 0; i < TempCount; i++)
+                            {
+                                string b = (ListStep.Items.Count + 1).ToString();
+                                ListViewItem bbb = this.ListStep.Items.Add(b);
+                                bbb.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
+                            }
+                            for (int i = 0; i < TempCount; i++)
+                            {
+                                a = new byte[aaa.lstRead.Items.Count * (i + 1)];
+                                this.ByteCopy(a, 0, aaa.虚拟分组, 0, a.Length);    //填充比较全面
+                                for (int f = 0; f < aaa.临时.Items.Count - FillStart; f++)
+                                {
+                                    for (int j = 0; j < a.Length; j++)
+                                    {
+                                        if (a[j] == 1)
+                                        {
+                                            int jj = j;
+                                            if (j >= TempCount)
+                                                jj = j % aaa.lstRead.Items.Count;
+                                            素材文件[1024 + jj * 16 + i * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];  //不包括通信部分
+                                        }
+                                    }
+                                }
+                            }
+
+                            总步数.Text = TempCount.ToString();
+
+                            // back is forced on only while back_Click runs, so that handler takes
+                            // the fall-back path. It is cleared straight after.
+                            back.Checked = true;     //打开快捷勾选是，表示用回退算法
+                            back_Click(sender, e);
+                            back.Checked = false;
+
+                            // One more step row is appended after the fall-back steps, and 总步数 is
+                            // raised by one to match it.
+                            string a1 = (ListStep.Items.Count + 1).ToString();
+                            ListViewItem bbb1 = this.ListStep.Items.Add(a1);
+                            bbb1.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
+
+                            总步数.Text = (int.Parse(总步数.Text) + 1).ToString();
+                        }
+                        if (aaa.Style.SelectedIndex == 4)    // 金字塔
+                        {
+                            // Pyramid step count is the triangular number of TempCount. For
+                            // example, 5 gives 5 * 6 / 2 = 15 steps.
+                            int nnn = TempCount * (TempCount + 1) / 2;   //中间的5，横线数
+                            for (int i = 0; i < nnn; i++)
+                            {
+                                string bb = (ListStep.Items.Count + 1).ToString();
+                                ListViewItem item = this.ListStep.Items.Add(bb);
+                                item.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
+                            }
+                            总步数.Text = (nnn).ToString();
+
+                            // a holds one listBox1-sized mask row per pyramid step. Each y pass
+                            // lights a diagonal run, then keeps the end column lit in every later
+                            // step.
+                            a = new byte[aaa.listBox1.Items.Count * nnn];
+                            for (int cnt = 0, x = 0, y = 0; y < TempCount; y++)   //y一共五次，
+                            {
+                                for (int i = x; i < x + TempCount - y; i++)
+                                {
+                                    for (int f = 0; f < aaa.临时.Items.Count - FillStart; f++)
+                                    {
+                                        a[i * aaa.listBox1.Items.Count + i - x] = 1;
+                                    }
+                                    cnt++;     //奇数
+                                }
+                                // x becomes the total number of steps used so far. The next run
+                                // starts there and is one step shorter.
+                                x = cnt;
+                                for (int i = x; i < nnn; i++)
+                                {
+                                    for (int f = 0; f < aaa.临时.Items.Count - FillStart; f++)
+                                    {
+                                        a[i * aaa.listBox1.Items.Count + TempCount - y - 1] = 1;
+                                    }
+                                }
+                            }
+                            for (int h = 0; h < nnn; h++)
+                            {
+                                // bb is reloaded for each lit mask entry j with that row of 虚拟分组,
+                                // and its fixtures get the channel values in step h.
+                                byte[] bb = new byte[aaa.lstRead.Items.Count];
+                                byte[] c = new byte[aaa.listBox1.Items.Count];
+                                this.ByteCopy(c, 0, a, h * aaa.listBox1.Items.Count, aaa.listBox1.Items.Count);
+                                for (int f = 0; f < aaa.临时.Items.Count - FillStart; f++)
+                                {
+                                    for (int j = 0; j < c.Length; j++)
+                                    {
+                                        if (c[j] == 1)
+                                        {
+                                            this.ByteCopy(bb, 0, aaa.虚拟分组, j * aaa.lstRead.Items.Count, bb.Length);
+
+                                            for (int t = 0; t < bb.Length; t++)
+                                            {
+                                                if (bb[t] == 1)
+                                                {
+                                                    int jj = t;
+                                                    if (j >= TempCount)
+                                                        jj = t % aaa.lstRead.Items.Count;
+
+                                                    素材文件[1024 + jj * 16 + h * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];
+                                                }
+                                            }
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+                    #region Delay使用时进行调用
+
+                    else
+                    {
+                        if (aaa.Style.SelectedIndex == 0)   //单步跳跃
+                        {
+                            for (int i = 0; i < TempCount; i++)
+                            {
+                                string t = (ListStep.Items.Count + 1).ToString();
+                                ListViewItem bbb = this.ListStep.Items.Add(t);
+                                bbb.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
+                            }
+                            // Each group g addresses its own fixture block starting at g *
+                            // TempCount, so groups run the same pattern in parallel.
+                            for (int g = 0; g < aaa.Group.SelectedIndex + 1; g++)     //u
+                            {
+                                for (int h = 0; h < TempCount; h++)
+                                {
+                                    for (int f = 0; f < aaa.临时.Items.Count - FillStart; f++)
+                                    {
+                                        //在一个组的时间内的步数设置
+                                        for (int i = h; i < h + delay; i++)
+                                        {
+                                            int ii = i;
+                                            if (i >= TempCount) ii = i - TempCount;
+                                            素材文件[1024 + (g * TempCount + ii) * 16 + h * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];  //不包括通信部分    
+                                        }
+                                    }
+                                }
+                            }
+                            总步数.Text = TempCount.ToString();
+                        }
+                        if (aaa.Style.SelectedIndex == 1)  //逐步亮
+                        {
+                            int n = 1;
+                            // Build-up with delay: TempCount / delay steps are generated, using
+                            // integer division, plus one extra row. For example, 9 fixtures with
+                            // delay 2 gives 4 + 1 = 5 rows.
+                            for (int i = 0; i < TempCount / delay + n; i++)
+                            {
+                                string b = (ListStep.Items.Count + 1).ToString();
+                                ListViewItem bbb = this.ListStep.Items.Add(b);
+                                bbb.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
+                            }
+                            for (int g = 0; g < aaa.Group.SelectedIndex + 1; g++)     //u
+                            {
+                                for (int h = 0; h < TempCount / delay; h++)
+                                {
+                                    for (int f = 0; f < aaa.临时.Items.Count - FillStart; f++)
+                                    {
+                                        // Step h lights the first (h + 1) * delay fixtures of the
+                                        // group. The i < TempCount check keeps the last step
+                                        // inside the group.
+                                        for (int i = 0; i < (h + 1) * delay; i++)
+                                        {
+                                            int ii = i;
+                                            if (i < TempCount)
+                                                素材文件[1024 + (g * TempCount + ii) * 16 + h * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];  //不包括通信部分    
+                                        }
+                                    }
+                                }
+                            }
+                            总步数.Text = (TempCount / delay + n).ToString();
+                        }
+                        if (aaa.Style.SelectedIndex == 2)    //快捷回退
+                        {
+                            // Only TempCount / delay rows are listed, but the fill below writes
+                            // TempCount steps.
+                            for (int i = 0; i < TempCount / delay; i++) //一个用的步数 i  动脑子想想
+                            {
+                                string b = (ListStep.Items.Count + 1).ToString();
+                                ListViewItem bbb = this.ListStep.Items.Add(b);
+                                bbb.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
+                            }
+                            for (int g = 0; g < aaa.Group.SelectedIndex + 1; g++)     //u
+                            {
+                                for (int h = 0; h < TempCount; h++)
+                                {
+                                    for (int f = 0; f < aaa.临时.Items.Count - FillStart; f++)
+                                    {
+                                        for (int i = 0; i < (h + 1) * delay; i++)
+                                        {
+                                            素材文件[1024 + (g * TempCount + i) * 16 + h * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];  //不包括通信部分    
+                                        }
+                                    }
+                                }
+                            }
+
+                            总步数.Text = (TempCount / delay).ToString();
+
+                            back.Checked = true;     //打开快捷勾选是，表示用回退算法
+                            back_Click(sender, e);
+                            back.Checked = false;
+
+                            string a1 = (ListStep.Items.Count + 1).ToString();
+                            ListViewItem bbb1 = this.ListStep.Items.Add(a1);
+                            bbb1.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
+
+
+                            总步数.Text = (int.Parse(总步数.Text) + 1).ToString();
+                        }
+                        if (aaa.Style.SelectedIndex == 3)   //窗帘样式
+                        {
+
+                            // The curtain formula divides by delay - 1, so a delay of 1 must take
+                            // this single-step path instead.
+                            if (delay == 1)     //delay为1时，走回常规逐步亮算法
+                            {
+                                for (int i = 0; i < TempCount; i++)
+                                {
+                                    string t = (this.ListStep.Items.Count + 1).ToString();
+                                    ListViewItem bbb = this.ListStep.Items.Add(t);
+                                    bbb.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
+                                }
+
+                                for (int g = 0; g < aaa.Group.SelectedIndex + 1; g++)     //u
+                                {
+                                    for (int h = 0; h < TempCount; h++)
+                                    {
+                                        for (int f = 0; f < aaa.临时.Items.Count - FillStart; f++)
+                                        {
+                                            //在一个组的时间内的步数设置
+                                            for (int i = h; i < h + delay; i++)
+                                            {
+                                                int ii = i;
+                                                if (i >= TempCount) ii = i - TempCount;
+                                                素材文件[1024 + (g * TempCount + ii) * 16 + h * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];  //不包括通信部分    
+                                            }
+                                        }
+                                    }
+                                }
+
+                                总步数.Text = TempCount.ToString();
+                            }
+                            else       //delay不为1时，走窗帘算法
+                            {
+                                int inde = 0;    //遍历
+                                int d = 0;
+                                int i = 0;
+                                List<int> Which = new List<int>();    //确定第几行
+                                List<int> hang = new List<int>();    //确定第几行是什么
+                                int cols = delay;
+                                //hang
+                                int c = 0;
+                                int l = 0;
+                                // Builds one entry per step: Which is the 1-based first fixture
+                                // and hang is the run length. Odd rows shrink from the far side
+                                // and even rows grow. For example, delay 3 gives (1,1), (1,2),
+                                // (1,3), (2,2) and so on, until the start reaches the end of the
+                                // group.
+                                while (c + l < TempCount || c < TempCount)
+                                {
+                                    // d is the position inside a half-cycle of delay - 1 steps.
+                                    // The parity of i selects the growing or the shrinking half.
+                                    d = inde % (cols - 1);
+                                    i = inde / (cols - 1);
+                                    c = (i - i % 2) / 2 * (cols - 1) + 1 + d * (i % 2);
+                                    l = (d + 1) * (1 - i % 2) + (cols - d) * (i % 2);
+
+                                    Which.Add(c);
+                                    hang.Add(l);
+
+                                    inde = inde + 1;
+                                }
+
+                                //填充步数
+                                for (int g = 0; g < aaa.Group.SelectedIndex + 1; g++)
+                                {
+                                    for (int k = 0; k < inde; k++)
+                                    {
+                                        for (int f = 0; f < aaa.临时.Items.Count - FillStart; f++)
+                                        {
+                                            // Lights fixtures Which[k] - 1 up to Which[k] - 2 +
+                                            // hang[k] of group g in step k.
+                                            for (int j = Which[k] - 1; j < Which[k] - 1 + hang[k]; j++)   //步数一直在跳，网控卡填充了前几行
+                                            {
+                                                素材文件[1024 + (g * TempCount + j) * 16 + k * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];  //不包括通信部分    
+                                            }
+                                        }
+                                    }
+                                }
+
+                                for (int g = 0; g < inde; g++)
+                                {
+                                    string t = (ListStep.Items.Count + 1).ToString();
+                                    ListViewItem bbb = this.ListStep.Items.Add(t);
+                                    bbb.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
+                                }
+                                总步数.Text = inde.ToString();
+                            }
+                        }
+                        if (aaa.Style.SelectedIndex == 4)    // 金字塔
+                        {
+                            // Pyramid with delay treats each run of delay fixtures as one cell, so
+                            // the pyramid is built over TempCount / delay cells.
+                            TempCount = TempCount / delay;
+                            int nnn = TempCount * (TempCount + 1) / 2;   //中间的5，横线数
+                            for (int i = 0; i < nnn; i++)
+                            {
+                                string bb = (ListStep.Items.Count + 1).ToString();
+                                ListViewItem item = this.ListStep.Items.Add(bb);
+                                item.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
+                            }
+
+                            总步数.Text = (nnn).ToString();
+
+                            for (int g = 0; g < aaa.Group.SelectedIndex + 1; g++)     //u
+                            {
+                                int x = 0, truei = 0;    //x上次递归个数，每次加x，直到大于nnn。truei为记录的次数
+                                for (int y = 0; y < TempCount; y++)   //y一共五次，
+                                {
+                                    for (int i = x; i < x + TempCount - y; i++)
+                                    {
+                                        for (int f = 0; f < aaa.临时.Items.Count - FillStart; f++)
+                                        {
+                                            // Cell (i - x) covers fixtures (i - x) * delay up to
+                                            // the next cell's start.
+                                            for (int j = (i - x) * delay; j < (i - x) * delay + delay; j++)
+                                            {
+                                                int jj = j;
+                                                素材文件[1024 + (g * TempCount + jj) * 16 + i * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];
+                                            }
+                                        }
+                                        truei++;     //奇数
+                                    }
+                                    x = truei;
+                                    for (int i = x; i < nnn; i++)
+                                    {
+                                        for (int f = 0; f < aaa.临时.Items.Count - FillStart; f++)
+                                        {
+                                            // After each diagonal, the last remaining cell stays
+                                            // lit for all later steps, which builds the pyramid's
+                                            // right edge.
+                                            for (int j = (TempCount - y) * delay - delay; j < (TempCount - y) * delay; j++)
+                                            {
+                                                int jj = j;
+                                                素材文件[1024 + (g * TempCount + jj) * 16 + i * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];
+                                            }
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+
+                    //统一填充
+                    for (int h = 0; h < int.Parse(总步数.Text); h++)
+                    {
+                        // Starting at f = 1 leaves the first filled slot to the pattern. All other
+                        // slots of every selected fixture get the channel values in every
+                        // generated step.
+                        for (int f = 1; f < aaa.临时.Items.Count - FillStart; f++)
+                        {
+                            for (int j = 0; j < 已选灯具列表.Items.Count; j++)
+                            {
+                                素材文件[1024 + j * 16 + h * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];  //不包括通信部分    
+                            }
+                        }
+                    }
+                    #endregion Delay使用时进行调用
+
+                }
+                #endregion 滑步步数生成算法
+            }
+
+            // The handler is detached while the selection is reset, so clearing and reselecting
+            // item 0 does not fire it twice. 已选灯具列表_Click then refreshes once.
+            已选灯具列表.SelectedIndexChanged -= new System.EventHandler(this.已选灯具列表_SelectedIndexChanged);
+            已选灯具列表.SelectedItems.Clear();
+            if (已选灯具列表.Items.Count > 0)
+                已选灯具列表.Items[0].Selected = true;
+            已选灯具列表.SelectedIndexChanged += new System.EventHandler(this.已选灯具列表_SelectedIndexChanged);
+
+            已选灯具列表_Click(sender, e);
+            lTrackBar1.重绘();
+
+            // Reset so the next button press only generates steps if the dialog sets the flag
+            // again.
+            滑步生成 = false;
+        }
+
+        private void tabPage4_Click(object sender, EventArgs e)
+        {
+
+        }
+
+        private void 运动状态()
+        {
+            if (comboBox3.Text != null && comboBox3.Text != "")
+            {
+                if (comboBox3.Text == "圆周运动")
+                {
+                    直线区.Visible = false;
+
+                    // Every motion type except 扇形 and macro materials gets a drawn preview. 扇形
+                    // draws one, then clears it below.
+                    模拟区.BackgroundImage = Draw模拟();
+
+                    红绿蓝区.Visible = false;
+                    扇形区.Visible = false;
+                    速度区.Visible = true;
+                    偏移区.Visible = true;
+                    每步渐变.Checked = false;
+                }
+                else if (comboBox3.Text == "直线运动")
+                {
+                    直线区.Visible = true;
+
+                    模拟区.BackgroundImage = Draw模拟();
+
+                    红绿蓝区.Visible = false;
+                    扇形区.Visible = false;
+                    速度区.Visible = true;
+                    偏移区.Visible = true;
+                    每步渐变.Checked = false;
+                }
+                else if (comboBox3.Text == "8字运动")
+                {
+                    直线区.Visible = false;
+
+                    模拟区.BackgroundImage = Draw模拟();
+
+                    红绿蓝区.Visible = false;
+                    扇形区.Visible = false;
+                    速度区.Visible = true;
+                    偏移区.Visible = true;
+                    每步渐变.Checked = false;
+                }
+                else if (comboBox3.Text == "扇形")
+                {
+                    直线区.Visible = false;
+
+                    模拟区.BackgroundImage = Draw模拟();
+
+                    红绿蓝区.Visible = true;
+                    扇形区.Visible = true;
+                    速度区.Visible = false;
+                    偏移区.Visible = false;
+                    模拟区.BackgroundImage = null;
+                }
+                else
+                {
+                    模拟区.BackgroundImage = null;
+                    红绿蓝区.Visible = true;
+                    // Any other text is taken as a macro material name and loaded into the
+                    // selection frame.
+                    拉框加载宏素材(comboBox3.Text);
+                    每步渐变.Checked = false;
+                }
+
+                if (comboBox3.Text != "")
+                {
+                    if (选中素材列表 == 1)
+                    {
+                        // Byte 46 stores the motion type index, written only when the first
+                        // material list is active.
+                        素材文件[46] = (byte)comboBox3.SelectedIndex;
+                    }
+                }
+            }
+        }
+
+        private void comboBox3_TextChanged(object sender, EventArgs e)
+        {
+            运动状态();
+        }
+
+        private void comboBox2_TextChanged(object sender, EventArgs e)
+        {
+            if (comboBox2.Text != null && comboBox2.Text != "")
+            {
+                if (comboBox2.Text == "圆周运动")
+                {
+                    直线区.Visible = false;
+
+                    模拟区.BackgroundImage = Draw模拟();
+
+                    红绿蓝区.Visible = false;
+
+                }
+                else if (comboBox2.Text == "直线运动")
+                {
+                    直线区.Visible = true;
+
+                    模拟区.BackgroundImage = Draw模拟();
+
+                    红绿蓝区.Visible = false;
+                }
+                else
+                {
+                    模拟区.BackgroundImage = null;
+                    红绿蓝区.Visible = true;
+
+                    拉框加载宏素材(comboBox2.Text);
+                }
+            }
+        }
+
+        private void 动作层素材1_DragOver(object sender, DragEventArgs e)
+        {
+            e.Effect = DragDropEffects.Move;
+        }
+
+        private void 动作层素材1_MouseDown(object sender, MouseEventArgs e)
+        {
+            if (动作层素材1.SelectedItems.Count > 0)
+                鼠标按住 = true;
+        }
+
+        private void 动作层背景_DragOver(object sender, DragEventArgs e)
+        {
+            e.Effect = DragDropEffects.Move;
+        }
+
+        private void 显示预埋步数(System.Windows.Forms.Label temp)
+        {
+            if (
+                temp.BackColor == 滑步颜色)
+            {
+                OpenFileDialog ofd = new OpenFileDialog();
+
+                // The .SOS file is looked up by label text in the 素材 folder beside the project.
+                // OpenOrCreate creates an empty file if it is missing. An empty file has no byte
+                // 45, so indexing it throws.
+                ofd.FileName = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + temp.Text + ".SOS";  //素材只要名称
+                string bbb = ofd.FileName;     //bbb为素材.SOS
+
+                using (FileStream sssbbb = new FileStream(bbb, FileMode.OpenOrCreate, FileAccess.Read))
+                {
+                    byte[] bytes1 = new byte[sssbbb.Length];
+                    int r1 = sssbbb.Read(bytes1, 0, (int)sssbbb.Length);
+                    sssbbb.Close();
+
+                    int yu = (int)bytes1[45];
+                    int delay = (int)bytes1[37];
+                    if (yu > 0)
+                    {
+                        Label label = new Label();
+                        // The marker width is yu × dwell × 2 px × zoom, minus a 2 px border. On
+                        // the effect layer 4 px per unit replaces the dwell factor.
+                        label.Width = yu * delay * 2 * 放大倍率 - 2;
+                        if (temp.Parent == 效果层背景)
+                            label.Width = yu * 4 * 放大倍率 - 2;
+                        label.Parent = temp;
+                        label.Height = 动作刻度.Height - 3;
+                        label.Left = 2;    //标签相对于背景位置，背景就是变蓝的那个张条
+                        label.Top = 0;
+                        label.BackColor = 动作颜色;
+                        label.Visible = true;
+                        label.Show(); //在窗体上显示出来
+                    }
+                }
+
+
+            }
+        }
+
+        private void 动作层背景_DragDrop(object sender, DragEventArgs e)
+        {
+            #region 设置标签属性
+            System.Drawing.Point MousePoint = 动作层背景.PointToClient(Control.MousePosition);//光标位置 
+            System.Windows.Forms.Label NewMBtn = new System.Windows.Forms.Label();
+
+            NewMBtn.Parent = 动作层背景;
+            动作层背景.Controls.Add(NewMBtn);
+            NewMBtn.TextAlign = ContentAlignment.MiddleCenter;   //标签显示的字在标签正中间
+
+            NewMBtn.Height = 动作刻度.Height - 3;   //标签高度
+            NewMBtn.Left = MousePoint.X;      //标签左部坐标
+            if (拖拽素材列表 == 1)
+            {
+                NewMBtn.BackColor = 动作颜色;
+            }
+            else if (拖拽素材列表 == 2)
+            {
+                NewMBtn.BackColor = 效果颜色;
+            }
+            else NewMBtn.BackColor = 滑步颜色;
+
+            // Snaps the drop to a row. For example, row height 30 and Y = 70 gives row 2 with Top
+            // 62; the + 2 matches the offset of other blocks.
+            int temp = MousePoint.Y / 动作刻度.Height;
+            NewMBtn.Top = temp * 动作刻度.Height + 2;
+            NewMBtn.Visible = true;
+            NewMBtn.BorderStyle = BorderStyle.FixedSingle;
+
+            object obj = e.Data.GetData(typeof(System.Windows.Forms.ListViewItem));   //新建的东西名字就是素材名字
+            if (obj != null)
+            {
+                NewMBtn.Text = ((System.Windows.Forms.ListViewItem)obj).SubItems[1].Text;
+                // A blue list item marks a recorded file, which overrides the colour chosen from
+                // the active list.
+                if (((System.Windows.Forms.ListViewItem)obj).ForeColor == Color.Blue)   //蓝色为录制文件
+                {
+                    NewMBtn.BackColor = 录制颜色;
+                }
+            }
+
+            显示预埋步数(NewMBtn);
+
+            int 素材长度 = 加载素材长度(NewMBtn.Text, 1);
+
+            // Width is 2 px per step times the zoom. For example, 10 steps at zoom 3 gives 60 px.
+            NewMBtn.Width = 素材长度 * 2 * 放大倍率;
+
+            #endregion 设置标签属性
+
+
+            #region 标签左部坐标计算
+
+            NewMBtn.MouseMove += new MouseEventHandler(label27_MouseMove);
+            NewMBtn.MouseDown += new MouseEventHandler(label27_MouseDown);
+            NewMBtn.MouseUp += new MouseEventHandler(label27_MouseUp);
+            NewMBtn.MouseLeave += new EventHandler(label27_MouseLeave);
+            NewMBtn.Show();    //标签显示
+
+
+            List<Control> con = new List<Control>();
+
+            foreach (Control c in 动作层背景.Controls)      //找拉进来素材在动作层背景上的横坐标
+            {
+                // Only blocks whose Top equals the new one are on the same row, since drops are
+                // snapped to rows.
+                if (c is Label && (c.Top == NewMBtn.Top) && c != NewMBtn)
+                {                                           //新框的上等于原来哪个控件的上，则把这个控件加到表里面
+                    con.Add(c);            //con为一个表，里面装着在这一行上的标签
+                }
+            }
+            con = con.OrderBy(n => n.Left).ToList();   //把con表的顺序换为按照左边排序(按时间排序)
+            // The default placement appends after the last block in the row. The loop below may
+            // move the block into a free gap where the mouse is.
+            if (con.Count == 0) NewMBtn.Left = MousePoint.X;    //拉进来的是这行上的第一个，坐标为鼠标坐标
+            else if (con.Count == 1)     //拉进来的是这行上第二个
+            {
+                if ((MousePoint.X + NewMBtn.Width) > con[0].Left)
+                    NewMBtn.Left = con[con.Count - 1].Left + con[con.Count - 1].Width;
+                else NewMBtn.Left = MousePoint.X;
+            }
+            else NewMBtn.Left = con[con.Count - 1].Left + con[con.Count - 1].Width;   //拉进来的表大于两个之后，都靠到最后一个Con的右边
+
+            for (int j = 0; j < con.Count - 1; j++)
+            {
+                if (MousePoint.X + NewMBtn.Width <= con[0].Left)
+                {
+                    // Before the first block, the mouse position is kept only if it is at least 75
+                    // px from the left.
+                    if (MousePoint.X >= 75)
+                    {
+                        NewMBtn.Left = MousePoint.X;
+                        break;
+                    }
+                }
+                if (MousePoint.X + NewMBtn.Width <= con[j + 1].Left)
+                {
+                    if (MousePoint.X >= (con[j].Left + con[j].Width))
+                    {
+                        NewMBtn.Left = MousePoint.X;
+                        break;
+                    }
+                }
+                // If a gap between two blocks is wide enough, the new block snaps to the left edge
+                // of that gap.
+                if ((con[j].Left + con[j].Width + NewMBtn.Width) <= con[j + 1].Left)     //X和Y，开始左加宽
+                {
+                    if (MousePoint.X <= con[j + 1].Left)
+                    {
+                        NewMBtn.Left = con[j].Left + con[j].Width;
+                        break;
+                    }
+                }
+            }
+            if (con.Count != 0)    //拉入的素材行不为空
+            {
+                // Dropping beyond the row's last block keeps the exact mouse position.
+                if (MousePoint.X >= (con[con.Count - 1].Left + con[con.Count - 1].Width))
+                {
+                    NewMBtn.Left = MousePoint.X;
+                }
+            }
+
+            鼠标按住 = false;
+
+            #endregion 标签左部坐标计算
+        }
+
+
+        private void dengjuyidongbiao(object sender, MouseEventArgs e)
+        {
+            yidong.Text = ((CheckBox)sender).Name.ToString();
+            yidong.Visible = true;
+
+            Point temp = new Point(0, 0);
+            temp.X = System.Windows.Forms.Control.MousePosition.X - Location.X;
+            temp.Y = System.Windows.Forms.Control.MousePosition.Y - Location.Y;
+            yidong.Location = temp;
+        }
+
+        private void yidongbiao(object sender, MouseEventArgs e)//光标在移动
+        {
+            if (((Label)sender).Parent == 动作层背景)    //动作层背景本机都有一个24宽度数列，如果待移动标签是在动作层背景上
+            {
+                string c;
+                if (((Label)sender).BackColor == 动作颜色)
+                {
+                    c = ".SOM";
+                }
+                else if (((Label)sender).BackColor == 滑步颜色)
+                {
+                    c = ".SOS";
+                }
+                else if (((Label)sender).BackColor == 效果颜色)
+                {
+                    c = ".SOE";
+                }
+                else
+                {
+                    c = ".SOR";
+                }
+
+                int b = 1;    //工程文件有一个遮挡时间窗能用
+
+                OpenFileDialog ofd = new OpenFileDialog();
+
+                ofd.FileName = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + ((Label)sender).Text + c;  //素材只要名称
+                byte[] bytes1 = new byte[1];
+                string a = ofd.FileName;     //a为素材文件
+                using (FileStream ssbbb = new FileStream(a, FileMode.OpenOrCreate, FileAccess.Read))
+                {
+                    bytes1 = new byte[ssbbb.Length];
+                    int r1 = ssbbb.Read(bytes1, 0, (int)ssbbb.Length);
+                    ssbbb.Close();
+
+                    // Byte 37 is the dwell per step in 100 ms units. It divides the width to get a
+                    // step count. Looping materials (byte 36 > 1) use 1.
+                    b = bytes1[37];                  //b为素材时间遮挡窗
+
+
+                    if (bytes1[36] > 1)      //判断一个素材是不是循环素材
+                    {
+                        b = 1;     //不足一秒，单位是100ms
+                    }
+                }
+
+                // Step count shown is width / 2 / dwell / zoom. For example, width 120, dwell 2,
+                // zoom 3 gives 10 steps.
+                int c1 = ((Label)sender).Width / 2 / b / 放大倍率;
+
+                yidong.Text = ((Label)sender).Text + " " + c1 + "步";   //Label.Text="素材名称"；yidong.Text=素材名称+步数
+            }
+            else       //不在动作层背景上，不需要根据读取的素材文件长度更新标签长度。
+            {
+                // Off the action layer, 4 px per step at zoom 1 is assumed.
+                int c = ((Label)sender).Width / 4;
+                yidong.Text = ((Label)sender).Text + " " + (c / 放大倍率).ToString() + "步";
+            }
+
+
+            yidong.BackColor = System.Drawing.Color.White;
+            Size s = TextRenderer.MeasureText(yidong.Text, ((Label)sender).Font);
+            yidong.Visible = true;
+
+            Point pp = new Point(0, 0);
+            pp.X = System.Windows.Forms.Control.MousePosition.X - Location.X;
+            pp.Y = System.Windows.Forms.Control.MousePosition.Y - Location.Y;
+            yidong.Location = pp;
+        }
+
+
+        private void 动作层背景_DragEnter(object sender, DragEventArgs e) //进入时候效果
+        {
+            if (e.Data.GetDataPresent(DataFormats.Text) == true)
+            {
+                e.Effect = DragDropEffects.Move;
+            }
+        }
+
+        private void 素材列表_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            // The drag source type is chosen by tab caption: 1 action, 2 effect, 3 sweep. The drop
+            // handler colours blocks by this value.
+            if (素材列表.SelectedTab.Text == "效果素材")      //不管左右键，只要按下窗口就改变了
+            {
+                拖拽素材列表 = 2;
+            }
+            if (素材列表.SelectedTab.Text == "滑步跑马素材")      //不管左右键，只要按下窗口就改变了
+            {
+                拖拽素材列表 = 3;
+            }
+            if (素材列表.SelectedTab.Text == "动作素材")
+            {
+                拖拽素材列表 = 1;
+            }
+            导入索引();
+        }
+
+        private void 动作层素材1_SelectedIndexChanged(object sender, EventArgs e)
+        {
+        }
+
+        private void 动作层背景_Paint(object sender, PaintEventArgs e)
+        {
+        }
+
+        private void 效果层素材1_SelectedIndexChanged(object sender, EventArgs e)
+        {
+        }
+
+        private void 素材列表_MouseDown(object sender, MouseEventArgs e)
+        {
+        }
+
+        private void 效果层素材1_MouseDown(object sender, MouseEventArgs e)
+        {
+            if (效果层素材1.SelectedItems == null)
+            { }
+            else if (效果层素材1.SelectedItems.Count > 0)
+                鼠标按住 = true;
+        }
+
+        private void 效果层素材1_DragOver(object sender, DragEventArgs e)
+        {
+            e.Effect = DragDropEffects.Move;
+        }
+
+        private void 滑步跑马素材1_MouseDown(object sender, MouseEventArgs e)
+        {
+            if (滑步跑马素材1.SelectedItems == null)
+            { }
+            else if (滑步跑马素材1.SelectedItems.Count > 0)
+                鼠标按住 = true;
+        }
+
+        private void 滑步跑马素材1_DragOver(object sender, DragEventArgs e)
+        {
+            e.Effect = DragDropEffects.Move;
+        }
+    }
+}
