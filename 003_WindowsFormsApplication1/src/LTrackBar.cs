@@ -1,6 +1,7 @@
 namespace WindowsFormsApplication1
 {
     using System;
+    using DemoControls;
     using System.ComponentModel;
     using System.Drawing;
     using System.Windows.Forms;

@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using Bass.Net;
 using NAudio.Wave;
 using NAudio.Utils;
 using System.Media;

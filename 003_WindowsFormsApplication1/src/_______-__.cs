@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using System.Text;
 using System.IO;
 using System.Threading;
-using AxWMPLib;
 using WMPLib;
 using System.Media;
 using System.Management;
@@ -23,7 +22,6 @@ using Microsoft.Win32;
 
 namespace WindowsFormsApplication1
 {
-    using AxWMPLib;
     using NAudio.Wave;
     using System;
     using System.CodeDom.Compiler;

@@ -8,7 +8,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using NAudio.Wave;
-using YiTian中控台;
 
 namespace WindowsFormsApplication1
 {

@@ -1,5 +1,6 @@
 using Microsoft.Win32;
 using System;
+using DemoControls;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;

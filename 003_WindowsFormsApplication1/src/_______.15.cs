@@ -10,7 +10,6 @@ using System.Timers;
 using Microsoft.CSharp;
 using System.Management;
 using System.Diagnostics.Eventing.Reader;
-using AxWMPLib;
 using NAudio;
 using NAudio.Wave;
 using System.Security.Cryptography;
@@ -71,10 +70,6 @@ namespace WindowsFormsApplication1
                     return "--";
                 }
             }
-        }
-
-        private void 视觉编辑主界面_FormClosing(object sender, FormClosingEventArgs e)
-        {
         }
 
         private void 灯光导出_Click(object sender, EventArgs e)

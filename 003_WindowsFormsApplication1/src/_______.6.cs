@@ -8,14 +8,8 @@ using System.Windows.Forms;
 using System.IO;
 using System.IO.Ports;
 using System.Timers;
-using Un4seen.Bass;
-using Un4seen.BassAsio;
 using System.Media;
-using BassWasapiHandler;
 using System.Management;
-using 中央系统;
-using OpenSMS;
-using OpenSimSeq;
 using System.Linq;
 
 namespace WindowsFormsApplication1
