@@ -5,4 +5,6 @@ cd "$(dirname "$0")"
 dotnet build 003_WindowsFormsApplication1/WindowsFormsApplication1.csproj -v q -nologo
 export MONO_IOMAP=all
 exe=003_WindowsFormsApplication1/bin/Debug/net48/WindowsFormsApplication1.exe
+# Art-Net (artnet_Tick) goes to ARTNET_ADDRESS, 127.0.0.1 unless set.
+sed -i "s|\"ArtNetAddress\" value=\"[^\"]*\"|\"ArtNetAddress\" value=\"${ARTNET_ADDRESS:-127.0.0.1}\"|" "$exe.config"
 if [ -n "${DISPLAY:-}" ]; then exec mono "$exe"; else exec xvfb-run -a -s "-screen 0 1600x900x24" mono "$exe"; fi

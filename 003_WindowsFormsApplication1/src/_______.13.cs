@@ -767,9 +767,9 @@ namespace WindowsFormsApplication1
                     Array.Copy(DMX512, 512 * k, bytes, 18, 512);
                     using (UdpClient udpClient = new UdpClient())
                     {
-                        // Port 6454 is the Art-Net UDP port. The packet goes to the limited
-                        // broadcast address on every tick.
-                        IPEndPoint endPoint = new IPEndPoint(IPAddress.Broadcast, 6454);
+                        // Port 6454 is the Art-Net UDP port. The packet goes on every tick to the
+                        // address in the .config setting ArtNetAddress (255.255.255.255 by default).
+                        IPEndPoint endPoint = new IPEndPoint(IPAddress.Parse(System.Configuration.ConfigurationManager.AppSettings["ArtNetAddress"]), 6454);
                         udpClient.Send(bytes, bytes.Length, endPoint);
                     }
                 }
