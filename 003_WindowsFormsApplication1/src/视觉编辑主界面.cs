@@ -1,13 +1,137 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO.Pipes;
+using System.Threading;
 using System.Windows.Forms;
+using NAudio.Wave;
 
 namespace WindowsFormsApplication1
 {
     public partial class 视觉编辑主界面 : Form
     {
+        public string 根目录 = Application.StartupPath;
+        public string 文件路径;
+        public string 视觉版本号 = "5.0";
+        string 文件筛选 = "工程文件|*.ivd";
+        public string RegistryPath = @"HKEY_CURRENT_USER\Software\视觉编辑";
+        public string RegistryKeyName = "注册码";
+        public string SecretKey;
+        string PipeName = "DrumPipe";
+        Process Parser = Process.GetCurrentProcess();
+        public static class SR
+        {
+            public static string GetString(string name) { return name.Replace('_', ' '); }
+        }
+
+        public Comm port = new Comm();
+        public byte[] received_buf = new byte[515];
+        public byte[] 串口录制 = new byte[0];
+        int 串口接收数, 接收, 接收计数, 录制计数, 搜索长度, 关闭倒计时;
+        public byte[] DMX512;
+        byte[] fugai, 同步演示, 定点同步演示, 定点演示文件, 演示文件, 渐变演示, 滑步演示文件;
+        public byte[] 总工程 = new byte[0];
+        public byte[] 效果文件 = new byte[0];
+        public byte[] 滑步组 = new byte[0];
+        public byte[] 灯控参数 = new byte[48];
+        public byte[] 场景调光使能 = new byte[24];
+        byte[] 临时复制 = new byte[1024 * 6000];
+        public byte[] 临时灯库 = new byte[255];
+        byte[] 临时通道数组 = new byte[4];
+        public byte[] 临时通道数组值 = new byte[4];
+        byte[] 录制素材文件 = new byte[1024];
+        byte[] 录制临时步数 = new byte[6144000];
+        byte[] 扇形 = new byte[0];
+        byte[] 预埋信息 = new byte[4096], 预埋_第一步 = new byte[2048], 预埋_播放步 = new byte[2048];
+        public int[,] 场景参数 = new int[24, 32];
+        public byte[,] 场景调光参数 = new byte[24, 12];
+        int[] 选中继电器 = new int[11];
+        int[] 场景是否有数据 = new int[24];
+        public int[,] 灯具组 = new int[300, 3];
+        public string[] 继电器名 = new string[11];
+        public CheckBox[] light = new CheckBox[300];
+        public CheckBox[] 场景 = new CheckBox[24];
+        public Label[] 固定名 = new Label[24];
+        public PictureBox[] 单通道选择 = new PictureBox[16];
+        public TrackBar[] 调光T = new TrackBar[12];
+        public Label[] 调光value = new Label[12];
+        public string qiyong = "启用", jinyong = "禁用", xinghao = "", xiangxi = "";
+        int biaohao, qizhong, dangqianTd;
+
+        List<int> tongbu = new List<int>(), tongbufugai = new List<int>();
+        List<Control> 滑步块 = new List<Control>(), 滑步颜色块 = new List<Control>(), 灯具选中表 = new List<Control>();
+        Label 滑步播放, 预埋播放;
+        int 滑步次数, 滑步步数, 滑步间隔, 进入滑步, 是否跟随动作, 预埋倒计时, 预埋步数;
+        public bool 滑步生成;
+        public Color 效果颜色 = Color.FromArgb(52, 101, 164);
+        public Color 滑步颜色 = Color.FromArgb(173, 127, 168);
+        public Color 录制颜色 = Color.FromArgb(196, 160, 0);
+        public Color 节奏颜色 = Color.FromArgb(204, 0, 0);
+
+        int 素材校验, 录制素材校验, 复制步数, 拖拽素材列表, 播放步数, 播放计数, 步数计数, 效果选中, 选中场景, 象限相对;
+        int 动作播放最大值, 效果播放最大值, 总帧数, 起点, 终点, 长度, 灯具横, 灯具纵;
+        bool 素材修改保存 = true, 录制素材修改保存 = true, 工程改变, 删除状态, MouseIsDown, _suppressClick, wbmusic, _isAnalysisRunning;
+        string 正在生成素材 = "", fileName, filePath, type;
+        Point 终点坐标;
+        Rectangle MouseRect = Rectangle.Empty;
+        FormWindowState _lastState;
+
+        Music Music = new Music();
+        IWavePlayer _device;
+        WaveStream _reader, reader;
+        AudioFileReader audioFileReader;
+        Mp3File mp3File;
+        Bitmap resultBitmap;
+        byte[] bytes;
+        float[] readersamples, audioSamples;
+        int sampleRate;
+        int FFT_SIZE = 1024;
+        const int HOP_SIZE = 512;
+        const int ENERGY_HISTORY_SIZE = 43;
+        double BEAT_SENSITIVITY = 1.5;
+        List<int> beatPositions = new List<int>();
+        List<double> energyHistory = new List<double>();
+        List<float[]> spectrumFrames = new List<float[]>();
+        NamedPipeClientStream pipeClient;
+        CancellationTokenSource cancellationTokenSource;
+        ListView 灯具搜索列表;
+
         public 视觉编辑主界面()
         {
             InitializeComponent();
+        }
+
+        public void ByteCopy(byte[] dst, int dstOffset, byte[] src, int srcOffset, int count)
+        {
+            Buffer.BlockCopy(src, srcOffset, dst, dstOffset, count);
+        }
+
+        public void ByteCopy(ref byte[] dst, int dstOffset, byte[] src, int srcOffset, int count)
+        {
+            ByteCopy(dst, dstOffset, src, srcOffset, count);
+        }
+
+        public void ByteCopy(ref byte[] dst, int dstOffset, ref byte[] src, int srcOffset, int count)
+        {
+            ByteCopy(dst, dstOffset, src, srcOffset, count);
+        }
+
+        public int ByteCopy(int unused, byte[] src, int offset, int count)
+        {
+            int value = 0;
+            for (int i = count - 1; i >= 0; i--) value = (value << 8) | src[offset + i];
+            return value;
+        }
+
+        public void ByteCopy(byte[] dst, int offset, int value, int count)
+        {
+            for (int i = 0; i < count; i++) dst[offset + i] = (byte)(value >> (8 * i));
+        }
+
+        public void ByteCopy(ref byte[] dst, int offset, int value, int count)
+        {
+            ByteCopy(dst, offset, value, count);
         }
     }
 }
