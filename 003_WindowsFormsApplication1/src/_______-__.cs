@@ -144,7 +144,7 @@ namespace WindowsFormsApplication1
                 beatPositions.Clear();
                 energyHistory.Clear();
                 // 读取MP3文件
-                audioFileReader = new AudioFileReader(filePath);
+                audioFileReader = new NLayerAudioFileReader(filePath);
                 sampleRate = audioFileReader.WaveFormat.SampleRate;
                 // 准备存储音频样本
                 List<float> samples = new List<float>();
@@ -892,7 +892,7 @@ namespace WindowsFormsApplication1
         private void LoadAudio(string filename)
         {
 
-            reader = new Mp3FileReader(filename);
+            reader = new Mp3FileReader(filename, wf => new NLayerMp3FrameDecompressor(wf));
 
 
             mp3File = new Mp3File(filename);

@@ -31,7 +31,7 @@ namespace WindowsFormsApplication1
             {
                 // The MP3 duration is read through NAudio. The file size comes from the file
                 // system, not from the decoder.
-                using (WaveStream mp3Reader = new Mp3FileReader(fileName))
+                using (WaveStream mp3Reader = new Mp3FileReader(fileName, wf => new NLayerMp3FrameDecompressor(wf)))
                 {
                     Duration = mp3Reader.TotalTime;
                     mp3Reader.Dispose();
