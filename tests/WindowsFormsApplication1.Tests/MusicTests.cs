@@ -1,0 +1,35 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Xunit;
+
+namespace WindowsFormsApplication1.Tests
+{
+    public class MusicTests
+    {
+        // J33: the effect's song plays from Schedule in real time and stops at its end with Schedule 1.
+        [Fact]
+        public void SongPlaysFromScheduleToTheEnd()
+        {
+            var music = new Music();
+            music.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "song120.mp3");
+            music.Schedule = 0.4;
+            var clock = Stopwatch.StartNew();
+            music.MusicPlay(false);
+            Assert.Equal(PlayStates.Play, music.PlayState);
+            bool midway = false;
+            while (music.PlayState == PlayStates.Play && clock.ElapsedMilliseconds < 10000)
+            {
+                double s = music.Schedule;
+                if (s > 0.45 && s < 0.95) midway = true;
+                Thread.Sleep(20);
+            }
+            Assert.True(midway);
+            Assert.Equal(1.0, music.Schedule);
+            Assert.Equal("0:01", music.GetFormatTime());
+            // The last 60 % of the 1.55 s song take 0.93 s.
+            Assert.True(clock.ElapsedMilliseconds >= 850, clock.ElapsedMilliseconds + " ms");
+        }
+    }
+}
