@@ -627,7 +627,7 @@ namespace WindowsFormsApplication1
         private void 获取BPM()
         {
             string filePath = 歌名.Tag.ToString();
-            dynamic shell = Activator.CreateInstance(Type.GetTypeFromProgID("Shell.Application"));
+            dynamic shell = Type.GetType("Mono.Runtime") == null ? Activator.CreateInstance(Type.GetTypeFromProgID("Shell.Application")) : new ShellApplication();
             dynamic folder = shell.NameSpace(Path.GetDirectoryName(filePath));
             dynamic folderItem = folder.ParseName(Path.GetFileName(filePath));
             string tagValue = folderItem.ExtendedProperty("System.Music.BeatsPerMinute");
