@@ -144,7 +144,7 @@ namespace WindowsFormsApplication1
                 beatPositions.Clear();
                 energyHistory.Clear();
                 // 读取MP3文件
-                audioFileReader = new AudioFileReader(filePath);
+                audioFileReader = new NLayerAudioFileReader(filePath);
                 sampleRate = audioFileReader.WaveFormat.SampleRate;
                 // 准备存储音频样本
                 List<float> samples = new List<float>();
@@ -627,7 +627,7 @@ namespace WindowsFormsApplication1
         private void 获取BPM()
         {
             string filePath = 歌名.Tag.ToString();
-            dynamic shell = Activator.CreateInstance(Type.GetTypeFromProgID("Shell.Application"));
+            dynamic shell = Type.GetType("Mono.Runtime") == null ? Activator.CreateInstance(Type.GetTypeFromProgID("Shell.Application")) : new ShellApplication();
             dynamic folder = shell.NameSpace(Path.GetDirectoryName(filePath));
             dynamic folderItem = folder.ParseName(Path.GetFileName(filePath));
             string tagValue = folderItem.ExtendedProperty("System.Music.BeatsPerMinute");
@@ -892,7 +892,7 @@ namespace WindowsFormsApplication1
         private void LoadAudio(string filename)
         {
 
-            reader = new Mp3FileReader(filename);
+            reader = new Mp3FileReader(filename, wf => new NLayerMp3FrameDecompressor(wf));
 
 
             mp3File = new Mp3File(filename);

@@ -3,9 +3,7 @@
 using System; using System.Windows.Forms;
 namespace WindowsFormsApplication1 {
 
-public enum PlayStates { Play, Pause, Stop }
 
-public class Music { public string FileName; public double Schedule; public PlayStates PlayState; public void MusicPlay(bool b){} public void Stop(){} public string GetFormatTime(){return "";} }
 
 public class 滑步设置 : Form { public 滑步设置(视觉编辑主界面 o){} public ComboBox Count, Group, Style; public TextBox tongMIN; public CheckBox checkBox1, free, 渐变; public ListBox listBox1; public ListView lstRead, 临时; public byte[] 临时通道数组值, 虚拟分组, 选择通道; public TextBox 渐变时间; }
 

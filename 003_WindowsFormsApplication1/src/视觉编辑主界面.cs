@@ -77,10 +77,10 @@ namespace WindowsFormsApplication1
         Rectangle MouseRect = Rectangle.Empty;
         FormWindowState _lastState;
 
-        Music Music = new Music();
+        public Music Music = new Music();
         IWavePlayer _device;
         WaveStream _reader, reader;
-        AudioFileReader audioFileReader;
+        NLayerAudioFileReader audioFileReader;
         Mp3File mp3File;
         Bitmap resultBitmap;
         byte[] bytes;
