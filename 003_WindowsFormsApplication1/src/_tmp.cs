@@ -19,17 +19,11 @@ public class 修改地址 : Form { public 修改地址(视觉编辑主界面 o){
 
 public class 灯具配置2048 : Form { public 灯具配置2048(视觉编辑主界面 o){} public Label 灯具; public ComboBox 地址分组; public TextBox 地址, 间隔地址; public 配置移动控件 配置移动区; public byte[] 配置; public void 打开灯具配置(){} public CheckBox checkBox2; }
 
-public class 墙板码导入 : Form { public 墙板码导入(视觉编辑主界面 o){} public byte[] 墙板码值, 串口码值; public TabControl tabControl1; }
 
-public class 添加 : Form { public TextBox Tname; }
 
-public class 子灯库 : Form { public 子灯库(视觉编辑主界面 o){} public TextBox 灯库名; }
 
-public class 更新内容 : Form { public Label 版本号; }
 
-public class 加密 : Form { public 加密(视觉编辑主界面 o){} }
 
-public class 注册 : Form { public 注册(视觉编辑主界面 o){} public bool isValid; }
 
 public partial class 视觉编辑主界面 {
 
