@@ -1248,6 +1248,7 @@ namespace WindowsFormsApplication1
             this.toolStrip3.Items.AddRange(new ToolStripItem[] { this.toolStripButton1, this.toolStripButton10, this.toolStripButton11, this.toolStripButton12, this.toolStripButton13, this.toolStripButton14, this.toolStripButton2, this.toolStripButton3, this.toolStripButton5, this.toolStripButton8, this.toolStripButton9 });
             this.tabControl1.DrawMode = TabDrawMode.OwnerDrawFixed;
             this.tabControl1.Dock = DockStyle.Fill;
+            this.button44.Enabled = false;
             this.MainMenuStrip = this.menuStrip1;
             this.ClientSize = new System.Drawing.Size(1280, 800);
             this.Name = "视觉编辑主界面";

@@ -11,7 +11,7 @@ namespace WindowsFormsApplication1
 {
     public partial class 视觉编辑主界面 : Form
     {
-        public string 根目录 = Application.StartupPath;
+        public string 根目录 = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\');
         public string 文件路径;
         public string 视觉版本号 = "5.0";
         string 文件筛选 = "工程文件|*.ivd";
@@ -100,6 +100,66 @@ namespace WindowsFormsApplication1
         public 视觉编辑主界面()
         {
             InitializeComponent();
+            fsize = 2048;
+            DMX512 = new byte[fsize];
+            fugai = new byte[fsize];
+            同步演示 = new byte[fsize];
+            配置 = new byte[12288];
+            素材文件 = new byte[262144];
+            临时步数 = new byte[6144000];
+            中心偏移 = new byte[fsize * 10];
+            自定义素材 = new string[50];
+            label27.Text = ".";
+            灯具搜索列表 = 灯具搜索列表A;
+            非音频列表.Tag = 0;
+            for (int i = 0; i < 24; i++)
+            {
+                场景[i] = new CheckBox();
+                场景[i].Appearance = Appearance.Button;
+                场景[i].BackColor = Color.Gainsboro;
+                场景[i].CheckedChanged += 场景0_CheckedChanged;
+                场景[i].Click += 场景0_Click;
+                tabPage3.Controls.Add(场景[i]);
+                固定名[i] = new Label();
+                固定名[i].AutoSize = true;
+                固定名[i].Tag = i;
+                固定名[i].Text = "场景" + (i + 1);
+                固定名[i].Click += 固定0_Click;
+                场景[i].Controls.Add(固定名[i]);
+            }
+            for (int i = 0; i < 16; i++)
+            {
+                单通道选择[i] = new PictureBox();
+                单通道选择[i].Tag = i;
+                单通道选择[i].SetBounds(i * 40 + 10, 0, 20, 20);
+                单通道选择[i].Click += 通道选择1_Click;
+                单通道选择[i].MouseUp += 通道选择1_MouseUp;
+                Dmx.Controls.Add(单通道选择[i]);
+            }
+            for (int i = 0; i < 12; i++)
+            {
+                调光T[i] = new TrackBar();
+                调光T[i].Orientation = System.Windows.Forms.Orientation.Vertical;
+                调光T[i].Maximum = 255;
+                调光T[i].TickStyle = TickStyle.None;
+                调光T[i].SetBounds(10 + i * 40, 30, 30, 200);
+                调光T[i].Scroll += trackBar1_Scroll;
+                调光T[i].ValueChanged += trackBar1_ValueChanged;
+                调光value[i] = new Label();
+                调光value[i].SetBounds(10 + i * 40, 10, 36, 16);
+                调光value[i].Text = "0";
+                panel1.Controls.Add(调光T[i]);
+                panel1.Controls.Add(调光value[i]);
+            }
+            for (int i = 0; i < 继电器名.Length; i++) 继电器名[i] = (i + 1).ToString();
+            加载宏素材列表();
+            string 注册码 = LoadRegistrationCode();
+            try
+            {
+                if (注册码 != null && ValidateRegistrationCode(GenerateMachineCode(), 注册码, SecretKey)) button44.Enabled = true;
+            }
+            catch (NotImplementedException) { }
+            WindowState = FormWindowState.Maximized;
         }
 
         public void ByteCopy(byte[] dst, int dstOffset, byte[] src, int srcOffset, int count)

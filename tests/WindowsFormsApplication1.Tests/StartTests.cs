@@ -1,0 +1,46 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+namespace WindowsFormsApplication1.Tests
+{
+    public class StartTests
+    {
+        static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(o);
+        }
+
+        // J01: the main window starts with its buffers set and the macro list filled from root\宏素材\*.SOB.
+        [Fact]
+        public void StartFillsTheMacroListFromTheRootFolder()
+        {
+            string dir = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "宏素材");
+            Directory.CreateDirectory(dir);
+            byte[] macro = new byte[1024 + 16 * 8];
+            macro[32] = 8;
+            File.WriteAllBytes(Path.Combine(dir, "J01闪烁.SOB"), macro);
+            File.WriteAllBytes(Path.Combine(dir, "J01空.SOB"), new byte[0]);
+            try
+            {
+                using (var window = new 视觉编辑主界面())
+                {
+                    var list = Field<ListView>(window, "宏素材");
+                    var item = list.FindItemWithText("J01闪烁", true, 0);
+                    Assert.NotNull(item);
+                    Assert.Equal("8", item.SubItems[2].Text);
+                    Assert.Contains("J01闪烁", Field<ComboBox>(window, "comboBox2").Items.Cast<object>().Select(o => o.ToString()));
+                    Assert.False(File.Exists(Path.Combine(dir, "J01空.SOB")));
+                    Assert.Equal(2048, Field<byte[]>(window, "DMX512").Length);
+                    Assert.False(Field<Button>(window, "button44").Enabled);
+                }
+            }
+            finally
+            {
+                File.Delete(Path.Combine(dir, "J01闪烁.SOB"));
+            }
+        }
+    }
+}
