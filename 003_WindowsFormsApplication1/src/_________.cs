@@ -13,7 +13,7 @@ namespace WindowsFormsApplication1 {
         private ListView ListStep;
         private ContextMenuStrip 素材删除;
         public ListView 已选灯具列表;
-        private ComboBox 中心配置;
+        public ComboBox 中心配置;
         private TextBox 偏移Y;
         private TextBox 偏移X;
         public LTrackBar lTrackBar1;

@@ -5,19 +5,12 @@ namespace WindowsFormsApplication1 {
 
 
 
-public class 滑步设置 : Form { public 滑步设置(视觉编辑主界面 o){} public ComboBox Count, Group, Style; public TextBox tongMIN; public CheckBox checkBox1, free, 渐变; public ListBox listBox1; public ListView lstRead, 临时; public byte[] 临时通道数组值, 虚拟分组, 选择通道; public TextBox 渐变时间; }
 
-public class 重命名 : Form { public 重命名(视觉编辑主界面 o){} public bool queren; }
 
-public class 自动生成素材 : Form { public 自动生成素材(视觉编辑主界面 o){} public bool queren; public CheckBox 动作,染色,调光,颜色,图案,跑马类; public byte[] zhenjia; }
 
-public class 预设 : Form { public 预设(视觉编辑主界面 o){} public bool 保存; public TextBox 文件夹; public 配置移动控件 配置移动区; public byte[] 配置; public void 打开灯具配置(){} public CheckBox checkBox2; public ListView LightGroup; public int[,] 自动地址分组; }
 
-public class 中心偏移 : Form { public 中心偏移(视觉编辑主界面 o){} }
 
-public class 修改地址 : Form { public 修改地址(视觉编辑主界面 o){} public ComboBox 地址分组; public TextBox 地址; public bool 确认修改; }
 
-public class 灯具配置2048 : Form { public 灯具配置2048(视觉编辑主界面 o){} public Label 灯具; public ComboBox 地址分组; public TextBox 地址, 间隔地址; public 配置移动控件 配置移动区; public byte[] 配置; public void 打开灯具配置(){} public CheckBox checkBox2; }
 
 
 
