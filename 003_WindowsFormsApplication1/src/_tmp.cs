@@ -41,21 +41,13 @@ public partial class 视觉编辑主界面 {
 
  void 保存块到工程(){}
 
- void 打开灯具配置(){}
 
- void 打开5_0灯具配置(){}
 
- void 更新灯具位置(){}
 
- void 重绘(){}
 
- void 冲突分析(){}
 
- void 添加一个灯具(int a,int b){}
 
- void 禁止添加(bool b){}
 
- void light1_CheckedChanged(object s, EventArgs e){}
 
  void 调光value_chage(int i){}
 
