@@ -35,11 +35,8 @@ public class 注册 : Form { public 注册(视觉编辑主界面 o){} public boo
 
 public partial class 视觉编辑主界面 {
 
- void ListSecondStep_SelectedIndexChanged(object s, EventArgs e){}
 
- void ListSecondStep_点步数(){}
 
- void 保存块到工程(){}
 
  void 打开灯具配置(){}
 
@@ -57,17 +54,11 @@ public partial class 视觉编辑主界面 {
 
  void light1_CheckedChanged(object s, EventArgs e){}
 
- void 调光value_chage(int i){}
 
- void 效果素材块_MouseDown(object s, MouseEventArgs e){}
 
- void 准备模板素材(string f, 预设 p){}
 
- void 导入模板效果(byte[] a, ref byte[] b, ref int c, ref int d, ref int e, int i){}
 
- void GetOpenInfo(){}
 
- string GenerateRegistrationCode(string m, string k){return null;}
 
 }
 
