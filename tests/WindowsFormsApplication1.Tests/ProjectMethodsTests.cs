@@ -159,7 +159,7 @@ namespace WindowsFormsApplication1.Tests
                     w.文件路径 = Path.Combine(proj, "visdata5.ivd");
                     w.配置 = new byte[12288];
                     var preset = new 预设(w);
-                    preset.文件夹 = new TextBox { Text = "T" };
+                    preset.文件夹.Text = "T";
                     preset.LightGroup = new ListView();
                     preset.LightGroup.Items.Add("G1");
                     for (int i = 1; i < 40; i++) preset.LightGroup.Items.Add("emptyspot");
