@@ -11,15 +11,6 @@ namespace WindowsFormsApplication1.Tests
     // J34 (fixture layout) and J25 (fixtures of a material), through the main window's own handlers.
     public class FixtureLayoutTests
     {
-        const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-
-        static T Field<T>(object o, string name) { return (T)o.GetType().GetField(name, All).GetValue(o); }
-        static void Set(object o, string name, object v) { o.GetType().GetField(name, All).SetValue(o, v); }
-        static object Call(object o, string name, params object[] args)
-        {
-            return o.GetType().GetMethods(All).First(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(o, args);
-        }
-
         // A 配置 record as 双击事件_Tick writes it, at the cell (col,row).
         static void Record(byte[] 配置, int i, string name, char group, int address, int channels, int col, int row)
         {
@@ -42,7 +33,7 @@ namespace WindowsFormsApplication1.Tests
         {
             var w = new 视觉编辑主界面();
             var 配置 = new byte[12288];
-            Set(w, "配置", 配置);
+            Ui.Set(w, "配置", 配置);
             w.地址分组.Text = "A";
             w.地址.Text = "20";
             w.间隔地址.Text = "8";
@@ -64,7 +55,7 @@ namespace WindowsFormsApplication1.Tests
         {
             using (var w = Window())
             {
-                Call(w, "打开灯具配置");
+                Ui.Call(w, "打开灯具配置");
                 var boxes = w.配置移动区.Controls.OfType<CheckBox>().ToList();
                 Assert.Equal(2, boxes.Count);
                 Assert.Equal("A001--PAR", Light(w, 0).Name);
@@ -82,7 +73,7 @@ namespace WindowsFormsApplication1.Tests
                 Assert.Equal(1, w.灯具组[0, 0]);
 
                 Light(w, 1).Checked = true;
-                Assert.Equal(1, Field<byte[]>(w, "配置")[0x2601 + 1 + 128 * 1]);
+                Assert.Equal(1, Ui.Get<byte[]>(w, "配置")[0x2601 + 1 + 128 * 1]);
                 Assert.Equal(1, w.灯具组[1, 0]);
             }
         }
@@ -101,7 +92,7 @@ namespace WindowsFormsApplication1.Tests
             {
                 using (var w = Window())
                 {
-                    Call(w, "打开灯具配置");
+                    Ui.Call(w, "打开灯具配置");
                     w.灯具.Tag = lib;
                     w.灯具.Text = "SPOT";
                     w.地址.Text = "30";
@@ -111,9 +102,9 @@ namespace WindowsFormsApplication1.Tests
                     Point under = w.配置移动区.PointToClient(Cursor.Position);
                     int col = under.X / 60, row = under.Y / 30;
 
-                    Call(w, "双击事件_Tick", w, EventArgs.Empty);
+                    Ui.Call(w, "双击事件_Tick", w, EventArgs.Empty);
 
-                    var 配置 = Field<byte[]>(w, "配置");
+                    var 配置 = Ui.Get<byte[]>(w, "配置");
                     Assert.Equal(3, 配置[3]);
                     Assert.Equal("A030--SPOT", Light(w, 2).Name);
                     Assert.Equal(new Point(col * 60 + 5, row * 30 + 5), Light(w, 2).Location);
@@ -133,24 +124,24 @@ namespace WindowsFormsApplication1.Tests
         {
             using (var w = Window())
             {
-                var 配置 = Field<byte[]>(w, "配置");
+                var 配置 = Ui.Get<byte[]>(w, "配置");
                 Record(配置, 2, "005--WASH", 'A', 5, 4, 9, 9);
-                Call(w, "打开灯具配置");
+                Ui.Call(w, "打开灯具配置");
                 w.地址.Text = "7";
-                Call(w, "间隔地址_TextChanged", w.间隔地址, EventArgs.Empty);
+                Ui.Call(w, "间隔地址_TextChanged", w.间隔地址, EventArgs.Empty);
                 Assert.True(w.label4.Visible);
                 Assert.Equal(Color.Red, Light(w, 0).ForeColor);
                 Assert.Equal(Color.Red, Light(w, 2).ForeColor);
                 Assert.NotEqual(Color.Red, Light(w, 1).ForeColor);
 
                 w.地址分组.Text = "C";
-                Call(w, "地址分组_SelectedIndexChanged", w.地址分组, EventArgs.Empty);
+                Ui.Call(w, "地址分组_SelectedIndexChanged", w.地址分组, EventArgs.Empty);
                 Assert.False(w.label4.Visible);
 
                 w.地址分组.Text = "A";
-                Call(w, "地址分组_SelectedIndexChanged", w.地址分组, EventArgs.Empty);
+                Ui.Call(w, "地址分组_SelectedIndexChanged", w.地址分组, EventArgs.Empty);
                 Assert.True(w.label4.Visible);
-                Call(w, "label4_Click", w.label4, EventArgs.Empty);
+                Ui.Call(w, "label4_Click", w.label4, EventArgs.Empty);
                 Assert.False(w.label4.Visible);
             }
         }
@@ -162,14 +153,14 @@ namespace WindowsFormsApplication1.Tests
         {
             using (var w = Window())
             {
-                Call(w, "打开灯具配置");
-                Call(w, "light1_MouseUp", Light(w, 0), new MouseEventArgs(MouseButtons.Right, 1, 3, 3, 0));
+                Ui.Call(w, "打开灯具配置");
+                Ui.Call(w, "light1_MouseUp", Light(w, 0), new MouseEventArgs(MouseButtons.Right, 1, 3, 3, 0));
                 w.contextMenuStrip1.Close();
                 Assert.Equal("light0", w.contextMenuStrip1.Tag);
 
-                Call(w, "删除_Click", w.删除, EventArgs.Empty);
+                Ui.Call(w, "删除_Click", w.删除, EventArgs.Empty);
 
-                var 配置 = Field<byte[]>(w, "配置");
+                var 配置 = Ui.Get<byte[]>(w, "配置");
                 Assert.Equal(1, 配置[3]);
                 Assert.Single(w.配置移动区.Controls.OfType<CheckBox>());
                 Assert.Equal("B010--BEAM", Light(w, 0).Name);
@@ -184,7 +175,7 @@ namespace WindowsFormsApplication1.Tests
         {
             using (var w = Window())
             {
-                Call(w, "打开灯具配置");
+                Ui.Call(w, "打开灯具配置");
                 w.checkBox2.Checked = true;
                 Assert.Equal("A001--PAR", Light(w, 0).Text);
                 Assert.Equal(new Point(2 * 110 + 5, 3 * 30 + 5), Light(w, 0).Location);
@@ -201,15 +192,15 @@ namespace WindowsFormsApplication1.Tests
         {
             using (var w = Window())
             {
-                Call(w, "打开灯具配置");
+                Ui.Call(w, "打开灯具配置");
                 var p = w.配置移动区;
-                Call(w, "配置移动区_MouseDown", p, new MouseEventArgs(MouseButtons.Left, 1, 280, 20, 0));
-                Call(w, "配置移动区_MouseMove", p, new MouseEventArgs(MouseButtons.Left, 0, 400, 60, 0));
-                Call(w, "配置移动区_MouseUp", p, new MouseEventArgs(MouseButtons.Left, 1, 400, 60, 0));
+                Ui.Call(w, "配置移动区_MouseDown", p, new MouseEventArgs(MouseButtons.Left, 1, 280, 20, 0));
+                Ui.Call(w, "配置移动区_MouseMove", p, new MouseEventArgs(MouseButtons.Left, 0, 400, 60, 0));
+                Ui.Call(w, "配置移动区_MouseUp", p, new MouseEventArgs(MouseButtons.Left, 1, 400, 60, 0));
                 Assert.False(Light(w, 0).Checked);
                 Assert.True(Light(w, 1).Checked);
                 Assert.Equal(1, w.灯具组[1, 0]);
-                Assert.Equal(1, Field<byte[]>(w, "配置")[0x2601 + 1]);
+                Assert.Equal(1, Ui.Get<byte[]>(w, "配置")[0x2601 + 1]);
             }
         }
 
@@ -219,21 +210,21 @@ namespace WindowsFormsApplication1.Tests
         {
             using (var w = Window())
             {
-                if (Field<byte[]>(w, "素材文件") == null) Set(w, "素材文件", new byte[262144]);
-                if (Field<byte[]>(w, "中心偏移") == null) Set(w, "中心偏移", new byte[2048 * 10]);
-                if (Field<int>(w, "fsize") == 0) Set(w, "fsize", 2048);
-                if (Field<byte[]>(w, "临时步数") == null) Set(w, "临时步数", new byte[6144000]);
-                Call(w, "打开灯具配置");
+                if (Ui.Get<byte[]>(w, "素材文件") == null) Ui.Set(w, "素材文件", new byte[262144]);
+                if (Ui.Get<byte[]>(w, "中心偏移") == null) Ui.Set(w, "中心偏移", new byte[2048 * 10]);
+                if (Ui.Get<int>(w, "fsize") == 0) Ui.Set(w, "fsize", 2048);
+                if (Ui.Get<byte[]>(w, "临时步数") == null) Ui.Set(w, "临时步数", new byte[6144000]);
+                Ui.Call(w, "打开灯具配置");
                 Light(w, 1).Checked = true;
                 Light(w, 0).Checked = true;
 
-                Call(w, "button37_Click_1", w.button37, EventArgs.Empty);
+                Ui.Call(w, "button37_Click_1", w.button37, EventArgs.Empty);
 
-                var 素材 = Field<byte[]>(w, "素材文件");
+                var 素材 = Ui.Get<byte[]>(w, "素材文件");
                 Assert.Equal(2, 素材[33]);
                 Assert.Equal(0, 素材[48] | 素材[49] << 8);
                 Assert.Equal(512 + 9, 素材[50] | 素材[51] << 8);
-                Assert.Equal(2, Field<ListView>(w, "已选灯具列表").Items.Count);
+                Assert.Equal(2, Ui.Get<ListView>(w, "已选灯具列表").Items.Count);
             }
         }
     }

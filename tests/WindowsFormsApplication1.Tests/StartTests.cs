@@ -8,11 +8,6 @@ namespace WindowsFormsApplication1.Tests
 {
     public class StartTests
     {
-        static T Field<T>(object o, string name)
-        {
-            return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(o);
-        }
-
         // J01: the main window starts with its buffers set and the macro list filled from root\宏素材\*.SOB.
         [Fact]
         public void StartFillsTheMacroListFromTheRootFolder()
@@ -27,14 +22,14 @@ namespace WindowsFormsApplication1.Tests
             {
                 using (var window = new 视觉编辑主界面())
                 {
-                    var list = Field<ListView>(window, "宏素材");
+                    var list = Ui.Get<ListView>(window, "宏素材");
                     var item = list.FindItemWithText("J01闪烁", true, 0);
                     Assert.NotNull(item);
                     Assert.Equal("8", item.SubItems[2].Text);
-                    Assert.Contains("J01闪烁", Field<ComboBox>(window, "comboBox2").Items.Cast<object>().Select(o => o.ToString()));
+                    Assert.Contains("J01闪烁", Ui.Get<ComboBox>(window, "comboBox2").Items.Cast<object>().Select(o => o.ToString()));
                     Assert.False(File.Exists(Path.Combine(dir, "J01空.SOB")));
-                    Assert.Equal(2048, Field<byte[]>(window, "DMX512").Length);
-                    Assert.False(Field<Button>(window, "button44").Enabled);
+                    Assert.Equal(2048, Ui.Get<byte[]>(window, "DMX512").Length);
+                    Assert.False(Ui.Get<Button>(window, "button44").Enabled);
                 }
             }
             finally

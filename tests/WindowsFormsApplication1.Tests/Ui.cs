@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+// Windows Forms runs one window at a time here: the tests run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace WindowsFormsApplication1.Tests
+{
+    // Reaches the main window's private fields, handlers and methods as its own code does.
+    static class Ui
+    {
+        const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+        public static T Get<T>(object o, string name) { return (T)o.GetType().GetField(name, All).GetValue(o); }
+
+        public static void Set(object o, string name, object v) { o.GetType().GetField(name, All).SetValue(o, v); }
+
+        public static object Call(object o, string name, params object[] args)
+        {
+            return o.GetType().GetMethods(All).First(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(o, args);
+        }
+
+        // A handler raised as its control would raise it.
+        public static void Raise(object o, string handler) { Call(o, handler, o, EventArgs.Empty); }
+
+        public static string TempDir()
+        {
+            string d = Path.Combine(Path.GetTempPath(), "dmx" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(d);
+            return d;
+        }
+
+        public static int LE16(byte[] b, int at) { return b[at] | b[at + 1] << 8; }
+
+        // The main window as the program starts it; shown, since Mono's ListView reports a selection only
+        // once its handle exists.
+        public static 视觉编辑主界面 Window()
+        {
+            var w = new 视觉编辑主界面();
+            w.Show();
+            Application.DoEvents();
+            return w;
+        }
+    }
+}
