@@ -1,8 +1,16 @@
 #!/usr/bin/env bash
-# Builds the program and starts it: under Xvfb where there is no display, with MONO_IOMAP=all.
+# Builds the program and starts it: under Xvfb where there is no display, with MONO_IOMAP=all. The lighting controller on
+# the serial port is the stand-in stubs/lighting_controller.py at the end of a socat pty pair; the program reaches it as
+# port /tmp/ttyDMX0 (LD_PRELOAD=stubs/ptyserial.so lets Mono's SerialPort open a pty). Arguments go to the stand-in,
+# e.g. ./start.sh --fixture A:4D5A00000001:1:8/16:Maker:Spot:Pan/Tilt/Dimmer
 set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build 003_WindowsFormsApplication1/WindowsFormsApplication1.csproj -v q -nologo
-export MONO_IOMAP=all
+gcc -shared -fPIC -o stubs/ptyserial.so stubs/ptyserial.c
+socat pty,raw,echo=0,link=/tmp/ttyDMX0 pty,raw,echo=0,link=/tmp/ttyDMX0-device & pids=$!
+python3 stubs/lighting_controller.py /tmp/ttyDMX0-device /tmp/dmx-state "$@" >/dev/null & pids="$pids $!"
+trap 'kill $pids' EXIT
+echo "Lighting controller: type /tmp/ttyDMX0 in the port box (comboBox1) and press 打开串口; it keeps what it gets in /tmp/dmx-state/"
+export MONO_IOMAP=all LD_PRELOAD=$PWD/stubs/ptyserial.so
 exe=003_WindowsFormsApplication1/bin/Debug/net48/WindowsFormsApplication1.exe
-if [ -n "${DISPLAY:-}" ]; then exec mono "$exe"; else exec xvfb-run -a -s "-screen 0 1600x900x24" mono "$exe"; fi
+if [ -n "${DISPLAY:-}" ]; then mono "$exe"; else xvfb-run -a -s "-screen 0 1600x900x24" mono "$exe"; fi
