@@ -427,6 +427,8 @@ namespace WindowsFormsApplication1
             预设窗.ShowDialog();
             if (预设窗.保存)
             {
+                预设列表.Items.Clear();
+                预设列表.Items.Add(预设窗.文件夹.Text).Tag = 预设窗;
                 panel10.Visible = true;
                 报幕.Text = "";
                 string folderPath = 根目录 + "\\宏素材\\muban\\";
