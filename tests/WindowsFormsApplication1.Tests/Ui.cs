@@ -36,8 +36,31 @@ namespace WindowsFormsApplication1.Tests
 
         public static int LE16(byte[] b, int at) { return b[at] | b[at + 1] << 8; }
 
+        // Acts once on the first shown form that matches, from inside the modal loop that shows it (a dialog,
+        // a MessageBox), as a user at the screen would.
+        public static void OnForm(Func<Form, bool> match, Action<Form> act)
+        {
+            EventHandler idle = null;
+            idle = (s, e) =>
+            {
+                Form f = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Visible && match(x));
+                if (f == null) return;
+                Application.Idle -= idle;
+                act(f);
+            };
+            Application.Idle += idle;
+        }
+
+        public static void OnDialog<T>(Action<T> act) where T : Form { OnForm(f => f is T, f => act((T)f)); }
+
+        // Answers the next MessageBox by closing it with the given result.
+        public static void AnswerMessageBox(DialogResult result = DialogResult.OK)
+        {
+            OnForm(f => f.GetType().Name == "MessageBoxForm", f => { f.DialogResult = result; f.Close(); });
+        }
+
         // The main window as the program starts it; shown, since Mono's ListView reports a selection only
-        // once its handle exists.
+        // once its handle exists. Dispose it (using); closing it ends with Parser.Kill(), the program's own process.
         public static 视觉编辑主界面 Window()
         {
             var w = new 视觉编辑主界面();
