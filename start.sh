@@ -17,5 +17,5 @@ exe=003_WindowsFormsApplication1/bin/Debug/net48/WindowsFormsApplication1.exe
 sed -i "s|\"ArtNetAddress\" value=\"[^\"]*\"|\"ArtNetAddress\" value=\"${ARTNET_ADDRESS:-127.0.0.1}\"|" "$exe.config"
 # BEAT_BPM=<bpm> also starts the external-beat stand-in (stubs/beat_pipe.py); it ends with the program.
 if [ -n "${BEAT_BPM:-}" ]; then { python3 stubs/beat_pipe.py "$BEAT_BPM" & while kill -0 $$ 2>/dev/null; do sleep 1; done; kill $!; } & fi
-# Without a display it runs under Xvfb, with openbox as the window manager (the main window starts maximised).
-if [ -n "${DISPLAY:-}" ]; then mono "$exe"; else xvfb-run -a -s "-screen 0 1600x900x24" sh -c "openbox & mono $exe"; fi
+# Without a display it runs under Xvfb, with jwm as the window manager (the main window starts maximised).
+if [ -n "${DISPLAY:-}" ]; then mono "$exe"; else xvfb-run -a -s "-screen 0 1600x900x24" sh -c "jwm & mono $exe"; fi
