@@ -663,11 +663,10 @@ namespace WindowsFormsApplication1
                     }
                     if (歌名.Tag != null && 音乐扩展区.Visible)
                     {
-                        // Music playback starts only when the first 13 characters of the song name
-                        // match the selected item. Both strings must be at least 13 characters
-                        // long.
-                        string songPrefix = 歌名.Text.Substring(0, 13);
-                        string itemPrefix = 非音频列表.Items[非音频列表.SelectedItems[0].Index].Text.Substring(0, 13);
+                        // Music playback starts only when the song name begins with the selected
+                        // item's second column (its song), compared over that column's length.
+                        string itemPrefix = 非音频列表.Items[非音频列表.SelectedItems[0].Index].SubItems[1].Text;
+                        string songPrefix = 歌名.Text.Substring(0, itemPrefix.Length);
 
                         if (songPrefix == itemPrefix)
                         {
