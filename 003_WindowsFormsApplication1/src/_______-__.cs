@@ -810,8 +810,7 @@ namespace WindowsFormsApplication1
                 int 动作位置 = 0;
                 if (label27.Text.Length > 3)
                 {
-                    // Unlike the playhead drag, this mapping does not divide by the zoom.
-                    动作位置 = (播放起始线1.Left - 效果预览.Width) / 2;
+                    动作位置 = (播放起始线1.Left - 效果预览.Width) / 2 / 放大倍率;
                     if (动作位置 * fsize > 定点同步演示.Length) return;
 
                     if (动作位置 >= 定点同步演示.Length / fsize)
