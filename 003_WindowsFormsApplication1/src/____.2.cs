@@ -224,7 +224,7 @@ namespace WindowsFormsApplication1
                                         int jishu = 动作层素材2.Items.Count + 1;
                                         string tupianji = jishu.ToString();
                                         //这里更换素材保存格式名称
-                                        string baocunmingcheng = contextMenuStrip2.Tag.ToString() + file.Name.Substring(3, file.Name.Length-7) + "SOM";
+                                        string baocunmingcheng = contextMenuStrip2.Tag.ToString() + file.Name.Substring(3, file.Name.Length-6) + "SOM";
                                         //隐藏文件大小标签后4格
                                         string libiao = baocunmingcheng.Substring(0, baocunmingcheng.Length - 4);
                                         //写入素材2缓存的文件名 lujing 传递参数为"",写入素材1的文件名为"1";
@@ -265,9 +265,8 @@ namespace WindowsFormsApplication1
                     }
                 }
             }
-            // The dye pass follows the motion pass except for three things: it does not copy extra
-            // frame slots, it tags files SORE and names them .SOE, and it strips three trailing
-            // characters instead of four.
+            // The dye pass follows the motion pass except for two things: it does not copy extra
+            // frame slots, and it tags files SORE and names them .SOE.
             if (染色)
             {
                 foreach (FileInfo file in di.GetFiles()) //遍历文件
