@@ -544,8 +544,8 @@ namespace WindowsFormsApplication1
 				}
 			}
 
-				// The first 16 bytes of the material are copied back into the step buffer.
-				ByteCopy(临时步数, 0, 素材文件, 0,16); 
+				// Step 0 of the first fixture is copied back into the step buffer.
+				ByteCopy(临时步数, 0, 素材文件, 1024,16); 
 		}
 		private void 生成八字步数(Point qi)  //八字步数计算
 		{
