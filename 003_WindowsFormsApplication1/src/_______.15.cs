@@ -76,7 +76,7 @@ namespace WindowsFormsApplication1
         {
             预设 f = 预设列表.Items[0].Tag as 预设;
             string folderPath = Path.GetDirectoryName(文件路径);
-            folderPath+= f.文件夹.Text+"\\素材\\";
+            folderPath+= "\\" + f.文件夹.Text+"\\素材\\";
             DirectoryInfo dir = new DirectoryInfo(folderPath);
             FileInfo[] fileinfo = dir.GetFiles();  //返回目录中所有文件
             string s;
@@ -176,7 +176,7 @@ namespace WindowsFormsApplication1
             // The folder name shown for the preset becomes the configuration file name with the
             // .bcd extension removed, and this path is used from here on.
             f.文件夹.Text = 配置文件.Replace(".bcd", "");
-            folderPath = folderPath + f.文件夹.Text + "\\素材\\";
+            folderPath = folderPath + "\\" + f.文件夹.Text + "\\素材\\";
             DirectoryInfo dir = new DirectoryInfo(folderPath);
             FileSystemInfo[] fileinfo = dir.GetFileSystemInfos();  //返回目录中所有文件和子目录
             string s;
@@ -261,7 +261,7 @@ namespace WindowsFormsApplication1
             string folderPath = Path.GetDirectoryName(文件路径);
 
             预设 f = 预设列表.Items[0].Tag as 预设;
-            folderPath = folderPath + f.文件夹.Text + "\\素材\\";
+            folderPath = folderPath + "\\" + f.文件夹.Text + "\\素材\\";
             DirectoryInfo dir = new DirectoryInfo(folderPath);
             FileSystemInfo[] fileinfo = dir.GetFileSystemInfos();  //返回目录中所有文件和子目录
             string s;
