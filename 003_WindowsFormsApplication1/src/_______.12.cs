@@ -574,10 +574,10 @@ namespace WindowsFormsApplication1
                 this.素材总表.Items.Add(tempstr2);
                 temp3[37] = 1;
                 this.ByteCopy(temp3, 34, 512, 2);
+                temp3[4] = (byte)素材总表.Items.Count;
                 FileStream myfs = new FileStream(sa.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
                 myfs.Write(temp3, 0, temp3.Length);
                 myfs.Close();
-                temp3[4] = (byte)素材总表.Items.Count;
                 录制列表.SelectedItems.Clear();
                 录制列表.Items[录制列表.Items.Count - 1].Selected = true;
                 录制列表.Items[录制列表.Items.Count - 1].EnsureVisible();

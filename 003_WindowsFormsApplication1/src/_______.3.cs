@@ -115,11 +115,11 @@ namespace WindowsFormsApplication1
                 // Kind code 0x02 marks a motion material. The effect button writes 0x04 here
                 // instead.
                 tt[37] = 0x02; 
+                tt[4] = (byte)素材总表.Items.Count;
                 FileStream tempf = new FileStream(savefiledialog1.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
                 tempf.Write(tt, 0, tt.Length);
                 tempf.Close();
 
-                tt[4] = (byte)素材总表.Items.Count;
                                  
                 动作层素材2.SelectedItems.Clear();
                 素材修改保存 = false;
