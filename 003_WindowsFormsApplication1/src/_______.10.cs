@@ -664,7 +664,7 @@ namespace WindowsFormsApplication1
             lTrackBar2.修改大小(int.Parse(comboBox4.Text));
             lTrackBar2.重绘();
             maxnumber = 临时灯库[3];
-            for (i = 0; i < maxnumber - int.Parse(comboBox4.Text); i++)
+            for (i = int.Parse(comboBox4.Text); i < maxnumber; i++)
             {
                 临时灯库[4 + i] = 0;
             }
