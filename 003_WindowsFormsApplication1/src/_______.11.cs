@@ -361,20 +361,16 @@ namespace WindowsFormsApplication1
 
         }
 
-        /// <summary>
-        /// The wheel and key handlers do not add the group offset, so they always write into group
-        /// A addresses.
-        /// </summary>
         private void lTrackBar2_MouseWheel(object sender, MouseEventArgs e)
         {
             DMX512 = new byte[fsize];
-            ByteCopy(DMX512, int.Parse(textBox1.Text) - 1, lTrackBar2.DMX, 0, int.Parse(comboBox4.Text));
+            ByteCopy(DMX512, int.Parse(textBox1.Text) - 1 + (灯库地址分组.Text == "B" ? 512 : 0) + (灯库地址分组.Text == "C" ? 1024 : 0) + (灯库地址分组.Text == "D" ? 1536 : 0), lTrackBar2.DMX, 0, int.Parse(comboBox4.Text));
         }
 
         private void lTrackBar2_KeyUp(object sender, KeyEventArgs e)
         {
             DMX512 = new byte[fsize];
-            ByteCopy(DMX512, int.Parse(textBox1.Text) - 1, lTrackBar2.DMX, 0, int.Parse(comboBox4.Text));
+            ByteCopy(DMX512, int.Parse(textBox1.Text) - 1 + (灯库地址分组.Text == "B" ? 512 : 0) + (灯库地址分组.Text == "C" ? 1024 : 0) + (灯库地址分组.Text == "D" ? 1536 : 0), lTrackBar2.DMX, 0, int.Parse(comboBox4.Text));
         }
 
         private void listView1_MouseUp(object sender, MouseEventArgs e)
