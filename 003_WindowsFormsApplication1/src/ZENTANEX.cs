@@ -942,7 +942,7 @@ namespace WindowsFormsApplication1
 
 
             int timeE = (播放起始线2.Left - 75) / 4 / 放大倍率;//求出效果的帧位置
-            int timeL = 0;
+            int timeL = (播放起始线1.Left - 效果预览.Width) / 2 / 放大倍率;//求出动作的帧位置
 
 
             if (label27.Text.Length > 3)     //判断是否开启了同步模式
@@ -959,8 +959,6 @@ namespace WindowsFormsApplication1
                             aaa.Add(i);
                         }
 
-                    // timeL is still 0 here, so coverage is read from frame 0 while the effect is
-                    // mixed. The action frame is computed afterwards.
                     ByteCopy(ggg, 0, fugai, timeL * fsize, fsize);//读帧
 
                     ByteCopy(effect_DATA, 0, 定点演示文件, timeE * fsize, fsize);
