@@ -256,10 +256,9 @@ namespace WindowsFormsApplication1
                         {
                             关闭倒计时 = 0;
                             搜索长度 = 串口录制[录制计数 + 0x03];
-                            // The condition only checks that length+1 bytes are buffered. The copy
-                            // below needs length+3 bytes, so a frame missing its checksum bytes
-                            // reaches ByteCopy with the buffer short by two.
-                            if (串口录制.Length > 搜索长度 + 录制计数)
+                            // The whole frame, 0xAF, length bytes and two checksum bytes, must be
+                            // buffered before it is copied.
+                            if (串口录制.Length > 搜索长度 + 录制计数 + 2)
                             {
                                 byte[] shuzixx = new byte[1 + 搜索长度 + 2];
                                 ByteCopy(shuzixx, 0, 串口录制, 录制计数, shuzixx.Length);
@@ -398,7 +397,7 @@ namespace WindowsFormsApplication1
                         {
                             关闭倒计时 = 0;
                             搜索长度 = 串口录制[录制计数 + 0x03];
-                            if (串口录制.Length > 搜索长度 + 录制计数)
+                            if (串口录制.Length > 搜索长度 + 录制计数 + 2)
                             {
                                 byte[] shuzixx = new byte[1 + 搜索长度 + 2];
                                 ByteCopy(shuzixx, 0, 串口录制, 录制计数, shuzixx.Length);
