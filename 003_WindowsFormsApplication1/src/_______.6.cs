@@ -710,10 +710,12 @@ namespace WindowsFormsApplication1
             // blocks further on. Example: the count goes from 1 to 2, pointer 14 is read from
             // 24580, and 21 is written to 24582.
             指针数值 = ByteCopy(指针数值, 总工程, 24576 + len * 2, 2);
-            // The new effect's own start is the old closing pointer, so only the table and the
-            // count change here. No effect bytes are written.
+            // The new effect's own start is the old closing pointer. Its 7 pages are written
+            // empty there, and the project grows to hold them.
             this.ByteCopy(总工程, 24576 + (len + 1) * 2, 指针数值 + 7, 2);
             this.ByteCopy(总工程, 24576, len, 2);
+            System.Array.Resize(ref 总工程, Math.Max(总工程.Length, (指针数值 + 7) * 4096));
+            ByteCopy(总工程, 指针数值 * 4096, new byte[7 * 4096], 0, 7 * 4096);
         }
         private void button14_Click_1(object sender, EventArgs e)
         {
