@@ -698,6 +698,7 @@ namespace WindowsFormsApplication1
                         oldIndex = ByteCopy(oldIndex, 总工程, 1024 * 24 + 非音频列表.Items.Count * 2, 2);
 
                         ByteCopy(总工程, 1024 * 24 + (非音频列表.Items.Count + 1) * 2, oldIndex + length, 2);
+                        ByteCopy(总工程, 1024 * 24, 非音频列表.Items.Count, 2);
                         // The project grows by the imported size before the copy, so the target
                         // range exists.
                         Array.Resize(ref 总工程, 总工程.Length + length * 4096);
