@@ -323,7 +323,7 @@ namespace WindowsFormsApplication1
                         if (选中素材列表 == 4) { tmpname = 宏素材.SelectedItems[a].SubItems[1].Text; tmpname += ".SOB"; }
 
                         OpenFileDialog TmpfilDlg = new OpenFileDialog();
-                        TmpfilDlg.FileName = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + tmpname;
+                        TmpfilDlg.FileName = (选中素材列表 == 4 ? 根目录 + "\\宏素材\\" : System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\") + tmpname;
 
 
                         byte[] tmpsc = new byte[1];

@@ -484,7 +484,7 @@ namespace WindowsFormsApplication1
                             素材名 = 素材名 + ".SOB";
                         }
                         OpenFileDialog openFileDialog1 = new OpenFileDialog();//用于读取文件夹中素材的类
-                        openFileDialog1.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + 素材名;
+                        openFileDialog1.FileName = (选中素材列表 == 4 ? 根目录 + "\\宏素材\\" : Path.GetDirectoryName(文件路径) + "\\素材\\") + 素材名;
 
                         byte[] 素材文件 = new byte[1];
 
