@@ -808,7 +808,7 @@ namespace WindowsFormsApplication1
                         int jianshao原 = (素材文件[1024 + 1024 * sjzc + x * 16]) - 装[ttt ];
                         int jianshao原2 = (素材文件[ 1024 + 1024 * sjzc + x * 16 + 1 ]) - 装[ ttt + 1 ];
 
-                        name = 已选灯具列表.Items[x + 已选灯具列表.Items.Count / 2].Text;
+                        name = 已选灯具列表.Items[x + (int)Math.Ceiling(已选灯具列表.Items.Count / 2.0)].Text;
                         字元 = name.Substring(0, 1);
                         name = name.Substring(0, name.IndexOf('-'));
                         name = Regex.Replace(name, @"[^\d]*", "");
@@ -828,8 +828,8 @@ namespace WindowsFormsApplication1
                         else if (jianshao原加2 + jianshao原2 < 0) jianshao原加2 = 0;
                         else jianshao原加2 += jianshao原2;
 
-                        素材文件[ 1024 + 1024 * sjzc + (已选灯具列表.Items.Count / 2 + x) * 16 ] = (byte)jianshao原加;
-                        素材文件[ 1024 + 1024 * sjzc + (已选灯具列表.Items.Count / 2 + x) * 16 + 1 ] = (byte)jianshao原加2;
+                        素材文件[ 1024 + 1024 * sjzc + ((int)Math.Ceiling(已选灯具列表.Items.Count / 2.0) + x) * 16 ] = (byte)jianshao原加;
+                        素材文件[ 1024 + 1024 * sjzc + ((int)Math.Ceiling(已选灯具列表.Items.Count / 2.0) + x) * 16 + 1 ] = (byte)jianshao原加2;
                     }
                 }
             }
