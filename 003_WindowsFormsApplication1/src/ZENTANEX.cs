@@ -256,10 +256,9 @@ namespace WindowsFormsApplication1
                         {
                             关闭倒计时 = 0;
                             搜索长度 = 串口录制[录制计数 + 0x03];
-                            // The condition only checks that length+1 bytes are buffered. The copy
-                            // below needs length+3 bytes, so a frame missing its checksum bytes
-                            // reaches ByteCopy with the buffer short by two.
-                            if (串口录制.Length > 搜索长度 + 录制计数)
+                            // The whole frame, 0xAF, length bytes and two checksum bytes, must be
+                            // buffered before it is copied.
+                            if (串口录制.Length > 搜索长度 + 录制计数 + 2)
                             {
                                 byte[] shuzixx = new byte[1 + 搜索长度 + 2];
                                 ByteCopy(shuzixx, 0, 串口录制, 录制计数, shuzixx.Length);
@@ -398,7 +397,7 @@ namespace WindowsFormsApplication1
                         {
                             关闭倒计时 = 0;
                             搜索长度 = 串口录制[录制计数 + 0x03];
-                            if (串口录制.Length > 搜索长度 + 录制计数)
+                            if (串口录制.Length > 搜索长度 + 录制计数 + 2)
                             {
                                 byte[] shuzixx = new byte[1 + 搜索长度 + 2];
                                 ByteCopy(shuzixx, 0, 串口录制, 录制计数, shuzixx.Length);
@@ -942,7 +941,7 @@ namespace WindowsFormsApplication1
 
 
             int timeE = (播放起始线2.Left - 75) / 4 / 放大倍率;//求出效果的帧位置
-            int timeL = 0;
+            int timeL = (播放起始线1.Left - 效果预览.Width) / 2 / 放大倍率;//求出动作的帧位置
 
 
             if (label27.Text.Length > 3)     //判断是否开启了同步模式
@@ -959,8 +958,6 @@ namespace WindowsFormsApplication1
                             aaa.Add(i);
                         }
 
-                    // timeL is still 0 here, so coverage is read from frame 0 while the effect is
-                    // mixed. The action frame is computed afterwards.
                     ByteCopy(ggg, 0, fugai, timeL * fsize, fsize);//读帧
 
                     ByteCopy(effect_DATA, 0, 定点演示文件, timeE * fsize, fsize);

@@ -698,6 +698,7 @@ namespace WindowsFormsApplication1
                         oldIndex = ByteCopy(oldIndex, 总工程, 1024 * 24 + 非音频列表.Items.Count * 2, 2);
 
                         ByteCopy(总工程, 1024 * 24 + (非音频列表.Items.Count + 1) * 2, oldIndex + length, 2);
+                        ByteCopy(总工程, 1024 * 24, 非音频列表.Items.Count, 2);
                         // The project grows by the imported size before the copy, so the target
                         // range exists.
                         Array.Resize(ref 总工程, 总工程.Length + length * 4096);
@@ -810,8 +811,7 @@ namespace WindowsFormsApplication1
                 int 动作位置 = 0;
                 if (label27.Text.Length > 3)
                 {
-                    // Unlike the playhead drag, this mapping does not divide by the zoom.
-                    动作位置 = (播放起始线1.Left - 效果预览.Width) / 2;
+                    动作位置 = (播放起始线1.Left - 效果预览.Width) / 2 / 放大倍率;
                     if (动作位置 * fsize > 定点同步演示.Length) return;
 
                     if (动作位置 >= 定点同步演示.Length / fsize)
