@@ -8,10 +8,6 @@ using System.Text;
 using System.Windows.Forms;
 using Xunit;
 
-// Mono's Windows Forms is not safe for windows made on two threads at once (its file-dialog drive table is
-// a shared Hashtable), so test classes that make windows run one after another.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace WindowsFormsApplication1.Tests
 {
     // Issue 12: plain slips on the jobs' paths, each driven through the main window's own handler.
@@ -141,7 +137,7 @@ namespace WindowsFormsApplication1.Tests
         public void PresetFolderLiesInsideTheProject()
         {
             var f = new 预设(w);
-            typeof(预设).GetField("文件夹", All).SetValue(f, new TextBox { Text = "CC" });
+            f.文件夹.Text = "CC";
             var groups = new ListView();
             groups.Items.Add("G1");
             for (int i = 1; i < 40; i++) groups.Items.Add("emptyspot");
