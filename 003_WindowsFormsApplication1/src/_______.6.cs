@@ -218,6 +218,7 @@ namespace WindowsFormsApplication1
                 }
                 效果选中 = 0;
                 素材修改保存 = false;
+                效果文件 = new byte[7 * 4096];
                 添加一个效果();
                 非音频列表.Items[0].Selected = true;
                 配置 = new byte[12288];
