@@ -56,6 +56,10 @@ namespace WindowsFormsApplication1
             int 帧数 = 0, 滑步数 = 0;
             byte[] 模块 = new byte[滑步页 * 4096];
             ByteCopy(模块, 0, 效果文件, 0, Math.Min(4096, 效果文件.Length));
+            // The title at 6 is the effect's name in 非音频列表 (set by add, duplicate, rename, song link), which open reads back.
+            byte[] 标题 = Encoding.Default.GetBytes(非音频列表.Items[效果选中].SubItems[1].Text);
+            Array.Resize(ref 标题, 26);
+            ByteCopy(模块, 6, 标题, 0, 26);
             for (int i = 0; i < 块.Count; i++)
             {
                 bool 效果层 = 块[i].Parent == 效果层背景;
