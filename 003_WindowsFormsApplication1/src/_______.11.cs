@@ -916,6 +916,8 @@ namespace WindowsFormsApplication1
 
         private void 复制ToolStripMenuItem1_Click(object sender, EventArgs e)
         {
+            // The effect being edited is written back first, so the copy has its clips as they are now.
+            保存块到工程();
             int i = int.Parse(非音频列表.Tag.ToString());
             byte[] fzwj = new byte[1];
             int yuan = 0;
