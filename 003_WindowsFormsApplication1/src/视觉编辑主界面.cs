@@ -69,7 +69,7 @@ namespace WindowsFormsApplication1
         public Color 录制颜色 = Color.FromArgb(196, 160, 0);
         public Color 节奏颜色 = Color.FromArgb(204, 0, 0);
 
-        int 素材校验, 录制素材校验, 复制步数, 拖拽素材列表, 播放步数, 播放计数, 步数计数, 效果选中, 选中场景, 象限相对;
+        int 素材校验, 录制素材校验, 复制步数, 拖拽素材列表 = 1, 播放步数, 播放计数, 步数计数, 效果选中, 选中场景, 象限相对;
         int 动作播放最大值, 效果播放最大值, 总帧数, 起点, 终点, 长度, 灯具横, 灯具纵;
         bool 素材修改保存 = true, 录制素材修改保存 = true, 工程改变, 删除状态, MouseIsDown, _suppressClick, wbmusic, _isAnalysisRunning;
         string 正在生成素材 = "", fileName, filePath, type;
