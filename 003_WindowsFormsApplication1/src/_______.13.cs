@@ -311,8 +311,8 @@ namespace WindowsFormsApplication1
                 }
                 显示预埋步数(labelNew);
                 int xx = 加载素材长度(labelNew.Text, 1);
-                // Here the width is two pixels per length unit, with no zoom applied.
-                labelNew.Width = xx * 2;
+                // The width is two pixels per length unit times the zoom, as a drop makes it.
+                labelNew.Width = xx * 2 * 放大倍率;
                 labelNew.MouseMove += label27_MouseMove;
                 labelNew.MouseDown += label27_MouseDown;
                 labelNew.MouseUp += label27_MouseUp;
