@@ -414,12 +414,11 @@ namespace WindowsFormsApplication1
 
         /// <summary>
         /// Effect step ruler, with one tick per step, 4·放大倍率 px apart, labelled every 10 steps up
-        /// to 600. The bitmap is created at the unscaled width of 3000, and the control is then
-        /// widened to 3000·放大倍率.
+        /// to 600, on a bitmap as wide as the ruler, 3000·放大倍率.
         /// </summary>
         private Bitmap Draw效果刻度()
         {
-            效果刻度.Width = 3000 + 效果预览.Width;
+            效果刻度.Width = 3000 * 放大倍率 + 效果预览.Width;
             Bitmap bmp = new Bitmap((int)(效果刻度.Width), 60);
             Graphics g = Graphics.FromImage(bmp);
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
