@@ -51,9 +51,9 @@ namespace WindowsFormsApplication1
             // Preview runs only while label27 holds more than three characters.
             if (label27.Text.Length > 3)
             {
-                // A position past the last whole frame of 同步演示 falls back to frame 0, and the
+                // A position past the last whole frame of 定点同步演示 falls back to frame 0, and the
                 // action, background and music lines go back to their start.
-                if (动作位置 >= 同步演示.Length / fsize)
+                if (动作位置 >= 定点同步演示.Length / fsize)
                 {
                     动作位置 = 0;
                     动作线1.Left = 动作预览.Width;
