@@ -153,6 +153,9 @@ namespace WindowsFormsApplication1
             }
             for (int i = 0; i < 继电器名.Length; i++) 继电器名[i] = (i + 1).ToString();
             加载宏素材列表();
+            // The designer selects comboBox4's first channel count before it attaches
+            // comboBox4_SelectedIndexChanged, so the library strip is sized for it here.
+            lTrackBar2.修改大小(int.Parse(comboBox4.Text));
             string 注册码 = LoadRegistrationCode();
             try
             {
