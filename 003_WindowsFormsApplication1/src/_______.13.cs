@@ -32,7 +32,7 @@ namespace WindowsFormsApplication1
             {
                 int s = textBox2.Text.IndexOf("--");
                 if (s < 0) s = 0; else s += 2;
-                tdkname = textBox2.Text.Substring(s, 4);
+                tdkname = textBox2.Text.Substring(s, Math.Min(4, textBox2.Text.Length - s));
             }
             子灯库.灯库名.Text = tdkname + "_" + listView1.Items[临时灯库[4 + int.Parse(自定义删除.Tag.ToString())] - 1].Text;
             子灯库.ShowDialog();
