@@ -551,6 +551,7 @@ namespace WindowsFormsApplication1
             分组同步((int)(mousePoint.X / 40));
         }
 
+        private int 修改宽度;
         /// <summary>
         /// 按滑条数量设定控件尺寸
         /// </summary>
@@ -558,7 +559,8 @@ namespace WindowsFormsApplication1
         {
             
             // This forces the long side to room for all 2048 columns at 2*BarSize each. With
-            // BarSize 20 that is 81921 px, whatever size the designer or layout asks for.
+            // BarSize 20 that is 81921 px, whatever size the designer or layout asks for, until
+            // 修改大小 sets the column count: Mono's layout calls this again after 修改大小.
             int Height1 = 2048 * _BarSize * 2 + 1;
             if (_Orientation == Orientation.Horizontal_LR || _Orientation == Orientation.Horizontal_RL)
             {
@@ -566,7 +568,7 @@ namespace WindowsFormsApplication1
             }
             else
             {
-                base.SetBoundsCore(x, y, Height1, height, specified);
+                base.SetBoundsCore(x, y, 修改宽度 > 0 ? 修改宽度 : Height1, height, specified);
             }
         }
         /// <summary>
@@ -576,6 +578,7 @@ namespace WindowsFormsApplication1
         public void 修改大小(int x)
         {
             x = x * 40 + 1;
+            修改宽度 = x;
             base.SetBoundsCore(Location.X,Location.Y,x,Height, BoundsSpecified.Width);
             
         }
