@@ -2224,7 +2224,6 @@ namespace WindowsFormsApplication1
             this.comboBox1.Location = new System.Drawing.Point(46, 10);
             this.comboBox1.Name = "comboBox1";
             this.comboBox1.Size = new System.Drawing.Size(100, 21);
-            this.comboBox1.DropDownStyle = ComboBoxStyle.DropDownList;
             this.button1.Location = new System.Drawing.Point(150, 9);
             this.button1.Name = "button1";
             this.button1.Size = new System.Drawing.Size(90, 23);
