@@ -364,6 +364,7 @@ namespace WindowsFormsApplication1.Tests
                     File.WriteAllBytes(Path.Combine(m, f.Item1), b);
                 }
                 File.WriteAllBytes(Path.Combine(m, "空.SOM"), new byte[0]);
+                Ui.Get<CheckBox>(w, "全显").Checked = true;   // show all: the letter index filters nothing
 
                 Open(w, ivd);
 
