@@ -23,15 +23,15 @@ namespace WindowsFormsApplication1.Tests
         // Answers the next file dialog with a path and confirms it (in Mono's dialog the name box is the editable combo).
         static void AnswerFileDialog(string path)
         {
-            Ui.OnForm(f => f.Modal && Names(f).Any(), f =>
+            Ui.OnForm(f => f.Modal && NameBoxes(f).Any(), f =>
             {
-                Names(f).First().Text = path;
+                NameBoxes(f).First().Text = path;
                 ((Button)f.AcceptButton).PerformClick();
             });
         }
-        static IEnumerable<ComboBox> Names(Control c)
+        static IEnumerable<ComboBox> NameBoxes(Control c)
         {
-            return c.Controls.Cast<Control>().SelectMany(x => (x is ComboBox b && b.DropDownStyle == ComboBoxStyle.DropDown ? new[] { b } : new ComboBox[0]).Concat(Names(x)));
+            return c.Controls.Cast<Control>().SelectMany(x => (x is ComboBox b && b.DropDownStyle == ComboBoxStyle.DropDown ? new[] { b } : new ComboBox[0]).Concat(NameBoxes(x)));
         }
 
         // File > New project as a user makes it: the dialog is given dir\name. Returns the project file.
@@ -66,7 +66,8 @@ namespace WindowsFormsApplication1.Tests
         static Label[] Clips(视觉编辑主界面 w) { return Ui.Get<Panel>(w, "效果层背景").Controls.OfType<Label>().ToArray(); }
         static Label[] ActionClips(视觉编辑主界面 w) { return ((Control)Ui.Get<object>(w, "动作层背景")).Controls.OfType<Label>().ToArray(); }
 
-        // A clip of the material "name" (an .SOE in the project's 素材) dropped on the effect timeline: row 1, steps 2..4.
+        // A clip of the material "name" (an .SOE in the project's 素材) on the effect timeline, as a drop leaves it: row 1,
+        // steps 2..4.
         static Label Drop(视觉编辑主界面 w, string name)
         {
             int h = Ui.Get<Panel>(w, "效果刻度").Height;
@@ -253,7 +254,7 @@ namespace WindowsFormsApplication1.Tests
             }
         }
 
-        // J06: an effect imported from another project opens with its clips, under its name marked (导入).
+        // J06: an effect imported from another project opens with its clips (SlipTests checks its name and table entry).
         [Fact]
         public void J06_ImportedEffectOpensWithItsClips()
         {
@@ -273,7 +274,6 @@ namespace WindowsFormsApplication1.Tests
                 AnswerFileDialog(file);
                 Ui.Raise(w, "从已有的工程导入ToolStripMenuItem_Click");
                 Select(w, 1);
-                Assert.Equal(new[] { "效果1", "E(导入)" }, Names(w));
                 var clip = Clips(w).Single();
                 Assert.Equal(new object[] { "红", 83, 12, 2 }, new object[] { clip.Text, clip.Left, clip.Width, clip.Top });
             }
