@@ -31,7 +31,7 @@ namespace WindowsFormsApplication1
         int 串口接收数, 接收, 接收计数, 录制计数, 搜索长度, 关闭倒计时;
         public byte[] DMX512;
         byte[] fugai, 同步演示, 定点同步演示, 定点演示文件, 演示文件, 渐变演示, 滑步演示文件;
-        public byte[] 总工程 = new byte[0];
+        public byte[] 总工程 = new byte[10485760];
         public byte[] 效果文件 = new byte[0];
         public byte[] 滑步组 = new byte[0];
         public byte[] 灯控参数 = new byte[48];
