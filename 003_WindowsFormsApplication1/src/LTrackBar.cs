@@ -834,6 +834,9 @@ namespace WindowsFormsApplication1
                     {
                         确认点红 = true;
                     }
+                    // Painting while the question was open moved mousePoint (pValueToPoint), so
+                    // the press position is taken again for the band checks below.
+                    mousePoint = e.Location;
                 }
                 if (确认点红)
                 {
