@@ -945,7 +945,7 @@ namespace WindowsFormsApplication1
             this.comboBox2.Location = new System.Drawing.Point(98, 4);
             this.comboBox2.Name = "comboBox2";
             this.comboBox2.Size = new System.Drawing.Size(120, 21);
-            this.comboBox2.DropDownStyle = ComboBoxStyle.DropDownList;
+            this.comboBox2.DropDownStyle = ComboBoxStyle.DropDown;
             this.comboBox2.Visible = false;
             this.button12.Location = new System.Drawing.Point(306, 3);
             this.button12.Name = "button12";
