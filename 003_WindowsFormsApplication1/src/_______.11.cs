@@ -761,10 +761,9 @@ namespace WindowsFormsApplication1
                 已选灯具列表.Click += 已选灯具列表_Click;
                 已选灯具列表.SelectedIndexChanged += 已选灯具列表_SelectedIndexChanged;
 
-                // Recomputes the target slot from the insertion mark: on an "after" drop the list
-                // insert used cjwz+1, but the step data must land at the item's final index, so
-                // one is taken back off.
-                if (已选灯具列表.InsertionMark.AppearsAfterItem) cjwz--;
+                // The step data must land at the item's final index: when the original sat before
+                // the insert position, removing it moved the inserted item back by one.
+                if (cjwz > tip1) cjwz--;
                 // Every step block (素材文件[32] of them, each 1024 bytes from offset 1024) holds one
                 // 16-byte record per fixture in list order; each record is moved the same way the
                 // list item was. Example: moving fixture 1 to slot 3 shifts records 2..3 down by
