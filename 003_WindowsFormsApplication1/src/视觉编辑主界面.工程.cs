@@ -28,6 +28,9 @@ namespace WindowsFormsApplication1
             {
                 ByteCopy(lTrackBar1.DMX, 0, 临时步数, ListStep.SelectedItems[0].Index * 16, 16);
                 lTrackBar1.重绘();
+                // Effect and macro steps added, inserted, deleted or pasted live in 临时步数 only;
+                // they go into 素材文件, which 演示512 outputs, as the strip's edits do.
+                if (选中素材列表 == 2 || 选中素材列表 == 4) 保存步数();
                 演示512();
             }
         }
