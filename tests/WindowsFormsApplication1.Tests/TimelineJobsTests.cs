@@ -1,0 +1,462 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Windows.Forms;
+using Xunit;
+
+namespace WindowsFormsApplication1.Tests
+{
+    // J27-J33: the timelines, the previews and the music, on a project made with 新建工程.
+    public class TimelineJobsTests : IDisposable
+    {
+        readonly 视觉编辑主界面 w = Ui.Window();
+        readonly string dir = Ui.TempDir();
+        string 素材 { get { return Path.Combine(dir, "show", "素材"); } }
+
+        public TimelineJobsTests()
+        {
+            Directory.CreateDirectory(素材);
+            Material("走.SOM", "SORM", 10, new byte[] { 100, 200 }, 1024);
+            Material("跑.SOM", "SORM", 5, new byte[] { 50, 60 }, 1024);
+            Material("闪.SOE", "SORE", 1, new byte[] { 10, 20, 30 }, 16, 1);
+            Material("亮.SOE", "SORE", 1, new byte[] { 90, 80 }, 16);
+            _ = Get<ListView>("非音频列表").Handle;   // 新建工程 selects its effect there; Mono reports it once the list has a handle
+            Answer(() => Call("NewProject_Click", null, EventArgs.Empty), Path.Combine(dir, "show"));
+            Get<TabControl>("tabControl1").SelectedTab = Get<TabPage>("tabPage2");   // 效果编辑: the timelines
+            Application.DoEvents();
+            // Two fixtures, A001 and A002, with one channel of type 1 each.
+            for (int i = 0; i < 2; i++)
+            {
+                System.Text.Encoding.Default.GetBytes("00" + (i + 1) + "--PAR").CopyTo(w.配置, 64 + 64 * i);
+                w.配置[64 + 64 * i + 13] = (byte)'A';
+                w.配置[64 + 64 * i + 14] = (byte)i;
+                w.配置[64 + 64 * i + 16] = (byte)i;
+                w.配置[64 + 64 * i + 18] = 1;
+                w.配置[64 + 64 * i + 20] = 1;
+            }
+            w.配置[3] = 2;
+            Call("打开灯具配置");
+        }
+
+        public void Dispose()
+        {
+            w.Music.Stop();
+            w.Dispose();
+            Directory.Delete(dir, true);
+        }
+
+        object Call(string name, params object[] args)
+        {
+            try { return Ui.Call(w, name, args); }
+            catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); return null; }
+        }
+        T Get<T>(string name) { return Ui.Get<T>(w, name); }
+
+        // Runs a handler that shows a modal file dialog and gives it `file`.
+        static void Answer(Action run, string file)
+        {
+            Ui.OnForm(f => f.Modal && Controls(f).OfType<ComboBox>().Any(c => c.DropDownStyle == ComboBoxStyle.DropDown), f =>
+            {
+                Controls(f).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
+                ((Button)f.AcceptButton).PerformClick();
+            });
+            run();
+        }
+        static IEnumerable<Control> Controls(Control c) { return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(Controls(x))); }
+
+        // A material on the fixture at `address` (0-based), channel type 1: one value per step, `stride` bytes apart from 1024.
+        void Material(string file, string tag, int hold, byte[] steps, int stride, int address = 0)
+        {
+            var m = new byte[1024 + steps.Length * stride];
+            System.Text.Encoding.ASCII.GetBytes(tag).CopyTo(m, 0);
+            m[32] = (byte)steps.Length;
+            m[33] = 1;
+            m[37] = (byte)hold;
+            m[48] = (byte)address;
+            m[176] = 1;
+            for (int s = 0; s < steps.Length; s++) m[1024 + s * stride] = steps[s];
+            File.WriteAllBytes(Path.Combine(素材, file), m);
+        }
+
+        // Drops the list's item onto a timeline at (x, y) of the timeline, as the list's DoDragDrop delivers it.
+        void Drop(string handler, Control timeline, ListViewItem item, int x, int y)
+        {
+            Cursor.Position = timeline.PointToScreen(new Point(x, y));
+            Call(handler, timeline, new DragEventArgs(new DataObject(item), 0, 0, 0, DragDropEffects.Move, DragDropEffects.Move));
+        }
+
+        // The values a DMX channel takes while the window runs for `ms`, each change once.
+        List<byte> Watch(int channel, int ms)
+        {
+            var seen = new List<byte>();
+            Until(() => { if (seen.Count == 0 || seen.Last() != w.DMX512[channel]) seen.Add(w.DMX512[channel]); return false; }, ms);
+            return seen;
+        }
+
+        // Pumps the window until `done` or `ms` pass.
+        bool Until(Func<bool> done, int ms)
+        {
+            for (var clock = System.Diagnostics.Stopwatch.StartNew(); !done() && clock.ElapsedMilliseconds < ms; System.Threading.Thread.Sleep(5))
+                Application.DoEvents();
+            return done();
+        }
+
+        static bool Drawn(PictureBox p, Color c)
+        {
+            var b = p.Image as Bitmap;
+            if (b == null) return false;
+            for (int x = 0; x < b.Width; x++)
+                for (int y = 0; y < b.Height; y++)
+                    if (b.GetPixel(x, y).ToArgb() == c.ToArgb()) return true;
+            return false;
+        }
+
+        // The material's item in a list (shown by its letter of the index, 检索层), selected alone, as a press on it
+        // leaves it.
+        ListViewItem Item(string list, string name)
+        {
+            Button letter = w.检索层.Controls.OfType<Button>().FirstOrDefault(b => b != w.检索0 && b.Text == name.Substring(0, 1));
+            if (letter != null) Call("button44_Click", letter, EventArgs.Empty);
+            var items = Get<ListView>(list).Items.Cast<ListViewItem>();
+            foreach (var i in items) i.Selected = i.SubItems[1].Text == name;
+            return items.Single(i => i.Selected);
+        }
+
+        // A mouse event on a control with the pointer at (x, y) of it, as the control raises it.
+        void Mouse(string handler, Control c, MouseButtons button, int x, int y)
+        {
+            Cursor.Position = c.PointToScreen(new Point(x, y));
+            Call(handler, c, new MouseEventArgs(button, 1, x, y, 0));
+        }
+        static Label Clip(Control timeline, string text) { return timeline.Controls.OfType<Label>().Single(l => l.Text == text); }
+
+        // J27: a material dragged from its list becomes a clip on the row and at the x it is dropped on, as long as the
+        // material (2 px a tick on the action timeline, 4 px a step on the effect timeline, times the zoom); a
+        // double-click on the list adds one after the last clip of the row last clicked.
+        [Fact]
+        public void MaterialsDropOntoTheTimelines()
+        {
+            var actions = Get<Control>("动作层背景");
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "走"), 115, 40);
+            Label walk = Clip(actions, "走");
+            Assert.Equal(new object[] { 115, 32, 40, Get<Color>("动作颜色") }, new object[] { walk.Left, walk.Top, walk.Width, walk.BackColor });
+
+            Call("button28_Click_1", null, EventArgs.Empty);                    // 放大: zoom 2
+            Mouse("label27_MouseUp", walk, MouseButtons.Left, 5, 5);            // row 1 chosen
+            Call("动作层素材1_DoubleClick", Get<ListView>("动作层素材1"), EventArgs.Empty);
+            var row = actions.Controls.OfType<Label>().Where(l => l.Top == 32).OrderBy(l => l.Left).ToList();
+            Assert.Equal(new[] { 155, 235 }, row.Select(l => l.Left));
+            Assert.Equal(new[] { 80, 80 }, row.Select(l => l.Width));
+
+            Call("button29_Click", null, EventArgs.Empty);                      // 缩小: zoom 1
+            Get<TabControl>("素材列表").SelectedIndex = 1;
+            var effects = Get<Panel>("效果层背景");
+            Drop("效果层背景_DragDrop", effects, Item("效果层素材1", "闪"), 91, 70);
+            Label flash = Clip(effects, "闪");
+            Assert.Equal(new object[] { 91, 62, 12, w.效果颜色 }, new object[] { flash.Left, flash.Top, flash.Width, flash.BackColor });
+        }
+
+        // J28: a rubber band selects the two clips of row 1, a drag moves them together, 多选保持相对位置复制 copies
+        // them after the row's end keeping their spacing and selects the copies, and 删除 removes the selection.
+        [Fact]
+        public void ClipsSelectMoveCopyAndDelete()
+        {
+            var actions = Get<Control>("动作层背景");
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "走"), 115, 40);      // 40 px
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "跑"), 195, 40);      // 20 px
+            Label walk = Clip(actions, "走"), run = Clip(actions, "跑");
+
+            Mouse("newMouseDown", actions, MouseButtons.Left, 80, 35);
+            Mouse("newMouseMove", actions, MouseButtons.Left, 300, 50);
+            Mouse("dong_MouseUp", actions, MouseButtons.Left, 300, 50);
+            Assert.Equal(2, Get<List<Control>>("素材选中表").Count);
+
+            Mouse("label27_MouseDown", walk, MouseButtons.Left, 20, 10);
+            Mouse("label27_MouseMove", walk, MouseButtons.Left, 61, 40);       // 40 px right, one row down
+            Mouse("label27_MouseUp", walk, MouseButtons.Left, 61, 40);
+            Assert.Equal(new[] { 155, 62, 235, 62 }, new[] { walk.Left, walk.Top, run.Left, run.Top });
+
+            Mouse("label27_MouseUp", walk, MouseButtons.Right, 10, 10);
+            Call("多选保持相对位置复制ToolStripMenuItem_Click", null, EventArgs.Empty);
+            var row = actions.Controls.OfType<Label>().Where(l => l.Top == 62).OrderBy(l => l.Left).ToList();
+            Assert.Equal(new[] { "走", "跑", "走", "跑" }, row.Select(l => l.Text));
+            Assert.Equal(new[] { 155, 235, 255, 335 }, row.Select(l => l.Left));
+            Assert.Equal(new[] { row[2], row[3] }, Get<List<Control>>("素材选中表"));
+
+            Call("删除ToolStripMenuItem_Click", null, EventArgs.Empty);
+            Assert.Equal(new[] { walk, run }, actions.Controls.OfType<Label>().OrderBy(l => l.Left));
+
+            Mouse("label27_MouseUp", walk, MouseButtons.Right, 10, 10);
+            Call("复制ToolStripMenuItem2_Click", null, EventArgs.Empty);        // into the 40 px gap after it
+            Assert.Equal(new[] { 155, 195, 235 }, actions.Controls.OfType<Label>().Select(l => l.Left).OrderBy(x => x));
+        }
+
+        // J28: on the effect timeline (4 px a step) a right edge dragged past the next clip stops at it, and the
+        // arrow keys move the clicked clip a step, up to its neighbour.
+        [Fact]
+        public void EffectClipEdgeAndArrowKeysStopAtTheNeighbour()
+        {
+            var effects = Get<Panel>("效果层背景");
+            Get<TabControl>("素材列表").SelectedIndex = 1;
+            Drop("效果层背景_DragDrop", effects, Item("效果层素材1", "闪"), 91, 10);   // 12 px
+            Drop("效果层背景_DragDrop", effects, Item("效果层素材1", "亮"), 123, 10);  // 8 px
+            Label flash = Clip(effects, "闪"), light = Clip(effects, "亮");
+
+            Mouse("效果素材块_MouseDown", flash, MouseButtons.Left, 10, 5);
+            Mouse("效果素材块_MouseMove", flash, MouseButtons.Left, 39, 5);   // past 亮's start at 123
+            Mouse("效果素材块_MouseUp", flash, MouseButtons.Left, 39, 5);
+            Assert.Equal(new[] { 91, 32 }, new[] { flash.Left, flash.Width });
+
+            Mouse("效果素材块_MouseUp", light, MouseButtons.Left, 4, 5);
+            var keys = Get<TextBox>("微调效果层");
+            Call("微调效果层_KeyDown", keys, new KeyEventArgs(Keys.Right));
+            Assert.Equal(127, light.Left);
+            Call("微调效果层_KeyDown", keys, new KeyEventArgs(Keys.Left));
+            Call("微调效果层_KeyDown", keys, new KeyEventArgs(Keys.Left));
+            Assert.Equal(123, light.Left);
+        }
+
+        // J28: 坐标修改 shows a clip's start and length in steps (an action material's steps last its hold, byte 37)
+        // and 确定 (or Enter in the start box) places it from the typed ones.
+        [Fact]
+        public void NumericPositionIsInStepsOfTheMaterial()
+        {
+            var actions = Get<Control>("动作层背景");
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "走"), 115, 10);
+            Label walk = Clip(actions, "走");
+            Mouse("label27_MouseUp", walk, MouseButtons.Right, 10, 10);
+            Call("坐标修改ToolStripMenuItem_Click", null, EventArgs.Empty);
+            TextBox start = Get<TextBox>("坐标起点"), length = Get<TextBox>("坐标长度");
+            Assert.Equal(new[] { "20", "2" }, new[] { start.Text, length.Text });
+            start.Text = "30";
+            length.Text = "3";
+            Call("坐标起点_KeyPress", start, new KeyPressEventArgs('\r'));
+            Assert.Equal(new[] { 135, 60 }, new[] { walk.Left, walk.Width });
+            Assert.False(Get<Panel>("坐标").Visible);
+        }
+
+        // J29: 放大 scales the clips and both rulers by the zoom (stored at 153 of the project), the hover read-out
+        // gives a clip's steps at any zoom, and scrolling a timeline scrolls its ruler; 缩小 scales back.
+        [Fact]
+        public void ZoomScalesClipsAndRulers()
+        {
+            var actions = Get<Control>("动作层背景");
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "走"), 115, 40);
+            Label walk = Clip(actions, "走");
+            Call("button28_Click_1", null, EventArgs.Empty);
+            Assert.Equal(new[] { 155, 80 }, new[] { walk.Left, walk.Width });
+            Assert.Equal(1, w.总工程[153]);
+            Assert.Equal("当前缩放倍率:2", w.倍率.Text);
+            var ruler = (Bitmap)Get<Panel>("效果刻度").BackgroundImage;              // step 400's tick, 8 px a step
+            Assert.NotEqual(0, ruler.GetPixel(400 * 8 + 75, 29).A);
+            ruler = (Bitmap)Get<Panel>("动作刻度").BackgroundImage;                  // tick 3000 (600 s)
+            Assert.NotEqual(0, ruler.GetPixel(3000 * 8 + 75, 29).A);
+
+            Mouse("label27_MouseMove", walk, MouseButtons.None, 10, 10);
+            Assert.Equal("走 2步", w.yidong.Text);
+
+            var pane = Get<Panel>("动作层2");
+            pane.AutoScrollPosition = new Point(500, 0);
+            Call("动作层2_Scroll_1", pane, new ScrollEventArgs(ScrollEventType.ThumbTrack, 500));
+            Assert.Equal(pane.AutoScrollPosition.X, Get<Panel>("动作刻度").Left);
+            Assert.True(pane.AutoScrollPosition.X < 0);
+
+            Call("button29_Click", null, EventArgs.Empty);
+            Assert.Equal(new[] { 115, 40 }, new[] { walk.Left, walk.Width });
+            Assert.Equal(0, w.总工程[153]);
+        }
+
+        // J29: the letter index (导入索引) has a button per first letter of the effect materials; without 全显 the
+        // list shows the letter clicked, with 全显 all of them, the letter clicked selecting its first material.
+        [Fact]
+        public void LetterIndexFiltersOrSelects()
+        {
+            Get<TabControl>("素材列表").SelectedIndex = 1;
+            var list = Get<ListView>("效果层素材1");
+            var letters = w.检索层.Controls.OfType<Button>().Where(b => b != w.检索0).ToList();
+            Assert.Equal(new[] { "亮", "闪" }, letters.Select(b => b.Text).OrderBy(t => t));
+            Call("button44_Click", letters.Single(b => b.Text == "闪"), EventArgs.Empty);
+            Assert.Equal(new[] { "闪" }, list.Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text));
+            w.全显.Checked = true;
+            Assert.Equal(2, list.Items.Count);
+            Call("button44_Click", letters.Single(b => b.Text == "亮"), EventArgs.Empty);
+            Assert.Equal("亮", list.SelectedItems.Cast<ListViewItem>().Single().SubItems[1].Text);
+        }
+
+        // J30: the action preview plays the action timeline's frames to DMX (a tick a frame), the effect preview the
+        // effect timeline's (a step every 5 ticks at 120), and the synchronized preview both at once.
+        [Fact]
+        public void PreviewsPlayTheTimelinesToDmx()
+        {
+            Drop("动作层背景_DragDrop", Get<Control>("动作层背景"), Item("动作层素材1", "走"), 75, 10);   // ch 1: 100 for 1 s, 200 for 1 s
+            Get<TabControl>("素材列表").SelectedIndex = 1;
+            Drop("效果层背景_DragDrop", Get<Panel>("效果层背景"), Item("效果层素材1", "闪"), 75, 10);   // ch 2: 10, 20, 30
+            CheckBox action = Get<CheckBox>("动作预览"), effect = Get<CheckBox>("效果预览");
+
+            action.Checked = true;
+            Assert.Equal(new byte[] { 100, 200, 100 }, Watch(0, 2500).SkipWhile(v => v == 0).Take(3));
+            action.Checked = false;
+
+            effect.Checked = true;
+            Call("效果预览_Click", effect, EventArgs.Empty);
+            Assert.Equal(new byte[] { 10, 20, 30, 10 }, Watch(1, 2000).SkipWhile(v => v == 0).Take(4));
+            effect.Checked = false;
+            Call("效果预览_Click", effect, EventArgs.Empty);
+
+            w.DMX512 = new byte[w.fsize];
+            Get<CheckBox>("同步预览").Checked = true;
+            action.Checked = true;
+            Assert.True(Get<Timer>("同步演示定时").Enabled);
+            var both = new List<byte[]>();
+            Until(() => { both.Add(new[] { w.DMX512[0], w.DMX512[1] }); return false; }, 2200);
+            Assert.Contains(both, v => v[0] == 100 && v[1] == 20);
+            Assert.Contains(both, v => v[0] == 200 && v[1] == 30);
+            action.Checked = false;
+        }
+
+        // J31: dragging the action start line outputs the action frame under it; a click on the effect ruler puts
+        // the effect start line there and outputs both frames.
+        [Fact]
+        public void StartLinesOutputTheirFrames()
+        {
+            Drop("动作层背景_DragDrop", Get<Control>("动作层背景"), Item("动作层素材1", "走"), 75, 10);   // ch 1: frames 0-9 100, 10-19 200
+            Get<TabControl>("素材列表").SelectedIndex = 1;
+            Drop("效果层背景_DragDrop", Get<Panel>("效果层背景"), Item("效果层素材1", "闪"), 75, 10);   // ch 2: steps 10, 20, 30
+
+            Label line = Get<Label>("播放起始线1");
+            Call("播放起始线1_MouseDown", line, new MouseEventArgs(MouseButtons.Left, 1, 1, 5, 0));
+            Call("播放起始线1_MouseMove", line, new MouseEventArgs(MouseButtons.Left, 0, 31, 5, 0));   // 30 px: frame 15
+            Call("播放起始线1_MouseUp", line, new MouseEventArgs(MouseButtons.Left, 1, 31, 5, 0));
+            Assert.Equal(105, line.Left);
+            Assert.Equal(new byte[] { 200, 0 }, w.DMX512.Take(2));
+
+            var ruler = Get<Panel>("效果刻度");
+            Call("效果刻度_MouseDown", ruler, new MouseEventArgs(MouseButtons.Left, 1, 84, 5, 0));
+            Call("效果刻度_MouseUp", ruler, new MouseEventArgs(MouseButtons.Left, 1, 84, 5, 0));    // step 2, the clip's last
+            Assert.Equal(83, Get<Label>("播放起始线2").Left);
+            Assert.Equal(new byte[] { 200, 30 }, w.DMX512.Take(2));
+        }
+
+        // The gaps (ms) between the steps the effect preview of 闪 (channel 2: 10, 20, 30) made while it ran for `ms`,
+        // from its first step after the one it starts on.
+        List<long> EffectSteps(int ms)
+        {
+            Get<TabControl>("素材列表").SelectedIndex = 1;
+            Drop("效果层背景_DragDrop", Get<Panel>("效果层背景"), Item("效果层素材1", "闪"), 75, 10);
+            CheckBox effect = Get<CheckBox>("效果预览");
+            effect.Checked = true;
+            Call("效果预览_Click", effect, EventArgs.Empty);
+            var steps = new List<long>();
+            byte last = w.DMX512[1];
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            Until(() => { if (w.DMX512[1] != last) steps.Add(clock.ElapsedMilliseconds); last = w.DMX512[1]; return false; }, ms);
+            effect.Checked = false;
+            Call("效果预览_Click", effect, EventArgs.Empty);
+            return steps.Skip(1).Zip(steps.Skip(2), (a, b) => b - a).ToList();
+        }
+
+        static string Stubs()
+        {
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "stubs", "beat_pipe.py"))) root = Path.GetDirectoryName(root.TrimEnd('/'));
+            return Path.Combine(root, "stubs");
+        }
+
+        // J32: with 外部节拍 (BPM index 4) the effect preview moves a step per beat of the external beat program,
+        // which sends them over the named pipe DrumPipe.
+        [Fact]
+        public void ExternalBeatStepsTheEffectPreview()
+        {
+            var beats = System.Diagnostics.Process.Start("python3", "\"" + Path.Combine(Stubs(), "beat_pipe.py") + "\" 75");   // 0.8 s a beat
+            try
+            {
+                for (int i = 0; i < 100 && !File.Exists("/tmp/CoreFxPipe_DrumPipe"); i++) System.Threading.Thread.Sleep(50);
+                Get<ComboBox>("BPM").SelectedIndex = 4;
+                for (int i = 0; i < 200 && Get<Label>("label71").ForeColor != Color.Green; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(25); }
+                var gaps = EffectSteps(3000);
+                Assert.InRange(gaps.Count, 2, 3);
+                Assert.All(gaps, gap => Assert.InRange(gap, 600, 1000));
+            }
+            finally
+            {
+                // As the window's closing does: the pipe loop ends at its next read.
+                Get<System.Threading.CancellationTokenSource>("cancellationTokenSource").Cancel();
+                Get<System.IO.Pipes.NamedPipeClientStream>("pipeClient")?.Dispose();
+                for (int i = 0; i < 100 && Get<object>("pipeClient") != null; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(50); }
+                beats.Kill();
+                beats.WaitForExit();
+            }
+        }
+
+        // J32: with 声控 (BPM index 3) the effect preview moves a step per 0x0A beat byte from the controller.
+        [Fact]
+        public void SoundControlStepsTheEffectPreview()
+        {
+            using (var line = new ControllerLine("--beat", "0.8"))
+            {
+                var ports = Get<ComboBox>("comboBox1");
+                ports.Items.Add(line.PortName);
+                ports.SelectedItem = line.PortName;
+                Call("button1_Click", null, EventArgs.Empty);
+                try
+                {
+                    Get<ComboBox>("BPM").SelectedIndex = 3;
+                    var gaps = EffectSteps(3000);
+                    Assert.InRange(gaps.Count, 2, 3);
+                    Assert.All(gaps, gap => Assert.InRange(gap, 600, 1000));
+                }
+                finally { w.port.Close(); }
+            }
+        }
+
+        // J32: a fixed speed of 60 moves the effect preview a step every 10 ticks of 100 ms.
+        [Fact]
+        public void FixedSpeedSixtyStepsEverySecond()
+        {
+            Get<ComboBox>("BPM").SelectedIndex = 0;
+            var gaps = EffectSteps(3300);
+            Assert.Equal(2, gaps.Count);
+            Assert.All(gaps, gap => Assert.InRange(gap, 900, 1300));
+        }
+
+        // J33: 添加音乐 (button36) copies the chosen MP3 into root\音乐 and names the effect after it; 打开音乐
+        // (button38) loads it: its waveform and beat marks, its length and its BPM tag; the action preview then plays
+        // it, the time and the play line following the song until its end stops the preview.
+        [Fact]
+        public void SongAttachesLoadsAndPlaysWithTheActionPreview()
+        {
+            string song = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "song120.mp3");
+            string copy = Path.Combine(w.根目录, "音乐", "song120.mp3");
+            try
+            {
+                var wave = Get<PictureBox>("waveDisplay");
+                Answer(() => Call("button36_Click", null, EventArgs.Empty), song);
+                // The analysis runs in the background; 打开音乐 waits for it, as a second one would share its reader.
+                Assert.True(Until(() => Drawn(wave, Color.Yellow), 20000), "beat marks");
+                Assert.True(File.Exists(copy));
+                Assert.Equal("song120.mp3", Get<ListView>("非音频列表").Items[0].SubItems[1].Text);
+
+                Call("button38_Click", null, EventArgs.Empty);
+                Assert.True(Until(() => Drawn(wave, Color.Yellow), 20000), "beat marks");
+                Assert.True(Drawn(wave, Color.Green), "waveform");
+                Assert.Equal("120", Get<Label>("bpm1").Text);
+                Assert.Equal("/0:01", Get<Label>("歌曲时间").Text);
+
+                Drop("动作层背景_DragDrop", Get<Control>("动作层背景"), Item("动作层素材1", "走"), 75, 10);
+                CheckBox preview = Get<CheckBox>("动作预览");
+                Label line = Get<Label>("动作线1"), time = Get<Label>("当前时间");
+                preview.Checked = true;
+                Assert.Equal(PlayStates.Play, w.Music.PlayState);
+                var lines = new List<int>();
+                Assert.True(Until(() => { lines.Add(line.Left); return !preview.Checked; }, 5000), "the song's end stops the preview");
+                Assert.True(lines.Distinct().Count() > 3);
+                Assert.Equal("0:01", time.Text);
+            }
+            finally { File.Delete(copy); }
+        }
+    }
+}
