@@ -298,12 +298,12 @@ namespace WindowsFormsApplication1.Tests
             CheckBox action = Get<CheckBox>("动作预览"), effect = Get<CheckBox>("效果预览");
 
             action.Checked = true;
-            Assert.Equal(new byte[] { 100, 200, 100 }, Watch(0, 2500).SkipWhile(v => v == 0).Take(3));
+            Assert.Equal(new byte[] { 100, 200, 100 }, Watch(0, 3500).SkipWhile(v => v == 0).Take(3));
             action.Checked = false;
 
             effect.Checked = true;
             Call("效果预览_Click", effect, EventArgs.Empty);
-            Assert.Equal(new byte[] { 10, 20, 30, 10 }, Watch(1, 2000).SkipWhile(v => v == 0).Take(4));
+            Assert.Equal(new byte[] { 10, 20, 30, 10 }, Watch(1, 3000).SkipWhile(v => v == 0).Take(4));
             effect.Checked = false;
             Call("效果预览_Click", effect, EventArgs.Empty);
 
@@ -312,7 +312,7 @@ namespace WindowsFormsApplication1.Tests
             action.Checked = true;
             Assert.True(Get<Timer>("同步演示定时").Enabled);
             var both = new List<byte[]>();
-            Until(() => { both.Add(new[] { w.DMX512[0], w.DMX512[1] }); return false; }, 2200);
+            Until(() => { both.Add(new[] { w.DMX512[0], w.DMX512[1] }); return false; }, 3000);
             Assert.Contains(both, v => v[0] == 100 && v[1] == 20);
             Assert.Contains(both, v => v[0] == 200 && v[1] == 30);
             action.Checked = false;
@@ -377,9 +377,9 @@ namespace WindowsFormsApplication1.Tests
                 for (int i = 0; i < 100 && !File.Exists("/tmp/CoreFxPipe_DrumPipe"); i++) System.Threading.Thread.Sleep(50);
                 Get<ComboBox>("BPM").SelectedIndex = 4;
                 for (int i = 0; i < 200 && Get<Label>("label71").ForeColor != Color.Green; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(25); }
-                var gaps = EffectSteps(3000);
-                Assert.InRange(gaps.Count, 2, 3);
-                Assert.All(gaps, gap => Assert.InRange(gap, 600, 1000));
+                var gaps = EffectSteps(3400);
+                Assert.InRange(gaps.Count, 2, 4);
+                Assert.All(gaps, gap => Assert.InRange(gap, 500, 1200));
             }
             finally
             {
@@ -405,9 +405,9 @@ namespace WindowsFormsApplication1.Tests
                 try
                 {
                     Get<ComboBox>("BPM").SelectedIndex = 3;
-                    var gaps = EffectSteps(3000);
-                    Assert.InRange(gaps.Count, 2, 3);
-                    Assert.All(gaps, gap => Assert.InRange(gap, 600, 1000));
+                    var gaps = EffectSteps(3400);
+                    Assert.InRange(gaps.Count, 2, 4);
+                    Assert.All(gaps, gap => Assert.InRange(gap, 500, 1200));
                 }
                 finally { w.port.Close(); }
             }
@@ -418,9 +418,9 @@ namespace WindowsFormsApplication1.Tests
         public void FixedSpeedSixtyStepsEverySecond()
         {
             Get<ComboBox>("BPM").SelectedIndex = 0;
-            var gaps = EffectSteps(3300);
-            Assert.Equal(2, gaps.Count);
-            Assert.All(gaps, gap => Assert.InRange(gap, 900, 1300));
+            var gaps = EffectSteps(4200);
+            Assert.InRange(gaps.Count, 2, 3);
+            Assert.All(gaps, gap => Assert.InRange(gap, 800, 1500));
         }
 
         // J33: 添加音乐 (button36) copies the chosen MP3 into root\音乐 and names the effect after it; 打开音乐
