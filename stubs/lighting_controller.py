@@ -89,6 +89,7 @@ def rdm(f):
         if cc == 0x0A:  # line select
             send(b'\x0D', len(f))
         elif cc == 0x10:  # full discovery on the line
+            time.sleep(0.02)  # the branch, mute and unmute exchanges on the DMX line take a while
             found = [x for x in fixtures if x['line'] == pid and not x['muted']]
             send(b'\x0E' + b''.join(rdm_frame(src, x['uid'], 0x11, 0x0001) for x in found) + (b'\x02' if found else b'\x00'), len(f))
         log('RDM controller command %02X line %s' % (cc, ' ABCD'[pid % 5]))
@@ -108,8 +109,9 @@ def rdm(f):
             fp = x['footprints'][x['personality'] - 1]
             ans = rdm_frame(src, x['uid'], 0x21, pid, bytes([1, 0, 0, 0, 1, 0, 1, 0, 0, 0, fp >> 8, fp & 0xFF, x['personality'],
                                                               len(x['footprints']), x['addr'] >> 8, x['addr'] & 0xFF, 0, 0, 0]))
-        elif cc == 0x20 and pid == 0x0121 and len(pd) == 2 and (pd[0] << 8 | pd[1]) < len(x['slots']):
-            ans = rdm_frame(src, x['uid'], 0x21, pid, pd + x['slots'][pd[0] << 8 | pd[1]].encode()[:32])
+        elif cc == 0x20 and pid == 0x0121 and len(pd) == 2 and 1 <= (pd[0] << 8 | pd[1]) <= len(x['slots']):
+            # the program asks for channels 1..n (获取通道信息 sends i + 1)
+            ans = rdm_frame(src, x['uid'], 0x21, pid, pd + x['slots'][(pd[0] << 8 | pd[1]) - 1].encode()[:32])
         elif cc == 0x30 and pid == 0x00F0 and len(pd) == 2 and 1 <= (pd[0] << 8 | pd[1]) <= 512:
             x['addr'] = pd[0] << 8 | pd[1]
             ans = rdm_frame(src, x['uid'], 0x31, pid)

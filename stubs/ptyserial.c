@@ -3,6 +3,10 @@
    (libMonoPosixHelper: open_serial, set_attributes, set_signal) calls TIOCMGET, TIOCMSET and, for a baud rate that is
    not a standard one (256000), TIOCGSERIAL/TIOCSSERIAL; a pty refuses them with ENOTTY. Loaded with LD_PRELOAD, this
    library answers those four with success on a tty and leaves every other ioctl alone.
+   It also stands in for the port's output flush (tcflush TCOFLUSH, SerialPort.DiscardOutBuffer): on the controller's
+   real port a Write returns once its bytes are sent, so a flush after it has nothing left to discard; on a pty the
+   written bytes wait until socat reads them, and a flush would throw them away. An output flush on a pty therefore
+   leaves the bytes already written; an input flush goes through.
    Build: gcc -shared -fPIC -o stubs/ptyserial.so stubs/ptyserial.c */
 #define _GNU_SOURCE
 #include <dlfcn.h>
@@ -10,6 +14,7 @@
 #include <stdarg.h>
 #include <string.h>
 #include <unistd.h>
+#include <termios.h>
 #include <sys/ioctl.h>
 #include <linux/serial.h>
 
@@ -36,4 +41,19 @@ int ioctl(int fd, unsigned long req, ...)
     }
     errno = ENOTTY;
     return r;
+}
+
+int tcflush(int fd, int queue)
+{
+    static int (*real)(int, int);
+    if (!real)
+        real = (int (*)(int, int))dlsym(RTLD_NEXT, "tcflush");
+    char *name = isatty(fd) ? ttyname(fd) : NULL;
+    if (name && strncmp(name, "/dev/pts/", 9) == 0) {
+        if (queue == TCOFLUSH)
+            return 0;
+        if (queue == TCIOFLUSH)
+            queue = TCIFLUSH;
+    }
+    return real(fd, queue);
 }

@@ -230,6 +230,7 @@ namespace WindowsFormsApplication1
             关闭倒计时 = 0;
             串口录制 = new byte[0];
             port.DiscardOutBuffer();
+            灯具返回.Enabled = false;
             灯具搜索.Enabled = true;
         }
         /// <summary>

@@ -24,6 +24,8 @@ namespace WindowsFormsApplication1
 
 			if (宏素材.SelectedItems.Count > 0)
 			{
+				// As in the other lists' handlers, the prompt runs before 选中素材列表 changes.
+				素材保存提示();
 				选中素材列表 = 4;
 				string 宏ssss = 宏素材.SelectedItems[0].SubItems[1].Text;
 				宏素材页.Tag = 宏ssss;
@@ -35,6 +37,12 @@ namespace WindowsFormsApplication1
 				{
 					int data = sw.Read(素材文件, 0, (int)sw.Length);
 					sw.Close();
+					// The loaded macro is the unchanged state 素材保存提示 compares against, as 加载素材 sets it.
+					素材校验 = 0;
+					foreach (byte b in 素材文件)
+					{
+						素材校验 += b;
+					}
 					ListStep.Items.Clear();
 					占用通道.Text = 素材文件[34].ToString();
 					总步数.Text = 素材文件[32].ToString();
@@ -80,6 +88,13 @@ namespace WindowsFormsApplication1
 				ListStep.SelectedItems.Clear();
 				if (ListStep.Items.Count > 0)
 					ListStep.Items[0].Selected = true;
+				// The macro as loaded and shown (a dwell of 0 shows as 1) is the unchanged state
+				// 素材保存提示 compares against, as 加载素材 sets it for the other lists.
+				素材校验 = 0;
+				foreach (byte b in 素材文件)
+				{
+					素材校验 += b;
+				}
 			}
 
 		}

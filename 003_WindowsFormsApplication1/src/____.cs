@@ -186,6 +186,7 @@ namespace WindowsFormsApplication1
                 录制步数.Left = panel6.Width - 录制步数.Width;
                 toolStrip1. Left = 录制步数.Left;
                 录制DMX.Height = 录制窗口.Height - 65;
+                录制DMX.修改大小(512);
                 录制加.Top = panel6.Height - 录制加.Height;
                 录制减.Top = panel6.Height - 录制减.Height;
                 panel5.Width = tabPage1.Width;

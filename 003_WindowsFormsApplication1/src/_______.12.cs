@@ -926,13 +926,11 @@ namespace WindowsFormsApplication1
         }
 
         /// <summary>
-        /// Stops receiving and copies the raw serial bytes, frame markers included, directly into
-        /// the step buffer.
+        /// Stops receiving; the steps decoded so far stay in the step buffer.
         /// </summary>
         private void button31_Click(object sender, EventArgs e)
         {
             录制接收.Enabled = false;
-            ByteCopy(录制临时步数, 0, 串口录制, 0, 串口录制.Length);
             SendDate.Enabled = true;
         }
 

@@ -887,6 +887,7 @@ namespace WindowsFormsApplication1
             // not mixed in.
             串口录制 = new byte[0];
             port.DiscardOutBuffer();
+            灯具返回.Enabled = false;
             灯具搜索.Enabled = true;
         }
 
@@ -905,6 +906,7 @@ namespace WindowsFormsApplication1
             关闭倒计时 = 0;
             串口录制 = new byte[0];
             port.DiscardOutBuffer();
+            灯具返回.Enabled = false;
             灯具搜索.Enabled = true;
         }
 
@@ -923,6 +925,7 @@ namespace WindowsFormsApplication1
             关闭倒计时 = 0;
             串口录制 = new byte[0];
             port.DiscardOutBuffer();
+            灯具返回.Enabled = false;
             灯具搜索.Enabled = true;
         }
 

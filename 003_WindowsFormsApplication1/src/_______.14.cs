@@ -233,8 +233,8 @@ namespace WindowsFormsApplication1
             动作层背景.Controls.Add(label27);
             label27.TextAlign = ContentAlignment.MiddleCenter;
             label27.Height = 动作刻度.Height - 3;
-            // The new label starts at the selected label's right edge. Its width is the clip
-            // length times the zoom factor 放大倍率.
+            // The new label starts at the selected label's right edge. Its width is 2 px per unit of
+            // the clip's length times the zoom factor 放大倍率, as a dropped action clip's.
             label27.Left = ((Label)素材删除.Tag).Left + ((Label)素材删除.Tag).Width;
             label27.BackColor = 动作颜色;
             label27.Top = ((Label)素材删除.Tag).Top;
@@ -243,7 +243,7 @@ namespace WindowsFormsApplication1
             label27.Text = si;
             显示预埋步数(label27);
             int z1 = 加载素材长度(label27.Text, 1);
-            label27.Width = z1 * 放大倍率;
+            label27.Width = z1 * 2 * 放大倍率;
             label27.MouseMove += new MouseEventHandler(label27_MouseMove);
             label27.MouseDown += new MouseEventHandler(label27_MouseDown);
             label27.MouseUp += new MouseEventHandler(label27_MouseUp);
@@ -256,7 +256,7 @@ namespace WindowsFormsApplication1
                     // Only labels at or right of the selected label's right edge move, by the new
                     // clip's width, so nothing overlaps.
                     if (!(yy.Left < ((Label)素材删除.Tag).Left + ((Label)素材删除.Tag).Width))
-                        yy.Left = yy.Left + (z1 * 放大倍率);
+                        yy.Left = yy.Left + (z1 * 2 * 放大倍率);
                 }
             }
 
@@ -505,6 +505,8 @@ namespace WindowsFormsApplication1
                             // Effects are imported one at a time in order, and each awaited call
                             // passes the running offsets x1, x2 and tt by ref.
                             await Task.Run(() => 导入模板效果(导入工程, ref 添加效果, ref x1, ref x2, ref tt, i));
+                            // The row takes the template effect's title (at 6), as 导入自动地址 names it.
+                            lvi.SubItems[1].Text = System.Text.Encoding.Default.GetString(添加效果, 6, 26).Replace("\0", "");
                         }
                     }
 
@@ -548,6 +550,8 @@ namespace WindowsFormsApplication1
                         // 4096.
                         Array.Resize(ref 效果文件, len * 4096);
                         this.ByteCopy(效果文件, 0, 总工程, x1 * 4096, len * 4096);
+                        // The clips are read at zoom 1, as OpenProject reads them; 效果倍率 below scales them.
+                        放大倍率 = 1;
                         读取效果文件();
                         for (int i = gongceng; i < 非音频列表.Items.Count; i++)
                         {

@@ -63,6 +63,10 @@ namespace WindowsFormsApplication1.Tests
         // once its handle exists. Dispose it (using); closing it ends with Parser.Kill(), the program's own process.
         public static 视觉编辑主界面 Window()
         {
+            // Earlier tests' windows are finalized now, not while this one draws: libgdiplus deletes their fonts on the
+            // finalizer thread, and that raced with the fonts a window makes (a double free in GdipDeleteFont).
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             var w = new 视觉编辑主界面();
             w.Show();
             Application.DoEvents();

@@ -1,0 +1,411 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace WindowsFormsApplication1.Tests
+{
+    // J36-J42: the controller on the serial port, driven through the main window with the stand-in on the line
+    // (ControllerLine); each job's result is read from what the stand-in received (line.StateDir) or from the window.
+    public class ControllerJobsTests : IDisposable
+    {
+        readonly string dir = Ui.TempDir();
+        readonly List<视觉编辑主界面> windows = new List<视觉编辑主界面>();
+
+        // The window as the program starts it; its port is closed after the test (Comm's reader thread spins while open).
+        视觉编辑主界面 Window()
+        {
+            var w = Ui.Window();
+            windows.Add(w);
+            return w;
+        }
+
+        public void Dispose()
+        {
+            foreach (var w in windows) w.port.Close();
+            Directory.Delete(dir, true);
+        }
+
+        // Pumps the window's messages (its timers run) until done() or about 15 s have passed.
+        static bool Until(Func<bool> done)
+        {
+            for (int i = 0; i < 300 && !done(); i++) { Application.DoEvents(); Thread.Sleep(50); }
+            return done();
+        }
+
+        static byte[] State(ControllerLine line, string file)
+        {
+            string p = Path.Combine(line.StateDir, file);
+            return File.Exists(p) ? File.ReadAllBytes(p) : new byte[0];
+        }
+
+        static string DeviceLog(ControllerLine line) { return Encoding.UTF8.GetString(State(line, "device.log")); }
+
+        static string Rdm(ControllerLine line) { return Encoding.ASCII.GetString(State(line, "rdm.txt")); }
+
+        // Types the line's port into comboBox1 and presses 打开串口.
+        static void OpenPort(视觉编辑主界面 w, ControllerLine line)
+        {
+            Ui.Get<ComboBox>(w, "comboBox1").Text = line.PortName;
+            Ui.Raise(w, "button1_Click");
+        }
+
+        static void Tab(视觉编辑主界面 w, string text)
+        {
+            var tabs = Ui.Get<TabControl>(w, "tabControl1");
+            tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().First(p => p.Text == text);
+        }
+
+        // A project of one empty effect (pages 7..13) in dir, opened as a user opens it (OpenProject, its file dialog).
+        void OpenProject(视觉编辑主界面 w)
+        {
+            Directory.CreateDirectory(Path.Combine(dir, "素材"));
+            var ivd = new byte[14 * 4096];
+            Encoding.ASCII.GetBytes("ISD2048").CopyTo(ivd, 0);
+            ivd[10] = 20; ivd[24576] = 1; ivd[24578] = 7; ivd[24580] = 14;
+            string file = Path.Combine(dir, "visdata5.ivd");
+            File.WriteAllBytes(file, ivd);
+            FileDialog(file);
+            Ui.Raise(w, "OpenProject_Click");
+        }
+
+        // Answers the next file dialog with file.
+        static void FileDialog(string file)
+        {
+            Ui.OnForm(f => f.Modal && f.AcceptButton != null, f =>
+            {
+                Controls(f).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
+                ((Button)f.AcceptButton).PerformClick();
+            });
+        }
+        static IEnumerable<Control> Controls(Control c) { return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(Controls(x))); }
+
+        // Runs a handler and answers the message box it shows; returns the box's text.
+        static string Message(Action run)
+        {
+            string text = null;
+            Ui.OnForm(f => f.GetType().Name == "MessageBoxForm", f =>
+            {
+                text = (string)f.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(f);
+                f.Close();
+            });
+            run();
+            return text;
+        }
+
+        // J36: 打开串口 with the port typed in shows the controller's firmware version; the live frames (SendDate) carry
+        // DMX512; pressing it again closes the port.
+        [Fact]
+        public void J36_OpenPortShowsVersionAndSendsDmx512()
+        {
+            using (var line = new ControllerLine("--version", "V3.2 test"))
+            using (var w = Window())
+            {
+                OpenPort(w, line);
+                Assert.Equal("联机成功 固件版本 V3.2 test", Ui.Get<Label>(w, "label6").Text.TrimEnd());
+                w.DMX512[0] = 11; w.DMX512[511] = 22; w.DMX512[2047] = 33;
+                Assert.True(Until(() => State(line, "dmx.bin").SequenceEqual(w.DMX512)));
+                Ui.Raise(w, "button1_Click");
+                Assert.False(w.port.IsOpen);
+                Assert.Equal("打开串口", Ui.Get<Button>(w, "button1").Text);
+            }
+        }
+
+        // J37: Senddata saves the project and uploads it page by page; it reports success and the controller holds
+        // every page of the saved file.
+        [Fact]
+        public void J37_UploadPutsTheProjectPagesIntoTheController()
+        {
+            using (var line = new ControllerLine())
+            using (var w = Window())
+            {
+                OpenProject(w);
+                OpenPort(w, line);
+                Assert.Equal("发送成功", Message(() => Ui.Raise(w, "Senddata_Click")));
+                byte[] saved = File.ReadAllBytes(Path.Combine(dir, "visdata5.ivd"));
+                Assert.Equal("ISD2048", Encoding.ASCII.GetString(saved, 0, 7));
+                Assert.Equal(saved, State(line, "flash.bin").Take(saved.Length));
+            }
+        }
+
+        // J38: the settings edited on 基础参数 (a combo, a check box, a dimmer channel, a return time, a dimmer enable)
+        // reach the controller with 发送灯控参数 at their places; 单独发送场景 sends the scene page.
+        [Fact]
+        public void J38_SettingsAndScenesReachTheController()
+        {
+            using (var line = new ControllerLine())
+            using (var w = Window())
+            {
+                OpenProject(w);
+                OpenPort(w, line);
+                Tab(w, "场景编组");
+                Ui.Get<ComboBox>(w, "速度").SelectedIndex = 2;                       // scene 1's record: speed index + 1
+                Ui.Raise(w, "单独发送场景_Click");
+                Tab(w, "基础参数");
+                Ui.Get<ComboBox>(w, "默认场景").SelectedIndex = 4;
+                Ui.Get<CheckBox>(w, "调光").Checked = true;
+                Ui.Get<DataGridView>(w, "调光通道1")[1, 0].Value = "300";
+                Ui.Get<DataGridView>(w, "返回1_12")[2, 0].Value = "1.5s";
+                var enable = Ui.Get<DataGridView>(w, "dataGridView1");
+                enable.CurrentCell = enable[3, 0];
+                Ui.Call(w, "dataGridView1_CellClick", enable, new DataGridViewCellEventArgs(3, 0));
+                Ui.Raise(w, "发送灯控参数_Click");
+                Assert.True(Until(() => State(line, "settings-fe.bin").Length == 128 && State(line, "settings-ee.bin").Length == 32));
+                byte[] fe = State(line, "settings-fe.bin"), ee = State(line, "settings-ee.bin");   // 总工程 from 16, from 192
+                Assert.Equal(new byte[] { 4, 1 }, new[] { fe[39], fe[46] });
+                Assert.Equal(300, Ui.LE16(fe, 48));
+                Assert.Equal(new byte[] { 0x40, 0x30, 0x41 }, ee.Take(3));      // return time 2.0s (4), 1.5s (3); enabled
+                Assert.Equal(3, State(line, "flash.bin")[5 * 4096 + 0x20 + 16]);
+            }
+        }
+
+        // J39: an .ird file imported with button18 shows its tag and goes out as page 4 (button22); wall-panel codes
+        // edited in 墙板码导入 (button20) show as qmb and go out in page 0 (button21).
+        [Fact]
+        public void J39_IrAndWallPanelCodesReachTheController()
+        {
+            using (var line = new ControllerLine())
+            using (var w = Window())
+            {
+                OpenProject(w);
+                OpenPort(w, line);
+                byte[] ird = new byte[600];
+                Encoding.ASCII.GetBytes("IRD").CopyTo(ird, 0);
+                ird[3] = 0x2B; ird[599] = 0x77;
+                string file = Path.Combine(dir, "codes.ird");
+                File.WriteAllBytes(file, ird);
+                FileDialog(file);
+                Ui.Raise(w, "button18_Click");
+                Assert.Equal("IRD 2B", Ui.Get<TextBox>(w, "ird").Text);
+                Ui.Raise(w, "button22_Click");
+                Ui.OnDialog<墙板码导入>(d =>
+                {
+                    var grid = Ui.Get<DataGridView>(d, "墙板码表");
+                    foreach (var cell in new[] { Tuple.Create(0, "57"), Tuple.Create(1, "50"), Tuple.Create(2, "43"), Tuple.Create(5, "2C") })
+                    {
+                        grid[cell.Item1, 0].Value = cell.Item2;
+                        Ui.Call(d, "码表_CellEndEdit", grid, new DataGridViewCellEventArgs(cell.Item1, 0));
+                    }
+                    d.Close();
+                });
+                Ui.Raise(w, "button20_Click");
+                Assert.Equal("WPC 4400", Ui.Get<TextBox>(w, "qmb").Text);
+                Ui.Raise(w, "button21_Click");
+                Assert.True(Until(() => State(line, "flash.bin").Length >= 5 * 4096 && State(line, "settings-fe.bin").Length > 0));
+                byte[] flash = State(line, "flash.bin");
+                Assert.Equal(ird, flash.Skip(4 * 4096).Take(600));
+                Assert.Equal(new byte[] { 0x57, 0x50, 0x43, 0, 0, 0x2C }, flash.Skip(0x400).Take(6));
+            }
+        }
+
+        // J40: selecting scene 3 sends the relay frame (EA) for it; a relay click and the dimmer slider change it; a
+        // scene's effect picker writes its record, which marks the scene and comes back when the scene is selected again.
+        [Fact]
+        public void J40_ScenesRelaysAndDimmersGoOutInTheRelayFrame()
+        {
+            using (var line = new ControllerLine())
+            using (var w = Window())
+            {
+                OpenProject(w);
+                OpenPort(w, line);
+                Tab(w, "场景编组");
+                Ui.Call(w, "场景0_Click", w.场景[2], EventArgs.Empty);
+                Assert.True(Until(() => State(line, "relays.bin").FirstOrDefault() == 2));
+                var relays = Ui.Get<Control>(w, "继电器");
+                int left = Ui.Get<Label>(w, "label5").Width, width = relays.Width - Ui.Get<Control>(w, "panel1").Width / 2 - left;
+                Ui.Call(w, "继电器_MouseDown", relays, new MouseEventArgs(MouseButtons.Left, 1, left + width * 3 / 24, 5, 0));
+                var dimmer = Ui.Get<TrackBar>(w, "调光1");
+                dimmer.Value = 120;
+                Ui.Raise(w, "调光1_Scroll");
+                Assert.True(Until(() => State(line, "relays.bin").Length == 769 && State(line, "relays.bin")[1 + 2 * 24 + 10] == 120));
+                byte[] scene3 = State(line, "relays.bin").Skip(1 + 2 * 24).Take(12).ToArray();
+                Assert.Equal(new byte[] { 0, 1, 0, 0, 0, 0, 0, 0, 0, 0, 120, 0 }, scene3);
+
+                var picker = Ui.Get<ComboBox>(w, "非音频效果选择");
+                picker.SelectedIndex = 1;
+                Assert.Equal(Color.Red, w.固定名[2].ForeColor);
+                Ui.Call(w, "场景0_Click", w.场景[0], EventArgs.Empty);
+                Assert.Equal(0, picker.SelectedIndex);
+                Ui.Call(w, "场景0_Click", w.场景[2], EventArgs.Empty);
+                Assert.Equal(1, picker.SelectedIndex);
+            }
+        }
+
+        // J41: a new recording (录制加), started (开始录制) with the console on the line, fills 录制步数 with the console's
+        // steps; stopped (button31) and saved (button30), the .SOR file holds them; a selected step goes out on DMX512.
+        [Fact]
+        public void J41_RecordingFromTheConsoleFillsTheStepsAndIsSaved()
+        {
+            using (var line = new ControllerLine())
+            using (var w = Window())
+            {
+                var console = new byte[3 * 512];
+                for (int s = 0; s < 3; s++) { console[s * 512] = (byte)(10 + s); console[s * 512 + 511] = (byte)(20 + s); }
+                File.WriteAllBytes(Path.Combine(line.StateDir, "console.bin"), console);
+                OpenProject(w);
+                OpenPort(w, line);
+                Tab(w, "控台录制");
+                Ui.Raise(w, "录制加_Click");
+                Ui.Raise(w, "开始录制_Click");
+                var steps = Ui.Get<ListView>(w, "录制步数");
+                Assert.True(Until(() => steps.Items.Count >= 3), DeviceLog(line));
+                Ui.Raise(w, "button31_Click");
+                Ui.Raise(w, "button30_Click");
+                byte[] sor = File.ReadAllBytes(Path.Combine(dir, "素材", "录制素材1.SOR"));
+                int n = Ui.LE16(sor, 32);
+                Assert.Equal(steps.Items.Count, n);
+                Assert.Equal(console, sor.Skip(1024).Take(3 * 512));
+                steps.Items[1].Selected = true;
+                Assert.Equal(console.Skip(512).Take(512), w.DMX512.Take(512));
+            }
+        }
+
+        // J41: a saved recording, selected in 录制列表, lists its steps; the preview (button32) steps through them;
+        // deleting a step (toolStripButton5) moves the next one up; 录制减 deletes the recording and its file.
+        [Fact]
+        public void J41_BrowsePreviewAndDeleteARecording()
+        {
+            var sor = new byte[1024 + 3 * 512];
+            Encoding.ASCII.GetBytes("SORR").CopyTo(sor, 0);
+            sor[32] = 3; sor[35] = 2; sor[37] = 1;                                   // 3 steps, all 512 channels, 100 ms
+            for (int s = 0; s < 3; s++) sor[1024 + s * 512] = (byte)(10 + s);
+            string file = Path.Combine(dir, "素材", "回放.SOR");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllBytes(file, sor);
+            using (var w = Window())
+            {
+                OpenProject(w);
+                Tab(w, "控台录制");
+                var records = Ui.Get<ListView>(w, "录制列表");
+                var steps = Ui.Get<ListView>(w, "录制步数");
+                records.Items[0].Selected = true;
+                Assert.Equal(3, steps.Items.Count);
+                Assert.Equal(10, w.DMX512[0]);
+                Ui.Raise(w, "button32_Click");
+                Assert.True(Until(() => steps.SelectedItems.Count > 0 && steps.SelectedItems[0].Index == 2));
+                Ui.Raise(w, "button32_Click");
+                steps.SelectedItems.Clear();
+                steps.Items[0].Selected = true;
+                Ui.Raise(w, "toolStripButton5_Click");
+                Assert.Equal(2, steps.Items.Count);
+                Assert.Equal(11, w.DMX512[0]);
+                Ui.Raise(w, "录制减_Click");
+                Assert.Empty(records.Items);
+                Assert.False(File.Exists(file));
+            }
+        }
+
+        // J42: discovery on line A lists the stand-in's fixture; selecting it reads its info (model, channels, address);
+        // a new address (big-endian on the line) is set and read back.
+        [Fact]
+        public void J42_DiscoveryListsTheFixtureAndReadsItsInfo()
+        {
+            using (var line = new ControllerLine("--fixture", "A:4D5A00000001:300:8/16:Maker:Spot:Pan/Tilt/Dimmer"))
+            using (var w = Window())
+            {
+                OpenProject(w);
+                OpenPort(w, line);
+                Tab(w, "RDM功能");
+                Ui.Raise(w, "开始搜索_Click");
+                var found = Ui.Get<ListView>(w, "灯具搜索列表A");
+                Assert.True(Until(() => Ui.Get<Label>(w, "搜索状态").Text == "搜索完成."));
+                Assert.Equal(new[] { "4D-5A-00-00-00-01" }, found.Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text));
+                found.Items[0].Selected = true;
+                var info = Ui.Get<TextBox>(w, "textBox3");
+                Assert.True(Until(() => info.Text.Contains("DMX地址:300")));
+                Assert.Contains("产品型号:Spot", info.Text);
+                Assert.Contains("通道数:8", info.Text);
+                Ui.Get<TextBox>(w, "修改地址").Text = "301";
+                Ui.Raise(w, "修改地址按钮_Click");
+                Assert.True(Until(() => info.Text.Contains("DMX地址:301")));
+                Assert.Contains("address=301", Rdm(line));
+            }
+        }
+
+        // J42: on the selected fixture, a personality change, identify, the slot names, mute and unmute-all; the line
+        // select (RDM页) and discovery on line B.
+        [Fact]
+        public void J42_PersonalityIdentifySlotsMuteAndLineB()
+        {
+            using (var line = new ControllerLine("--fixture", "A:4D5A00000001:1:8/16:Maker:Spot:Pan/Tilt/Dimmer",
+                "--fixture", "B:4D5A00000002:1:4:Maker:Par:"))
+            using (var w = Window())
+            {
+                OpenProject(w);
+                OpenPort(w, line);
+                Tab(w, "RDM功能");
+                Ui.Raise(w, "开始搜索_Click");
+                var found = Ui.Get<ListView>(w, "灯具搜索列表A");
+                Assert.True(Until(() => found.Items.Count == 1));
+                found.Items[0].Selected = true;
+                var info = Ui.Get<TextBox>(w, "textBox3");
+                Assert.True(Until(() => info.Text.Contains("通道数:8")));
+                Ui.Get<ComboBox>(w, "修改通道").SelectedIndex = 1;
+                Ui.Raise(w, "修改通道按钮_Click");
+                Assert.True(Until(() => info.Text.Contains("通道数:16")));
+                Ui.Raise(w, "单独点歌开_Click");
+                Ui.Raise(w, "单个mute_Click");
+                Assert.True(Until(() => Rdm(line).Contains("A 4D5A00000001 address=1 personality=2 identify=1 muted=1")));
+                Ui.Raise(w, "获取通道信息_Click");
+                var slots = Ui.Get<TextBox>(w, "textBox4");
+                Assert.True(Until(() => slots.Text.Contains("3.Dimmer")));
+                Assert.Contains("1.Pan\r\n2.Tilt", slots.Text);
+                Ui.Raise(w, "解除所有Mute_Click");
+                Assert.True(Until(() => Rdm(line).Contains("muted=1") == false));
+
+                Ui.Get<TabControl>(w, "RDM页").SelectedIndex = 1;
+                Ui.Raise(w, "开始搜索B_Click");
+                var foundB = Ui.Get<ListView>(w, "灯具搜索列表B");
+                Assert.True(Until(() => foundB.Items.Count == 1));
+                Assert.Equal("4D-5A-00-00-00-02", foundB.Items[0].SubItems[1].Text);
+            }
+        }
+
+        // J42 branch: a discovery on a line without fixtures reports that none was found.
+        [Fact]
+        public void DiscoveryWithoutFixturesSaysNoneFound()
+        {
+            using (var line = new ControllerLine())
+            using (var w = Window())
+            {
+                OpenProject(w);
+                OpenPort(w, line);
+                Tab(w, "RDM功能");
+                Ui.Raise(w, "开始搜索_Click");
+                Assert.True(Until(() => Ui.Get<Label>(w, "搜索状态").Text == "没有搜索到设备"));
+                Assert.Empty(Ui.Get<ListView>(w, "灯具搜索列表A").Items);
+            }
+        }
+
+        // J36 error path: a port that does not exist is reported and leaves the port closed, ready for another try.
+        [Fact]
+        public void OpeningAMissingPortReportsItAndStaysClosed()
+        {
+            using (var w = Window())
+            {
+                Ui.Get<ComboBox>(w, "comboBox1").Text = Path.Combine(dir, "ttyNone");
+                Assert.NotNull(Message(() => Ui.Raise(w, "button1_Click")));
+                Assert.False(w.port.IsOpen);
+                Assert.Equal("打开串口", Ui.Get<Button>(w, "button1").Text);
+                Assert.True(Ui.Get<ComboBox>(w, "comboBox1").Enabled);
+            }
+        }
+
+        // J37 error path: with no controller answering, the upload stops and reports failure.
+        [Fact]
+        public void UploadWithoutAnAnswerReportsFailure()
+        {
+            using (var w = Window())
+            {
+                OpenProject(w);
+                Assert.Equal("发送失败", Message(() => Ui.Raise(w, "Senddata_Click")));
+                Assert.True(w.Enabled);
+            }
+        }
+    }
+}
