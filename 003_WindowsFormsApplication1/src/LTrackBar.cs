@@ -558,10 +558,11 @@ namespace WindowsFormsApplication1
         protected override void SetBoundsCore(int x, int y, int width, int height, BoundsSpecified specified)
         {
             
-            // This forces the long side to room for all 2048 columns at 2*BarSize each. With
-            // BarSize 20 that is 81921 px, whatever size the designer or layout asks for, until
-            // 修改大小 sets the column count: Mono's layout calls this again after 修改大小.
-            int Height1 = 2048 * _BarSize * 2 + 1;
+            // This forces the long side to room for all 2048 columns at 2*BarSize each, whatever size
+            // the designer or layout asks for, until 修改大小 sets the column count: Mono's layout calls
+            // this again after 修改大小. An X11 window is at most 32767 px long (the 81921 px of BarSize
+            // 20 made the first paint after a tab change throw), so under X11 the strip holds 819 columns.
+            int Height1 = Math.Min(2048 * _BarSize * 2 + 1, 32767);
             if (_Orientation == Orientation.Horizontal_LR || _Orientation == Orientation.Horizontal_RL)
             {
                 base.SetBoundsCore(x, y, width, Height1, specified);

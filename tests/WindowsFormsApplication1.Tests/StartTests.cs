@@ -37,5 +37,23 @@ namespace WindowsFormsApplication1.Tests
                 File.Delete(Path.Combine(dir, "J01闪烁.SOB"));
             }
         }
+
+        // Before any material sets its column count, the editor's channel strip is painted again on coming back from
+        // another tab: its width stays within what an X11 window can be, so the paint doesn't throw.
+        [Fact]
+        public void ComingBackToTheEditorTabPaintsTheChannelStrip()
+        {
+            using (var window = Ui.Window())
+            {
+                window.WindowState = FormWindowState.Maximized;
+                var tabs = Ui.Get<TabControl>(window, "tabControl1");
+                foreach (int tab in new[] { 5, 0 })
+                {
+                    tabs.SelectedIndex = tab;
+                    for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(25); }
+                }
+                Assert.True(Ui.Get<Control>(window, "lTrackBar1").Visible);
+            }
+        }
     }
 }
