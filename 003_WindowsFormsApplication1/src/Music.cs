@@ -11,8 +11,8 @@ namespace WindowsFormsApplication1
     /// </summary>
     public class Music
     {
-        private Mp3FileReader reader;
-        private IWavePlayer device;
+        internal Mp3FileReader reader;
+        internal IWavePlayer device;
         private double schedule;
 
         public string FileName;

@@ -78,8 +78,10 @@ namespace WindowsFormsApplication1
         FormWindowState _lastState;
 
         public Music Music = new Music();
-        IWavePlayer _device;
-        WaveStream _reader, reader;
+        // The song's player and reader, which closing the window disposes (DisposeAll).
+        IWavePlayer _device => Music.device;
+        WaveStream _reader => Music.reader;
+        WaveStream reader;
         NLayerAudioFileReader audioFileReader;
         Mp3File mp3File;
         Bitmap resultBitmap;

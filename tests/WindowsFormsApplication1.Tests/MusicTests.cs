@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 namespace WindowsFormsApplication1.Tests
@@ -30,6 +31,19 @@ namespace WindowsFormsApplication1.Tests
             Assert.Equal("0:01", music.GetFormatTime());
             // The last 60 % of the 1.55 s song take 0.93 s.
             Assert.True(clock.ElapsedMilliseconds >= 850, clock.ElapsedMilliseconds + " ms");
+        }
+
+        // Closing the main window (its FormClosing, with nothing to save) stops the song that is playing.
+        [Fact]
+        public void ClosingTheWindowStopsTheSong()
+        {
+            using (var w = Ui.Window())
+            {
+                w.Music.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "song120.mp3");
+                w.Music.MusicPlay(false);
+                Ui.Call(w, "视觉编辑主界面_FormClosing", w, new FormClosingEventArgs(CloseReason.UserClosing, false));
+                Assert.Equal(PlayStates.Stop, w.Music.PlayState);
+            }
         }
     }
 }
