@@ -26,8 +26,8 @@ namespace WindowsFormsApplication1
             }
             catch (NotImplementedException ex)
             {
-                // The machine code is read through WMI (System.Management), which Mono does not
-                // implement.
+                // The machine code is read through WMI (System.Management); where it is not
+                // implemented there is no machine code to register.
                 machineCode = null;
                 机器码.Text = "无法读取本机机器码: " + ex.Message;
             }

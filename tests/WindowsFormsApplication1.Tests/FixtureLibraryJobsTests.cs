@@ -403,7 +403,7 @@ namespace WindowsFormsApplication1.Tests
             }
         }
 
-        // J44: the registration dialog shows the machine code line and refuses a code it cannot check: nothing is
+        // J44: the registration dialog shows this machine's code (16 hex digits) and refuses a wrong code: nothing is
         // stored and Art-Net (button44) stays disabled.
         [Fact]
         public void WrongRegistrationCodeIsRefusedAndNothingStored()
@@ -421,7 +421,7 @@ namespace WindowsFormsApplication1.Tests
                 });
                 Ui.Raise(w, "注册ToolStripMenuItem_Click");
 
-                Assert.False(string.IsNullOrEmpty(machine));
+                Assert.Matches("^[0-9A-F]{16}$", machine);
                 Assert.Equal("注册码无效", message);
                 Assert.False(w.button44.Enabled);
                 Assert.Equal(before, w.LoadRegistrationCode());
