@@ -64,7 +64,7 @@ namespace WindowsFormsApplication1.Tests
         public static 视觉编辑主界面 Window()
         {
             // Earlier tests' windows are finalized now, not while this one draws: libgdiplus deletes their fonts on the
-            // finalizer thread, and that raced with the fonts a window makes (a double free in GdipDeleteFont).
+            // finalizer thread, and a run once crashed there (a double free in GdipDeleteFont) while a later window drew.
             GC.Collect();
             GC.WaitForPendingFinalizers();
             var w = new 视觉编辑主界面();
