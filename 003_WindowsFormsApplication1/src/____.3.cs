@@ -37,12 +37,6 @@ namespace WindowsFormsApplication1
 				{
 					int data = sw.Read(素材文件, 0, (int)sw.Length);
 					sw.Close();
-					// The loaded macro is the unchanged state 素材保存提示 compares against, as 加载素材 sets it.
-					素材校验 = 0;
-					foreach (byte b in 素材文件)
-					{
-						素材校验 += b;
-					}
 					ListStep.Items.Clear();
 					占用通道.Text = 素材文件[34].ToString();
 					总步数.Text = 素材文件[32].ToString();
