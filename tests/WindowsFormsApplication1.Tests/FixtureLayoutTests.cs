@@ -11,8 +11,8 @@ namespace WindowsFormsApplication1.Tests
     // J34 (fixture layout) and J25 (fixtures of a material), through the main window's own handlers.
     public class FixtureLayoutTests
     {
-        // A 配置 record as 双击事件_Tick writes it, at the cell (col,row).
-        static void Record(byte[] 配置, int i, string name, char group, int address, int channels, int col, int row)
+        // A 配置 record as 双击事件_Tick writes it, at the cell (col,row), its channel types 1..channels.
+        internal static void Record(byte[] 配置, int i, string name, char group, int address, int channels, int col, int row)
         {
             int r = 64 + 64 * i;
             byte[] n = System.Text.Encoding.Default.GetBytes(name);

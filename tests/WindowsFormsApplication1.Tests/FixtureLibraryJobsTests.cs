@@ -65,23 +65,6 @@ namespace WindowsFormsApplication1.Tests
             return w;
         }
 
-        // A 配置 record as the layout writes it: name "NNN--lib", group letter, cell, zero-based address, channel types.
-        static void Record(byte[] 配置, int i, string lib, char group, int address, int col, int row, params byte[] types)
-        {
-            int r = 64 + 64 * i;
-            byte[] n = Encoding.Default.GetBytes(address.ToString("D3") + "--" + lib);
-            Array.Copy(n, 0, 配置, r, Math.Min(13, n.Length));
-            配置[r + 13] = (byte)group;
-            配置[r + 14] = (byte)col;
-            配置[r + 15] = (byte)row;
-            int a = (group - 'A') * 512 + address - 1;
-            配置[r + 16] = (byte)a;
-            配置[r + 17] = (byte)(a >> 8);
-            配置[r + 18] = (byte)types.Length;
-            types.CopyTo(配置, r + 20);
-            配置[3] = (byte)Math.Max(配置[3], i + 1);
-        }
-
         static void RightClick(视觉编辑主界面 w, int fixture)
         {
             Ui.Call(w, "light1_MouseUp", w.light[fixture], new MouseEventArgs(MouseButtons.Right, 1, 3, 3, 0));
@@ -147,8 +130,8 @@ namespace WindowsFormsApplication1.Tests
         {
             using (var w = Ui.Window())
             {
-                Record(w.配置, 0, "PAR", 'A', 1, 2, 3, 1, 2, 3);
-                Record(w.配置, 1, "PAR", 'A', 4, 3, 3, 1, 2, 3);
+                FixtureLayoutTests.Record(w.配置, 0, "001--PAR", 'A', 1, 3, 2, 3);
+                FixtureLayoutTests.Record(w.配置, 1, "004--PAR", 'A', 4, 3, 3, 3);
                 Ui.Call(w, "打开灯具配置");
                 RightClick(w, 1);
                 string shown = null;
@@ -176,7 +159,7 @@ namespace WindowsFormsApplication1.Tests
         {
             using (var w = Ui.Window())
             {
-                Record(w.配置, 0, "PAR", 'A', 1, 2, 3, 1, 2, 3);
+                FixtureLayoutTests.Record(w.配置, 0, "001--PAR", 'A', 1, 3, 2, 3);
                 Ui.Call(w, "打开灯具配置");
                 RightClick(w, 0);
                 string message = null;
@@ -203,7 +186,7 @@ namespace WindowsFormsApplication1.Tests
         {
             using (var w = Ui.Window())
             {
-                Record(w.配置, 0, "PAR", 'A', 1, 2, 3, 1, 2, 3);
+                FixtureLayoutTests.Record(w.配置, 0, "001--PAR", 'A', 1, 3, 2, 3);
                 Encoding.Default.GetBytes("前排").CopyTo(w.配置, 9216);
                 w.配置[0x2601] = 1;
                 Ui.Call(w, "打开灯具配置");
@@ -310,9 +293,9 @@ namespace WindowsFormsApplication1.Tests
         视觉编辑主界面 EditingAPlacedLibrary()
         {
             var w = WithProject();
-            Record(w.配置, 0, "PAR", 'A', 1, 0, 0, 1, 2, 3);
-            Record(w.配置, 1, "WASH", 'A', 4, 1, 0, 1, 2, 3);
-            Record(w.配置, 2, "PAR", 'B', 7, 2, 0, 1, 2, 3);
+            FixtureLayoutTests.Record(w.配置, 0, "001--PAR", 'A', 1, 3, 0, 0);
+            FixtureLayoutTests.Record(w.配置, 1, "004--WASH", 'A', 4, 3, 1, 0);
+            FixtureLayoutTests.Record(w.配置, 2, "007--PAR", 'B', 7, 3, 2, 0);
             Ui.Call(w, "打开灯具配置");
             RightClick(w, 2);
             Ui.Raise(w, "修改灯库ToolStripMenuItem_Click");
