@@ -35,6 +35,7 @@ namespace WindowsFormsApplication1
 				string name = openFileDialog1.FileName;
 				using (System.IO.FileStream sw = new System.IO.FileStream(name, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Read))
 				{
+					Array.Resize(ref 素材文件, (int)sw.Length);
 					int data = sw.Read(素材文件, 0, (int)sw.Length);
 					sw.Close();
 					ListStep.Items.Clear();
