@@ -1365,6 +1365,7 @@ namespace WindowsFormsApplication1
                                             //将电表写入素材
                                             ByteCopy(自动素材, 48 + 素材帧转计数 * 2, 选择输出 - 1,2);
                                         素材帧转计数++;
+                                        自动素材[33] = (byte)素材帧转计数;
                                     }
                                     int 记录位置 = 0;
                                     while (记录位置 < 16)
