@@ -688,9 +688,10 @@ namespace WindowsFormsApplication1
                         string name = Encoding.Default.GetString(nameByte).Replace("\0", "");
                         非音频列表.Items[非音频列表.Items.Count - 1].SubItems[1].Text = name + "(导入)";
                         nameByte = Encoding.Default.GetBytes(name + "(导入)");
-                        // Writes the renamed name back into the block. A name longer than 26 bytes
-                        // after the suffix runs into the following bytes.
-                        ByteCopy(writeData2, 6, nameByte, 0, nameByte.Length);
+                        // Writes the renamed name back into the block's 26-byte title field, cut
+                        // to that length.
+                        Array.Resize(ref nameByte, 26);
+                        ByteCopy(writeData2, 6, nameByte, 0, 26);
 
 
                         // Reads the current end block of the project from its own index table,
