@@ -933,6 +933,10 @@ namespace WindowsFormsApplication1
             string name = "效果" + num + "(复制)";
             ListViewItem lvi = 非音频列表.Items.Add(num);
             lvi.SubItems.Add(name);
+            // The copy's title at 6 takes its listed name, as 保存块到工程 writes it.
+            byte[] 标题 = Encoding.Default.GetBytes(name);
+            System.Array.Resize(ref 标题, 26);
+            ByteCopy(fzwj, 6, 标题, 0, 26);
 
             i = 0;
             i = ByteCopy(i, 总工程, 24576, 2);
