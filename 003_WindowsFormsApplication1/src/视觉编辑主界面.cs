@@ -155,6 +155,7 @@ namespace WindowsFormsApplication1
             }
             for (int i = 0; i < 继电器名.Length; i++) 继电器名[i] = (i + 1).ToString();
             加载宏素材列表();
+            加载自定义参数();
             // The designer selects comboBox4's first channel count before it attaches
             // comboBox4_SelectedIndexChanged, so the library strip is sized for it here.
             lTrackBar2.修改大小(int.Parse(comboBox4.Text));
