@@ -59,7 +59,7 @@ namespace WindowsFormsApplication1
             this.灯具.Location = new Point(50, 10);
             this.灯具.Name = "灯具";
             this.灯具.Size = new Size(140, 23);
-            this.灯具.Click += new EventHandler(this.灯具_Click);
+            this.灯具.Click += new EventHandler(灯具_Click);
             // 分组标签
             this.分组标签.AutoSize = true;
             this.分组标签.Location = new Point(200, 15);
@@ -181,15 +181,16 @@ namespace WindowsFormsApplication1
             for (int y = 区.DH; y < 区.Height; y += 区.DH) e.Graphics.DrawLine(Pens.LightGray, 0, y, 区.Width, y);
         }
 
-        private void 灯具_Click(object sender, EventArgs e)
+        // Also the main window's 灯具 label's picker: it fills whichever control was clicked.
+        public static void 灯具_Click(object sender, EventArgs e)
         {
             OpenFileDialog F = new OpenFileDialog();
             F.Title = "请选择灯库";
             F.Filter = "灯库文件|*.dkf";
             if (F.ShowDialog() == DialogResult.OK)
             {
-                灯具.Tag = F.FileName;
-                灯具.Text = Path.GetFileNameWithoutExtension(F.FileName);
+                ((Control)sender).Tag = F.FileName;
+                ((Control)sender).Text = Path.GetFileNameWithoutExtension(F.FileName);
             }
         }
 

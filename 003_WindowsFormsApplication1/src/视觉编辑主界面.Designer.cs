@@ -3164,6 +3164,7 @@ namespace WindowsFormsApplication1
             this.滑步跑马素材2.MouseUp += this.滑步跑马素材2_MouseUp;
             this.滑步跑马素材2.SelectedIndexChanged += this.滑步跑马素材2_SelectedIndexChanged;
             this.灯光导出.Click += this.灯光导出_Click;
+            this.灯具.Click += 灯具配置2048.灯具_Click;
             this.灯具搜索列表B.SelectedIndexChanged += this.灯具搜索列表B_SelectedIndexChanged;
             this.灯具搜索列表C.SelectedIndexChanged += this.灯具搜索列表C_SelectedIndexChanged;
             this.灯具搜索列表D.SelectedIndexChanged += this.灯具搜索列表D_SelectedIndexChanged;
