@@ -3042,10 +3042,13 @@ namespace WindowsFormsApplication1
             this.修改灯库ToolStripMenuItem.Click += this.修改灯库ToolStripMenuItem_Click;
             this.修改通道按钮.Click += this.修改通道按钮_Click;
             this.偏移.Click += this.偏移_Click;
+            this.偏移X.KeyPress += this.半径_KeyPress;
             this.偏移X.TextChanged += this.偏移X_TextChanged;
+            this.偏移Y.KeyPress += this.半径_KeyPress;
             this.偏移Y.TextChanged += this.偏移Y_TextChanged;
             this.偏移步数.TextChanged += this.偏移步数_TextChanged;
             this.偏移设置.Click += this.偏移设置_Click;
+            this.停留时间.KeyPress += this.半径_KeyPress;
             this.停留时间.TextChanged += this.停留时间_TextChanged;
             this.全显.CheckedChanged += this.全显_CheckedChanged;
             this.删除.Click += this.删除_Click;
@@ -3118,6 +3121,7 @@ namespace WindowsFormsApplication1
             this.循环模式.SelectedIndexChanged += this.循环模式_SelectedIndexChanged;
             this.微调.KeyDown += this.微调_KeyDown;
             this.微调效果层.KeyDown += this.微调效果层_KeyDown;
+            this.总步数.KeyPress += this.半径_KeyPress;
             this.总步数.TextChanged += this.总步数_TextChanged;
             this.扇形X轴.Scroll += this.扇形X轴_Scroll;
             this.扇形Y轴.Scroll += this.扇形Y轴_Scroll;
@@ -3154,6 +3158,7 @@ namespace WindowsFormsApplication1
             this.每步渐变.CheckedChanged += this.每步渐变_CheckedChanged;
             this.注册ToolStripMenuItem.Click += this.注册ToolStripMenuItem_Click;
             this.清除所有灯具ToolStripMenuItem.Click += this.清除所有灯具ToolStripMenuItem_Click;
+            this.渐变时间.KeyPress += this.半径_KeyPress;
             this.渐变时间.TextChanged += this.渐变时间_TextChanged;
             this.滑步跑马素材1.DragDrop += this.滑步跑马素材1_DragDrop;
             this.滑步跑马素材1.DragOver += this.滑步跑马素材1_DragOver;
