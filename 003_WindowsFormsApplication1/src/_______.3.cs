@@ -385,11 +385,12 @@ namespace WindowsFormsApplication1
 
         private void 删除_Click(object sender, EventArgs e)
         {
-            // With several fixtures selected, each one is removed through 灯具删除. Otherwise the
-            // single target comes from the context menu's Tag.
+            // With several fixtures selected, each one is removed through 灯具删除, from the highest
+            // slot down, since each removal shifts the later slots. Otherwise the single target
+            // comes from the context menu's Tag.
             if (灯具选中表.Count > 1)
             {
-                foreach (Control sss in 灯具选中表)
+                foreach (Control sss in 灯具选中表.OrderByDescending(c => Convert.ToInt32(Regex.Replace(c.Tag.ToString(), "[^\\d]*", ""))))
                 {
                     素材取消选中(sss);
                     灯具删除(sss);
