@@ -512,5 +512,20 @@ namespace WindowsFormsApplication1.Tests
             Assert.Equal("1", Get<TextBox>("偏移X").Text);
             Assert.Equal(1, w.中心偏移[2 * 2048 + 1]);
         }
+
+        // J20/J23: the fields whose TextChanged int.Parses them take digits and Backspace only, so a letter never
+        // reaches int.Parse.
+        [Fact]
+        public void NumberFieldsRefuseLetters()
+        {
+            foreach (string box in new[] { "总步数", "停留时间", "渐变时间", "偏移X", "偏移Y" })
+            {
+                var letter = new KeyPressEventArgs('a');
+                var digit = new KeyPressEventArgs('5');
+                Invoke(Get<TextBox>(box), "OnKeyPress", letter);
+                Invoke(Get<TextBox>(box), "OnKeyPress", digit);
+                Assert.Equal(new[] { true, false }, new[] { letter.Handled, digit.Handled });
+            }
+        }
     }
 }

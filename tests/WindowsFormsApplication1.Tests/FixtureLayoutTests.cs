@@ -169,6 +169,26 @@ namespace WindowsFormsApplication1.Tests
             }
         }
 
+        // J34: deleting several selected fixtures removes those, not the ones that slide into their slots.
+        [Fact]
+        public void DeleteOfSeveralSelectedRemovesThoseFixtures()
+        {
+            using (var w = Window())
+            {
+                var 配置 = Ui.Get<byte[]>(w, "配置");
+                Record(配置, 2, "001--SPOT", 'C', 1, 2, 7, 1);
+                Ui.Call(w, "打开灯具配置");
+                var 选中 = Ui.Get<System.Collections.Generic.List<Control>>(w, "灯具选中表");
+                选中.Add(Light(w, 0));
+                选中.Add(Light(w, 1));
+
+                Ui.Call(w, "删除_Click", w.删除, EventArgs.Empty);
+
+                Assert.Equal(1, 配置[3]);
+                Assert.Equal("C001--SPOT", Light(w, 0).Name);
+            }
+        }
+
         // J34: the detail view widens the cells and shows whole names; switching back restores them.
         [Fact]
         public void DetailViewShowsWholeNamesInWiderCells()

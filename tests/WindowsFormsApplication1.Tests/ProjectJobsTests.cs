@@ -254,13 +254,14 @@ namespace WindowsFormsApplication1.Tests
             }
         }
 
-        // J06: an effect imported from another project opens with its clips (SlipTests checks its name and table entry).
+        // J06: an effect imported from another project opens with its clips, its long name cut to the 26-byte title
+        // (SlipTests checks its name and table entry).
         [Fact]
         public void J06_ImportedEffectOpensWithItsClips()
         {
             var other = new byte[9 * 4096];
             other[24576] = 1; other[24578] = 7; other[24580] = 9;
-            Encoding.Default.GetBytes("E").CopyTo(other, 7 * 4096 + 6);
+            Encoding.Default.GetBytes("LongEffectNameABCDEFGH").CopyTo(other, 7 * 4096 + 6);     // 22 bytes: with (导入) over 26
             other[7 * 4096 + 34] = 1;
             other[8 * 4096] = 31; other[8 * 4096 + 1] = 8; other[8 * 4096 + 3] = 3;
             Encoding.Default.GetBytes("红").CopyTo(other, 8 * 4096 + 4);
@@ -323,6 +324,7 @@ namespace WindowsFormsApplication1.Tests
                 Drop(w, "红");
                 Ui.Raise(w, "复制ToolStripMenuItem1_Click");
                 Assert.Equal(new[] { "效果1", "效果2(复制)" }, Names(w));
+                Assert.Equal("效果2(复制)", Encoding.Default.GetString(w.总工程, U16(w.总工程, 24580) * 4096 + 6, 26).TrimEnd('\0'));
                 Select(w, 1);
                 Assert.Equal("红", Clips(w).Single().Text);
             }
