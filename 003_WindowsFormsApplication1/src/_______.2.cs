@@ -132,7 +132,7 @@ namespace WindowsFormsApplication1
         {
             int i;
             int j;
-            int tr = this.继电器.Width - this.panel1.Width / 2 - this.label5.Width;
+            int tr = this.继电器.Width - this.label5.Width - 50;
             int ii = this.继电器.Height;
             // Only 11 columns are captured here, but later only the first 10 are compared.
             for (i = 0; i < 11; i++)
@@ -167,10 +167,8 @@ namespace WindowsFormsApplication1
             }
             for (j = 0; j < 8; j++)
             {
-                // The invalidated rectangle is derived from tr / 12 column spacing, while
-                // 继电器_Paint lays cells out with a different width, so the two geometries are
-                // computed independently.
-                Rectangle rege = new Rectangle(this.label5.Width + j * tr / 12 + 3 * tr / 96, ii / 8, tr / 48, tr / 48);
+                // The invalidated rectangles lie in the tr / 13 columns 继电器_Paint draws.
+                Rectangle rege = new Rectangle(this.label5.Width + j * tr / 13 + 3 * tr / 104, ii / 8, tr / 52, tr / 52);
                 if (this.选中继电器[j] != this.场景参数[this.选中场景, j + 6])
                 {
                     this.继电器.Invalidate(rege);
@@ -178,7 +176,7 @@ namespace WindowsFormsApplication1
             }
             for (j = 8; j < 10; j++)
             {
-                Rectangle rege = new Rectangle(this.label5.Width + j * tr / 12 + tr / 36, ii / 8, tr / 36, tr / 36);
+                Rectangle rege = new Rectangle(this.label5.Width + j * tr / 13 + tr / 39, ii / 8, tr / 39, tr / 39);
                 if (this.选中继电器[j] != this.场景参数[this.选中场景, j + 6])
                 {
                     this.继电器.Invalidate(rege);
@@ -381,21 +379,22 @@ namespace WindowsFormsApplication1
 
         /// <summary>
         /// Toggles the relay column under the cursor for the first scene flagged in column 0.
-        /// Columns are Width / 12 wide, and a click exactly on a boundary hits none of them.
+        /// Columns are those 继电器_Paint draws, Width / 13 wide, of which the first 10 hold relays;
+        /// a click exactly on a boundary hits none of them.
         /// </summary>
         private void 继电器_MouseDown(object sender, MouseEventArgs e)
         {
             int Width;
-            Width = 继电器.Width - panel1.Width / 2 - label5.Width;
+            Width = 继电器.Width - label5.Width - 50;
             int i;
             for (i = 0; i < 24; i++)
             {
                 if (场景参数[i, 0] == 1)
                 {
                     int j;
-                    for (j = 0; j < 12; j++)
+                    for (j = 0; j < 10; j++)
                     {
-                        if (e.X > label5.Width + j * Width / 12 && e.X < label5.Width + (j + 1) * Width / 12)
+                        if (e.X > label5.Width + j * Width / 13 && e.X < label5.Width + (j + 1) * Width / 13)
                         {
                             if (场景参数[i, j + 6] == 1)
                             {
@@ -406,7 +405,7 @@ namespace WindowsFormsApplication1
                                 场景参数[i, j + 6] = 1;
                             }
                             Rectangle re;
-                            re = new Rectangle(label5.Width + j * Width / 12 + 10, 0, Width / 12 - 20, 继电器.Height / 2);
+                            re = new Rectangle(label5.Width + j * Width / 13 + 10, 0, Width / 13 - 20, 继电器.Height / 2);
                             继电器.Invalidate(re);                           
                             break;
                         }
