@@ -171,7 +171,8 @@ namespace WindowsFormsApplication1
         }
 
         /// <summary>
-        /// Shows the scene's two dimmer levels (场景参数 columns 16 and 17) on 调光1 and 调光2.
+        /// Shows the scene's two dimmer levels (场景参数 columns 16 and 17) on 调光1 and 调光2, and its 12
+        /// dimmer levels (场景调光参数) on 调光T, whose ValueChanged shows them on 调光value.
         /// </summary>
         private void 调光value_chage(int i)
         {
@@ -179,6 +180,10 @@ namespace WindowsFormsApplication1
             调光1值.Text = 调光1.Value.ToString();
             调光2.Value = 场景参数[i, 17];
             调光2值.Text = 调光2.Value.ToString();
+            for (int a = 0; a < 12; a++)
+            {
+                调光T[a].Value = 场景调光参数[i, a];
+            }
         }
 
         /// <summary>
