@@ -2318,10 +2318,10 @@ namespace WindowsFormsApplication1
             this.qmb.Name = "qmb";
             this.qmb.Size = new System.Drawing.Size(120, 21);
             this.qmb.ReadOnly = true;
-            this.button19.Location = new System.Drawing.Point(190, 319);
+            this.button19.Location = new System.Drawing.Point(190, 349);
             this.button19.Name = "button19";
             this.button19.Size = new System.Drawing.Size(90, 23);
-            this.button19.Text = "编辑墙板码";
+            this.button19.Text = "编辑点歌码";
             this.button21.Location = new System.Drawing.Point(284, 319);
             this.button21.Name = "button21";
             this.button21.Size = new System.Drawing.Size(90, 23);
@@ -2334,10 +2334,10 @@ namespace WindowsFormsApplication1
             this.cmb.Name = "cmb";
             this.cmb.Size = new System.Drawing.Size(120, 21);
             this.cmb.ReadOnly = true;
-            this.button20.Location = new System.Drawing.Point(190, 349);
+            this.button20.Location = new System.Drawing.Point(190, 319);
             this.button20.Name = "button20";
             this.button20.Size = new System.Drawing.Size(90, 23);
-            this.button20.Text = "编辑点歌码";
+            this.button20.Text = "编辑墙板码";
             this.label64.Location = new System.Drawing.Point(10, 383);
             this.label64.Name = "label64";
             this.label64.Size = new System.Drawing.Size(50, 17);
