@@ -203,8 +203,27 @@ namespace WindowsFormsApplication1.Tests
             }
         }
 
-        // J40: selecting scene 3 sends the relay frame (EA) for it; a relay click and the dimmer slider change it; a
-        // scene's effect picker writes its record, which marks the scene and comes back when the scene is selected again.
+        // J39: the buttons 编辑墙板码 and 编辑点歌码 open 墙板码导入 on the page of their own codes.
+        [Fact]
+        public void J39_CodeButtonsOpenTheirOwnPage()
+        {
+            using (var w = Window())
+            {
+                Tab(w, "基础参数");
+                var buttons = Ui.Get<TabPage>(w, "tabPage6").Controls.OfType<Button>();
+                foreach (var pair in new[] { Tuple.Create("编辑墙板码", "墙板码"), Tuple.Create("编辑点歌码", "串口码") })
+                {
+                    string page = null;
+                    Ui.OnDialog<墙板码导入>(d => { page = d.tabControl1.SelectedTab.Text; d.Close(); });
+                    buttons.First(b => b.Text == pair.Item1).PerformClick();
+                    Assert.Equal(pair.Item2, page);
+                }
+            }
+        }
+
+        // J40: selecting scene 3 sends the relay frame (EA) for it; clicks on relays 2 and 10 (in the columns 继电器_Paint draws)
+        // and the dimmer slider change it; a scene's effect picker writes its record, which marks the scene and comes back when
+        // the scene is selected again.
         [Fact]
         public void J40_ScenesRelaysAndDimmersGoOutInTheRelayFrame()
         {
@@ -217,14 +236,15 @@ namespace WindowsFormsApplication1.Tests
                 Ui.Call(w, "场景0_Click", w.场景[2], EventArgs.Empty);
                 Assert.True(Until(() => State(line, "relays.bin").FirstOrDefault() == 2));
                 var relays = Ui.Get<Control>(w, "继电器");
-                int left = Ui.Get<Label>(w, "label5").Width, width = relays.Width - Ui.Get<Control>(w, "panel1").Width / 2 - left;
-                Ui.Call(w, "继电器_MouseDown", relays, new MouseEventArgs(MouseButtons.Left, 1, left + width * 3 / 24, 5, 0));
+                int left = Ui.Get<Label>(w, "label5").Width, column = (relays.Width - left - 50) / 13;
+                foreach (int relay in new[] { 1, 9 })
+                    Ui.Call(w, "继电器_MouseDown", relays, new MouseEventArgs(MouseButtons.Left, 1, left + relay * column + column / 2, 5, 0));
                 var dimmer = Ui.Get<TrackBar>(w, "调光1");
                 dimmer.Value = 120;
                 Ui.Raise(w, "调光1_Scroll");
                 Assert.True(Until(() => State(line, "relays.bin").Length == 769 && State(line, "relays.bin")[1 + 2 * 24 + 10] == 120));
                 byte[] scene3 = State(line, "relays.bin").Skip(1 + 2 * 24).Take(12).ToArray();
-                Assert.Equal(new byte[] { 0, 1, 0, 0, 0, 0, 0, 0, 0, 0, 120, 0 }, scene3);
+                Assert.Equal(new byte[] { 0, 1, 0, 0, 0, 0, 0, 0, 0, 1, 120, 0 }, scene3);
 
                 var picker = Ui.Get<ComboBox>(w, "非音频效果选择");
                 picker.SelectedIndex = 1;
@@ -233,6 +253,24 @@ namespace WindowsFormsApplication1.Tests
                 Assert.Equal(0, picker.SelectedIndex);
                 Ui.Call(w, "场景0_Click", w.场景[2], EventArgs.Empty);
                 Assert.Equal(1, picker.SelectedIndex);
+            }
+        }
+
+        // J40: the 12 dimmer sliders (调光T) show the selected scene's levels, so moving one changes only that scene.
+        [Fact]
+        public void J40_DimmerSlidersFollowTheSelectedScene()
+        {
+            using (var w = Window())
+            {
+                OpenProject(w);
+                Tab(w, "场景编组");
+                Ui.Call(w, "场景0_Click", w.场景[2], EventArgs.Empty);
+                w.调光T[3].Value = 90;
+                Ui.Call(w, "trackBar1_Scroll", w.调光T[3], EventArgs.Empty);
+                Ui.Call(w, "场景0_Click", w.场景[4], EventArgs.Empty);
+                Assert.Equal(0, w.调光T[3].Value);
+                Ui.Call(w, "场景0_Click", w.场景[2], EventArgs.Empty);
+                Assert.Equal("90", w.调光value[3].Text);
             }
         }
 
