@@ -1040,7 +1040,8 @@ namespace WindowsFormsApplication1
             if (鼠标按住)
             {
                 // A drag starts on the first move while the button is held, and carries the first
-                // selected item.
+                // selected item. The flag is cleared first: Mono's drag loop sends MouseMove back here.
+                鼠标按住 = false;
                 动作层素材1.DoDragDrop(动作层素材1.SelectedItems[0], DragDropEffects.Move);
             }
         }
@@ -1060,7 +1061,10 @@ namespace WindowsFormsApplication1
         private void 效果层素材1_MouseMove(object sender, MouseEventArgs e)
         {
             if (鼠标按住)
+            {
+                鼠标按住 = false;
                 效果层素材1.DoDragDrop(效果层素材1.SelectedItems[0], DragDropEffects.Move);
+            }
         }
 
         private void 效果层素材1_MouseUp(object sender, MouseEventArgs e)
@@ -1078,7 +1082,10 @@ namespace WindowsFormsApplication1
         private void 滑步跑马素材1_MouseMove(object sender, MouseEventArgs e)
         {
             if (鼠标按住)
+            {
+                鼠标按住 = false;
                 滑步跑马素材1.DoDragDrop(滑步跑马素材1.SelectedItems[0], DragDropEffects.Move);
+            }
         }
     }
 }
