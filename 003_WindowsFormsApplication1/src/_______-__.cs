@@ -37,9 +37,8 @@ namespace WindowsFormsApplication1
     partial class 视觉编辑主界面
     {
         /// <summary>
-        /// Dragging the playhead pushes the values of the frame under it into DMX512, but only for
-        /// channels whose fugai entry for that frame is above zero. Other channels keep what they
-        /// had.
+        /// Dragging the playhead clears DMX512, as 动作刻度_MouseUp does, then pushes the values of
+        /// the frame under it, but only for channels whose fugai entry for that frame is above zero.
         /// </summary>
         private void 播放起始线1_MouseUp(object sender, MouseEventArgs e)
         {
@@ -51,6 +50,7 @@ namespace WindowsFormsApplication1
             // Preview runs only while label27 holds more than three characters.
             if (label27.Text.Length > 3)
             {
+                DMX512 = new byte[fsize];
                 // A position past the last whole frame of 定点同步演示 falls back to frame 0, and the
                 // action, background and music lines go back to their start.
                 if (动作位置 >= 定点同步演示.Length / fsize)
@@ -70,8 +70,7 @@ namespace WindowsFormsApplication1
                     if (是否跟随动作 == 0) ByteCopy(动作归零, 0, fugai, 动作位置 * fsize, fsize);
                 }
                 else ByteCopy(动作归零, 0, fugai, 动作位置 * fsize, fsize);
-                // Only channels with a non-zero mask byte take the new value. The others keep
-                // their current output.
+                // Only channels with a non-zero mask byte take the new value. The others stay 0.
                 for (int 偏移 = 0; 偏移 < fsize; 偏移++)
                 {
                     if (动作归零[偏移] > 0) DMX512[偏移] = 新增值[偏移];
