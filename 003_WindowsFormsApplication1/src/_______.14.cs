@@ -363,8 +363,8 @@ namespace WindowsFormsApplication1
                 byte[] buffer = new byte[1024];
                 while (pipeClient != null && pipeClient.IsConnected)
                 {
-                    // A read returning 0 leaves IsConnected false once the server closes, which
-                    // ends the loop.
+                    // A read returning 0 means the server has closed; it ends the loop, since under
+                    // Mono IsConnected stays true.
                     int read = pipeClient.Read(buffer, 0, buffer.Length);
                     if (read > 0)
                     {
@@ -373,6 +373,7 @@ namespace WindowsFormsApplication1
                         string message = Encoding.UTF8.GetString(buffer, 0, read);
                         ProcessDrumMessage(message);
                     }
+                    else break;
                 }
             }
             catch (Exception ex)
