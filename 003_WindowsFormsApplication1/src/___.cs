@@ -1037,10 +1037,12 @@ namespace WindowsFormsApplication1
 
         private void 动作层素材1_MouseMove(object sender, MouseEventArgs e)
         {
-            if (鼠标按住)
+            if (鼠标按住 && 动作层素材1.SelectedItems.Count > 0)
             {
                 // A drag starts on the first move while the button is held, and carries the first
                 // selected item. The flag is cleared first: Mono's drag loop sends MouseMove back here.
+                // The selection is checked here too: Mono raises MouseDown before a press on empty
+                // space clears it.
                 鼠标按住 = false;
                 动作层素材1.DoDragDrop(动作层素材1.SelectedItems[0], DragDropEffects.Move);
             }
@@ -1060,7 +1062,7 @@ namespace WindowsFormsApplication1
 
         private void 效果层素材1_MouseMove(object sender, MouseEventArgs e)
         {
-            if (鼠标按住)
+            if (鼠标按住 && 效果层素材1.SelectedItems.Count > 0)
             {
                 鼠标按住 = false;
                 效果层素材1.DoDragDrop(效果层素材1.SelectedItems[0], DragDropEffects.Move);
@@ -1081,7 +1083,7 @@ namespace WindowsFormsApplication1
 
         private void 滑步跑马素材1_MouseMove(object sender, MouseEventArgs e)
         {
-            if (鼠标按住)
+            if (鼠标按住 && 滑步跑马素材1.SelectedItems.Count > 0)
             {
                 鼠标按住 = false;
                 滑步跑马素材1.DoDragDrop(滑步跑马素材1.SelectedItems[0], DragDropEffects.Move);
