@@ -469,15 +469,18 @@ namespace WindowsFormsApplication1
         /// <summary>
         /// Action time ruler. One tick is 4·放大倍率 px and a long tick comes every 10, labelled i/5.
         /// So tick 10 reads 2, each tick is a fifth of a second, and 3600 ticks cover 720 s. The
-        /// ruler is sized 16040·放大倍率 wide, past the last tick at 14400·放大倍率.
+        /// ruler is sized 16040·放大倍率 wide, past the last tick at 14400·放大倍率, up to 32766 px.
         /// </summary>
         private Bitmap Draw刻度()
         {
             动作刻度.Width = 16040 + 动作预览.Width;
             // The action background width is kept equal to the ruler so the layers scroll together
             // with the time scale.
-            动作层背景.Width = 16040 * 放大倍率 + 动作预览.Width;
-            动作刻度.Width = 16040 * 放大倍率 + 动作预览.Width;
+            // An X11 window is at most 32767 px wide here and a background image wider than 32766 px
+            // is not painted, so from zoom 3 the layers and the ruler end there (544 s at zoom 3,
+            // 326 s at zoom 5).
+            动作层背景.Width = Math.Min(16040 * 放大倍率 + 动作预览.Width, 32767);
+            动作刻度.Width = Math.Min(16040 * 放大倍率 + 动作预览.Width, 32766);
             Bitmap bmp = new Bitmap((int)(动作刻度.Width), 60);
             Graphics g = Graphics.FromImage(bmp);
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;

@@ -319,7 +319,7 @@ namespace WindowsFormsApplication1
             this.效果刻度.BackgroundImage = this.Draw效果刻度();
             this.动作刻度.BackgroundImage = this.Draw刻度();
 
-            this.动作层背景.Width = 动作刻度.Width + 动作预览.Width;
+            this.动作层背景.Width = Math.Min(动作刻度.Width + 动作预览.Width, 32767);
             this.效果播放最大值 = 76;
             this.动作播放最大值 = 76;
         }
