@@ -160,6 +160,18 @@ namespace WindowsFormsApplication1.Tests
             Assert.Equal(new object[] { 91, 62, 12, w.效果颜色 }, new object[] { flash.Left, flash.Top, flash.Width, flash.BackColor });
         }
 
+        // J27: Mono raises a list's MouseDown before a press on its empty space clears the selection; the move that
+        // follows starts no drag (it threw ArgumentOutOfRangeException at SelectedItems[0] and the program closed).
+        [Fact]
+        public void PressOnEmptyListSpaceStartsNoDrag()
+        {
+            var list = Get<ListView>("动作层素材1");
+            Item("动作层素材1", "走");
+            Mouse("动作层素材1_MouseDown", list, MouseButtons.Left, 20, 200);
+            list.SelectedItems.Clear();
+            Mouse("动作层素材1_MouseMove", list, MouseButtons.Left, 21, 200);
+        }
+
         // J28: a rubber band selects the two clips of row 1, a drag moves them together, 多选保持相对位置复制 copies
         // them after the row's end keeping their spacing and selects the copies, and 删除 removes the selection.
         [Fact]
@@ -270,6 +282,23 @@ namespace WindowsFormsApplication1.Tests
             Assert.Equal(0, w.总工程[153]);
         }
 
+        // J29: 放大 to zoom 5 keeps the action ruler within what X11 and libgdiplus draw here (from zoom 3 it threw GDI+
+        // GenericError), its ticks drawn as far as it reaches; 缩小 brings the clips back.
+        [Fact]
+        public void ZoomFiveAndBack()
+        {
+            var actions = Get<Control>("动作层背景");
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "走"), 115, 40);
+            Label walk = Clip(actions, "走");
+            for (int i = 0; i < 4; i++) Call("button28_Click_1", null, EventArgs.Empty);
+            Assert.Equal(new[] { 275, 200 }, new[] { walk.Left, walk.Width });
+            var ruler = (Bitmap)Get<Panel>("动作刻度").BackgroundImage;
+            Assert.InRange(ruler.Width, 32000, 32766);
+            Assert.NotEqual(0, ruler.GetPixel(1600 * 20 + 75, 29).A);                // tick 1600 (320 s)
+            for (int i = 0; i < 4; i++) Call("button29_Click", null, EventArgs.Empty);
+            Assert.Equal(new[] { 115, 40 }, new[] { walk.Left, walk.Width });
+        }
+
         // J29: the letter index (导入索引) has a button per first letter of the effect materials; without 全显 the
         // list shows the letter clicked, with 全显 all of them, the letter clicked selecting its first material.
         [Fact]
@@ -341,6 +370,23 @@ namespace WindowsFormsApplication1.Tests
             Assert.Equal(new byte[] { 200, 30 }, w.DMX512.Take(2));
         }
 
+        // J31: the action start line dragged past the end of a clip outputs the frame there, without the clip's channels.
+        [Fact]
+        public void StartLinePastAClipLeavesItsChannelsDark()
+        {
+            Drop("动作层背景_DragDrop", Get<Control>("动作层背景"), Item("动作层素材1", "走"), 75, 10);   // ch 1: frames 0-19
+            Drop("动作层背景_DragDrop", Get<Control>("动作层背景"), Item("动作层素材1", "跑"), 155, 40);  // frames 40-49
+            Label line = Get<Label>("播放起始线1");
+            for (int i = 0; i < 2; i++)                                                               // frame 15, then 30
+            {
+                Call("播放起始线1_MouseDown", line, new MouseEventArgs(MouseButtons.Left, 1, 1, 5, 0));
+                Call("播放起始线1_MouseMove", line, new MouseEventArgs(MouseButtons.Left, 0, 31, 5, 0));
+                Call("播放起始线1_MouseUp", line, new MouseEventArgs(MouseButtons.Left, 1, 31, 5, 0));
+                Assert.Equal(i == 0 ? 200 : 0, w.DMX512[0]);
+            }
+            Assert.Equal(135, line.Left);
+        }
+
         // The gaps (ms) between the steps the effect preview of 闪 (channel 2: 10, 20, 30) made while it ran for `ms`,
         // from its first step after the one it starts on.
         List<long> EffectSteps(int ms)
@@ -388,6 +434,35 @@ namespace WindowsFormsApplication1.Tests
                 Get<System.IO.Pipes.NamedPipeClientStream>("pipeClient")?.Dispose();
                 for (int i = 0; i < 100 && Get<object>("pipeClient") != null; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(50); }
                 beats.Kill();
+                beats.WaitForExit();
+            }
+        }
+
+        // J32: when the external beat program stops, the pipe loop goes back to connecting (it spun on 0-byte reads, as
+        // Mono keeps IsConnected true), and it connects again once the program is back.
+        [Fact]
+        public void ExternalBeatReconnectsAfterTheBeatProgramRestarts()
+        {
+            string args = "\"" + Path.Combine(Stubs(), "beat_pipe.py") + "\" 75";
+            var beats = System.Diagnostics.Process.Start("python3", args);
+            Label state = Get<Label>("label71");
+            try
+            {
+                for (int i = 0; i < 100 && !File.Exists("/tmp/CoreFxPipe_DrumPipe"); i++) System.Threading.Thread.Sleep(50);
+                Get<ComboBox>("BPM").SelectedIndex = 4;
+                Assert.True(Until(() => state.ForeColor == Color.Green, 5000), "connected");
+                beats.Kill();
+                beats.WaitForExit();
+                Assert.True(Until(() => state.ForeColor == Color.Black, 3000), "the loop saw the end");
+                beats = System.Diagnostics.Process.Start("python3", args);
+                Assert.True(Until(() => state.ForeColor == Color.Green, 15000), "connected again");
+            }
+            finally
+            {
+                Get<System.Threading.CancellationTokenSource>("cancellationTokenSource").Cancel();
+                Get<System.IO.Pipes.NamedPipeClientStream>("pipeClient")?.Dispose();
+                for (int i = 0; i < 100 && Get<object>("pipeClient") != null; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(50); }
+                if (!beats.HasExited) beats.Kill();
                 beats.WaitForExit();
             }
         }
