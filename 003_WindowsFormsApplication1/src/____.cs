@@ -103,13 +103,13 @@ namespace WindowsFormsApplication1
                  动作层2.Height = 动作层背景.Height / 6 + 18;
                 动作层.Height = 动作层背景.Height / 6 + 50;
                 动作背景线1.Height = 动作背景线2.Height = this.Height;
-                // When the music extension strip is shown, the action layers give up their height
-                // to it and the strip is placed directly below them.
+                // When the music extension strip is shown, the action layers give up its height and
+                // 20 more, and the strip is placed below the toolbar, as button38_Click lays it out.
                 if (音乐扩展区.Visible)
                 {
-                    动作层2.Height = this.tabPage1.Height - 音乐扩展区.Height - 50 + 18;
-                    动作层.Height =  this.tabPage1.Height - 音乐扩展区.Height - 50 + 50;
-                    音乐扩展区.Top = 动作层.Height;
+                    动作层2.Height = this.tabPage1.Height - 音乐扩展区.Height - 50 + 18 - 20;
+                    动作层.Height =  this.tabPage1.Height - 音乐扩展区.Height - 50 + 50 - 20;
+                    音乐扩展区.Top = 动作层.Height + 工具栏.Height;
 
                 }
                 // The toolbar and effect layer are stacked under the action layer, so these rows

@@ -81,11 +81,12 @@ namespace WindowsFormsApplication1
             fugai = new byte[fsize];
             if (音乐扩展区.Visible)
             {
-                // When the music strip is shown, the two action layers shrink by its height and
-                // the strip is placed directly under 动作层.
-                动作层2.Height = tabPage1.Height - 音乐扩展区.Height - 50 + 18;
-                动作层.Height = tabPage1.Height - 音乐扩展区.Height - 50 + 50;
-                音乐扩展区.Top = 动作层.Height;
+                // When the music strip is shown, the layout is button38_Click's: the two action layers
+                // shrink by its height and 20 more, and the toolbar then the strip sit under 动作层.
+                动作层2.Height = tabPage1.Height - 音乐扩展区.Height - 50 + 18 - 20;
+                动作层.Height = tabPage1.Height - 音乐扩展区.Height - 50 + 50 - 20;
+                工具栏.Top = 动作层.Height + 2;
+                音乐扩展区.Top = 动作层.Height + 工具栏.Height;
             }
         }
 

@@ -299,6 +299,19 @@ namespace WindowsFormsApplication1.Tests
             Assert.Equal(new[] { 115, 40 }, new[] { walk.Left, walk.Width });
         }
 
+        // J29/J33: with the music strip open, a switch to another tab and back keeps 打开音乐's layout: the toolbar under
+        // 动作层 and the strip under the toolbar (it had put the strip over the toolbar and its buttons).
+        [Fact]
+        public void MusicStripKeepsTheToolbarAcrossTabs()
+        {
+            Control layer = Get<Control>("动作层"), bar = Get<Control>("工具栏"), strip = Get<Control>("音乐扩展区");
+            strip.Visible = true;
+            var tabs = Get<TabControl>("tabControl1");
+            tabs.SelectedTab = Get<TabPage>("tabPage1");
+            tabs.SelectedTab = Get<TabPage>("tabPage2");
+            Assert.Equal(new[] { layer.Height + 2, layer.Height + bar.Height }, new[] { bar.Top, strip.Top });
+        }
+
         // J29: the letter index (导入索引) has a button per first letter of the effect materials; without 全显 the
         // list shows the letter clicked, with 全显 all of them, the letter clicked selecting its first material.
         [Fact]
