@@ -35,6 +35,10 @@ namespace WindowsFormsApplication1
 				string name = openFileDialog1.FileName;
 				using (System.IO.FileStream sw = new System.IO.FileStream(name, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Read))
 				{
+					// An empty file (FileMode.OpenOrCreate creates it when missing) leaves the current
+					// material, list and controls untouched, as in 加载素材.
+					if (sw.Length == 0)
+						return;
 					Array.Resize(ref 素材文件, (int)sw.Length);
 					int data = sw.Read(素材文件, 0, (int)sw.Length);
 					sw.Close();

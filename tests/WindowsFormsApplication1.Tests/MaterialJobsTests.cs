@@ -478,6 +478,22 @@ namespace WindowsFormsApplication1.Tests
             Assert.Equal(Action("J14大", 3), w.素材文件);
         }
 
+        // J14: a macro listed from the project's 素材 folder has no file in root\宏素材: a click opens an empty one there
+        // and leaves the material that was open as it was (it threw IndexOutOfRangeException).
+        [Fact]
+        public void MacroListedFromTheProjectLeavesTheOpenMaterial()
+        {
+            File.WriteAllBytes(Mat("T.SOM"), Action("T", 2));
+            File.WriteAllBytes(Mat("J14工程宏.SOB"), Action("J14工程宏", 1));
+            rootFiles.Add(Macro("J14工程宏"));
+            LoadLists();
+            List("动作层素材2").Items.Cast<ListViewItem>().Single(it => it.SubItems[1].Text == "T").Selected = true;
+            Page("宏素材页");
+            byte[] open = (byte[])w.素材文件.Clone();
+            List("宏素材").Items.Cast<ListViewItem>().Single(it => it.SubItems[1].Text == "J14工程宏").Selected = true;
+            Assert.Equal(open, w.素材文件);
+        }
+
         // J14: the macro list asks too before another macro replaces an edited one (No keeps its file, Yes saves it
         // in root\宏素材), and a macro just opened counts as unchanged.
         [Fact]
