@@ -42,13 +42,13 @@ namespace WindowsFormsApplication1.Tests
         static MouseEventArgs Left(int x) { return new MouseEventArgs(MouseButtons.Left, 1, x, 0, 0); }
 
         // Runs a handler that opens modal dialogs: a file dialog is given `file` and confirmed, any other
-        // dialog (a message box) is closed. Returns how many dialogs were answered.
+        // dialog (a message box) is closed, each once it is shown. Returns how many dialogs were answered.
         static int Answering(Action run, string file = null)
         {
             var done = new HashSet<Form>();
             EventHandler idle = (s, e) =>
             {
-                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && done.Add(f)).ToList())
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible && done.Add(f)).ToList())
                 {
                     var name = file == null ? null : Controls(f).OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown);
                     if (name == null) { f.Close(); continue; }
