@@ -711,19 +711,21 @@ namespace WindowsFormsApplication1
             byte[] temp = new byte[128];
             ByteCopy(temp, 0, 素材文件, 48, 128);
             List<Control> temp1 = new List<Control>();
-            // 灯具组 row d stands for label light[d-1], so row 0 must never be 1.
+            // 灯具组 row d stands for label light[d], as 打开灯具配置 and light1_CheckedChanged fill it.
             for (int d = 0; d < 100; d++)
             {
                 if (灯具组[d, 0] == 1)
                 {
-                    temp1.Add((Control)light[d - 1]);
+                    temp1.Add((Control)light[d]);
                 }
             }
             // The list is ordered by each fixture's vertical position on screen, not by slot.
             temp1 = temp1.OrderBy(o => o.Bounds.Y).ToList();//灯具列表
+            // Each fixture is listed by its whole name (group letter, address, '-', model), which the
+            // list's handlers parse; the compact layout view shows only the part before the '-'.
             foreach (Control sss in temp1)
             {
-                已选灯具列表.Items.Add(sss.Text);
+                已选灯具列表.Items.Add(sss.Name);
             }
             // With no fixtures, the first step is selected instead, so something stays selected.
             if (已选灯具列表.Items.Count > 0)

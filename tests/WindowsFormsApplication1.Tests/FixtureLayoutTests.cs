@@ -247,5 +247,19 @@ namespace WindowsFormsApplication1.Tests
                 Assert.Equal(2, Ui.Get<ListView>(w, "已选灯具列表").Items.Count);
             }
         }
+
+        // J25: 添加已选灯具 lists the ticked fixtures by their layout rows, the first fixture (灯具组 row 0) included, each
+        // by its whole name, which the list's handlers parse.
+        [Fact]
+        public void TickedFixturesAreListedFromTheirOwnRows()
+        {
+            using (var w = Window())
+            {
+                Ui.Call(w, "打开灯具配置");
+                Light(w, 0).Checked = true;
+                Ui.Call(w, "添加已选灯具");
+                Assert.Equal(new[] { "A001--PAR" }, Ui.Get<ListView>(w, "已选灯具列表").Items.Cast<ListViewItem>().Select(i => i.Text));
+            }
+        }
     }
 }
