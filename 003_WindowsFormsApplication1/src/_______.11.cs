@@ -221,21 +221,22 @@ namespace WindowsFormsApplication1
                 ofd.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + lab.Text + leixing;
                 byte[] Buff = new byte[1];
                 string filename2 = ofd.FileName;
-                // OpenOrCreate with Read access: if the clip file is missing, the buffer is empty
-                // and indexing byte 37 throws.
+                // A clip file that is missing or too short to hold byte 37 leaves the boxes as they
+                // are, and no empty file is created.
+                if (!File.Exists(filename2) || new FileInfo(filename2).Length < 38) return;
                 using (FileStream fs2 = new FileStream(filename2, FileMode.OpenOrCreate, FileAccess.Read))
                 {
                     Buff = new byte[fs2.Length];
                     int bytesRead2 = fs2.Read(Buff, 0, (int)fs2.Length);
                     fs2.Close();
                     z = Buff[37];
-                    // When byte 36 is above 1, byte 37 is ignored and the length uses a factor of
-                    // 1.
-                    if (Buff[36] > 1) z = 1;
+                    // When byte 36 is above 1, or byte 37 is 0, the length uses a factor of 1.
+                    if (Buff[36] > 1 || z == 0) z = 1;
                 }
 
                 // On the motion layer a clip is 2 px per step per repeat at the current zoom,
-                // unless byte 36 is above 1. Example: Width 240, z=3, zoom 2 gives 240/2/3/2 = 20.
+                // unless byte 36 is above 1 or byte 37 is 0. Example: Width 240, z=3, zoom 2 gives
+                // 240/2/3/2 = 20.
                 int rr = lab.Width / 2 / z / 放大倍率;
 
                 坐标起点.Text = ((lab.Left - 动作预览.Width) / 2 / 放大倍率).ToString();
@@ -267,13 +268,14 @@ namespace WindowsFormsApplication1
                 ofd.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + lab.Text + leixing;
                 byte[] Buff = new byte[1];
                 string filename2 = ofd.FileName;
+                if (!File.Exists(filename2) || new FileInfo(filename2).Length < 38) return;
                 using (FileStream fs2 = new FileStream(filename2, FileMode.OpenOrCreate, FileAccess.Read))
                 {
                     Buff = new byte[fs2.Length];
                     int bytesRead2 = fs2.Read(Buff, 0, (int)fs2.Length);
                     fs2.Close();
                     z = Buff[37];
-                    if (Buff[36] > 1) z = 1;
+                    if (Buff[36] > 1 || z == 0) z = 1;
                 }
 
 

@@ -546,5 +546,34 @@ namespace WindowsFormsApplication1.Tests
             }
             finally { File.Delete(copy); }
         }
+
+        // J28: 坐标修改 and 确定 on an action clip whose material holds 0 (byte 37) count a step as one frame; on a clip
+        // whose material file is gone they leave the clip as it is and make no empty file.
+        [Fact]
+        public void NumericPositionOfAZeroHoldOrMissingMaterial()
+        {
+            Material("停.SOM", "SORM", 0, new byte[] { 1, 2 }, 1024);
+            string file = Path.Combine(素材, "停.SOM");
+            byte[] m = File.ReadAllBytes(file);
+            m[36] = 1;                                                            // fade 1: 2 steps of one frame
+            File.WriteAllBytes(file, m);
+            Call("加载素材列表", Path.GetDirectoryName(w.文件路径) + "\\素材\\");
+            var actions = Get<Control>("动作层背景");
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "停"), 115, 10);
+            Label stop = Clip(actions, "停");
+            Mouse("label27_MouseUp", stop, MouseButtons.Right, 1, 10);
+            Call("坐标修改ToolStripMenuItem_Click", null, EventArgs.Empty);
+            TextBox start = Get<TextBox>("坐标起点"), length = Get<TextBox>("坐标长度");
+            Assert.Equal(new[] { "20", "2" }, new[] { start.Text, length.Text });
+            length.Text = "3";
+            Call("坐标起点_KeyPress", start, new KeyPressEventArgs('\r'));
+            Assert.Equal(new[] { 115, 6 }, new[] { stop.Left, stop.Width });
+
+            File.Delete(file);
+            Call("坐标修改ToolStripMenuItem_Click", null, EventArgs.Empty);
+            Call("坐标起点_KeyPress", start, new KeyPressEventArgs('\r'));
+            Assert.Equal(new[] { 115, 6 }, new[] { stop.Left, stop.Width });
+            Assert.False(File.Exists(file));
+        }
     }
 }
