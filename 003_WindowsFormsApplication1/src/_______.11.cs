@@ -602,6 +602,10 @@ namespace WindowsFormsApplication1
         }
         private void 生成偏移()
         {
+            // Until the offset box holds a number (it may be cleared while typing), the steps stay
+            // as they are.
+            int 偏移值;
+            if (!int.TryParse(偏移步数.Text, out 偏移值)) return;
             Point yuan = 按下坐标;
             Point mu = 终点坐标;
 
@@ -646,7 +650,7 @@ namespace WindowsFormsApplication1
             {
                 // The shift is skipped when the offset is zero, so the freshly generated steps are
                 // left as they are.
-                if (偏移.Checked && int.Parse(偏移步数.Text) != 0)
+                if (偏移.Checked && 偏移值 != 0)
                 {
                     // Per-fixture offset: for fixture k1, step ii is moved to step (ii +
                     // k1*offset) mod total steps. With 8 total steps and an offset of 2, fixture 3
@@ -693,8 +697,9 @@ namespace WindowsFormsApplication1
             }
         }
         /// <summary>
-        /// Any edit regenerates the move. 素材文件[44] records whether the offset was applied (1) or
-        /// the plain steps were regenerated (0).
+        /// Any edit regenerates the move (with the offset ticked, once the box holds a number).
+        /// 素材文件[44] records whether the offset was applied (1) or the plain steps were regenerated
+        /// (0).
         /// </summary>
         private void 偏移步数_TextChanged(object sender, EventArgs e)
         {

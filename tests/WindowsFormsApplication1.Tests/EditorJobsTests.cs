@@ -527,5 +527,25 @@ namespace WindowsFormsApplication1.Tests
                 Assert.Equal(new[] { true, false }, new[] { letter.Handled, digit.Handled });
             }
         }
+
+        // J23: clearing the phase offset box while 偏移 is ticked leaves the steps as they are until a number is typed.
+        [Fact]
+        public void ClearedPhaseOffsetLeavesTheSteps()
+        {
+            Fixture(0, 1, PanTilt);
+            Fixture(1, 11, PanTilt);
+            Open(0, "圆", Material(1, PanTilt, 0, 10));
+            var pad = Get<Panel>("模拟区");
+            Call("模拟区_MouseDown", pad, Left(170, 120));
+            Call("模拟区_MouseUp", pad, Left(170, 120));
+            var offset = Get<TextBox>("偏移步数");
+            offset.Text = "3";
+            Invoke(Get<CheckBox>("偏移"), "OnClick", EventArgs.Empty);
+            byte[] shifted = Column(1);
+            offset.Text = "";
+            Assert.Equal(shifted, Column(1));
+            offset.Text = "0";
+            Assert.Equal(Column(0), Column(1));
+        }
     }
 }
