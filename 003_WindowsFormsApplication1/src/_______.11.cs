@@ -47,11 +47,11 @@ namespace WindowsFormsApplication1
                         录制列表.SelectedItems.Clear();
                         录制列表.Items[录制列表.Items.Count - 1].Selected = true;
                         录制列表.Items[录制列表.Items.Count - 1].EnsureVisible();
-                        // The name is written into the header as 26 bytes from offset 5,
-                        // zero-padded or cut off.
+                        // The name is written into the recording's header (the copy, loaded by the
+                        // selection above) as 26 bytes from offset 5, zero-padded or cut off.
                         byte[] bb = System.Text.Encoding.Default.GetBytes(name);
                         System.Array.Resize(ref bb, 26);
-                        ByteCopy(素材文件, 5, bb, 0, 26);
+                        ByteCopy(录制素材文件, 5, bb, 0, 26);
                     }
                 }
                 else

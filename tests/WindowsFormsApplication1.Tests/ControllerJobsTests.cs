@@ -445,5 +445,27 @@ namespace WindowsFormsApplication1.Tests
                 Assert.True(w.Enabled);
             }
         }
+
+        // J41: 复制 on a recording names the copy in the recording's header, not in the open library material's.
+        [Fact]
+        public void J41_CopyOfARecordingTakesItsNameInTheRecording()
+        {
+            var sor = new byte[1024 + 512];
+            Encoding.ASCII.GetBytes("SORR").CopyTo(sor, 0);
+            sor[32] = 1; sor[35] = 2; sor[37] = 1;
+            Directory.CreateDirectory(Path.Combine(dir, "素材"));
+            File.WriteAllBytes(Path.Combine(dir, "素材", "回放.SOR"), sor);
+            using (var w = Window())
+            {
+                OpenProject(w);
+                Tab(w, "控台录制");
+                var records = Ui.Get<ListView>(w, "录制列表");
+                records.Items[0].Selected = true;
+                byte[] material = w.素材文件.Take(32).ToArray();
+                Ui.Call(w, "复制ToolStripMenuItem_Click", null, EventArgs.Empty);
+                Assert.Equal(material, w.素材文件.Take(32));
+                Assert.Equal("回放1", Encoding.Default.GetString(Ui.Get<byte[]>(w, "录制素材文件"), 5, 26).TrimEnd('\0'));
+            }
+        }
     }
 }
