@@ -47,11 +47,11 @@ namespace WindowsFormsApplication1
                         录制列表.SelectedItems.Clear();
                         录制列表.Items[录制列表.Items.Count - 1].Selected = true;
                         录制列表.Items[录制列表.Items.Count - 1].EnsureVisible();
-                        // The name is written into the header as 26 bytes from offset 5,
-                        // zero-padded or cut off.
+                        // The name is written into the recording's header (the copy, loaded by the
+                        // selection above) as 26 bytes from offset 5, zero-padded or cut off.
                         byte[] bb = System.Text.Encoding.Default.GetBytes(name);
                         System.Array.Resize(ref bb, 26);
-                        ByteCopy(素材文件, 5, bb, 0, 26);
+                        ByteCopy(录制素材文件, 5, bb, 0, 26);
                     }
                 }
                 else
@@ -221,21 +221,22 @@ namespace WindowsFormsApplication1
                 ofd.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + lab.Text + leixing;
                 byte[] Buff = new byte[1];
                 string filename2 = ofd.FileName;
-                // OpenOrCreate with Read access: if the clip file is missing, the buffer is empty
-                // and indexing byte 37 throws.
+                // A clip file that is missing or too short to hold byte 37 leaves the boxes as they
+                // are, and no empty file is created.
+                if (!File.Exists(filename2) || new FileInfo(filename2).Length < 38) return;
                 using (FileStream fs2 = new FileStream(filename2, FileMode.OpenOrCreate, FileAccess.Read))
                 {
                     Buff = new byte[fs2.Length];
                     int bytesRead2 = fs2.Read(Buff, 0, (int)fs2.Length);
                     fs2.Close();
                     z = Buff[37];
-                    // When byte 36 is above 1, byte 37 is ignored and the length uses a factor of
-                    // 1.
-                    if (Buff[36] > 1) z = 1;
+                    // When byte 36 is above 1, or byte 37 is 0, the length uses a factor of 1.
+                    if (Buff[36] > 1 || z == 0) z = 1;
                 }
 
                 // On the motion layer a clip is 2 px per step per repeat at the current zoom,
-                // unless byte 36 is above 1. Example: Width 240, z=3, zoom 2 gives 240/2/3/2 = 20.
+                // unless byte 36 is above 1 or byte 37 is 0. Example: Width 240, z=3, zoom 2 gives
+                // 240/2/3/2 = 20.
                 int rr = lab.Width / 2 / z / 放大倍率;
 
                 坐标起点.Text = ((lab.Left - 动作预览.Width) / 2 / 放大倍率).ToString();
@@ -267,13 +268,14 @@ namespace WindowsFormsApplication1
                 ofd.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + lab.Text + leixing;
                 byte[] Buff = new byte[1];
                 string filename2 = ofd.FileName;
+                if (!File.Exists(filename2) || new FileInfo(filename2).Length < 38) return;
                 using (FileStream fs2 = new FileStream(filename2, FileMode.OpenOrCreate, FileAccess.Read))
                 {
                     Buff = new byte[fs2.Length];
                     int bytesRead2 = fs2.Read(Buff, 0, (int)fs2.Length);
                     fs2.Close();
                     z = Buff[37];
-                    if (Buff[36] > 1) z = 1;
+                    if (Buff[36] > 1 || z == 0) z = 1;
                 }
 
 
@@ -600,6 +602,10 @@ namespace WindowsFormsApplication1
         }
         private void 生成偏移()
         {
+            // Until the offset box holds a number (it may be cleared while typing), the steps stay
+            // as they are.
+            int 偏移值;
+            if (!int.TryParse(偏移步数.Text, out 偏移值)) return;
             Point yuan = 按下坐标;
             Point mu = 终点坐标;
 
@@ -644,7 +650,7 @@ namespace WindowsFormsApplication1
             {
                 // The shift is skipped when the offset is zero, so the freshly generated steps are
                 // left as they are.
-                if (偏移.Checked && int.Parse(偏移步数.Text) != 0)
+                if (偏移.Checked && 偏移值 != 0)
                 {
                     // Per-fixture offset: for fixture k1, step ii is moved to step (ii +
                     // k1*offset) mod total steps. With 8 total steps and an offset of 2, fixture 3
@@ -691,8 +697,9 @@ namespace WindowsFormsApplication1
             }
         }
         /// <summary>
-        /// Any edit regenerates the move. 素材文件[44] records whether the offset was applied (1) or
-        /// the plain steps were regenerated (0).
+        /// Any edit regenerates the move (with the offset ticked, once the box holds a number).
+        /// 素材文件[44] records whether the offset was applied (1) or the plain steps were regenerated
+        /// (0).
         /// </summary>
         private void 偏移步数_TextChanged(object sender, EventArgs e)
         {
