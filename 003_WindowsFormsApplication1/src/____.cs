@@ -13,12 +13,12 @@ namespace WindowsFormsApplication1
     public partial class 视觉编辑主界面 : Form
     {
         /// <summary>
-        /// The form is hidden (opacity 0) while the panels are laid out so the user does not see
-        /// the intermediate positions. It is shown again at the end of the maximised branch.
+        /// The form is hidden (opacity 0) while the maximised layout runs so the user does not see
+        /// the intermediate positions. It is shown again at the end of the maximised branch, so a
+        /// minimised, restored or resized window stays visible.
         /// </summary>
         private void 视觉编辑主界面_Resize(object sender, EventArgs e)
         {
-            this.Opacity = 0;
             this.MaximizeBox = true;
             // Resize fires many times for one state change. Layout only runs when the window state
             // actually changes, and only the maximised state is laid out here.
@@ -26,7 +26,7 @@ namespace WindowsFormsApplication1
             _lastState = this.WindowState;
             if (this.WindowState == FormWindowState.Maximized)
             {
-                
+                this.Opacity = 0;
                 // The tab strip keeps a margin of its own left offset on the left and twice that
                 // on the right.
                 tabControl1.Width = this.Width - 3 * tabControl1.Left;

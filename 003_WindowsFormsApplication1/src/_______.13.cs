@@ -479,14 +479,16 @@ namespace WindowsFormsApplication1
                         // project is read to check the rhythm flag at byte 47.
                         openFileDialog2.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + labelNew.Text + yuanhou;
                         string filePath = openFileDialog2.FileName;
-                        // OpenOrCreate creates an empty file if it is missing.
-                        using (FileStream fs = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Read))
-                        {
-                            byte[] file = new byte[fs.Length];
-                            int r1 = fs.Read(file, 0, (int)fs.Length);
-                            fs.Close();
-                            if (file[47] > 0) labelNew.BackColor = 节奏颜色;
-                        }
+                        // A missing file, or one too short to hold byte 47, keeps the chase colour;
+                        // no empty file is created.
+                        if (File.Exists(filePath) && new FileInfo(filePath).Length >= 48)
+                            using (FileStream fs = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Read))
+                            {
+                                byte[] file = new byte[fs.Length];
+                                int r1 = fs.Read(file, 0, (int)fs.Length);
+                                fs.Close();
+                                if (file[47] > 0) labelNew.BackColor = 节奏颜色;
+                            }
                     }
                     else if (拖拽素材列表 == 2) labelNew.BackColor = 效果颜色; else labelNew.BackColor = 动作颜色;
                     int yy = 添加选中层数 - 30;

@@ -546,5 +546,37 @@ namespace WindowsFormsApplication1.Tests
             }
             finally { File.Delete(copy); }
         }
+
+        // J29: a window minimised and restored stays visible: only the maximised layout hides it while it runs (it was
+        // left at opacity 0 outside that layout).
+        [Fact]
+        public void RestoredWindowStaysVisible()
+        {
+            foreach (var state in new[] { FormWindowState.Minimized, FormWindowState.Normal })
+            {
+                w.WindowState = state;
+                Until(() => false, 300);
+            }
+            Assert.Equal(1.0, w.Opacity);
+        }
+
+        // J27: a chase material whose .SOS is shorter than its header (46 bytes) dropped on its list for effect row 1 adds
+        // a chase clip there, and its file stays as it was (indexing byte 47 threw).
+        [Fact]
+        public void ShortChaseFileDropsAsAChaseClip()
+        {
+            var m = new byte[46];
+            m[32] = 2; m[37] = 1;
+            File.WriteAllBytes(Path.Combine(素材, "滑.SOS"), m);
+            Call("加载素材列表", Path.GetDirectoryName(w.文件路径) + "\\素材\\");
+            Get<TabControl>("素材列表").SelectedIndex = 2;
+            var effects = Get<Panel>("效果层背景");
+            Mouse("su_MouseUp", effects, MouseButtons.Left, 300, 10);
+            var list = Get<ListView>("滑步跑马素材1");
+            Call("滑步跑马素材1_DragDrop", list, new DragEventArgs(new DataObject(Item("滑步跑马素材1", "滑")), 0, 0, 0, DragDropEffects.Move, DragDropEffects.Move));
+            Label clip = Clip(effects, "滑");
+            Assert.Equal(new object[] { 2, w.滑步颜色 }, new object[] { clip.Top, clip.BackColor });
+            Assert.Equal(m, File.ReadAllBytes(Path.Combine(素材, "滑.SOS")));
+        }
     }
 }
