@@ -482,11 +482,11 @@ namespace WindowsFormsApplication1
 			{
 				return;
 			}
-			// Every received byte is added to 串口录制, which grows with each read and is emptied when
-			// the port is closed.
-			串口接收数 += port.serialPort.BytesToRead;
 			//接受到的字节的长度
 			int length = port.serialPort.BytesToRead;
+			// Every received byte is added to 串口录制, which grows with each read and is emptied when
+			// the port is closed. The count is read once, so bytes arriving meanwhile wait for the next call.
+			串口接收数 += length;
 			//新建一个缓冲区存储接受到的字节
 			byte[] bytes = new byte[length];
 			//读取缓冲区中的字节
@@ -646,6 +646,12 @@ namespace WindowsFormsApplication1
 						}
 						newpath = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + newname + ".SOR";
 						oldpath = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + oldname + ".SOR";
+						// A name another material's file has is refused (Move would throw, the write below overwrite it).
+						if (string.Compare(newpath, oldpath, true) != 0 && System.IO.File.Exists(newpath))
+						{
+							System.Windows.Forms.MessageBox.Show("目标文件名已存在！", "错误", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+							return;
+						}
 						// Header bytes 5-30 hold the effect's name.
 						ByteCopy(录制素材文件, 5, b, 0, 26);
 						if (System.IO.File.Exists(oldpath))
@@ -713,6 +719,12 @@ namespace WindowsFormsApplication1
 							newpath = 根目录 + "\\宏素材\\" + newname + ".SOB";
 
 							oldpath = 根目录 + "\\宏素材\\" + oldname + ".SOB";
+							// A name another material's file has is refused (Move would throw, the write below overwrite it).
+							if (string.Compare(newpath, oldpath, true) != 0 && System.IO.File.Exists(newpath))
+							{
+								System.Windows.Forms.MessageBox.Show("目标文件名已存在！", "错误", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+								return;
+							}
 							ByteCopy(素材文件, 5, b, 0, 26);
 							if (System.IO.File.Exists(oldpath))
 							{
@@ -753,6 +765,12 @@ namespace WindowsFormsApplication1
 							newpath = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + newname + ".SOS";
 
 							oldpath = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + oldname + ".SOS";
+							// A name another material's file has is refused (Move would throw, the write below overwrite it).
+							if (string.Compare(newpath, oldpath, true) != 0 && System.IO.File.Exists(newpath))
+							{
+								System.Windows.Forms.MessageBox.Show("目标文件名已存在！", "错误", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+								return;
+							}
 							ByteCopy(素材文件, 5, b, 0, 26);
 							if (System.IO.File.Exists(oldpath))
 							{
@@ -792,6 +810,12 @@ namespace WindowsFormsApplication1
 							newpath = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + newname + ".SOE";
 
 							oldpath = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + oldname + ".SOE";
+							// A name another material's file has is refused (Move would throw, the write below overwrite it).
+							if (string.Compare(newpath, oldpath, true) != 0 && System.IO.File.Exists(newpath))
+							{
+								System.Windows.Forms.MessageBox.Show("目标文件名已存在！", "错误", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+								return;
+							}
 							ByteCopy(素材文件, 5, b, 0, 26);
 							if (System.IO.File.Exists(oldpath))
 							{
@@ -831,6 +855,12 @@ namespace WindowsFormsApplication1
 							newpath = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + newname + ".SOM";
 
 							oldpath = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + oldname + ".SOM";
+							// A name another material's file has is refused (Move would throw, the write below overwrite it).
+							if (string.Compare(newpath, oldpath, true) != 0 && System.IO.File.Exists(newpath))
+							{
+								System.Windows.Forms.MessageBox.Show("目标文件名已存在！", "错误", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+								return;
+							}
 							ByteCopy(素材文件, 5, b, 0, 26);
 							if (System.IO.File.Exists(oldpath))
 							{

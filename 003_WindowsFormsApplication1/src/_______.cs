@@ -336,9 +336,10 @@ namespace WindowsFormsApplication1
             op.FileName = path;
             byte[] bytes = new byte[op.FileName.Length];
             FileStream fs = new FileStream(op.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
-            // An empty field stores 0. Otherwise the text must parse as an integer, and only its
-            // low 8 bits are kept.
-            if (占用通道.Text == "") 素材文件[34] = 0; else 素材文件[34] = (byte)int.Parse(占用通道.Text);
+            // An empty or non-numeric field stores 0 (so the file just truncated is still written).
+            // Otherwise only the number's low 8 bits are kept.
+            int 占用;
+            if (int.TryParse(占用通道.Text, out 占用)) 素材文件[34] = (byte)占用; else 素材文件[34] = 0;
             //开始写入
             fs.Write(素材文件, 0, 素材文件.Length);
             //关闭流

@@ -529,5 +529,48 @@ namespace WindowsFormsApplication1.Tests
             item("J14宏2").Selected = true;
             Assert.Equal(2, boxes);
         }
+
+        // J13: renaming a material to the name of another one is refused with a message: both files, the open
+        // material's header and the list stay as they were (File.Move threw, after the header had been changed).
+        [Fact]
+        public void RenameOntoATakenNameIsRefused()
+        {
+            File.WriteAllBytes(Mat("A.SOM"), Action("A", 2));
+            File.WriteAllBytes(Mat("B.SOM"), Action("B", 3));
+            LoadLists();
+            var list = List("动作层素材2");
+            list.Items.Cast<ListViewItem>().Single(it => it.SubItems[1].Text == "B").Selected = true;
+
+            Ui.OnDialog<重命名>(d => { d.Controls.OfType<TextBox>().Single().Text = "A"; Click(d, "确定"); });
+            Answer(DialogResult.OK);                             // 目标文件名已存在！
+            Call("动作层素材2_MouseDoubleClick", list, new MouseEventArgs(MouseButtons.Left, 2, 5, 5, 0));
+
+            Assert.Equal(1, boxes);
+            Assert.Equal(Action("A", 2), File.ReadAllBytes(Mat("A.SOM")));
+            Assert.Equal(Action("B", 3), File.ReadAllBytes(Mat("B.SOM")));
+            Assert.Equal("B", Name(w.素材文件));
+            Assert.Equal("B", list.SelectedItems[0].SubItems[1].Text);
+        }
+
+        // J15: saving while the channel count box holds text that is no number writes the whole material with 0
+        // channels, as an empty box does (int.Parse threw after FileMode.Create had emptied the file).
+        [Fact]
+        public void SaveWithAChannelCountThatIsNoNumberWritesTheMaterial()
+        {
+            File.WriteAllBytes(Mat("A.SOM"), Action("A", 2));
+            LoadLists();
+            List("动作层素材2").Items[0].Selected = true;
+            var channels = Ui.Get<ComboBox>(w, "占用通道");
+            channels.SelectedIndex = -1;
+            channels.Text = "abc";
+
+            Answer(DialogResult.OK);                             // 保存素材成功
+            Raise("button12_Click");
+
+            byte[] m = File.ReadAllBytes(Mat("A.SOM"));
+            Assert.Equal(3072, m.Length);
+            Assert.Equal(0, m[34]);
+            Assert.Equal(Action("A", 2).Skip(1024), m.Skip(1024));
+        }
     }
 }
