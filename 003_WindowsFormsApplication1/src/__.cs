@@ -294,7 +294,9 @@ namespace WindowsFormsApplication1
                             break;
                         }
                     }
-                    if (!tmprepeat)
+                    // The address table (48..175) holds 64 fixtures; more would overwrite the
+                    // channel types at 176.
+                    if (!tmprepeat && tmpzshu < 64)
                     {
                         ByteCopy(素材文件, 48 + tmpzshu * 2, tmpaddr, 2);
                         tmpzshu++;
@@ -340,9 +342,8 @@ namespace WindowsFormsApplication1
                             // not reached.
                             if (tmpsc.Length == 0) return;
 
-                            // The existing count in this file is taken from the selected-fixture
-                            // list, not from byte 33 of the file.
-                            tmpzshu = 已选灯具列表.Items.Count;
+                            // The existing count in this file is its own byte 33.
+                            tmpzshu = tmpsc[33];
                             for (int b = 0; b < tmplight.Count; b++)
                             {
 
@@ -367,7 +368,7 @@ namespace WindowsFormsApplication1
                                         break;
                                     }
                                 }
-                                if (!tmprepeat)
+                                if (!tmprepeat && tmpzshu < 64)
                                 {
                                     ByteCopy(tmpsc, 48 + tmpzshu * 2, tmpaddr, 2);
                                     tmpzshu++;
@@ -386,7 +387,8 @@ namespace WindowsFormsApplication1
 
                         System.IO.FileStream fsw = new System.IO.FileStream(saveFileDialog.FileName, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None);
                         // 步骤一：获取输入内容
-                        if (占用通道.Text == "") tmpsc[34] = 0; else tmpsc[34] = (byte)int.Parse(占用通道.Text);
+                        int 占用;
+                        if (int.TryParse(占用通道.Text, out 占用)) tmpsc[34] = (byte)占用; else tmpsc[34] = 0;
 
                         fsw.Write(tmpsc, 0, tmpsc.Length);
                         // 步骤三：关闭流

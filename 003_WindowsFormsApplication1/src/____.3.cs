@@ -286,8 +286,10 @@ namespace WindowsFormsApplication1
 				}
 			}
 			// The count is stored as a single byte, so a value above 255 keeps only its low 8
-			// bits.
-			素材文件[32] = (byte)int.Parse(总步数.Text);
+			// bits. An empty or non-numeric box leaves the stored count as it was.
+			int 步数;
+			if (int.TryParse(总步数.Text, out 步数))
+				素材文件[32] = (byte)步数;
 		}
 
 		//联机指令
@@ -558,9 +560,10 @@ namespace WindowsFormsApplication1
 
 		private void 停留时间_TextChanged(System.Object sender, System.EventArgs e)
 		{
-			// The dwell time has a minimum of 1, which is 100 ms. An empty box is reset to 1 as
-			// well.
-			if (停留时间.Text == "" || int.Parse(停留时间.Text) < 1)
+			// The dwell time has a minimum of 1, which is 100 ms. An empty box, or text that is
+			// not a number (pasted, or too many digits), is reset to 1 as well.
+			int 停留;
+			if (!int.TryParse(停留时间.Text, out 停留) || 停留 < 1)
 				停留时间.Text = "1";
 			for (int i = 0; i < ListStep.Items.Count; i++)
 			{

@@ -418,7 +418,9 @@ namespace WindowsFormsApplication1
                 lightnames = lightnames.OrderBy(o => o.Bounds.Y).ToList();
                 lightnames = lightnames.OrderBy(o => o.Bounds.X).ToList();
                 int j = 0;
-                for (int i = 0; i < lightnames.Count; i++)
+                // The address table (48..175) holds 64 fixtures; more would overwrite the channel
+                // types at 176.
+                for (int i = 0; i < lightnames.Count && j < 64; i++)
                 {
                     // Names look like a universe letter, digits, then '-'. The digits are 1-based
                     // and stored 0-based, and B, C and D add 512, 1024 and 1536. For example,
@@ -501,7 +503,7 @@ namespace WindowsFormsApplication1
                             // empty.
                             if (素材文件.Length == 0) return;
                             j = 0;
-                            for (int k = 0; k < lightnames.Count; k++)
+                            for (int k = 0; k < lightnames.Count && j < 64; k++)
                             {
                                 String 灯具地址 = lightnames[k].Name.Replace(" ", "");
                                 string temp1 = 灯具地址.Substring(0, 1);
@@ -523,11 +525,13 @@ namespace WindowsFormsApplication1
                         // FileMode.Create truncates the file, so the entire buffer read above is
                         // rewritten.
                         FileStream aFile = new FileStream(saveFileDialog1.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
-                        // Byte 34 holds the occupied channel count. An empty text box stores 0.
-                        if (占用通道.Text == "")
-                            素材文件[34] = 0;
+                        // Byte 34 holds the occupied channel count. An empty or non-numeric text box
+                        // stores 0.
+                        int 占用;
+                        if (int.TryParse(占用通道.Text, out 占用))
+                            素材文件[34] = (byte)占用;
                         else
-                            素材文件[34] = (byte)int.Parse(占用通道.Text);
+                            素材文件[34] = 0;
                         aFile.Write(素材文件, 0, 素材文件.Length);
                         aFile.Close();
 

@@ -527,5 +527,55 @@ namespace WindowsFormsApplication1.Tests
                 Assert.Equal(new[] { true, false }, new[] { letter.Handled, digit.Handled });
             }
         }
+
+        // J20: a step count box emptied with Backspace keeps the material's count until a number is typed, and a hold
+        // of more digits than an int takes is 1 (both threw from TextChanged, which closed the program).
+        [Fact]
+        public void EmptiedStepCountAndOverlongHoldKeepTheHeader()
+        {
+            OpenAction();
+            Get<TextBox>("总步数").Text = "";
+            Assert.Equal(3, M[32]);
+            Get<TextBox>("总步数").Text = "2";
+            Assert.Equal(2, M[32]);
+            Get<TextBox>("停留时间").Text = "99999999999";
+            Assert.Equal(new object[] { "1", (byte)1 }, new object[] { Get<TextBox>("停留时间").Text, M[37] });
+        }
+
+        // J25: 添加到素材 with two materials selected adds the ticked fixture to each file after that file's own fixtures
+        // (not after the open material's), and a material holds 64 fixtures at most: its channel map at 176 stays. With a
+        // channel count that is no number, it and 保存地址 write each whole file with 0 channels (both threw after
+        // truncating it).
+        [Fact]
+        public void TickedFixturesGoIntoEachSelectedMaterialUpTo64()
+        {
+            for (int i = 0; i < 65; i++) Fixture(i, 101 + i, RGBW);
+            File.WriteAllBytes(Path.Combine(dir, "素材", "A.SOM"), Material(2, RGBW, 0));
+            File.WriteAllBytes(Path.Combine(dir, "素材", "B.SOM"), Material(2, RGBW, Enumerable.Range(0, 64).ToArray()));
+            Call("加载素材列表", dir + "\\素材\\");
+            var list = Get<ListView>("动作层素材2");
+            Select(list, 0, 1);
+            Call("打开灯具配置");
+            Select(w.LightGroup, 0);
+            Func<string, byte[]> file = n => File.ReadAllBytes(Path.Combine(dir, "素材", n + ".SOM"));
+            Func<byte[], int[]> addresses = m => Enumerable.Range(0, m[33]).Select(f => Ui.LE16(m, 48 + 2 * f)).ToArray();
+
+            Get<ComboBox>("占用通道").SelectedIndex = -1;
+            Get<ComboBox>("占用通道").Text = "四";
+            w.light[0].Checked = true;
+            Raise("button37_Click_1");
+            Assert.Equal(new[] { 0, 100 }, addresses(file("A")));
+            Assert.Equal(Enumerable.Range(0, 64), addresses(file("B")));
+            Assert.Equal(RGBW, file("B").Skip(176).Take(4));
+
+            for (int i = 1; i < 65; i++) w.light[i].Checked = true;
+            Raise("button13_Click");
+            foreach (byte[] m in new[] { file("A"), file("B"), M })
+            {
+                Assert.Equal(new object[] { 262144, Enumerable.Range(100, 64).ToArray(), RGBW },
+                             new object[] { m.Length, addresses(m), m.Skip(176).Take(4).ToArray() });
+            }
+            Assert.Equal(new byte[] { 0, 0 }, new[] { file("A")[34], file("B")[34] });
+        }
     }
 }
