@@ -286,8 +286,10 @@ namespace WindowsFormsApplication1
 				}
 			}
 			// The count is stored as a single byte, so a value above 255 keeps only its low 8
-			// bits.
-			素材文件[32] = (byte)int.Parse(总步数.Text);
+			// bits. An empty or non-numeric box leaves the stored count as it was.
+			int 步数;
+			if (int.TryParse(总步数.Text, out 步数))
+				素材文件[32] = (byte)步数;
 		}
 
 		//联机指令
@@ -482,11 +484,11 @@ namespace WindowsFormsApplication1
 			{
 				return;
 			}
-			// Every received byte is added to 串口录制, which grows with each read and is emptied when
-			// the port is closed.
-			串口接收数 += port.serialPort.BytesToRead;
 			//接受到的字节的长度
 			int length = port.serialPort.BytesToRead;
+			// Every received byte is added to 串口录制, which grows with each read and is emptied when
+			// the port is closed. The count is read once, so bytes arriving meanwhile wait for the next call.
+			串口接收数 += length;
 			//新建一个缓冲区存储接受到的字节
 			byte[] bytes = new byte[length];
 			//读取缓冲区中的字节
@@ -558,9 +560,10 @@ namespace WindowsFormsApplication1
 
 		private void 停留时间_TextChanged(System.Object sender, System.EventArgs e)
 		{
-			// The dwell time has a minimum of 1, which is 100 ms. An empty box is reset to 1 as
-			// well.
-			if (停留时间.Text == "" || int.Parse(停留时间.Text) < 1)
+			// The dwell time has a minimum of 1, which is 100 ms. An empty box, or text that is
+			// not a number (pasted, or too many digits), is reset to 1 as well.
+			int 停留;
+			if (!int.TryParse(停留时间.Text, out 停留) || 停留 < 1)
 				停留时间.Text = "1";
 			for (int i = 0; i < ListStep.Items.Count; i++)
 			{
@@ -646,6 +649,12 @@ namespace WindowsFormsApplication1
 						}
 						newpath = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + newname + ".SOR";
 						oldpath = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + oldname + ".SOR";
+						// A name another material's file has is refused (Move would throw, the write below overwrite it).
+						if (string.Compare(newpath, oldpath, true) != 0 && System.IO.File.Exists(newpath))
+						{
+							System.Windows.Forms.MessageBox.Show("目标文件名已存在！", "错误", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+							return;
+						}
 						// Header bytes 5-30 hold the effect's name.
 						ByteCopy(录制素材文件, 5, b, 0, 26);
 						if (System.IO.File.Exists(oldpath))
@@ -713,6 +722,12 @@ namespace WindowsFormsApplication1
 							newpath = 根目录 + "\\宏素材\\" + newname + ".SOB";
 
 							oldpath = 根目录 + "\\宏素材\\" + oldname + ".SOB";
+							// A name another material's file has is refused (Move would throw, the write below overwrite it).
+							if (string.Compare(newpath, oldpath, true) != 0 && System.IO.File.Exists(newpath))
+							{
+								System.Windows.Forms.MessageBox.Show("目标文件名已存在！", "错误", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+								return;
+							}
 							ByteCopy(素材文件, 5, b, 0, 26);
 							if (System.IO.File.Exists(oldpath))
 							{
@@ -753,6 +768,12 @@ namespace WindowsFormsApplication1
 							newpath = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + newname + ".SOS";
 
 							oldpath = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + oldname + ".SOS";
+							// A name another material's file has is refused (Move would throw, the write below overwrite it).
+							if (string.Compare(newpath, oldpath, true) != 0 && System.IO.File.Exists(newpath))
+							{
+								System.Windows.Forms.MessageBox.Show("目标文件名已存在！", "错误", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+								return;
+							}
 							ByteCopy(素材文件, 5, b, 0, 26);
 							if (System.IO.File.Exists(oldpath))
 							{
@@ -792,6 +813,12 @@ namespace WindowsFormsApplication1
 							newpath = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + newname + ".SOE";
 
 							oldpath = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + oldname + ".SOE";
+							// A name another material's file has is refused (Move would throw, the write below overwrite it).
+							if (string.Compare(newpath, oldpath, true) != 0 && System.IO.File.Exists(newpath))
+							{
+								System.Windows.Forms.MessageBox.Show("目标文件名已存在！", "错误", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+								return;
+							}
 							ByteCopy(素材文件, 5, b, 0, 26);
 							if (System.IO.File.Exists(oldpath))
 							{
@@ -831,6 +858,12 @@ namespace WindowsFormsApplication1
 							newpath = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + newname + ".SOM";
 
 							oldpath = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + oldname + ".SOM";
+							// A name another material's file has is refused (Move would throw, the write below overwrite it).
+							if (string.Compare(newpath, oldpath, true) != 0 && System.IO.File.Exists(newpath))
+							{
+								System.Windows.Forms.MessageBox.Show("目标文件名已存在！", "错误", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+								return;
+							}
 							ByteCopy(素材文件, 5, b, 0, 26);
 							if (System.IO.File.Exists(oldpath))
 							{
