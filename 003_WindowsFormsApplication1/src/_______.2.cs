@@ -471,9 +471,9 @@ namespace WindowsFormsApplication1
             Point jj;
             jj = new Point();
             jj = 动作层背景.PointToClient(Control.MousePosition);
-            dxub.X = jj.X - ((Button)sender).Location.X;
-            dxub.Y = jj.Y - ((Button)sender).Location.Y;
-            if ((((dxub.X >= 0 && dxub.X <= 5) || (dxub.X >= ((Button)sender).Width - 5 && dxub.X <= ((Button)sender).Width))) && (dxub.Y >= 0 && dxub.Y <= ((Button)sender).Height))
+            dxub.X = jj.X - ((Label)sender).Location.X;
+            dxub.Y = jj.Y - ((Label)sender).Location.Y;
+            if ((((dxub.X >= 0 && dxub.X <= 5) || (dxub.X >= ((Label)sender).Width - 5 && dxub.X <= ((Label)sender).Width))) && (dxub.Y >= 0 && dxub.Y <= ((Label)sender).Height))
             {
                 this.Cursor = Cursors.SizeWE;
             }
@@ -485,26 +485,26 @@ namespace WindowsFormsApplication1
             {
                 if (缩放边框 == 3)
                 {
-                    ((Button)sender).Left = (jj.X - 按下坐标.X) / 4 * 4;
+                    ((Label)sender).Left = (jj.X - 按下坐标.X) / 4 * 4;
                 }
                 if (缩放边框 == 2)
                 {
-                    ((Button)sender).Width = jj.X - ((Button)sender).Left;
-                    if (((Button)sender).Width < 12)
+                    ((Label)sender).Width = jj.X - ((Label)sender).Left;
+                    if (((Label)sender).Width < 12)
                     {
-                        ((Button)sender).Width = 12;
+                        ((Label)sender).Width = 12;
                     }
                 }
                 if (缩放边框 == 1)
                 {
-                    ((Button)sender).Left = jj.X;
+                    ((Label)sender).Left = jj.X;
                     // Tag holds the right edge captured at mouse-down, so a left-edge resize keeps
                     // the right edge fixed and the block at least 12 pixels wide.
-                    if (((Button)sender).Left > (int)((Button)sender).Tag - 12)
+                    if (((Label)sender).Left > (int)((Label)sender).Tag - 12)
                     {
-                        ((Button)sender).Left = (int)((Button)sender).Tag - 12;
+                        ((Label)sender).Left = (int)((Label)sender).Tag - 12;
                     }
-                    ((Button)sender).Width = (int)((Button)sender).Tag - ((Button)sender).Left;
+                    ((Label)sender).Width = (int)((Label)sender).Tag - ((Label)sender).Left;
                 }
             }
         }

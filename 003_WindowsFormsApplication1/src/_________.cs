@@ -424,7 +424,7 @@ namespace WindowsFormsApplication1 {
                 }
                 生成过渡素材ToolStripMenuItem.Enabled = false;
                 foreach (Control c in listed) {
-                    if (c.Left == ((Label)sender).Left + ((Label)sender).Width && ((Label)sender).BackColor == 动作颜色 && c.BackColor == 动作颜色 && c.Text.Substring(0, 2) != "过渡") {
+                    if (c.Left == ((Label)sender).Left + ((Label)sender).Width && ((Label)sender).BackColor == 动作颜色 && c.BackColor == 动作颜色 && !c.Text.StartsWith("过渡")) {
                         生成过渡素材ToolStripMenuItem.Enabled = true;
                         过渡素材名 = c.Text;
                         break;

@@ -546,5 +546,23 @@ namespace WindowsFormsApplication1.Tests
             }
             finally { File.Delete(copy); }
         }
+
+        // J28: a right-click on a clip that a clip of a one-letter name follows offers 生成过渡素材 for it (the test
+        // of the name's first two letters threw), and 动作素材块_MouseDown/MouseMove move a clip as the Label it is.
+        [Fact]
+        public void ClipFollowedByAOneLetterClip()
+        {
+            var actions = Get<Control>("动作层背景");
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "走"), 115, 40);      // 40 px
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "跑"), 155, 40);
+            Label walk = Clip(actions, "走");
+            Mouse("label27_MouseUp", walk, MouseButtons.Right, 10, 10);
+            Assert.True(Get<ToolStripMenuItem>("生成过渡素材ToolStripMenuItem").Enabled);
+            Assert.Equal("跑", Get<string>("过渡素材名"));
+
+            Mouse("动作素材块_MouseDown", walk, MouseButtons.Left, 20, 10);
+            Mouse("动作素材块_MouseMove", walk, MouseButtons.Left, 61, 10);
+            Assert.Equal(156, walk.Left);
+        }
     }
 }
