@@ -634,21 +634,24 @@ namespace WindowsFormsApplication1
                             Btr[1] = 选中素材.Top + lineval;
                             Btr[2] = Btr[0] + 选中素材.Width;
                             Btr[0] = (Btr[0] - 75) / Width * Width + 75;
+                            // A block stopped at the left edge or the last or first row sets the
+                            // offset the group moves by, and is still checked like the others.
                             if (Btr[0] < 动作预览.Width)
                             { 
                                 Btr[0] = 动作预览.Width;
-                                break;
+                                Btr[2] = Btr[0] + 选中素材.Width;
+                                muscleval = Btr[0] - 选中素材.Left;
                             }
                             // Row index is capped at 29, so 30 rows are usable.
                             if (Btr[1] / this.动作刻度.Height > 29)
                             {
                                 Btr[1] = this.动作刻度.Height * 29 + 2;
-                                break;
+                                lineval = Btr[1] - 选中素材.Top;
                             }
                             if (Btr[1] < 0)
                             {
                                 Btr[1] =2;
-                                break;
+                                lineval = Btr[1] - 选中素材.Top;
                             }
                             foreach (Control bb in 背景素材)
                             {

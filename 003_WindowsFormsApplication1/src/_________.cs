@@ -118,20 +118,21 @@ namespace WindowsFormsApplication1 {
                             pos[1] = sc.Top + dy;
                             pos[2] = pos[0] + sc.Width;
                             pos[0] = (pos[0] - 75) / grid * grid + 75;
-                            // Leaving the loop at a clamp here leaves 梁定位 true, so the group still
-                            // moves by the dx/dy already computed.
+                            // A clip stopped at the left edge or the last or first row sets the dx/dy
+                            // the group moves by, and is still checked like the others.
                             if (pos[0] < 动作预览.Width) {
                                 pos[0] = 动作预览.Width;
-                                break;
+                                pos[2] = pos[0] + sc.Width;
+                                dx = pos[0] - sc.Left;
                             }
                             // Rows are numbered 0 to 29, so 30 rows, and the lowest one is row 29.
                             if (pos[1] / 动作刻度.Height > 29) {
                                 pos[1] = 动作刻度.Height * 29 + 2;
-                                break;
+                                dy = pos[1] - sc.Top;
                             }
                             if (pos[1] < 0) {
                                 pos[1] = 2;
-                                break;
+                                dy = pos[1] - sc.Top;
                             }
                             foreach (Control c in listed) {
                                 // Clips are told apart by their Text, so two labels with the same

@@ -564,5 +564,24 @@ namespace WindowsFormsApplication1.Tests
             Mouse("动作素材块_MouseMove", walk, MouseButtons.Left, 61, 10);
             Assert.Equal(156, walk.Left);
         }
+
+        // J28: two effect clips dragged together until the first reaches the start: the other is still checked at
+        // where the group stops, and as a clip is there the group stays (it moved onto that clip).
+        [Fact]
+        public void EffectGroupStoppedAtTheStartLandsOnNoClip()
+        {
+            var effects = Get<Panel>("效果层背景");
+            Get<TabControl>("素材列表").SelectedIndex = 1;
+            Drop("效果层背景_DragDrop", effects, Item("效果层素材1", "亮"), 83, 10);    // row 0, 8 px
+            Drop("效果层背景_DragDrop", effects, Item("效果层素材1", "亮"), 195, 40);   // row 1
+            Drop("效果层背景_DragDrop", effects, Item("效果层素材1", "闪"), 203, 40);   // row 1 after it, 12 px
+            Label first = effects.Controls.OfType<Label>().Single(l => l.Text == "亮" && l.Top == 2), flash = Clip(effects, "闪");
+            Get<List<Control>>("素材选中表").AddRange(new Control[] { first, flash });  // as Ctrl+clicks select them
+
+            Mouse("效果素材块_MouseDown", flash, MouseButtons.Left, 6, 5);
+            Mouse("效果素材块_MouseMove", flash, MouseButtons.Left, -25, 5);   // 32 px left: the first stops 8 px left
+            Mouse("效果素材块_MouseUp", flash, MouseButtons.Left, -25, 5);
+            Assert.Equal(new[] { 83, 203 }, new[] { first.Left, flash.Left });
+        }
     }
 }
