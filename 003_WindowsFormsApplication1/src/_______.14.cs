@@ -312,11 +312,12 @@ namespace WindowsFormsApplication1
         }
 
         /// <summary>
-        /// Runs a background reconnect loop. Every call makes a new token source and a new loop,
-        /// replacing the reference to the earlier source.
+        /// Runs a background reconnect loop, one at a time: while a loop runs (its token source not
+        /// cancelled, as the window's closing does), a further call leaves it as it is.
         /// </summary>
         private void ConnectToServer()
         {
+            if (cancellationTokenSource != null && !cancellationTokenSource.IsCancellationRequested) return;
             cancellationTokenSource = new CancellationTokenSource();
             Task.Run(() =>
             {

@@ -583,5 +583,37 @@ namespace WindowsFormsApplication1.Tests
             Mouse("效果素材块_MouseUp", flash, MouseButtons.Left, -25, 5);
             Assert.Equal(new[] { 83, 203 }, new[] { first.Left, flash.Left });
         }
+
+        // J32: choosing 外部节拍 again after another speed keeps the one pipe loop (each choice started one more, and
+        // the beat program served a client per loop).
+        [Fact]
+        public void ExternalBeatChosenAgainKeepsOneConnection()
+        {
+            var beats = System.Diagnostics.Process.Start("python3", "\"" + Path.Combine(Stubs(), "beat_pipe.py") + "\" 75");
+            Func<int> clients = () =>
+            {
+                var ss = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ss", "-xpH state established") { RedirectStandardOutput = true, UseShellExecute = false });
+                return ss.StandardOutput.ReadToEnd().Split('\n').Count(l => l.Contains("pid=" + beats.Id + ","));
+            };
+            try
+            {
+                for (int i = 0; i < 100 && !File.Exists("/tmp/CoreFxPipe_DrumPipe"); i++) System.Threading.Thread.Sleep(50);
+                var speed = Get<ComboBox>("BPM");
+                speed.SelectedIndex = 4;
+                Assert.True(Until(() => clients() == 1, 5000), "connected");
+                speed.SelectedIndex = 0;
+                speed.SelectedIndex = 4;
+                Until(() => clients() > 1, 3000);
+                Assert.Equal(1, clients());
+            }
+            finally
+            {
+                Get<System.Threading.CancellationTokenSource>("cancellationTokenSource").Cancel();
+                Get<System.IO.Pipes.NamedPipeClientStream>("pipeClient")?.Dispose();
+                for (int i = 0; i < 100 && Get<object>("pipeClient") != null; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(50); }
+                beats.Kill();
+                beats.WaitForExit();
+            }
+        }
     }
 }
