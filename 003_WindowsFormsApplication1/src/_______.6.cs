@@ -771,8 +771,8 @@ namespace WindowsFormsApplication1
             保存滑步组();
             保存中心偏移配置();
             int len = 总工程.Length;
-            // The stepping group is appended after the project. The array grows, so each save
-            // makes the file larger by 滑步组's length.
+            // The stepping group is appended after the project, which 保存块到工程 has cut back to
+            // the end of its last effect, so it replaces the group an earlier save appended.
             Array.Resize<byte>(ref 总工程, 总工程.Length + 滑步组.Length);
             this.ByteCopy(总工程, len, 滑步组, 0, 滑步组.Length);
             SaveFileDialog sfd = new SaveFileDialog();
