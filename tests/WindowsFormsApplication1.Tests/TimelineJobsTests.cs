@@ -607,5 +607,74 @@ namespace WindowsFormsApplication1.Tests
             Assert.Equal(new object[] { 2, w.滑步颜色 }, new object[] { clip.Top, clip.BackColor });
             Assert.Equal(m, File.ReadAllBytes(Path.Combine(素材, "滑.SOS")));
         }
+
+        // J28: a right-click on a clip that a clip of a one-letter name follows offers 生成过渡素材 for it (the test
+        // of the name's first two letters threw), and 动作素材块_MouseDown/MouseMove move a clip as the Label it is.
+        [Fact]
+        public void ClipFollowedByAOneLetterClip()
+        {
+            var actions = Get<Control>("动作层背景");
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "走"), 115, 40);      // 40 px
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "跑"), 155, 40);
+            Label walk = Clip(actions, "走");
+            Mouse("label27_MouseUp", walk, MouseButtons.Right, 10, 10);
+            Assert.True(Get<ToolStripMenuItem>("生成过渡素材ToolStripMenuItem").Enabled);
+            Assert.Equal("跑", Get<string>("过渡素材名"));
+
+            Mouse("动作素材块_MouseDown", walk, MouseButtons.Left, 20, 10);
+            Mouse("动作素材块_MouseMove", walk, MouseButtons.Left, 61, 10);
+            Assert.Equal(156, walk.Left);
+        }
+
+        // J28: two effect clips dragged together until the first reaches the start: the other is still checked at
+        // where the group stops, and as a clip is there the group stays (it moved onto that clip).
+        [Fact]
+        public void EffectGroupStoppedAtTheStartLandsOnNoClip()
+        {
+            var effects = Get<Panel>("效果层背景");
+            Get<TabControl>("素材列表").SelectedIndex = 1;
+            Drop("效果层背景_DragDrop", effects, Item("效果层素材1", "亮"), 83, 10);    // row 0, 8 px
+            Drop("效果层背景_DragDrop", effects, Item("效果层素材1", "亮"), 195, 40);   // row 1
+            Drop("效果层背景_DragDrop", effects, Item("效果层素材1", "闪"), 203, 40);   // row 1 after it, 12 px
+            Label first = effects.Controls.OfType<Label>().Single(l => l.Text == "亮" && l.Top == 2), flash = Clip(effects, "闪");
+            Get<List<Control>>("素材选中表").AddRange(new Control[] { first, flash });  // as Ctrl+clicks select them
+
+            Mouse("效果素材块_MouseDown", flash, MouseButtons.Left, 6, 5);
+            Mouse("效果素材块_MouseMove", flash, MouseButtons.Left, -25, 5);   // 32 px left: the first stops 8 px left
+            Mouse("效果素材块_MouseUp", flash, MouseButtons.Left, -25, 5);
+            Assert.Equal(new[] { 83, 203 }, new[] { first.Left, flash.Left });
+        }
+
+        // J32: choosing 外部节拍 again after another speed keeps the one pipe loop (each choice started one more, and
+        // the beat program served a client per loop).
+        [Fact]
+        public void ExternalBeatChosenAgainKeepsOneConnection()
+        {
+            var beats = System.Diagnostics.Process.Start("python3", "\"" + Path.Combine(Stubs(), "beat_pipe.py") + "\" 75");
+            Func<int> clients = () =>
+            {
+                var ss = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ss", "-xpH state established") { RedirectStandardOutput = true, UseShellExecute = false });
+                return ss.StandardOutput.ReadToEnd().Split('\n').Count(l => l.Contains("pid=" + beats.Id + ","));
+            };
+            try
+            {
+                for (int i = 0; i < 100 && !File.Exists("/tmp/CoreFxPipe_DrumPipe"); i++) System.Threading.Thread.Sleep(50);
+                var speed = Get<ComboBox>("BPM");
+                speed.SelectedIndex = 4;
+                Assert.True(Until(() => clients() == 1, 5000), "connected");
+                speed.SelectedIndex = 0;
+                speed.SelectedIndex = 4;
+                Until(() => clients() > 1, 3000);
+                Assert.Equal(1, clients());
+            }
+            finally
+            {
+                Get<System.Threading.CancellationTokenSource>("cancellationTokenSource").Cancel();
+                Get<System.IO.Pipes.NamedPipeClientStream>("pipeClient")?.Dispose();
+                for (int i = 0; i < 100 && Get<object>("pipeClient") != null; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(50); }
+                beats.Kill();
+                beats.WaitForExit();
+            }
+        }
     }
 }
