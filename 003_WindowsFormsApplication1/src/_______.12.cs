@@ -24,8 +24,9 @@ namespace WindowsFormsApplication1
         /// </summary>
         private void 偏移X_TextChanged(Object sender, System.EventArgs e)
         {
-            // Int32.Parse throws on an empty or non-numeric box, so clearing the field raises
-            // here.
+            // An empty or non-numeric box is left as it is until it holds a number.
+            int tempint;
+            if (!Int32.TryParse(((TextBox)sender).Text, out tempint)) return;
             if (Int32.Parse(((TextBox)sender).Text) > 255)
             {
                 ((TextBox)sender).Text = 255.ToString();
@@ -34,6 +35,8 @@ namespace WindowsFormsApplication1
             {
                 ((TextBox)sender).Text = 1.ToString();
             }
+            // With no fixture selected there is no offset to store.
+            if (已选灯具列表.SelectedItems.Count == 0) return;
 
             // The fixture text starts with its group letter and has its address before the first
             // '-'. Spaces are removed first so that the first character is the group letter.
@@ -66,6 +69,8 @@ namespace WindowsFormsApplication1
         /// </summary>
         private void 偏移Y_TextChanged(Object sender, System.EventArgs e)
         {
+            int tempint;
+            if (!Int32.TryParse(((TextBox)sender).Text, out tempint)) return;
             if (Int32.Parse(((TextBox)sender).Text) > 255)
             {
                 ((TextBox)sender).Text = 255.ToString();
@@ -74,6 +79,7 @@ namespace WindowsFormsApplication1
             {
                 ((TextBox)sender).Text = 1.ToString();
             }
+            if (已选灯具列表.SelectedItems.Count == 0) return;
 
             string ccolor = 已选灯具列表.SelectedItems[0].Text;
             ccolor = ccolor.Replace(" ", "");
@@ -213,6 +219,8 @@ namespace WindowsFormsApplication1
             {
                 this.坐标长度.Text = 1.ToString();
             }
+            int tempint;
+            if (!Int32.TryParse(this.坐标长度.Text, out tempint)) return;
             if (Int32.Parse(this.坐标长度.Text) < 0)
             {
                 this.坐标长度.Text = 1.ToString();
@@ -222,10 +230,13 @@ namespace WindowsFormsApplication1
 
 
         /// <summary>
-        /// Keeps the start coordinate between 0 and 坐标上限. Non-numeric text makes Int32.Parse throw.
+        /// Keeps the start coordinate between 0 and 坐标上限. An empty box is left as it is until it
+        /// holds a number.
         /// </summary>
         private void 坐标起点_TextChanged(object sender, System.EventArgs e)
         {
+            int tempint;
+            if (!Int32.TryParse(this.坐标起点.Text, out tempint)) return;
             if (Int32.Parse(this.坐标起点.Text) < 0)
             {
                 this.坐标起点.Text = 0.ToString();

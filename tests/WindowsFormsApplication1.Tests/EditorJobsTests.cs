@@ -527,5 +527,22 @@ namespace WindowsFormsApplication1.Tests
                 Assert.Equal(new[] { true, false }, new[] { letter.Handled, digit.Handled });
             }
         }
+
+        // J23: a centre offset box emptied to type a new value waits for the number; with no fixture selected a typed
+        // offset is kept nowhere.
+        [Fact]
+        public void OffsetBoxesWaitForTheNewNumber()
+        {
+            OpenAction();
+            w.中心配置.SelectedIndex = 2;
+            TextBox x = Get<TextBox>("偏移X"), y = Get<TextBox>("偏移Y");
+            x.Text = y.Text = "";
+            x.Text = "50";
+            y.Text = "60";
+            Assert.Equal(new byte[] { 50, 60 }, new[] { w.中心偏移[2 * 2048 + 1], w.中心偏移[2 * 2048 + 2] });
+            Select(Fixtures);
+            x.Text = "70";
+            Assert.Equal(50, w.中心偏移[2 * 2048 + 1]);
+        }
     }
 }

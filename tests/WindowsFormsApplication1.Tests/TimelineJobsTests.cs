@@ -546,5 +546,23 @@ namespace WindowsFormsApplication1.Tests
             }
             finally { File.Delete(copy); }
         }
+
+        // J28: in 坐标修改 an emptied start box, or a length box with a slip of the keyboard, waits for the number.
+        [Fact]
+        public void NumericPositionWaitsForTheNumber()
+        {
+            var actions = Get<Control>("动作层背景");
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "走"), 115, 10);
+            Label walk = Clip(actions, "走");
+            Mouse("label27_MouseUp", walk, MouseButtons.Right, 10, 10);
+            Call("坐标修改ToolStripMenuItem_Click", null, EventArgs.Empty);
+            TextBox start = Get<TextBox>("坐标起点"), length = Get<TextBox>("坐标长度");
+            start.Text = "";
+            length.Text = "3w";
+            start.Text = "30";
+            length.Text = "3";
+            Call("坐标起点_KeyPress", start, new KeyPressEventArgs('\r'));
+            Assert.Equal(new[] { 135, 60 }, new[] { walk.Left, walk.Width });
+        }
     }
 }
