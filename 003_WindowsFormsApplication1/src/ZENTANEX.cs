@@ -127,8 +127,10 @@ namespace WindowsFormsApplication1
             if (Zadd.Text == "")
                 Zadd.Text = "1";
             // Keeps the end address at or after the start address, and no more than 255 past it.
-            // Setting Text here fires these handlers again. Text that is not a number makes
-            // int.Parse throw.
+            // Setting Text here fires these handlers again. Text that is not a number is left as
+            // it is until it is one.
+            int q, z;
+            if (!int.TryParse(Qadd.Text, out q) || !int.TryParse(Zadd.Text, out z)) return;
             if (int.Parse(Qadd.Text) > int.Parse(Zadd.Text))
                 Zadd.Text = Qadd.Text;
             if (int.Parse(Qadd.Text) < (int.Parse(Zadd.Text) - 255))
@@ -143,6 +145,8 @@ namespace WindowsFormsApplication1
                 Qadd.Text = "1";
             if (Zadd.Text == "")
                 Zadd.Text = "1";
+            int q, z;
+            if (!int.TryParse(Qadd.Text, out q) || !int.TryParse(Zadd.Text, out z)) return;
             if (int.Parse(Qadd.Text) > int.Parse(Zadd.Text))
                 Zadd.Text = Qadd.Text;
             if (int.Parse(Qadd.Text) < (int.Parse(Zadd.Text) - 255))

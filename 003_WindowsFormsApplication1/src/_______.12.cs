@@ -558,7 +558,11 @@ namespace WindowsFormsApplication1
             byte[] tempbyte = Encoding.Default.GetBytes(tempstr);
             ByteCopy(temp3, 0, tempbyte, 0, 4);
             string tempstr1 = (录制列表.Items.Count + 1).ToString();
-            string tempstr2 = "录制素材" + tempstr1 + ".SOR";
+            // The name's number starts at the count + 1 and skips numbers whose file exists, so a
+            // recording kept after deleting an earlier one is not overwritten.
+            int tempnum = 录制列表.Items.Count + 1;
+            while (File.Exists(Path.GetDirectoryName(文件路径) + "\\素材\\录制素材" + tempnum + ".SOR")) tempnum++;
+            string tempstr2 = "录制素材" + tempnum + ".SOR";
             string tempstrjj = tempstr2.Substring(0, tempstr2.Length - 4);
             byte[] tempbytejj = Encoding.Default.GetBytes(tempstrjj);
             int tempbytejjlog = tempbytejj.Length;
@@ -598,7 +602,7 @@ namespace WindowsFormsApplication1
 
         /// <summary>
         /// Removes the selected recording from both lists by name and deletes its .SOR file if it
-        /// exists.
+        /// exists. It was the current recording, so none is current until another is selected.
         /// </summary>
         private void 录制减_Click(object sender, EventArgs e)
         {
@@ -613,6 +617,7 @@ namespace WindowsFormsApplication1
                     }
                 }
                 录制列表.Items.Remove(录制列表.SelectedItems[0]);
+                录制列表.Tag = null;
                 if (File.Exists(ss))
                     File.Delete(ss);
             }
@@ -685,16 +690,18 @@ namespace WindowsFormsApplication1
                     int tempint = 0;
                     int tempintz = 0;
                     // Bytes 34..35 hold the channel count, where 512 means all channels. Otherwise
-                    // 48..49 holds the first channel. The UI shows it 1-based: start 9 with count
-                    // 4 shows Qadd 10 and Zadd 13.
+                    // 48..49 holds the first channel, with the group's 512 × (0..3) added. The UI
+                    // shows the group and the channel 1-based within it: start 9 (or 521 in group
+                    // B) with count 4 shows Qadd 10 and Zadd 13.
                     tempint = ByteCopy(tempint, 录制素材文件, 34, 2);
                     if (tempint != 512)
                     {
                         tempint = ByteCopy(tempint, 录制素材文件, 34, 2);
                         tempintz = ByteCopy(tempintz, 录制素材文件, 48, 2);
                         this.范围录制.Checked = true;
-                        this.Qadd.Text = (tempintz + 1).ToString();
-                        this.Zadd.Text = (tempintz + tempint).ToString();
+                        this.录制分组.SelectedIndex = tempintz / 512;
+                        this.Qadd.Text = (tempintz % 512 + 1).ToString();
+                        this.Zadd.Text = (tempintz % 512 + tempint).ToString();
                     }
                     else
                     {
@@ -730,7 +737,8 @@ namespace WindowsFormsApplication1
         private void 开始录制_Click(object sender, EventArgs e)
         {
             录制计数 = 0;
-            if (录制列表.Items.Count > 0)
+            // 录制列表.Tag is the index of the current recording, which the decoded steps go to.
+            if (录制列表.Items.Count > 0 && 录制列表.Tag != null)
             {
                 SendDate.Enabled = false;
                 发送录制();
@@ -878,6 +886,7 @@ namespace WindowsFormsApplication1
         /// </summary>
         private void button30_Click(object sender, EventArgs e)
         {
+            if (录制列表.Tag == null) return;
             string tempstr = 录制列表.Items[int.Parse(录制列表.Tag.ToString())].SubItems[1].Text + ".SOR";
             tempstr = Path.GetDirectoryName(文件路径) + "\\素材\\" + tempstr;
             Array.Resize(ref 录制素材文件, 1024 + 录制步数.Items.Count * 512);
@@ -893,7 +902,6 @@ namespace WindowsFormsApplication1
             SaveFileDialog sa = new SaveFileDialog();
             sa.FileName = tempstr;
             byte[] buttembyte = new byte[sa.FileName.Length];
-            FileStream fs = new FileStream(sa.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
             录制素材文件[37] = byte.Parse(this.录制时间间隔.Text);
             int b = 0;
             // Groups B, C and D offset the stored channel numbers by 512, 1024 and 1536.
@@ -931,6 +939,9 @@ namespace WindowsFormsApplication1
             ByteCopy(录制素材文件, 32, 录制步数.Items.Count, 2);
 
 
+            // The file is opened only after the boxes are parsed, so text that is no number leaves
+            // it as it was.
+            FileStream fs = new FileStream(sa.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
             fs.Write(录制素材文件, 0, 录制素材文件.Length);
             fs.Close();
             this.录制素材修改保存 = false;

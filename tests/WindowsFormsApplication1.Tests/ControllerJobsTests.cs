@@ -445,5 +445,87 @@ namespace WindowsFormsApplication1.Tests
                 Assert.True(w.Enabled);
             }
         }
+
+        // J41: after an earlier recording is deleted, 录制加 names the new one after a number whose file is free, so
+        // a saved recording with the count's number keeps its file.
+        [Fact]
+        public void J41_NewRecordingAfterADeleteKeepsTheSavedOnes()
+        {
+            using (var w = Window())
+            {
+                OpenProject(w);
+                Tab(w, "控台录制");
+                Ui.Raise(w, "录制加_Click");
+                Ui.Raise(w, "录制加_Click");
+                string second = Path.Combine(dir, "素材", "录制素材2.SOR");
+                var saved = new byte[1024];
+                Encoding.ASCII.GetBytes("SORR").CopyTo(saved, 0);
+                saved[34] = 0; saved[35] = 2; saved[37] = 5;
+                File.WriteAllBytes(second, saved);
+                var records = Ui.Get<ListView>(w, "录制列表");
+                records.Items[0].Selected = true;
+                Ui.Raise(w, "录制减_Click");
+                Ui.Raise(w, "录制加_Click");
+                Assert.Equal(saved, File.ReadAllBytes(second));
+                Assert.Equal(new[] { "录制素材2", "录制素材3" }, records.Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text));
+            }
+        }
+
+        // J41: once the selected recording is deleted none is current: 保存录制 and 开始录制 leave the others as they are
+        // (they wrote to, or threw on, the deleted one's stale list index).
+        [Fact]
+        public void J41_DeletedRecordingIsNeitherSavedNorRecorded()
+        {
+            using (var line = new ControllerLine())
+            using (var w = Window())
+            {
+                File.WriteAllBytes(Path.Combine(line.StateDir, "console.bin"), new byte[3 * 512]);
+                OpenProject(w);
+                OpenPort(w, line);
+                Tab(w, "控台录制");
+                Ui.Raise(w, "录制加_Click");
+                Ui.Raise(w, "录制加_Click");
+                string first = Path.Combine(dir, "素材", "录制素材1.SOR");
+                byte[] kept = File.ReadAllBytes(first);
+                Ui.Raise(w, "录制减_Click");
+                Ui.Raise(w, "button30_Click");
+                Ui.Raise(w, "开始录制_Click");
+                for (int i = 0; i < 40; i++) { Application.DoEvents(); Thread.Sleep(50); }
+                Assert.Empty(Ui.Get<ListView>(w, "录制步数").Items);
+                Assert.DoesNotContain("recording", DeviceLog(line));
+                Assert.Equal(kept, File.ReadAllBytes(first));
+                Assert.Equal("0", Ui.Get<ListView>(w, "录制列表").Items[0].SubItems[2].Text);
+            }
+        }
+
+        // J41: a range recording saved in group B comes back in group B with its start and end channels; a start box
+        // that is no number fails the save without emptying the saved file.
+        [Fact]
+        public void J41_RangeRecordingInGroupBComesBackAndABadStartKeepsTheFile()
+        {
+            using (var w = Window())
+            {
+                OpenProject(w);
+                Tab(w, "控台录制");
+                Ui.Raise(w, "录制加_Click");
+                Ui.Raise(w, "录制加_Click");
+                Ui.Get<RadioButton>(w, "范围录制").Checked = true;
+                Ui.Get<ComboBox>(w, "录制分组").SelectedIndex = 1;
+                Ui.Get<TextBox>(w, "Zadd").Text = "12";
+                Ui.Get<ComboBox>(w, "Qadd").Text = "10";
+                Ui.Raise(w, "button30_Click");
+                Ui.Get<ComboBox>(w, "录制分组").SelectedIndex = 0;
+                var records = Ui.Get<ListView>(w, "录制列表");
+                records.Items[0].Selected = true;
+                records.Items[1].Selected = true;
+                Assert.Equal(new[] { "B", "10", "12" }, new[] { "录制分组", "Qadd", "Zadd" }.Select(c => Ui.Get<Control>(w, c).Text));
+
+                string file = Path.Combine(dir, "素材", "录制素材2.SOR");
+                byte[] saved = File.ReadAllBytes(file);
+                Ui.Get<ComboBox>(w, "Qadd").Text = "1o";
+                Assert.Throws<System.Reflection.TargetInvocationException>(() => Ui.Raise(w, "button30_Click"));
+                Assert.Equal(saved, File.ReadAllBytes(file));
+            }
+        }
     }
 }
