@@ -434,7 +434,7 @@ namespace WindowsFormsApplication1
         {
             for (int i = 1; i < 200; i++)
             {
-                if (x >= 灯具组[i, 1] && x <= 灯具组[i, 1] + 灯具组[i, 2])
+                if (x >= 灯具组[i, 1] && x < 灯具组[i, 1] + 灯具组[i, 2])
                 {
                     if (灯具组[i, 0] == 1)
                     {
@@ -586,10 +586,14 @@ namespace WindowsFormsApplication1
 
         private void 修改保存()
         {
-            // This parses the box text and writes it to the channel being edited. The KeyPress
-            // filter keeps the text to digits, but a value over 255 is narrowed by the byte cast.
-            DMX[通道编号] = (byte)int.Parse(地址.Text);
-            分组同步(通道编号);
+            // This parses the box text and writes it to the channel being edited. A value over 255
+            // is narrowed by the byte cast; text that is no int leaves the channel as it is.
+            int v;
+            if (int.TryParse(地址.Text, out v))
+            {
+                DMX[通道编号] = (byte)v;
+                分组同步(通道编号);
+            }
             修改 = false;
         }
         /// <summary>
@@ -934,8 +938,8 @@ namespace WindowsFormsApplication1
                 }
                 
                 // The box shows the column under the cursor as it moves, even while another column
-                // is being dragged.
-                通道编号 = (e.Location.X ) / 40;
+                // is being dragged. Left of the strip it shows column 0.
+                通道编号 = Math.Max(e.Location.X, 0) / 40;
                 地址.TextChanged -= textBox1_TextChanged;
                 地址.Text = DMX[通道编号].ToString();
                 地址.TextChanged += textBox1_TextChanged;
@@ -971,7 +975,10 @@ namespace WindowsFormsApplication1
             {
                 地址.Text = "0";
             }
-            int i = int.Parse(地址.Text);//先将输入框中的内容转化为int类型，然后赋给当前值
+            int i;
+            // Text that is no int (a digit the key filter lets through but int.Parse does not, or a
+            // pasted number too long) leaves the value as it is until the text is a number.
+            if (!int.TryParse(地址.Text, out i)) return;//先将输入框中的内容转化为int类型，然后赋给当前值
             L_Value = i;
             // Setting the text re-enters this handler, which then stores the clamped value.
             if (i > 255)

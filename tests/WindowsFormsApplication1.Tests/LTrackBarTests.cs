@@ -50,5 +50,38 @@ namespace WindowsFormsApplication1.Tests
                 Assert.Equal("127", strip.地址.Text);
             }
         }
+
+        // J46: a drag that leaves the strip 50 px to the left shows column 0; +1 on the channel just past a linked
+        // group leaves the other group alone; box text that is no int (full-width digits pass the key filter)
+        // changes nothing, also when the value row of another column commits the open box.
+        [Fact]
+        public void StripKeepsToItsColumnsGroupsAndNumbers()
+        {
+            using (var form = new Form { Width = 400, Height = 500 })
+            {
+                var strip = new Strip { Height = 440, frwidth = 200 };
+                form.Controls.Add(strip);
+                form.Show();
+
+                strip.Press(100, 130);              // column 2's fader track
+                strip.Drag(-50, 200);
+                strip.Release(-50, 200);
+                Assert.Equal("0", strip.地址.Text);
+
+                strip.灯具组[1, 0] = strip.灯具组[2, 0] = 1;                 // linked groups of 6 at 10 and 30
+                strip.灯具组[1, 1] = 10; strip.灯具组[2, 1] = 30;
+                strip.灯具组[1, 2] = strip.灯具组[2, 2] = 6;
+                strip.通道图[16] = strip.通道图[32] = 5;
+                strip.Press(16 * 40 + 20, 110);     // +1 on channel 16
+                Assert.Equal(1, strip.DMX[16]);
+                Assert.Equal(0, strip.DMX[32]);
+
+                byte before = strip.DMX[2];
+                strip.Press(2 * 40 + 20, 30);       // the value row opens the box over column 2
+                strip.地址.Text = "１２";
+                strip.Press(5 * 40 + 20, 30);
+                Assert.Equal(before, strip.DMX[2]);
+            }
+        }
     }
 }
