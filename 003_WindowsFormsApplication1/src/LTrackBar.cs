@@ -749,7 +749,8 @@ namespace WindowsFormsApplication1
                             StringFormat stringFormat3 = new StringFormat();
                             Rectangle rectangle3 = new Rectangle(步宽 + margin - 5, 75, 30, 25);
                             stringFormat3.Alignment = StringAlignment.Center;
-                            g.DrawString(自定义[通道图[i] - k-1], new Font("黑体", 9, FontStyle.Bold), sb, rectangle3, stringFormat3);
+                            using (Font f = new Font("黑体", 9, FontStyle.Bold)) g.DrawString(自定义[通道图[i] - k-1], f, sb, rectangle3, stringFormat3);
+                            msiam3.Dispose(); wallpaper3.Dispose(); btm3.Dispose(); stringFormat3.Dispose();
                         }
                         else
                         {
@@ -763,10 +764,11 @@ namespace WindowsFormsApplication1
                             StringFormat stringFormat = new StringFormat();
                             Rectangle rectangle = new Rectangle(步宽 + margin-2, 60, _BarSize+5, 20);
                             stringFormat.Alignment = StringAlignment.Center;
-                            g.DrawString(通道标号[i].ToString(), new Font("黑体", 9, FontStyle.Bold), sb, rectangle, stringFormat);
+                            using (Font f = new Font("黑体", 9, FontStyle.Bold)) g.DrawString(通道标号[i].ToString(), f, sb, rectangle, stringFormat);
                             rectangle = new Rectangle(步宽 + margin - 5, 75, 30, 25);
                             stringFormat.Alignment = StringAlignment.Center;
-                            g.DrawString(通道名[通道图[i] - 1], new Font("黑体", 9, FontStyle.Bold), sb, rectangle, stringFormat);
+                            using (Font f = new Font("黑体", 9, FontStyle.Bold)) g.DrawString(通道名[通道图[i] - 1], f, sb, rectangle, stringFormat);
+                            msiam.Dispose(); wallpaper.Dispose(); btm.Dispose(); stringFormat.Dispose();
                         }
                     }
 
@@ -800,11 +802,12 @@ namespace WindowsFormsApplication1
 
                     stringFormat1.Alignment = StringAlignment.Center;
                     rectangle1 = new Rectangle(步宽 + margin, 0, _BarSize+5, 20);
-                    g.DrawString((i+1).ToString(), new Font("楷体", 9), sb, rectangle1, stringFormat1);
+                    using (Font f = new Font("楷体", 9)) g.DrawString((i+1).ToString(), f, sb, rectangle1, stringFormat1);
+                    stringFormat1.Dispose();
                     stringFormat1 = new StringFormat();
                     rectangle1 = new Rectangle(步宽 + margin, 20, _BarSize + 5, 20);
                     stringFormat1.Alignment = StringAlignment.Center;
-                    g.DrawString(_Value.ToString(), new Font("楷体", 9), sb, rectangle1, stringFormat1);
+                    using (Font f = new Font("楷体", 9)) g.DrawString(_Value.ToString(), f, sb, rectangle1, stringFormat1);
                     var pen9 = new Pen(Color.DarkGreen);
 
                     rectangle1 = new Rectangle(步宽 + margin - 2, 15, _BarSize+5, 20);
@@ -817,8 +820,10 @@ namespace WindowsFormsApplication1
                     TextureBrush msiam2 = new TextureBrush(wallpaper2, new Rectangle(0, 0, 29, 20));
                     msiam2.TranslateTransform(步宽 + margin - 4, (int)(y + fMarginTop + 15));//改变笔刷绘制起始位置
                     e.Graphics.FillRectangle(msiam2, new Rectangle(步宽 + margin-5, (int)(y + fMarginTop - 25), 30, 20));
+                    msiam2.Dispose(); wallpaper2.Dispose(); btm2.Dispose(); stringFormat1.Dispose(); pen9.Dispose();
                 }
             }
+            PenBar.Dispose(); PenSlider.Dispose(); sb.Dispose(); pen.Dispose(); pen1.Dispose(); sb1.Dispose();
         }
 
         protected override void OnMouseDown(MouseEventArgs e)
