@@ -638,6 +638,8 @@ namespace WindowsFormsApplication1
         {
             int StartAddr;
             if (textBox1.Text == "") textBox1.Text = "1";
+            // Text that is no int (a pasted number too long for it) leaves the output as it is until it is a number.
+            if (!int.TryParse(textBox1.Text, out StartAddr)) return;
             if (int.Parse(textBox1.Text) < 1) textBox1.Text = "1";
             if ((int.Parse(textBox1.Text) + int.Parse(comboBox4.Text) - 1) > 512)textBox1.Text = (512 - int.Parse(comboBox4.Text)).ToString();
            StartAddr = int.Parse(textBox1.Text) - 1 + 
@@ -787,7 +789,7 @@ namespace WindowsFormsApplication1
                 File.WriteAllText(strFilePath, content, ecod);
                 Console.WriteLine("文件写入成功！");
             }
-            catch (IOException ex)
+            catch (Exception ex)
             {
                 Console.WriteLine("写入文件时发生错误: " + ex.Message);
             }
@@ -799,8 +801,9 @@ namespace WindowsFormsApplication1
                     File.AppendAllText(strFilePath, sa + "\r\n", ecod);
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBox.Show("写入文件时发生错误: " + ex.Message);
             }
         }
         private void 保存中心偏移配置()

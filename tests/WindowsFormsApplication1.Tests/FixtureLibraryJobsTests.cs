@@ -427,5 +427,18 @@ namespace WindowsFormsApplication1.Tests
                 Assert.Equal("加密", title);
             }
         }
+
+        // J35: a start address pasted too long for an int leaves the test output as it was instead of throwing.
+        [Fact]
+        public void OverlongStartAddressLeavesTheTestOutput()
+        {
+            using (var w = Ui.Window())
+            {
+                w.comboBox4.Text = "2";
+                w.lTrackBar2.DMX[0] = 9;
+                Ui.Get<TextBox>(w, "textBox1").Text = "99999999999";
+                Assert.Equal(0, w.DMX512[0]);
+            }
+        }
     }
 }
