@@ -434,7 +434,7 @@ namespace WindowsFormsApplication1
         {
             for (int i = 1; i < 200; i++)
             {
-                if (x >= 灯具组[i, 1] && x <= 灯具组[i, 1] + 灯具组[i, 2])
+                if (x >= 灯具组[i, 1] && x < 灯具组[i, 1] + 灯具组[i, 2])
                 {
                     if (灯具组[i, 0] == 1)
                     {
@@ -586,10 +586,14 @@ namespace WindowsFormsApplication1
 
         private void 修改保存()
         {
-            // This parses the box text and writes it to the channel being edited. The KeyPress
-            // filter keeps the text to digits, but a value over 255 is narrowed by the byte cast.
-            DMX[通道编号] = (byte)int.Parse(地址.Text);
-            分组同步(通道编号);
+            // This parses the box text and writes it to the channel being edited. A value over 255
+            // is narrowed by the byte cast; text that is no int leaves the channel as it is.
+            int v;
+            if (int.TryParse(地址.Text, out v))
+            {
+                DMX[通道编号] = (byte)v;
+                分组同步(通道编号);
+            }
             修改 = false;
         }
         /// <summary>
@@ -745,7 +749,8 @@ namespace WindowsFormsApplication1
                             StringFormat stringFormat3 = new StringFormat();
                             Rectangle rectangle3 = new Rectangle(步宽 + margin - 5, 75, 30, 25);
                             stringFormat3.Alignment = StringAlignment.Center;
-                            g.DrawString(自定义[通道图[i] - k-1], new Font("黑体", 9, FontStyle.Bold), sb, rectangle3, stringFormat3);
+                            using (Font f = new Font("黑体", 9, FontStyle.Bold)) g.DrawString(自定义[通道图[i] - k-1], f, sb, rectangle3, stringFormat3);
+                            msiam3.Dispose(); wallpaper3.Dispose(); btm3.Dispose(); stringFormat3.Dispose();
                         }
                         else
                         {
@@ -759,10 +764,11 @@ namespace WindowsFormsApplication1
                             StringFormat stringFormat = new StringFormat();
                             Rectangle rectangle = new Rectangle(步宽 + margin-2, 60, _BarSize+5, 20);
                             stringFormat.Alignment = StringAlignment.Center;
-                            g.DrawString(通道标号[i].ToString(), new Font("黑体", 9, FontStyle.Bold), sb, rectangle, stringFormat);
+                            using (Font f = new Font("黑体", 9, FontStyle.Bold)) g.DrawString(通道标号[i].ToString(), f, sb, rectangle, stringFormat);
                             rectangle = new Rectangle(步宽 + margin - 5, 75, 30, 25);
                             stringFormat.Alignment = StringAlignment.Center;
-                            g.DrawString(通道名[通道图[i] - 1], new Font("黑体", 9, FontStyle.Bold), sb, rectangle, stringFormat);
+                            using (Font f = new Font("黑体", 9, FontStyle.Bold)) g.DrawString(通道名[通道图[i] - 1], f, sb, rectangle, stringFormat);
+                            msiam.Dispose(); wallpaper.Dispose(); btm.Dispose(); stringFormat.Dispose();
                         }
                     }
 
@@ -796,11 +802,12 @@ namespace WindowsFormsApplication1
 
                     stringFormat1.Alignment = StringAlignment.Center;
                     rectangle1 = new Rectangle(步宽 + margin, 0, _BarSize+5, 20);
-                    g.DrawString((i+1).ToString(), new Font("楷体", 9), sb, rectangle1, stringFormat1);
+                    using (Font f = new Font("楷体", 9)) g.DrawString((i+1).ToString(), f, sb, rectangle1, stringFormat1);
+                    stringFormat1.Dispose();
                     stringFormat1 = new StringFormat();
                     rectangle1 = new Rectangle(步宽 + margin, 20, _BarSize + 5, 20);
                     stringFormat1.Alignment = StringAlignment.Center;
-                    g.DrawString(_Value.ToString(), new Font("楷体", 9), sb, rectangle1, stringFormat1);
+                    using (Font f = new Font("楷体", 9)) g.DrawString(_Value.ToString(), f, sb, rectangle1, stringFormat1);
                     var pen9 = new Pen(Color.DarkGreen);
 
                     rectangle1 = new Rectangle(步宽 + margin - 2, 15, _BarSize+5, 20);
@@ -813,8 +820,10 @@ namespace WindowsFormsApplication1
                     TextureBrush msiam2 = new TextureBrush(wallpaper2, new Rectangle(0, 0, 29, 20));
                     msiam2.TranslateTransform(步宽 + margin - 4, (int)(y + fMarginTop + 15));//改变笔刷绘制起始位置
                     e.Graphics.FillRectangle(msiam2, new Rectangle(步宽 + margin-5, (int)(y + fMarginTop - 25), 30, 20));
+                    msiam2.Dispose(); wallpaper2.Dispose(); btm2.Dispose(); stringFormat1.Dispose(); pen9.Dispose();
                 }
             }
+            PenBar.Dispose(); PenSlider.Dispose(); sb.Dispose(); pen.Dispose(); pen1.Dispose(); sb1.Dispose();
         }
 
         protected override void OnMouseDown(MouseEventArgs e)
@@ -934,8 +943,8 @@ namespace WindowsFormsApplication1
                 }
                 
                 // The box shows the column under the cursor as it moves, even while another column
-                // is being dragged.
-                通道编号 = (e.Location.X ) / 40;
+                // is being dragged. Left of the strip it shows column 0.
+                通道编号 = Math.Max(e.Location.X, 0) / 40;
                 地址.TextChanged -= textBox1_TextChanged;
                 地址.Text = DMX[通道编号].ToString();
                 地址.TextChanged += textBox1_TextChanged;
@@ -971,7 +980,10 @@ namespace WindowsFormsApplication1
             {
                 地址.Text = "0";
             }
-            int i = int.Parse(地址.Text);//先将输入框中的内容转化为int类型，然后赋给当前值
+            int i;
+            // Text that is no int (a digit the key filter lets through but int.Parse does not, or a
+            // pasted number too long) leaves the value as it is until the text is a number.
+            if (!int.TryParse(地址.Text, out i)) return;//先将输入框中的内容转化为int类型，然后赋给当前值
             L_Value = i;
             // Setting the text re-enters this handler, which then stores the clamped value.
             if (i > 255)
