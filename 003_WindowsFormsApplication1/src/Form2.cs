@@ -79,8 +79,9 @@ namespace WindowsFormsApplication1
                     openFileDialog.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + control.Text + str;
                     byte[] 配置文件 = new byte[1];
                     string fileName = openFileDialog.FileName;
-                    // FileMode.OpenOrCreate creates an empty file when none exists, so a block
-                    // whose material is missing leaves a zero-length file behind.
+                    // A block whose material is missing or shorter than 48 bytes is not collected,
+                    // and no empty file is made for it.
+                    if (!File.Exists(fileName) || new FileInfo(fileName).Length < 48) continue;
                     using (var fileStream = new FileStream(fileName, FileMode.OpenOrCreate, FileAccess.Read))
                     {
                         配置文件 = new byte[fileStream.Length];

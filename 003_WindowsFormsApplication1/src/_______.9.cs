@@ -75,9 +75,9 @@ namespace WindowsFormsApplication1
                         打开文件.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + c.Text + 后缀;
                         byte[] 数据序列 = new byte[1];
                         String 目标0 = 打开文件.FileName;
-                        // OpenOrCreate creates an empty file when the material is missing.
-                        // Indexing byte 47 of that empty file then throws, and nothing in this
-                        // loop catches it.
+                        // A block whose material is missing or shorter than 48 bytes is not a
+                        // slide target, and no empty file is made for it.
+                        if (!File.Exists(目标0) || new FileInfo(目标0).Length < 48) continue;
                         using (FileStream fs = new FileStream(目标0, FileMode.OpenOrCreate, FileAccess.Read))
                         {
                             数据序列 = new byte[fs.Length];

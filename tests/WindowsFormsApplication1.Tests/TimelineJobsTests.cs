@@ -546,5 +546,25 @@ namespace WindowsFormsApplication1.Tests
             }
             finally { File.Delete(copy); }
         }
+        // Materials written after 新建工程 are listed as the program lists its 素材 folder.
+        void Relist() { Call("加载素材列表", Path.GetDirectoryName(w.文件路径) + "\\素材\\"); }
+
+        // J31: a slide clip whose material was cut short (under its 48-byte header) is passed over: a press on the effect
+        // ruler builds and outputs the frames (it threw, and the program closed).
+        [Fact]
+        public void ShortSlideMaterialIsPassedOver()
+        {
+            Material("滑.SOS", "SORS", 1, new byte[] { 50, 60 }, 1024);
+            Relist();
+            Drop("动作层背景_DragDrop", Get<Control>("动作层背景"), Item("动作层素材1", "走"), 75, 10);   // ch 1: 100
+            Get<TabControl>("素材列表").SelectedIndex = 2;
+            Drop("效果层背景_DragDrop", Get<Panel>("效果层背景"), Item("滑步跑马素材1", "滑"), 75, 10);
+            File.WriteAllBytes(Path.Combine(素材, "滑.SOS"), new byte[40]);
+
+            var ruler = Get<Panel>("效果刻度");
+            Call("效果刻度_MouseDown", ruler, new MouseEventArgs(MouseButtons.Left, 1, 84, 5, 0));
+            Call("效果刻度_MouseUp", ruler, new MouseEventArgs(MouseButtons.Left, 1, 84, 5, 0));
+            Assert.Equal(100, w.DMX512[0]);
+        }
     }
 }
