@@ -203,10 +203,9 @@ namespace WindowsFormsApplication1
                                                 if (array2[num23] != 0)
                                                 {
                                                     // A block using the reference type is queued in
-                                                    // list2 for the scaling pass. It is added once per
-                                                    // matching slot, so the same block can appear more
-                                                    // than once.
-                                                    if (array2[num23] == nction)
+                                                    // list2 for the scaling pass, once, so it is
+                                                    // scaled once.
+                                                    if (array2[num23] == nction && !list2.Contains(item))
                                                     {
                                                         list2.Add(item);
                                                     }
@@ -631,9 +630,8 @@ namespace WindowsFormsApplication1
                                                 for (var num26 = 0; num26 <this.配置[64 + 64 * num20 + 18]; num26++)
                                                 {
                                                     // A block using the reference type is queued once
-                                                    // per channel checked, so it can appear many times
-                                                    // in list2.
-                                                    if (array7[num23] == nction)
+                                                    // in list2, so it is scaled once.
+                                                    if (array7[num23] == nction && !list2.Contains(item4))
                                                     {
                                                         list2.Add(item4);
                                                     }
@@ -850,8 +848,7 @@ namespace WindowsFormsApplication1
                                                             {
                                                                 if (label2.BackColor == 效果颜色)
                                                                 {
-                                                                    var num28 = num27 % (
-                                                                        配置文件[32] * (配置文件[36] + 配置文件[37]) - 1);
+                                                                    var num28 = num27 % (int)num;
                                                                     if (array12[num23] == nction)
                                                                     {
                                                                         array4[num28] = 渐变演示[num23 + num28 * 16] / 255.0;
@@ -865,8 +862,7 @@ namespace WindowsFormsApplication1
 
                                                                 if (label2.BackColor == 动作颜色)
                                                                 {
-                                                                    var num28 = num27 % (
-                                                                        配置文件[32] * (配置文件[36] + 配置文件[37]) - 1);
+                                                                    var num28 = num27 % (int)num;
                                                                     if (array12[num23] == nction)
                                                                     {
                                                                         array4[num28] = 渐变演示[num23 + num28 * 1024 + num18 * 16] / 255.0;
@@ -880,7 +876,7 @@ namespace WindowsFormsApplication1
 
                                                                 if (label2.BackColor == 滑步颜色)
                                                                 {
-                                                                    var num28 = num27 % (配置文件[33] * 配置文件[37] - 1);
+                                                                    var num28 = num27 % (int)num;
                                                                     if (array12[num23] == nction)
                                                                     {
                                                                         array4[num28] = 渐变演示[num23 + num28 * 1024 + num18 * 16] / 255.0;
@@ -931,11 +927,13 @@ namespace WindowsFormsApplication1
                                     }
                                 }
                             }
-                            // The scaled span uses a step of 4 pixels per frame.
-                            var num39 = (num52 - this.效果预览.Width) / 4;
-                            for (var num40 = 0; num40 < num53 / 4; num40++)
+                            // The scaled span uses 2 pixels per frame, as the writes above. Each
+                            // factor is held for byte 37 frames, as its step is, and wraps at num
+                            // (for gradient blocks byte 37 is 1 here and num is the fade cycle).
+                            var num39 = (num52 - this.效果预览.Width) / 2;
+                            for (var num40 = 0; num40 < num53 / 2; num40++)
                             {
-                                var num41 = num40 % 配置文件[32];
+                                var num41 = num40 / 配置文件[37] % (int)num;
                                 foreach (var item5 in set)
                                 {
                                     array[(num39 + num40) * fsize + item5] =

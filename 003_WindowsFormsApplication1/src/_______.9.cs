@@ -458,11 +458,10 @@ namespace WindowsFormsApplication1
                                     {
                                         if (编组[x] != 0)
                                         {
-                                            // A block is added once for each group slot that
-                                            // equals the device group, so it can be listed twice.
-                                            // It is also added even when no configured channel
-                                            // matches.
-                                            if (编组[x] == 设备位置)
+                                            // A block with a group slot that equals the device
+                                            // group is listed once, so it is scaled once. It is
+                                            // added even when no configured channel matches.
+                                            if (编组[x] == 设备位置 && !List设备.Contains(c))
                                                 List设备.Add(c);
                                             for (int y = 0; y < 配置[64 + 64 * k + 18]; y++)
                                             {
@@ -671,11 +670,17 @@ namespace WindowsFormsApplication1
                                                     {
                                                         for (int aa = 0; aa < 结束位置16 / 2; aa++)
                                                         {
-                                                            int t = aa % (主模式[32] * (主模式[36] + 主模式[37]) - 1);
-                                                            // 比较 has 步数 entries. The index t can reach the fade
-                                                            // length minus 2, which must stay within 步数.
-                                                            if (编组[k] == 设备位置) 比较[t] = 渐变演示[k + t * 16] / 255.0;
-                                                            临时文件[(文件开始位置 + aa) * fsize + 目标 + y] = 渐变演示[k + t * 16];
+                                                            // The fade wraps at 步数 frames, as in the write pass
+                                                            // (byte 37 is 1 here), so t stays within 比较.
+                                                            int t = aa % 步数;
+                                                            // Effect fades keep 16 bytes per frame, the others
+                                                            // 1024, as in the write pass.
+                                                            临时文件[(文件开始位置 + aa) * fsize + 目标 + y] = 渐变演示[k + t * 1024 + i * 16];
+                                                            if (c.BackColor == 效果颜色)
+                                                            {
+                                                                临时文件[(文件开始位置 + aa) * fsize + 目标 + y] = 渐变演示[k + t * 16];
+                                                            }
+                                                            if (编组[k] == 设备位置) 比较[t] = 临时文件[(文件开始位置 + aa) * fsize + 目标 + y] / 255.0;
                                                             fugai[(文件开始位置 + aa) * fsize + 目标 + y] = 编组[k];
                                                         }
                                                     }
@@ -703,12 +708,12 @@ namespace WindowsFormsApplication1
                                 }
                             }
                         }
-                        // Slide scaling runs on whole cells, which is four pixels, while the
-                        // copies above run on half-cell frames. Both index the same fsize frames.
-                        int 个变量滑步部分中间 = (块位置16 - 效果预览.Width) / 4;//此为最终滑步数据块位置
-                        for (int j = 0; j < 结束位置16 / 4; j++) //生成一个滑步加上效果组合的数据段，滑步的问题本质被文件制作侥幸越过
+                        // Slide scaling runs on half-cell frames, as the copies above, and each
+                        // dimmer level is held for byte 37 frames, as its step is.
+                        int 个变量滑步部分中间 = (块位置16 - 效果预览.Width) / 2;//此为最终滑步数据块位置
+                        for (int j = 0; j < 结束位置16 / 2; j++) //生成一个滑步加上效果组合的数据段，滑步的问题本质被文件制作侥幸越过
                         {
-                            int t = j % 主模式[32];
+                            int t = j / 主模式[37] % 步数;
                             foreach (int 目标 in 滑步目标)
                             {
                                 // Each slide channel is multiplied by the dimmer level of its

@@ -549,6 +549,17 @@ namespace WindowsFormsApplication1.Tests
         // Materials written after 新建工程 are listed as the program lists its 素材 folder.
         void Relist() { Call("加载素材列表", Path.GetDirectoryName(w.文件路径) + "\\素材\\"); }
 
+        // Channel `ch` of frame `f` of a preview buffer: 定点同步演示 (the action frames the start line outputs, built
+        // by a press on a ruler) or 同步演示 (the synchronized preview's).
+        byte Frame(string buffer, int f, int ch) { return Get<byte[]>(buffer)[f * w.fsize + ch]; }
+
+        void StartSynchronizedPreview()
+        {
+            Get<CheckBox>("同步预览").Checked = true;
+            Get<CheckBox>("动作预览").Checked = true;
+            Assert.True(Get<Timer>("同步演示定时").Enabled);
+        }
+
         // J31: a slide clip whose material was cut short (under its 48-byte header) is passed over: a press on the effect
         // ruler builds and outputs the frames (it threw, and the program closed).
         [Fact]
@@ -565,6 +576,54 @@ namespace WindowsFormsApplication1.Tests
             Call("效果刻度_MouseDown", ruler, new MouseEventArgs(MouseButtons.Left, 1, 84, 5, 0));
             Call("效果刻度_MouseUp", ruler, new MouseEventArgs(MouseButtons.Left, 1, 84, 5, 0));
             Assert.Equal(100, w.DMX512[0]);
+        }
+
+        // J30/J31: a dimmer slot (the last channel type) scales the colour channels of its clip once, frame by frame at
+        // the step the frame shows, on 2 fixtures, in the start line's frames and the synchronized preview's alike: a
+        // fade (hold 2, fade 2: dimmer 0 0 0 100 200 200 200, red 200) and a plain clip (hold 2: dimmer 128 128 192 192).
+        [Fact]
+        public void DimmerScalesItsClipOnceAtEachFrame()
+        {
+            byte dimmer = (byte)(w.lTrackBar1.通道名.Length - 1);
+            for (int i = 0; i < 2; i++)                                       // A001 at 0 and A002 at 2: red, dimmer
+            {
+                w.配置[64 + 64 * i + 16] = (byte)(2 * i);
+                w.配置[64 + 64 * i + 18] = 2;
+                w.配置[64 + 64 * i + 21] = dimmer;
+            }
+            foreach (var name in new[] { "渐.SOM", "调.SOM", "暗.SOE" })
+            {
+                bool effect = name == "暗.SOE";
+                var m = new byte[3072];
+                System.Text.Encoding.ASCII.GetBytes(effect ? "SORE" : "SORM").CopyTo(m, 0);
+                m[32] = (byte)(effect ? 1 : 2); m[33] = 2; m[36] = (byte)(name == "渐.SOM" ? 2 : 0); m[37] = (byte)(effect ? 1 : 2);
+                m[50] = 2; m[176] = 1; m[177] = dimmer;
+                byte[] dim = name == "渐.SOM" ? new byte[] { 0, 200 } : new byte[] { 128, 192 };
+                for (int s = 0; s < m[32]; s++)
+                    for (int f = 0; f < 2; f++)
+                    {
+                        int at = effect ? 1024 : 1024 + s * 1024 + f * 16;
+                        m[at] = 200;
+                        m[at + 1] = dim[s];
+                    }
+                File.WriteAllBytes(Path.Combine(素材, name), m);
+            }
+            Relist();
+            var actions = Get<Control>("动作层背景");
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "渐"), 75, 10);   // frames 0-7
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "调"), 95, 40);   // frames 10-13
+            Get<TabControl>("素材列表").SelectedIndex = 1;
+            Drop("效果层背景_DragDrop", Get<Panel>("效果层背景"), Item("效果层素材1", "暗"), 75, 10);
+
+            Call("动作刻度_MouseDown", Get<Panel>("动作刻度"), new MouseEventArgs(MouseButtons.Left, 1, 76, 5, 0));
+            Assert.Equal(100, Frame("定点演示文件", 0, 2));                    // 200 × 128 / 255
+            StartSynchronizedPreview();
+            foreach (var buffer in new[] { "定点同步演示", "同步演示" })
+            {
+                Assert.Equal(new byte[] { 156, 200 }, new[] { Frame(buffer, 5, 2), Frame(buffer, 5, 3) });
+                Assert.Equal(new byte[] { 100, 150 }, new[] { Frame(buffer, 11, 0), Frame(buffer, 12, 0) });
+            }
+            Get<CheckBox>("动作预览").Checked = false;
         }
     }
 }
