@@ -503,11 +503,11 @@ namespace WindowsFormsApplication1
                             // Recordings read the frame count as two bytes from offset 32, not
                             // one.
                             num = ByteCopy((int)num, 配置文件, 32, 2);
-                            for (var num18 = 0; num18 < num53 / 2; num18++)
+                            for (var num18 = 0; num18 < num53 / 2 / 配置文件[37]; num18++)
                             {
-                                // Each recorded frame is repeated byte 37 times. The source index
-                                // wraps at frame count × byte 37.
-                                for (int num60 = num18 % ((int)num * 配置文件[37]), num59 = 0; num59 < 配置文件[37]; num59++)
+                                // Each recorded frame is repeated byte 37 times, so the loop runs
+                                // span / 2 / byte 37 times. The source index wraps at the frame count.
+                                for (int num60 = num18 % (int)num, num59 = 0; num59 < 配置文件[37]; num59++)
                                 {
                                     // Recorded frames are 512 bytes each. The copy takes num55
                                     // bytes (from offset 34), starting at the address stored at
@@ -577,6 +577,7 @@ namespace WindowsFormsApplication1
                                 }
                                 else
                                 {
+                                    Array.Resize(ref 配置文件, 配置文件.Length + num61 * 1024);
                                     ByteCopy(array11, 0, 配置文件, 1024, array11.Length);
                                     ByteCopy(配置文件, 1024 + num61 * 1024, array11, 0, array11.Length);
                                     for (var num18 = 0; num18 < 配置文件[33]; num18++)

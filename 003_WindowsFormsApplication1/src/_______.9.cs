@@ -330,8 +330,8 @@ namespace WindowsFormsApplication1
                     int 块位置16 = (c.Left - 75) / 放大倍率 + 75;
                     int 结束位置16 = c.Width / 放大倍率;
                     // Recording blocks copy raw frames, A8 bytes starting at channel offset A5,
-                    // from 512-byte steps at 1024. They are looped by the step count times byte
-                    // 37.
+                    // from 512-byte steps at 1024. Each step is held for byte 37 frames, and they
+                    // loop at the step count.
                     if (c.BackColor == 录制颜色)
                     {
                         int A5 = 0;
@@ -340,16 +340,16 @@ namespace WindowsFormsApplication1
                         A8 = ByteCopy(A8, 主模式, 34, 2);
                         读取位置 = c.Top / 动作刻度.Height;
 
-                        int 结束位置 = (int)(Math.Ceiling((块位置16 - 效果预览.Width + 结束位置16) / 4.0));
+                        int 结束位置 = (int)(Math.Ceiling((块位置16 - 效果预览.Width + 结束位置16) / 2.0));
 
                         if (效果大小 < 结束位置)
                         {
                             效果大小 = 结束位置;
-                            // Recording frames are sized at twice the buffer that the other branch
-                            // allocates. Resizing keeps the data that is already written.
-                            Array.Resize(ref 临时文件, 效果大小 * fsize * 2);
+                            // Sized in half-cell frames, as the other branch, so the buffer only
+                            // grows. Resizing keeps the data that is already written.
+                            Array.Resize(ref 临时文件, 效果大小 * fsize);
 
-                            Array.Resize(ref fugai, 效果大小 * fsize * 2);
+                            Array.Resize(ref fugai, 效果大小 * fsize);
                         }
 
 
@@ -362,10 +362,10 @@ namespace WindowsFormsApplication1
                             临时结果[i] = 1;
                         }
                         步数 = ByteCopy(步数, 主模式, 32, 2);
-                        for (int i = 0; i < 结束位置16 / 2; i++)//为包含音乐相位问题创建模数计数器
+                        for (int i = 0; i < 结束位置16 / 2 / 主模式[37]; i++)//为包含音乐相位问题创建模数计数器
                         {
 
-                            for (int k = i % (步数 * 主模式[37]), y = 0; y < 主模式[37]; y++)
+                            for (int k = i % 步数, y = 0; y < 主模式[37]; y++)
                             {
                                 ByteCopy(临时文件, (开始位置 + i * 主模式[37] + y) * fsize + A5, 主模式, 1024 + k * 512 + A5, A8);
                                 ByteCopy(fugai, (开始位置 + i * 主模式[37] + y) * fsize + A5, 临时结果, k * fsize + A5, A8);

@@ -625,5 +625,33 @@ namespace WindowsFormsApplication1.Tests
             }
             Get<CheckBox>("动作预览").Checked = false;
         }
+
+        // J30/J31: a recording held 2 frames a step fills just its own 4 frames, also when a longer clip on a lower row
+        // sizes the frames first or last, and a clip with a lead-in frame plays its steps after it, in the start line's
+        // frames and the synchronized preview's alike.
+        [Fact]
+        public void RecordingAndLeadInClipsFillTheirOwnFrames()
+        {
+            var rec = new byte[262144];                                       // as 录制加 makes it: 2 frames of ch 1, hold 2
+            System.Text.Encoding.ASCII.GetBytes("SORR").CopyTo(rec, 0);
+            rec[32] = 2; rec[34] = 1; rec[37] = 2; rec[1024] = 30; rec[1536] = 40;
+            File.WriteAllBytes(Path.Combine(素材, "录.SOR"), rec);
+            Material("引.SOM", "SORM", 1, new byte[] { 100, 200 }, 1024);
+            var lead = File.ReadAllBytes(Path.Combine(素材, "引.SOM"));
+            lead[45] = 1;
+            File.WriteAllBytes(Path.Combine(素材, "引.SOM"), lead);
+            Relist();
+            var actions = Get<Control>("动作层背景");
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "录"), 115, 10);   // frames 20-23
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "走"), 75, 40);    // frames 0-19: 100, then 200
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "录"), 83, 70);    // frames 4-7
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "引"), 135, 100);  // frames 30-32
+
+            Call("动作刻度_MouseDown", Get<Panel>("动作刻度"), new MouseEventArgs(MouseButtons.Left, 1, 76, 5, 0));
+            StartSynchronizedPreview();
+            foreach (var buffer in new[] { "定点同步演示", "同步演示" })
+                Assert.Equal(new byte[] { 30, 40, 100, 30, 40, 100 }, new[] { 4, 6, 8, 21, 22, 31 }.Select(f => Frame(buffer, f, 0)));
+            Get<CheckBox>("动作预览").Checked = false;
+        }
     }
 }
