@@ -79,8 +79,9 @@ namespace WindowsFormsApplication1
                     openFileDialog.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + control.Text + str;
                     byte[] 配置文件 = new byte[1];
                     string fileName = openFileDialog.FileName;
-                    // FileMode.OpenOrCreate creates an empty file when none exists, so a block
-                    // whose material is missing leaves a zero-length file behind.
+                    // A block whose material is missing or shorter than 48 bytes is not collected,
+                    // and no empty file is made for it.
+                    if (!File.Exists(fileName) || new FileInfo(fileName).Length < 48) continue;
                     using (var fileStream = new FileStream(fileName, FileMode.OpenOrCreate, FileAccess.Read))
                     {
                         配置文件 = new byte[fileStream.Length];
@@ -202,10 +203,9 @@ namespace WindowsFormsApplication1
                                                 if (array2[num23] != 0)
                                                 {
                                                     // A block using the reference type is queued in
-                                                    // list2 for the scaling pass. It is added once per
-                                                    // matching slot, so the same block can appear more
-                                                    // than once.
-                                                    if (array2[num23] == nction)
+                                                    // list2 for the scaling pass, once, so it is
+                                                    // scaled once.
+                                                    if (array2[num23] == nction && !list2.Contains(item))
                                                     {
                                                         list2.Add(item);
                                                     }
@@ -503,11 +503,11 @@ namespace WindowsFormsApplication1
                             // Recordings read the frame count as two bytes from offset 32, not
                             // one.
                             num = ByteCopy((int)num, 配置文件, 32, 2);
-                            for (var num18 = 0; num18 < num53 / 2; num18++)
+                            for (var num18 = 0; num18 < num53 / 2 / 配置文件[37]; num18++)
                             {
-                                // Each recorded frame is repeated byte 37 times. The source index
-                                // wraps at frame count × byte 37.
-                                for (int num60 = num18 % ((int)num * 配置文件[37]), num59 = 0; num59 < 配置文件[37]; num59++)
+                                // Each recorded frame is repeated byte 37 times, so the loop runs
+                                // span / 2 / byte 37 times. The source index wraps at the frame count.
+                                for (int num60 = num18 % (int)num, num59 = 0; num59 < 配置文件[37]; num59++)
                                 {
                                     // Recorded frames are 512 bytes each. The copy takes num55
                                     // bytes (from offset 34), starting at the address stored at
@@ -577,6 +577,7 @@ namespace WindowsFormsApplication1
                                 }
                                 else
                                 {
+                                    Array.Resize(ref 配置文件, 配置文件.Length + num61 * 1024);
                                     ByteCopy(array11, 0, 配置文件, 1024, array11.Length);
                                     ByteCopy(配置文件, 1024 + num61 * 1024, array11, 0, array11.Length);
                                     for (var num18 = 0; num18 < 配置文件[33]; num18++)
@@ -630,9 +631,8 @@ namespace WindowsFormsApplication1
                                                 for (var num26 = 0; num26 <this.配置[64 + 64 * num20 + 18]; num26++)
                                                 {
                                                     // A block using the reference type is queued once
-                                                    // per channel checked, so it can appear many times
-                                                    // in list2.
-                                                    if (array7[num23] == nction)
+                                                    // in list2, so it is scaled once.
+                                                    if (array7[num23] == nction && !list2.Contains(item4))
                                                     {
                                                         list2.Add(item4);
                                                     }
@@ -849,8 +849,7 @@ namespace WindowsFormsApplication1
                                                             {
                                                                 if (label2.BackColor == 效果颜色)
                                                                 {
-                                                                    var num28 = num27 % (
-                                                                        配置文件[32] * (配置文件[36] + 配置文件[37]) - 1);
+                                                                    var num28 = num27 % (int)num;
                                                                     if (array12[num23] == nction)
                                                                     {
                                                                         array4[num28] = 渐变演示[num23 + num28 * 16] / 255.0;
@@ -864,8 +863,7 @@ namespace WindowsFormsApplication1
 
                                                                 if (label2.BackColor == 动作颜色)
                                                                 {
-                                                                    var num28 = num27 % (
-                                                                        配置文件[32] * (配置文件[36] + 配置文件[37]) - 1);
+                                                                    var num28 = num27 % (int)num;
                                                                     if (array12[num23] == nction)
                                                                     {
                                                                         array4[num28] = 渐变演示[num23 + num28 * 1024 + num18 * 16] / 255.0;
@@ -879,7 +877,7 @@ namespace WindowsFormsApplication1
 
                                                                 if (label2.BackColor == 滑步颜色)
                                                                 {
-                                                                    var num28 = num27 % (配置文件[33] * 配置文件[37] - 1);
+                                                                    var num28 = num27 % (int)num;
                                                                     if (array12[num23] == nction)
                                                                     {
                                                                         array4[num28] = 渐变演示[num23 + num28 * 1024 + num18 * 16] / 255.0;
@@ -930,11 +928,13 @@ namespace WindowsFormsApplication1
                                     }
                                 }
                             }
-                            // The scaled span uses a step of 4 pixels per frame.
-                            var num39 = (num52 - this.效果预览.Width) / 4;
-                            for (var num40 = 0; num40 < num53 / 4; num40++)
+                            // The scaled span uses 2 pixels per frame, as the writes above. Each
+                            // factor is held for byte 37 frames, as its step is, and wraps at num
+                            // (for gradient blocks byte 37 is 1 here and num is the fade cycle).
+                            var num39 = (num52 - this.效果预览.Width) / 2;
+                            for (var num40 = 0; num40 < num53 / 2; num40++)
                             {
-                                var num41 = num40 % 配置文件[32];
+                                var num41 = num40 / 配置文件[37] % (int)num;
                                 foreach (var item5 in set)
                                 {
                                     array[(num39 + num40) * fsize + item5] =

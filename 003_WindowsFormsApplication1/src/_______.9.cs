@@ -75,9 +75,9 @@ namespace WindowsFormsApplication1
                         打开文件.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + c.Text + 后缀;
                         byte[] 数据序列 = new byte[1];
                         String 目标0 = 打开文件.FileName;
-                        // OpenOrCreate creates an empty file when the material is missing.
-                        // Indexing byte 47 of that empty file then throws, and nothing in this
-                        // loop catches it.
+                        // A block whose material is missing or shorter than 48 bytes is not a
+                        // slide target, and no empty file is made for it.
+                        if (!File.Exists(目标0) || new FileInfo(目标0).Length < 48) continue;
                         using (FileStream fs = new FileStream(目标0, FileMode.OpenOrCreate, FileAccess.Read))
                         {
                             数据序列 = new byte[fs.Length];
@@ -330,8 +330,8 @@ namespace WindowsFormsApplication1
                     int 块位置16 = (c.Left - 75) / 放大倍率 + 75;
                     int 结束位置16 = c.Width / 放大倍率;
                     // Recording blocks copy raw frames, A8 bytes starting at channel offset A5,
-                    // from 512-byte steps at 1024. They are looped by the step count times byte
-                    // 37.
+                    // from 512-byte steps at 1024. Each step is held for byte 37 frames, and they
+                    // loop at the step count.
                     if (c.BackColor == 录制颜色)
                     {
                         int A5 = 0;
@@ -340,16 +340,16 @@ namespace WindowsFormsApplication1
                         A8 = ByteCopy(A8, 主模式, 34, 2);
                         读取位置 = c.Top / 动作刻度.Height;
 
-                        int 结束位置 = (int)(Math.Ceiling((块位置16 - 效果预览.Width + 结束位置16) / 4.0));
+                        int 结束位置 = (int)(Math.Ceiling((块位置16 - 效果预览.Width + 结束位置16) / 2.0));
 
                         if (效果大小 < 结束位置)
                         {
                             效果大小 = 结束位置;
-                            // Recording frames are sized at twice the buffer that the other branch
-                            // allocates. Resizing keeps the data that is already written.
-                            Array.Resize(ref 临时文件, 效果大小 * fsize * 2);
+                            // Sized in half-cell frames, as the other branch, so the buffer only
+                            // grows. Resizing keeps the data that is already written.
+                            Array.Resize(ref 临时文件, 效果大小 * fsize);
 
-                            Array.Resize(ref fugai, 效果大小 * fsize * 2);
+                            Array.Resize(ref fugai, 效果大小 * fsize);
                         }
 
 
@@ -362,10 +362,10 @@ namespace WindowsFormsApplication1
                             临时结果[i] = 1;
                         }
                         步数 = ByteCopy(步数, 主模式, 32, 2);
-                        for (int i = 0; i < 结束位置16 / 2; i++)//为包含音乐相位问题创建模数计数器
+                        for (int i = 0; i < 结束位置16 / 2 / 主模式[37]; i++)//为包含音乐相位问题创建模数计数器
                         {
 
-                            for (int k = i % (步数 * 主模式[37]), y = 0; y < 主模式[37]; y++)
+                            for (int k = i % 步数, y = 0; y < 主模式[37]; y++)
                             {
                                 ByteCopy(临时文件, (开始位置 + i * 主模式[37] + y) * fsize + A5, 主模式, 1024 + k * 512 + A5, A8);
                                 ByteCopy(fugai, (开始位置 + i * 主模式[37] + y) * fsize + A5, 临时结果, k * fsize + A5, A8);
@@ -458,11 +458,10 @@ namespace WindowsFormsApplication1
                                     {
                                         if (编组[x] != 0)
                                         {
-                                            // A block is added once for each group slot that
-                                            // equals the device group, so it can be listed twice.
-                                            // It is also added even when no configured channel
-                                            // matches.
-                                            if (编组[x] == 设备位置)
+                                            // A block with a group slot that equals the device
+                                            // group is listed once, so it is scaled once. It is
+                                            // added even when no configured channel matches.
+                                            if (编组[x] == 设备位置 && !List设备.Contains(c))
                                                 List设备.Add(c);
                                             for (int y = 0; y < 配置[64 + 64 * k + 18]; y++)
                                             {
@@ -671,11 +670,17 @@ namespace WindowsFormsApplication1
                                                     {
                                                         for (int aa = 0; aa < 结束位置16 / 2; aa++)
                                                         {
-                                                            int t = aa % (主模式[32] * (主模式[36] + 主模式[37]) - 1);
-                                                            // 比较 has 步数 entries. The index t can reach the fade
-                                                            // length minus 2, which must stay within 步数.
-                                                            if (编组[k] == 设备位置) 比较[t] = 渐变演示[k + t * 16] / 255.0;
-                                                            临时文件[(文件开始位置 + aa) * fsize + 目标 + y] = 渐变演示[k + t * 16];
+                                                            // The fade wraps at 步数 frames, as in the write pass
+                                                            // (byte 37 is 1 here), so t stays within 比较.
+                                                            int t = aa % 步数;
+                                                            // Effect fades keep 16 bytes per frame, the others
+                                                            // 1024, as in the write pass.
+                                                            临时文件[(文件开始位置 + aa) * fsize + 目标 + y] = 渐变演示[k + t * 1024 + i * 16];
+                                                            if (c.BackColor == 效果颜色)
+                                                            {
+                                                                临时文件[(文件开始位置 + aa) * fsize + 目标 + y] = 渐变演示[k + t * 16];
+                                                            }
+                                                            if (编组[k] == 设备位置) 比较[t] = 临时文件[(文件开始位置 + aa) * fsize + 目标 + y] / 255.0;
                                                             fugai[(文件开始位置 + aa) * fsize + 目标 + y] = 编组[k];
                                                         }
                                                     }
@@ -703,12 +708,12 @@ namespace WindowsFormsApplication1
                                 }
                             }
                         }
-                        // Slide scaling runs on whole cells, which is four pixels, while the
-                        // copies above run on half-cell frames. Both index the same fsize frames.
-                        int 个变量滑步部分中间 = (块位置16 - 效果预览.Width) / 4;//此为最终滑步数据块位置
-                        for (int j = 0; j < 结束位置16 / 4; j++) //生成一个滑步加上效果组合的数据段，滑步的问题本质被文件制作侥幸越过
+                        // Slide scaling runs on half-cell frames, as the copies above, and each
+                        // dimmer level is held for byte 37 frames, as its step is.
+                        int 个变量滑步部分中间 = (块位置16 - 效果预览.Width) / 2;//此为最终滑步数据块位置
+                        for (int j = 0; j < 结束位置16 / 2; j++) //生成一个滑步加上效果组合的数据段，滑步的问题本质被文件制作侥幸越过
                         {
-                            int t = j % 主模式[32];
+                            int t = j / 主模式[37] % 步数;
                             foreach (int 目标 in 滑步目标)
                             {
                                 // Each slide channel is multiplied by the dimmer level of its

@@ -694,5 +694,112 @@ namespace WindowsFormsApplication1.Tests
             Call("坐标起点_KeyPress", start, new KeyPressEventArgs('\r'));
             Assert.Equal(new[] { 135, 60 }, new[] { walk.Left, walk.Width });
         }
+        // Materials written after 新建工程 are listed as the program lists its 素材 folder.
+        void Relist() { Call("加载素材列表", Path.GetDirectoryName(w.文件路径) + "\\素材\\"); }
+
+        // Channel `ch` of frame `f` of a preview buffer: 定点同步演示 (the action frames the start line outputs, built
+        // by a press on a ruler) or 同步演示 (the synchronized preview's).
+        byte Frame(string buffer, int f, int ch) { return Get<byte[]>(buffer)[f * w.fsize + ch]; }
+
+        void StartSynchronizedPreview()
+        {
+            Get<CheckBox>("同步预览").Checked = true;
+            Get<CheckBox>("动作预览").Checked = true;
+            Assert.True(Get<Timer>("同步演示定时").Enabled);
+        }
+
+        // J31: a slide clip whose material was cut short (under its 48-byte header) is passed over: a press on the effect
+        // ruler builds and outputs the frames (it threw, and the program closed).
+        [Fact]
+        public void ShortSlideMaterialIsPassedOver()
+        {
+            Material("滑.SOS", "SORS", 1, new byte[] { 50, 60 }, 1024);
+            Relist();
+            Drop("动作层背景_DragDrop", Get<Control>("动作层背景"), Item("动作层素材1", "走"), 75, 10);   // ch 1: 100
+            Get<TabControl>("素材列表").SelectedIndex = 2;
+            Drop("效果层背景_DragDrop", Get<Panel>("效果层背景"), Item("滑步跑马素材1", "滑"), 75, 10);
+            File.WriteAllBytes(Path.Combine(素材, "滑.SOS"), new byte[40]);
+
+            var ruler = Get<Panel>("效果刻度");
+            Call("效果刻度_MouseDown", ruler, new MouseEventArgs(MouseButtons.Left, 1, 84, 5, 0));
+            Call("效果刻度_MouseUp", ruler, new MouseEventArgs(MouseButtons.Left, 1, 84, 5, 0));
+            Assert.Equal(100, w.DMX512[0]);
+        }
+
+        // J30/J31: a dimmer slot (the last channel type) scales the colour channels of its clip once, frame by frame at
+        // the step the frame shows, on 2 fixtures, in the start line's frames and the synchronized preview's alike: a
+        // fade (hold 2, fade 2: dimmer 0 0 0 100 200 200 200, red 200) and a plain clip (hold 2: dimmer 128 128 192 192).
+        [Fact]
+        public void DimmerScalesItsClipOnceAtEachFrame()
+        {
+            byte dimmer = (byte)(w.lTrackBar1.通道名.Length - 1);
+            for (int i = 0; i < 2; i++)                                       // A001 at 0 and A002 at 2: red, dimmer
+            {
+                w.配置[64 + 64 * i + 16] = (byte)(2 * i);
+                w.配置[64 + 64 * i + 18] = 2;
+                w.配置[64 + 64 * i + 21] = dimmer;
+            }
+            foreach (var name in new[] { "渐.SOM", "调.SOM", "暗.SOE" })
+            {
+                bool effect = name == "暗.SOE";
+                var m = new byte[3072];
+                System.Text.Encoding.ASCII.GetBytes(effect ? "SORE" : "SORM").CopyTo(m, 0);
+                m[32] = (byte)(effect ? 1 : 2); m[33] = 2; m[36] = (byte)(name == "渐.SOM" ? 2 : 0); m[37] = (byte)(effect ? 1 : 2);
+                m[50] = 2; m[176] = 1; m[177] = dimmer;
+                byte[] dim = name == "渐.SOM" ? new byte[] { 0, 200 } : new byte[] { 128, 192 };
+                for (int s = 0; s < m[32]; s++)
+                    for (int f = 0; f < 2; f++)
+                    {
+                        int at = effect ? 1024 : 1024 + s * 1024 + f * 16;
+                        m[at] = 200;
+                        m[at + 1] = dim[s];
+                    }
+                File.WriteAllBytes(Path.Combine(素材, name), m);
+            }
+            Relist();
+            var actions = Get<Control>("动作层背景");
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "渐"), 75, 10);   // frames 0-7
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "调"), 95, 40);   // frames 10-13
+            Get<TabControl>("素材列表").SelectedIndex = 1;
+            Drop("效果层背景_DragDrop", Get<Panel>("效果层背景"), Item("效果层素材1", "暗"), 75, 10);
+
+            Call("动作刻度_MouseDown", Get<Panel>("动作刻度"), new MouseEventArgs(MouseButtons.Left, 1, 76, 5, 0));
+            Assert.Equal(100, Frame("定点演示文件", 0, 2));                    // 200 × 128 / 255
+            StartSynchronizedPreview();
+            foreach (var buffer in new[] { "定点同步演示", "同步演示" })
+            {
+                Assert.Equal(new byte[] { 156, 200 }, new[] { Frame(buffer, 5, 2), Frame(buffer, 5, 3) });
+                Assert.Equal(new byte[] { 100, 150 }, new[] { Frame(buffer, 11, 0), Frame(buffer, 12, 0) });
+            }
+            Get<CheckBox>("动作预览").Checked = false;
+        }
+
+        // J30/J31: a recording held 2 frames a step fills just its own 4 frames, also when a longer clip on a lower row
+        // sizes the frames first or last, and a clip with a lead-in frame plays its steps after it, in the start line's
+        // frames and the synchronized preview's alike.
+        [Fact]
+        public void RecordingAndLeadInClipsFillTheirOwnFrames()
+        {
+            var rec = new byte[262144];                                       // as 录制加 makes it: 2 frames of ch 1, hold 2
+            System.Text.Encoding.ASCII.GetBytes("SORR").CopyTo(rec, 0);
+            rec[32] = 2; rec[34] = 1; rec[37] = 2; rec[1024] = 30; rec[1536] = 40;
+            File.WriteAllBytes(Path.Combine(素材, "录.SOR"), rec);
+            Material("引.SOM", "SORM", 1, new byte[] { 100, 200 }, 1024);
+            var lead = File.ReadAllBytes(Path.Combine(素材, "引.SOM"));
+            lead[45] = 1;
+            File.WriteAllBytes(Path.Combine(素材, "引.SOM"), lead);
+            Relist();
+            var actions = Get<Control>("动作层背景");
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "录"), 115, 10);   // frames 20-23
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "走"), 75, 40);    // frames 0-19: 100, then 200
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "录"), 83, 70);    // frames 4-7
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "引"), 135, 100);  // frames 30-32
+
+            Call("动作刻度_MouseDown", Get<Panel>("动作刻度"), new MouseEventArgs(MouseButtons.Left, 1, 76, 5, 0));
+            StartSynchronizedPreview();
+            foreach (var buffer in new[] { "定点同步演示", "同步演示" })
+                Assert.Equal(new byte[] { 30, 40, 100, 30, 40, 100 }, new[] { 4, 6, 8, 21, 22, 31 }.Select(f => Frame(buffer, f, 0)));
+            Get<CheckBox>("动作预览").Checked = false;
+        }
     }
 }
