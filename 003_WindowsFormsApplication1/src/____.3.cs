@@ -661,7 +661,8 @@ namespace WindowsFormsApplication1
 						{
 							System.IO.File.Move(oldpath, newpath);
 							录制列表.SelectedItems[0].SubItems[1].Text = newname;
-							录制列表.Tag = newname;
+							// Tag stays the current recording's index, which saving and recording parse.
+							录制列表.Tag = 录制列表.SelectedItems[0].Index;
 						}
 						foreach (System.Windows.Forms.ListViewItem x in 动作层素材1.Items)
 						{
@@ -698,16 +699,6 @@ namespace WindowsFormsApplication1
 						{
 							oldname = 宏素材.SelectedItems[0].SubItems[1].Text;
 							newname = contextMenuStrip2.Tag.ToString();
-							// Macro names are also listed in comboBox2, and that entry is renamed
-							// with the name as typed, before it is trimmed to 26 bytes.
-							for (int i = 0; i < comboBox2.Items.Count; i++)
-							{
-								if (oldname == comboBox2.Items[i].ToString())
-								{
-									comboBox2.Items[i] = newname;
-									break;
-								}
-							}
 							Byte[] b = System.Text.Encoding.Default.GetBytes(newname);
 							System.Array.Resize(ref b, 26);
 							newname = System.Text.Encoding.Default.GetString(b);
@@ -727,6 +718,16 @@ namespace WindowsFormsApplication1
 							{
 								System.Windows.Forms.MessageBox.Show("目标文件名已存在！", "错误", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
 								return;
+							}
+							// Macro names are also listed in comboBox2. Once the new name is accepted,
+							// that entry is renamed with the name as typed, not trimmed to 26 bytes.
+							for (int i = 0; i < comboBox2.Items.Count; i++)
+							{
+								if (oldname == comboBox2.Items[i].ToString())
+								{
+									comboBox2.Items[i] = contextMenuStrip2.Tag.ToString();
+									break;
+								}
 							}
 							ByteCopy(素材文件, 5, b, 0, 26);
 							if (System.IO.File.Exists(oldpath))

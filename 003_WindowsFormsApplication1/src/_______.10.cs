@@ -638,8 +638,8 @@ namespace WindowsFormsApplication1
         {
             int StartAddr;
             if (textBox1.Text == "") textBox1.Text = "1";
-            // Text that is no int (a pasted number too long for it) leaves the output as it is until it is a number.
-            if (!int.TryParse(textBox1.Text, out StartAddr)) return;
+            // Text that is no int (a pasted number too long for it) is reset to 1, as an empty box is.
+            if (!int.TryParse(textBox1.Text, out StartAddr)) textBox1.Text = "1";
             if (int.Parse(textBox1.Text) < 1) textBox1.Text = "1";
             if ((int.Parse(textBox1.Text) + int.Parse(comboBox4.Text) - 1) > 512)textBox1.Text = (512 - int.Parse(comboBox4.Text)).ToString();
            StartAddr = int.Parse(textBox1.Text) - 1 + 

@@ -253,6 +253,9 @@ namespace WindowsFormsApplication1
 
         private void button26_Click(object sender, EventArgs e)
         {
+            // Until both boxes hold numbers (a box may be left empty), the clip stays as it is.
+            int 起点, 长度;
+            if (!int.TryParse(坐标起点.Text, out 起点) || !int.TryParse(坐标长度.Text, out 长度)) return;
             Label lab = new Label();
             lab = (Label)素材删除.Tag;
             if (lab.Parent == 动作层背景)

@@ -887,6 +887,11 @@ namespace WindowsFormsApplication1
         private void button30_Click(object sender, EventArgs e)
         {
             if (录制列表.Tag == null) return;
+            // Until the interval and, in range mode, the start and end boxes hold numbers, nothing
+            // is saved and the file stays as it was.
+            byte 间隔;
+            int 起始, 结束;
+            if (!byte.TryParse(录制时间间隔.Text, out 间隔) || !全通道.Checked && (!int.TryParse(Qadd.Text, out 起始) || !int.TryParse(Zadd.Text, out 结束))) return;
             string tempstr = 录制列表.Items[int.Parse(录制列表.Tag.ToString())].SubItems[1].Text + ".SOR";
             tempstr = Path.GetDirectoryName(文件路径) + "\\素材\\" + tempstr;
             Array.Resize(ref 录制素材文件, 1024 + 录制步数.Items.Count * 512);
@@ -902,6 +907,7 @@ namespace WindowsFormsApplication1
             SaveFileDialog sa = new SaveFileDialog();
             sa.FileName = tempstr;
             byte[] buttembyte = new byte[sa.FileName.Length];
+            FileStream fs = new FileStream(sa.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
             录制素材文件[37] = byte.Parse(this.录制时间间隔.Text);
             int b = 0;
             // Groups B, C and D offset the stored channel numbers by 512, 1024 and 1536.
@@ -939,9 +945,6 @@ namespace WindowsFormsApplication1
             ByteCopy(录制素材文件, 32, 录制步数.Items.Count, 2);
 
 
-            // The file is opened only after the boxes are parsed, so text that is no number leaves
-            // it as it was.
-            FileStream fs = new FileStream(sa.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
             fs.Write(录制素材文件, 0, 录制素材文件.Length);
             fs.Close();
             this.录制素材修改保存 = false;

@@ -829,7 +829,10 @@ namespace WindowsFormsApplication1
                         // written back with the new fixture list and channel count.
                         FileStream fileStream = new FileStream(savefiledialog2.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
 
-                        if (占用通道.Text == "") aa[0x22] = 0; else aa[0x22] = (byte)int.Parse(占用通道.Text);
+                        // An empty or non-numeric channel count stores 0, so the truncated file is
+                        // still written whole.
+                        int 占用;
+                        if (int.TryParse(占用通道.Text, out 占用)) aa[0x22] = (byte)占用; else aa[0x22] = 0;
                         fileStream.Write(aa, 0, aa.Length);
                         fileStream.Close();
                     }

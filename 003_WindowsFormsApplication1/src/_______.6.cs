@@ -38,15 +38,18 @@ namespace WindowsFormsApplication1
                     System.Windows.Forms.OpenFileDialog ofd = new System.Windows.Forms.OpenFileDialog();
                     ofd.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + mylabel.Text + name;
                     string filenamenow = ofd.FileName;
-                    using (FileStream fs = new FileStream(filenamenow, FileMode.OpenOrCreate, FileAccess.Read))
-                    {
-                        byte[] myByte = new byte[fs.Length];
-                        int fsLen = fs.Read(myByte, 0, (int)fs.Length);
-                        fs.Close();
-                        // In a .SOS material, a nonzero byte 47 makes the block show in rhythm
-                        // color rather than stepping color.
-                        if (myByte[47] > 0) mylabel.BackColor = 节奏颜色;
-                    }
+                    // A missing file, or one too short to hold byte 47, keeps the stepping color;
+                    // no empty file is created.
+                    if (File.Exists(filenamenow) && new FileInfo(filenamenow).Length >= 48)
+                        using (FileStream fs = new FileStream(filenamenow, FileMode.OpenOrCreate, FileAccess.Read))
+                        {
+                            byte[] myByte = new byte[fs.Length];
+                            int fsLen = fs.Read(myByte, 0, (int)fs.Length);
+                            fs.Close();
+                            // In a .SOS material, a nonzero byte 47 makes the block show in rhythm
+                            // color rather than stepping color.
+                            if (myByte[47] > 0) mylabel.BackColor = 节奏颜色;
+                        }
                 }
                 else if (拖拽素材列表 == 2) mylabel.BackColor = 效果颜色; else mylabel.BackColor = 动作颜色;
                 // The drop is snapped to a row. For example, with rows 30 px high, Y=95 goes to
@@ -230,6 +233,8 @@ namespace WindowsFormsApplication1
                 场景读取效果(0);
                 场景有内容字变红();
                 效果选中 = 0;
+                // No recording of the new project is current until one is selected.
+                录制列表.Tag = null;
                 加载素材列表(Path.GetDirectoryName(文件路径) + "\\素材\\");
                 加载调光通道();
                 // Each picker is first set to another index and then to the wanted one, so
@@ -361,6 +366,8 @@ namespace WindowsFormsApplication1
                     场景读取效果(选中场景);
                     场景有内容字变红();
                     效果选中 = 0;
+                    // No recording of the opened project is current until one is selected.
+                    录制列表.Tag = null;
                     加载素材列表(Path.GetDirectoryName(文件路径) + "\\素材\\");
                     加载灯控参数();
                     加载调光通道();

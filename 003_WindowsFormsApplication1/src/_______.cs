@@ -92,6 +92,9 @@ namespace WindowsFormsApplication1
                                             OpenFileDialog op = new OpenFileDialog();
                                             op.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + 素材名文件 + i;
                                             string s = op.FileName;
+                                            // A file too short to hold byte 47 is not counted as a
+                                            // slide either.
+                                            if (f.Length < 48) continue;
                                             using (FileStream fs = new FileStream(s, FileMode.OpenOrCreate, FileAccess.Read))
                                             {
                                                 //建立一个与文件等大小的字节数组

@@ -520,8 +520,8 @@ namespace WindowsFormsApplication1.Tests
             }
         }
 
-        // J41: a range recording saved in group B comes back in group B with its start and end channels; a start box
-        // that is no number fails the save without emptying the saved file.
+        // J41: a range recording saved in group B comes back in group B with its start and end channels; with a start box
+        // that is no number, 保存录制 saves nothing and the saved file stays (it threw after emptying it).
         [Fact]
         public void J41_RangeRecordingInGroupBComesBackAndABadStartKeepsTheFile()
         {
@@ -545,8 +545,36 @@ namespace WindowsFormsApplication1.Tests
                 string file = Path.Combine(dir, "素材", "录制素材2.SOR");
                 byte[] saved = File.ReadAllBytes(file);
                 Ui.Get<ComboBox>(w, "Qadd").Text = "1o";
-                Assert.Throws<System.Reflection.TargetInvocationException>(() => Ui.Raise(w, "button30_Click"));
+                Ui.Raise(w, "button30_Click");
                 Assert.Equal(saved, File.ReadAllBytes(file));
+            }
+        }
+
+        // J13/J41: the current recording (录制列表.Tag, its list index) follows a rename, so 保存录制 saves it under the
+        // new name (the rename put the name there, and the save threw on it); once a project is opened none is current,
+        // so 保存录制 leaves that project's recording of the same index as it was.
+        [Fact]
+        public void J41_CurrentRecordingFollowsARenameAndNotAnotherProject()
+        {
+            using (var w = Window())
+            {
+                OpenProject(w);
+                Tab(w, "控台录制");
+                Ui.Raise(w, "录制加_Click");
+                Ui.OnDialog<重命名>(d => { d.Controls.OfType<TextBox>().Single().Text = "回放"; d.Controls.OfType<Button>().First(b => b.Text == "确定").PerformClick(); });
+                Ui.Raise(w, "重命名ToolStripMenuItem_Click");
+                string renamed = Path.Combine(dir, "素材", "回放.SOR");
+                File.Delete(renamed);
+                Ui.Raise(w, "button30_Click");
+                Assert.True(File.Exists(renamed));
+
+                var other = new byte[1024 + 512];
+                Encoding.ASCII.GetBytes("SORR").CopyTo(other, 0);
+                other[32] = 1; other[35] = 2; other[37] = 3;
+                File.WriteAllBytes(renamed, other);
+                OpenProject(w);
+                Ui.Raise(w, "button30_Click");
+                Assert.Equal(other, File.ReadAllBytes(renamed));
             }
         }
     }

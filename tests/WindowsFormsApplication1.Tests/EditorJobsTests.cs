@@ -564,8 +564,8 @@ namespace WindowsFormsApplication1.Tests
 
         // J25: 添加到素材 with two materials selected adds the ticked fixture to each file after that file's own fixtures
         // (not after the open material's), and a material holds 64 fixtures at most: its channel map at 176 stays. With a
-        // channel count that is no number, it and 保存地址 write each whole file with 0 channels (both threw after
-        // truncating it).
+        // channel count that is no number, it and 保存地址 write each whole file with 0 channels, and 移除 each whole file
+        // (all threw after truncating it).
         [Fact]
         public void TickedFixturesGoIntoEachSelectedMaterialUpTo64()
         {
@@ -596,6 +596,10 @@ namespace WindowsFormsApplication1.Tests
                              new object[] { m.Length, addresses(m), m.Skip(176).Take(4).ToArray() });
             }
             Assert.Equal(new byte[] { 0, 0 }, new[] { file("A")[34], file("B")[34] });
+
+            Get<ListView>("已选灯具列表").Items[0].Selected = true;
+            Raise("移除ToolStripMenuItem1_Click");
+            Assert.Equal(new[] { 262144, 262144 }, new[] { file("A").Length, file("B").Length });
         }
 
         // J23: a centre offset box emptied to type a new value waits for the number; with no fixture selected a typed

@@ -428,16 +428,17 @@ namespace WindowsFormsApplication1.Tests
             }
         }
 
-        // J35: a start address pasted too long for an int leaves the test output as it was instead of throwing.
+        // J35: a start address pasted too long for an int is reset to 1, as an empty one is, and the strip goes out
+        // there (it threw, and a later drag of the strip would parse it again).
         [Fact]
-        public void OverlongStartAddressLeavesTheTestOutput()
+        public void OverlongStartAddressIsResetToOne()
         {
             using (var w = Ui.Window())
             {
                 w.comboBox4.Text = "2";
                 w.lTrackBar2.DMX[0] = 9;
                 Ui.Get<TextBox>(w, "textBox1").Text = "99999999999";
-                Assert.Equal(0, w.DMX512[0]);
+                Assert.Equal(new object[] { "1", (byte)9 }, new object[] { Ui.Get<TextBox>(w, "textBox1").Text, w.DMX512[0] });
             }
         }
     }

@@ -550,6 +550,22 @@ namespace WindowsFormsApplication1.Tests
             Assert.Equal(Action("B", 3), File.ReadAllBytes(Mat("B.SOM")));
             Assert.Equal("B", Name(w.素材文件));
             Assert.Equal("B", list.SelectedItems[0].SubItems[1].Text);
+
+            // A macro's refused rename leaves its entry in the macro picker comboBox2 as well.
+            foreach (string n in new[] { "J13宏1", "J13宏2" })
+            {
+                File.WriteAllBytes(Macro(n), Action(n, 1));
+                rootFiles.Add(Macro(n));
+            }
+            Call("加载宏素材列表");
+            Page("宏素材页");
+            var macros = List("宏素材");
+            macros.Items.Cast<ListViewItem>().Single(it => it.SubItems[1].Text == "J13宏2").Selected = true;
+            Ui.OnDialog<重命名>(d => { d.Controls.OfType<TextBox>().Single().Text = "J13宏1"; Click(d, "确定"); });
+            Answer(DialogResult.OK);
+            Call("宏素材_MouseDoubleClick", macros, new MouseEventArgs(MouseButtons.Left, 2, 5, 5, 0));
+            Assert.Equal(2, boxes);
+            Assert.Contains("J13宏2", Ui.Get<ComboBox>(w, "comboBox2").Items.Cast<object>().Select(o => o.ToString()));
         }
 
         // J15: saving while the channel count box holds text that is no number writes the whole material with 0

@@ -589,8 +589,8 @@ namespace WindowsFormsApplication1.Tests
             Assert.Equal(1.0, w.Opacity);
         }
 
-        // J27: a chase material whose .SOS is shorter than its header (46 bytes) dropped on its list for effect row 1 adds
-        // a chase clip there, and its file stays as it was (indexing byte 47 threw).
+        // J27: a chase material whose .SOS is shorter than its header (46 bytes) dropped on its list for effect row 1, or
+        // on the effect timeline, adds a chase clip there, and its file stays as it was (indexing byte 47 threw).
         [Fact]
         public void ShortChaseFileDropsAsAChaseClip()
         {
@@ -605,6 +605,8 @@ namespace WindowsFormsApplication1.Tests
             Call("滑步跑马素材1_DragDrop", list, new DragEventArgs(new DataObject(Item("滑步跑马素材1", "滑")), 0, 0, 0, DragDropEffects.Move, DragDropEffects.Move));
             Label clip = Clip(effects, "滑");
             Assert.Equal(new object[] { 2, w.滑步颜色 }, new object[] { clip.Top, clip.BackColor });
+            Drop("效果层背景_DragDrop", effects, Item("滑步跑马素材1", "滑"), 300, 40);
+            Assert.Equal(w.滑步颜色, effects.Controls.OfType<Label>().Single(l => l.Text == "滑" && l.Top > 30).BackColor);
             Assert.Equal(m, File.ReadAllBytes(Path.Combine(素材, "滑.SOS")));
         }
 
@@ -677,7 +679,8 @@ namespace WindowsFormsApplication1.Tests
             }
         }
 
-        // J28: in 坐标修改 an emptied start box, or a length box with a slip of the keyboard, waits for the number.
+        // J28: in 坐标修改 an emptied start box, or a length box with a slip of the keyboard, waits for the number, and
+        // its OK (Enter) leaves the clip as it is while a box is empty.
         [Fact]
         public void NumericPositionWaitsForTheNumber()
         {
@@ -688,6 +691,8 @@ namespace WindowsFormsApplication1.Tests
             Call("坐标修改ToolStripMenuItem_Click", null, EventArgs.Empty);
             TextBox start = Get<TextBox>("坐标起点"), length = Get<TextBox>("坐标长度");
             start.Text = "";
+            Call("坐标起点_KeyPress", start, new KeyPressEventArgs('\r'));
+            Assert.Equal(new[] { 115, 40 }, new[] { walk.Left, walk.Width });
             length.Text = "3w";
             start.Text = "30";
             length.Text = "3";
@@ -709,7 +714,7 @@ namespace WindowsFormsApplication1.Tests
         }
 
         // J31: a slide clip whose material was cut short (under its 48-byte header) is passed over: a press on the effect
-        // ruler builds and outputs the frames (it threw, and the program closed).
+        // ruler builds and outputs the frames, and the synchronized preview starts (both threw, and the program closed).
         [Fact]
         public void ShortSlideMaterialIsPassedOver()
         {
@@ -724,6 +729,7 @@ namespace WindowsFormsApplication1.Tests
             Call("效果刻度_MouseDown", ruler, new MouseEventArgs(MouseButtons.Left, 1, 84, 5, 0));
             Call("效果刻度_MouseUp", ruler, new MouseEventArgs(MouseButtons.Left, 1, 84, 5, 0));
             Assert.Equal(100, w.DMX512[0]);
+            StartSynchronizedPreview();
         }
 
         // J30/J31: a dimmer slot (the last channel type) scales the colour channels of its clip once, frame by frame at
