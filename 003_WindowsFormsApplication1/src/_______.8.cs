@@ -137,6 +137,9 @@ namespace WindowsFormsApplication1
                             byte[] require = new byte[128];//分别代表文件，用于检索的代号，以及必需件代号
                             //为文件数据赋值
                             int blockParam;
+                            // A label whose material is missing or shorter than its header is
+                            // skipped, and no empty file is created for it.
+                            if (!File.Exists(openFile.FileName) || new FileInfo(openFile.FileName).Length < 192) continue;
                             using (FileStream fs = new FileStream(openFile.FileName, FileMode.OpenOrCreate, FileAccess.Read))
                             {
                                 srcData = new byte[fs.Length];
@@ -261,6 +264,7 @@ namespace WindowsFormsApplication1
                     int blockLength;
                     int blockParam;
                     //为文件数据赋值
+                    if (!File.Exists(openFile.FileName) || new FileInfo(openFile.FileName).Length < 192) continue;
                     using (FileStream fs = new FileStream(openFile.FileName, FileMode.OpenOrCreate, FileAccess.Read))
                     {
                         srcData = new byte[fs.Length];
@@ -298,19 +302,19 @@ namespace WindowsFormsApplication1
                         // width of 100 gives frame 20.
                         bei = (label.Left - this.效果预览.Width) / 2;
 
-                        // Buffer filled with 1s. It is copied into fugai to mark recorded bytes as
-                        // covered.
-                        byte[] kk = new byte[specs * this.fsize];
-                        for (int kkk = 0; kkk < specs * this.fsize; kkk++)
+                        // Buffer filled with 1s, fsize bytes for each of the 2 × specs frames. It is
+                        // copied into fugai to mark recorded bytes as covered.
+                        byte[] kk = new byte[specs * 2 * this.fsize];
+                        for (int kkk = 0; kkk < specs * 2 * this.fsize; kkk++)
                             kk[kkk] = 1;
                         blockLength = this.ByteCopy(blockLength, srcData, 32, 2);//获得动作数据块的长度
-                        for (int k1 = 0; k1 < label.Width / 2; k1++)
+                        for (int k1 = 0; k1 < label.Width / 2 / srcData[37]; k1++)
                         {
 
-                            // k2 cycles through blockLength × byte 37 recorded blocks of 512 bytes
-                            // each, stored after a 1024-byte header. Each step is written to
-                            // byte-37 consecutive frames, at offset pos with length bytes.
-                            for (int k2 = k1 % (blockLength * srcData[37]), k3 = 0; k3 < srcData[37]; k3++)
+                            // k2 cycles through the blockLength recorded blocks of 512 bytes each,
+                            // stored after a 1024-byte header. Each step is written to byte-37
+                            // consecutive frames, at offset pos with length bytes.
+                            for (int k2 = k1 % blockLength, k3 = 0; k3 < srcData[37]; k3++)
                             {
                                 this.ByteCopy(consolidatedFrame, ((bei + k1 * srcData[37] + k3) * this.fsize + pos), srcData, (1024 + k2 * 512 + pos), length);//把动作文本赋值给动作层
                                 this.ByteCopy(this.fugai, ((bei + k1 * srcData[37] + k3) * this.fsize + pos), kk, (k2 * this.fsize + pos), length);//把动作文本赋值给动作层
@@ -345,7 +349,7 @@ namespace WindowsFormsApplication1
 
                         }
                         double[] xishu = new double[blockLength];
-                        for (int o = 0; o < this.素材文件[32]; o++)
+                        for (int o = 0; o < blockLength; o++)
                             xishu[o] = 1.0;
                         for (int m = 0; m < srcData[33]; m++)
                         {
@@ -366,9 +370,9 @@ namespace WindowsFormsApplication1
                                             for (int kk = 0; kk < (this.配置[64 + 64 * n + 18]); kk++)
                                             {
                                                 // A label with a code equal to totalFrames is queued
-                                                // for the slide pass once per channel on the page,
-                                                // so it may appear in cons several times.
-                                                if (code[k] == totalFrames) { cons.Add(label); }//如果代号与该值相同就添加进
+                                                // for the slide pass once, however many channels and
+                                                // parameters match it.
+                                                if (code[k] == totalFrames && !cons.Contains(label)) { cons.Add(label); }//如果代号与该值相同就添加进
                                                 if (code[k] == this.配置[64 + 64 * n + 20 + kk])//如果代码相吻合
                                                 {
 
@@ -557,7 +561,9 @@ namespace WindowsFormsApplication1
                                                         for (int k1 = 0; k1 < label.Width / 2; k1++)
                                                         {
                                                             //进行比例控制
-                                                            int m1 = k1 % (srcData[32] * (srcData[36] + srcData[37]) - 1);//比例控制数
+                                                            // The factor array's own length, blockLength, is the
+                                                            // period here.
+                                                            int m1 = k1 % blockLength;//比例控制数
 
                                                             if (code[k] == totalFrames) xishu[m1] = ((double)this.渐变演示[k + m1 * 16]) / (double)(255);
                                                             consolidatedFrame[((kkkk + k1)) * this.fsize + need + kk] = this.渐变演示[k + m1 * 16];//读取动作数据并覆盖
@@ -593,15 +599,14 @@ namespace WindowsFormsApplication1
 
                             }
                         }
-                        // Start frame at 4 pixels per frame, half the 2-pixel offset used for
-                        // writing above.
-                        int mmm = (label.Left - this.效果预览.Width) / 4;//标签上方动作块的位置
-                        for (int m = 0; m < label.Width / 4; m++)//根据滑步的数据修改帧内容
+                        // Start frame at 2 pixels per frame, the offset used for writing above.
+                        int mmm = (label.Left - this.效果预览.Width) / 2;//标签上方动作块的位置
+                        for (int m = 0; m < label.Width / 2; m++)//根据滑步的数据修改帧内容
                         {
 
-                            // Factor index cycles with byte 32, so factors repeat every block
-                            // count.
-                            int m1 = m % srcData[32];//比例控制因子
+                            // Factor index is the step the write above gave this frame: each step
+                            // lasts byte-37 frames, and factors repeat every blockLength steps.
+                            int m1 = m / srcData[37] % blockLength;//比例控制因子
                             foreach (int k in slideParams)
                             {
                                 // The result is cut to a byte. For example, 200 × 0.5 gives 100,

@@ -546,5 +546,89 @@ namespace WindowsFormsApplication1.Tests
             }
             finally { File.Delete(copy); }
         }
+
+        // The two fixtures at 0 and 2, each a red channel (type 1) and a dimmer (the last type, which scales types 1-4);
+        // returns the dimmer's type.
+        int DimmerFixtures()
+        {
+            int dimmer = w.lTrackBar1.通道名.Length - 1;
+            for (int i = 0; i < 2; i++) { w.配置[64 + 64 * i + 16] = (byte)(2 * i); w.配置[64 + 64 * i + 18] = 2; w.配置[64 + 64 * i + 21] = (byte)dimmer; }
+            return dimmer;
+        }
+
+        // An action material on both dimmer fixtures: channel types `codes`, step s holding steps[s] on each fixture.
+        void DimmedMaterial(string file, int hold, byte[] codes, params byte[][] steps)
+        {
+            var m = new byte[1024 + steps.Length * 1024];
+            System.Text.Encoding.ASCII.GetBytes("SORM").CopyTo(m, 0);
+            m[32] = (byte)steps.Length; m[33] = 2; m[34] = (byte)codes.Length; m[37] = (byte)hold; m[50] = 2;
+            codes.CopyTo(m, 176);
+            for (int s = 0; s < steps.Length; s++) for (int f = 0; f < 2; f++) steps[s].CopyTo(m, 1024 + s * 1024 + f * 16);
+            File.WriteAllBytes(Path.Combine(素材, file), m);
+        }
+
+        // A console recording of DMX channel `channel`, a value a recorded frame, each held `hold` ticks; listed again
+        // as opening the project lists it.
+        void Recording(string file, int hold, int channel, params byte[] frames)
+        {
+            var m = new byte[1024 + frames.Length * 512];
+            System.Text.Encoding.ASCII.GetBytes("SORR").CopyTo(m, 0);
+            m[32] = (byte)frames.Length; m[34] = 1; m[37] = (byte)hold; m[48] = (byte)channel;
+            for (int s = 0; s < frames.Length; s++) m[1024 + s * 512 + channel] = frames[s];
+            File.WriteAllBytes(Path.Combine(素材, file), m);
+            Call("加载素材列表", Path.GetDirectoryName(w.文件路径) + "\\素材\\");
+        }
+
+        static byte[] Channel(byte[] frames, int channel, int from, int count)
+        {
+            return Enumerable.Range(from, count).Select(f => frames[f * 2048 + channel]).ToArray();
+        }
+
+        // J30, 生成同步文件 (the build of both timelines for the synchronized preview): a dimmed clip's red channels are
+        // scaled by its dimmer once, on the clip's own frames, also while a material of more steps is open in the
+        // editor, and a fading (gradient) action clip's red is scaled too.
+        [Fact]
+        public void SyncBuildScalesRedByTheDimmerOnceOnTheClipsFrames()
+        {
+            byte dimmer = (byte)DimmerFixtures();
+            DimmedMaterial("调.SOM", 2, new byte[] { 1, dimmer }, new byte[] { 200, 128 }, new byte[] { 200, 255 });
+            DimmedMaterial("渐.SOM", 2, new byte[] { 1, dimmer }, new byte[] { 200, 128 }, new byte[] { 200, 128 });
+            DimmedMaterial("长.SOM", 1, new byte[] { 1 }, new byte[] { 1 }, new byte[] { 2 }, new byte[] { 3 }, new byte[] { 4 }, new byte[] { 5 });
+            File.WriteAllBytes(Path.Combine(素材, "渐.SOM"), File.ReadAllBytes(Path.Combine(素材, "渐.SOM")).Select((b, i) => i == 36 ? (byte)2 : b).ToArray());
+            Call("加载素材列表", Path.GetDirectoryName(w.文件路径) + "\\素材\\");
+            Item("动作层素材2", "长");                                                                     // open in the editor: 5 steps
+            var actions = Get<Control>("动作层背景");
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "调"), 95, 10);                     // frames 10-13
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "渐"), 75, 40);                     // frames 0-7
+            Get<TabControl>("素材列表").SelectedIndex = 1;
+            Drop("效果层背景_DragDrop", Get<Panel>("效果层背景"), Item("效果层素材1", "闪"), 75, 10);    // the build reads the effect's frames
+            Call("保存块到工程");                                                                          // as 加载同步预览 does first
+            Call("生成同步文件");
+            byte[] frames = Get<byte[]>("同步演示");
+            Assert.Equal(new byte[] { 0, 100, 100, 200, 200 }, Channel(frames, 0, 9, 5));
+            Assert.Equal(new byte[] { 0, 100, 100, 200, 200 }, Channel(frames, 2, 9, 5));
+            Assert.Contains((byte)100, Channel(frames, 0, 0, 8));
+            Assert.All(Channel(frames, 0, 0, 8).Where(v => v > 0), v => Assert.Equal(100, v));
+        }
+
+        // J30, 生成同步文件: a recording held 2 ticks a frame and stretched to two rounds is written round after round,
+        // and a recording of 4 frames at the start of the timeline is written whole.
+        [Fact]
+        public void SyncBuildWritesRecordingsWhole()
+        {
+            Recording("录.SOR", 2, 4, 10, 20, 30);
+            Recording("记.SOR", 1, 5, 1, 2, 3, 4);
+            var actions = Get<Control>("动作层背景");
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "录"), 75, 10);
+            Clip(actions, "录").Width = 24;                                                             // frames 0-11
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "记"), 75, 40);                  // frames 0-3
+            Get<TabControl>("素材列表").SelectedIndex = 1;
+            Drop("效果层背景_DragDrop", Get<Panel>("效果层背景"), Item("效果层素材1", "闪"), 75, 10);    // the build reads the effect's frames
+            Call("保存块到工程");                                                                          // as 加载同步预览 does first
+            Call("生成同步文件");
+            byte[] frames = Get<byte[]>("同步演示");
+            Assert.Equal(new byte[] { 10, 10, 20, 20, 30, 30, 10, 10, 20, 20, 30, 30 }, Channel(frames, 4, 0, 12));
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, Channel(frames, 5, 0, 4));
+        }
     }
 }
