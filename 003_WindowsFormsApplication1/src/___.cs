@@ -76,6 +76,9 @@ namespace WindowsFormsApplication1
 
                     #endregion
                     string openFileName = openFileDialog1.FileName;
+                    // A clip whose material is missing or shorter than its header is skipped, and no
+                    // empty file is created for it.
+                    if (!File.Exists(openFileName) || new FileInfo(openFileName).Length < 192) continue;
                     using (FileStream fs2 = new FileStream(openFileName, FileMode.OpenOrCreate, FileAccess.Read))
                     {
                         soury = new byte[fs2.Length];
@@ -95,17 +98,16 @@ namespace WindowsFormsApplication1
 
                     if (c.BackColor == 录制颜色)//处理分段录制
                     {
-                        // The recorded-clip branch works in half the step count of the other
-                        // branch but doubles the fsize multiplier. For example, a span of 100 px
-                        // gives 25*2 = 50 frames here and 100/2 = 50 frames below, so both
-                        // branches size the buffer to the same byte count.
+                        // The recorded-clip branch counts the span in 4-pixel units and doubles
+                        // it, so 演示长度 holds frames in both branches. For example, a span of
+                        // 100 px gives 25*2 = 50 frames here and 100/2 = 50 frames below.
                         int CX时 = c.Top / 动作刻度.Height;
                         int 长度 = (int)Math.Ceiling((double)(begin - 效果预览.Width + endin) / 4);
                         // The buffer is only ever enlarged, so a short clip processed after a long
                         // one never truncates data already written.
-                        if (演示长度 < 长度)
+                        if (演示长度 < 长度 * 2)
                         {
-                            演示长度 = 长度; Array.Resize(ref renamedyanshi, 演示长度 * fsize * 2);
+                            演示长度 = 长度 * 2; Array.Resize(ref renamedyanshi, 演示长度 * fsize);
                         }
                         // THISTIME is re-read through ByteCopy as a two-byte field at offset 32,
                         // replacing the single byte read above.
@@ -115,12 +117,13 @@ namespace WindowsFormsApplication1
                         // number of bytes copied per recorded segment.
                         daisu = ByteCopy(daisu, soury, 48, 2);//配置个数
                         fenpian = ByteCopy(fenpian, soury, 34, 2);//分段数据个数
-                        for (int s = 0; s < endin / 2; s++)
+                        for (int s = 0; s < endin / 2 / soury[37]; s++)
                         {
-                            // n is fixed once per step s. Every one of the soury[37] sub-steps
-                            // copies the same recorded frame. Recorded frames are 512 bytes each,
-                            // starting at byte 1024 of the file.
-                            for (int n = s % (THISTIME * soury[37]), i = 0; i < soury[37]; i++)
+                            // n is fixed once per step s, and wraps after the THISTIME recorded
+                            // frames. Every one of the soury[37] sub-steps copies the same recorded
+                            // frame. Recorded frames are 512 bytes each, starting at byte 1024 of
+                            // the file.
+                            for (int n = s % THISTIME, i = 0; i < soury[37]; i++)
                             {
                                 this.ByteCopy(renamedyanshi, (xiu + s * soury[37] + i) * fsize + daisu, soury, 1024 + (n) * 512 + daisu, fenpian);
                             }
@@ -218,9 +221,9 @@ namespace WindowsFormsApplication1
                                         if (chnanel[k] != 0)
                                         {
                                             // A clip that uses the last channel type in the
-                                            // selector list is kept for the second pass, which
-                                            // scales other channels by it.
-                                            if (chnanel[k] == maxchannel)
+                                            // selector list is kept once for the second pass,
+                                            // which scales other channels by it.
+                                            if (chnanel[k] == maxchannel && !isselect.Contains(c))
                                                 isselect.Add(c);
                                             for (int l = 0; l < 配置[64 + 64 * j + 18]; l++)//通道合并 
                                             {
@@ -459,12 +462,13 @@ namespace WindowsFormsApplication1
                                 }
                             }
                         }
-                        int dizhi = (begin - 效果预览.Width) / 4;//开始时间
-                        // This scales every collected channel by its frame's factor. For example,
-                        // a stored 200 with factor 0.502 becomes 100.
-                        for (int i5 = 0; i5 < endin / 4; i5++)
+                        int dizhi = (begin - 效果预览.Width) / 2;//开始时间
+                        // This scales every collected channel by its frame's factor, at 2 px a
+                        // frame and with the step index the write above used. For example, a
+                        // stored 200 with factor 0.502 becomes 100.
+                        for (int i5 = 0; i5 < endin / 2; i5++)
                         {
-                            int yuyu = i5 % soury[32];
+                            int yuyu = i5 / soury[37] % soury[32];
                             foreach (int itc in tongtong)
                             {
                                 renamedyanshi[(dizhi + i5) * fsize + itc] = (byte)(renamedyanshi[(dizhi + i5) * fsize + itc] * myoffset[yuyu]);
@@ -514,9 +518,9 @@ namespace WindowsFormsApplication1
                     if (歌名.Tag != null && 音乐扩展区.Visible)
                     {
                         string start, stop;
-                        // The song is started only when the loaded title begins with the selected
-                        // item's second column, compared over that column's length.
-                        int bc = 非音频列表.Items[非音频列表.SelectedItems[0].Index].SubItems[1].Text.Length;
+                        // The song is started only when the loaded title and the selected item's
+                        // second column agree over the shorter length, as 加载音乐 matched them.
+                        int bc = Math.Min(非音频列表.Items[非音频列表.SelectedItems[0].Index].SubItems[1].Text.Length, 歌名.Text.Length);
                         start = 歌名.Text.Substring(0, bc);
                         stop = 非音频列表.Items[非音频列表.SelectedItems[0].Index].SubItems[1].Text.Substring(0, bc);
                         if (start == stop)
@@ -636,10 +640,15 @@ namespace WindowsFormsApplication1
                 {
                     if (临时.SelectedItems[0].Index != 临时.Items.Count - 1)
                     {
-                        // The following slot is shifted down into the removed slot. Removing the
-                        // last row instead resets its slot to channel 0 at value 255.
-                        临时通道数组[临时.SelectedItems[0].Index] = 临时通道数组[临时.SelectedItems[0].Index + 1];
-                        临时通道数组值[临时.SelectedItems[0].Index] = 临时通道数组值[临时.SelectedItems[0].Index + 1];
+                        // The following slots are shifted down one place, and the last row's slot is
+                        // reset to channel 0 at value 255, as removing the last row does.
+                        for (int s = 临时.SelectedItems[0].Index; s < 临时.Items.Count - 1; s++)
+                        {
+                            临时通道数组[s] = 临时通道数组[s + 1];
+                            临时通道数组值[s] = 临时通道数组值[s + 1];
+                        }
+                        临时通道数组[临时.Items.Count - 1] = 0;
+                        临时通道数组值[临时.Items.Count - 1] = 255;
                         临时.Items[临时.SelectedItems[0].Index].Remove();
                     }
                     else

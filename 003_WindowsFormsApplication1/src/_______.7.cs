@@ -412,7 +412,8 @@ namespace WindowsFormsApplication1
             tm.Width = ctr.Width / 放大倍率;
             string lx;            
             // The block colour selects the material file extension, and SOS is the fallback for
-            // any other colour. The byte at offset 37 of that file is kept in Tag.
+            // any other colour. The byte at offset 37 of that file is kept in Tag; a missing or
+            // shorter file leaves Tag unset, and no empty file is created for it.
             if (tm.BackColor == 动作颜色)
             {
                 lx = ".SOM";
@@ -432,6 +433,7 @@ namespace WindowsFormsApplication1
             OpenFileDialog dialog = new OpenFileDialog();
             dialog.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + tm.Text + lx;
             string path = dialog.FileName;
+            if (!File.Exists(path) || new FileInfo(path).Length < 38) return tm;
             {
                 using (FileStream fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Read))
                 {
@@ -564,6 +566,9 @@ namespace WindowsFormsApplication1
                         dialog.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + ctr.Text + lx;
                         byte[] pcBuffer = new byte[1];
                         string path = dialog.FileName;
+                        // A slide block whose material is missing or shorter than 48 bytes takes no
+                        // part in slide counting, and no empty file is created for it.
+                        if (!File.Exists(path) || new FileInfo(path).Length < 48) continue;
                         {
                             using (FileStream fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Read))
                             {
@@ -664,9 +669,10 @@ namespace WindowsFormsApplication1
                     }
                     if (歌名.Tag != null && 音乐扩展区.Visible)
                     {
-                        // Music playback starts only when the song name begins with the selected
-                        // item's second column (its song), compared over that column's length.
+                        // Music playback starts only when the song name and the selected item's
+                        // second column (its song) agree over the shorter length, as 加载音乐 matched them.
                         string itemPrefix = 非音频列表.Items[非音频列表.SelectedItems[0].Index].SubItems[1].Text;
+                        itemPrefix = itemPrefix.Substring(0, Math.Min(itemPrefix.Length, 歌名.Text.Length));
                         string songPrefix = 歌名.Text.Substring(0, itemPrefix.Length);
 
                         if (songPrefix == itemPrefix)

@@ -527,5 +527,29 @@ namespace WindowsFormsApplication1.Tests
                 Assert.Equal(new[] { true, false }, new[] { letter.Handled, digit.Handled });
             }
         }
+
+        // J21: removing the first of three temporary channels keeps the others on their rows: a value set on the last
+        // row goes out on that row's channel type (白, channel 4), not on the one before it (蓝).
+        [Fact]
+        public void RemovingATemporaryChannelKeepsTheOthersOnTheirRows()
+        {
+            OpenAction();
+            Get<ComboBox>("占用通道").SelectedIndex = 0;             // 1 channel: types 2-4 are free
+            Raise("已选灯具列表_Click");
+            var picker = Get<ListView>("通道选择");
+            var temp = Get<ListView>("临时");
+            foreach (int type in new[] { 1, 2, 3 })                 // 绿, 蓝, 白
+            {
+                Raise("button16_Click");
+                Select(picker, type);
+                Raise("通道选择_Click");
+            }
+            Select(temp, 0);
+            Raise("button17_Click");                                // 绿 removed
+            Select(temp, 1);
+            Get<TrackBar>("临时通道值").Value = 77;
+            Raise("临时通道值_Scroll");
+            Assert.Equal(new byte[] { 1, 0, 0, 77 }, w.DMX512.Take(4));
+        }
     }
 }

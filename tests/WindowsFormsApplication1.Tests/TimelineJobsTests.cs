@@ -584,6 +584,37 @@ namespace WindowsFormsApplication1.Tests
             return Enumerable.Range(from, count).Select(f => frames[f * 2048 + channel]).ToArray();
         }
 
+        // J30: the action preview scales a clip's red channels by its dimmer channel once, on the clip's own frames (2 px
+        // a frame) and by the step each frame plays: 200 at dimmer 128 is 100, at 255 it stays 200.
+        [Fact]
+        public void ActionPreviewScalesRedByTheDimmerOnceOnTheClipsFrames()
+        {
+            DimmedMaterial("调.SOM", 2, new byte[] { 1, (byte)DimmerFixtures() }, new byte[] { 200, 128 }, new byte[] { 200, 255 });
+            Call("加载素材列表", Path.GetDirectoryName(w.文件路径) + "\\素材\\");
+            Drop("动作层背景_DragDrop", Get<Control>("动作层背景"), Item("动作层素材1", "调"), 95, 10);   // frames 10-13
+            Get<CheckBox>("动作预览").Checked = true;
+            byte[] frames = Get<byte[]>("演示文件");
+            Get<CheckBox>("动作预览").Checked = false;
+            Assert.Equal(new byte[] { 0, 100, 100, 200, 200 }, Channel(frames, 0, 9, 5));
+            Assert.Equal(new byte[] { 0, 100, 100, 200, 200 }, Channel(frames, 2, 9, 5));
+        }
+
+        // J30: the action preview plays a recording held 2 ticks a frame and stretched to two rounds, round after round,
+        // and a later clip on another row that ends before it leaves its frames in place.
+        [Fact]
+        public void ActionPreviewPlaysAStretchedRecordingWhole()
+        {
+            Recording("录.SOR", 2, 4, 10, 20, 30);
+            var actions = Get<Control>("动作层背景");
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "录"), 75, 10);
+            Clip(actions, "录").Width = 24;                                                             // frames 0-11
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "跑"), 75, 40);                  // frames 0-9
+            Get<CheckBox>("动作预览").Checked = true;
+            byte[] frames = Get<byte[]>("演示文件");
+            Get<CheckBox>("动作预览").Checked = false;
+            Assert.Equal(new byte[] { 10, 10, 20, 20, 30, 30, 10, 10, 20, 20, 30, 30 }, Channel(frames, 4, 0, 12));
+        }
+
         // J30, 生成同步文件 (the build of both timelines for the synchronized preview): a dimmed clip's red channels are
         // scaled by its dimmer once, on the clip's own frames, also while a material of more steps is open in the
         // editor, and a fading (gradient) action clip's red is scaled too.
@@ -629,6 +660,67 @@ namespace WindowsFormsApplication1.Tests
             byte[] frames = Get<byte[]>("同步演示");
             Assert.Equal(new byte[] { 10, 10, 20, 20, 30, 30, 10, 10, 20, 20, 30, 30 }, Channel(frames, 4, 0, 12));
             Assert.Equal(new byte[] { 1, 2, 3, 4 }, Channel(frames, 5, 0, 4));
+        }
+
+        // J30: a clip whose material is gone (deleted, or left in another effect) is left out of the action preview
+        // without an empty file being made for it, and the effect preview of a clip whose material is gone plays the
+        // others (it threw IndexOutOfRangeException in 复制控件).
+        [Fact]
+        public void PreviewsLeaveOutAClipWhoseMaterialIsGone()
+        {
+            var actions = Get<Control>("动作层背景");
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "走"), 75, 10);
+            Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "跑"), 75, 40);
+            Get<TabControl>("素材列表").SelectedIndex = 1;
+            Drop("效果层背景_DragDrop", Get<Panel>("效果层背景"), Item("效果层素材1", "闪"), 75, 10);
+            Drop("效果层背景_DragDrop", Get<Panel>("效果层背景"), Item("效果层素材1", "亮"), 75, 40);
+            File.Delete(Path.Combine(素材, "跑.SOM"));
+            File.Delete(Path.Combine(素材, "亮.SOE"));
+            CheckBox action = Get<CheckBox>("动作预览"), effect = Get<CheckBox>("效果预览");
+
+            action.Checked = true;
+            Assert.Equal(new byte[] { 100, 200 }, Channel(Get<byte[]>("演示文件"), 0, 0, 20).Distinct());
+            action.Checked = false;
+            Assert.False(File.Exists(Path.Combine(素材, "跑.SOM")));
+
+            effect.Checked = true;
+            Call("效果预览_Click", effect, EventArgs.Empty);
+            Assert.Equal(new byte[] { 10, 20, 30, 10 }, Watch(1, 3000).SkipWhile(v => v == 0).Take(4));
+            effect.Checked = false;
+            Call("效果预览_Click", effect, EventArgs.Empty);
+        }
+
+        // J33: an effect renamed to a longer name that begins with its song's keeps the song (打开音乐 loads it), and the
+        // action and effect previews start and play it (both threw ArgumentOutOfRangeException).
+        [Fact]
+        public void PreviewsPlayTheSongOfAnEffectRenamedLonger()
+        {
+            string song = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "song120.mp3");
+            string copy = Path.Combine(w.根目录, "音乐", "song120.mp3");
+            try
+            {
+                var wave = Get<PictureBox>("waveDisplay");
+                Answer(() => Call("button36_Click", null, EventArgs.Empty), song);
+                Assert.True(Until(() => Drawn(wave, Color.Yellow), 20000), "beat marks");
+                Ui.OnDialog<重命名>(d => { Ui.Get<TextBox>(d, "名称").Text = "song120.mp3 live"; Ui.Raise(d, "确定_Click"); });
+                Call("非音频列表_MouseDoubleClick", Get<ListView>("非音频列表"), new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0));
+                Call("button38_Click", null, EventArgs.Empty);
+                Assert.True(Until(() => Drawn(wave, Color.Yellow), 20000), "beat marks");
+                Assert.Equal("song120.mp3", Get<Label>("歌名").Text);
+                Drop("动作层背景_DragDrop", Get<Control>("动作层背景"), Item("动作层素材1", "走"), 75, 10);
+                CheckBox action = Get<CheckBox>("动作预览"), effect = Get<CheckBox>("效果预览");
+
+                action.Checked = true;
+                Assert.Equal(PlayStates.Play, w.Music.PlayState);
+                action.Checked = false;
+
+                effect.Checked = true;
+                Call("效果预览_Click", effect, EventArgs.Empty);
+                Assert.Equal(PlayStates.Play, w.Music.PlayState);
+                effect.Checked = false;
+                Call("效果预览_Click", effect, EventArgs.Empty);
+            }
+            finally { File.Delete(copy); }
         }
     }
 }
