@@ -146,7 +146,7 @@ namespace WindowsFormsApplication1
                                 byte[] array2 = new byte[16];
                                 byte[] array3 = new byte[128];
                                 string fileName = openFileDialog.FileName;
-                                using (var fileStream2 = new FileStream(fileName, FileMode.OpenOrCreate, FileAccess.Read))
+                                using (var fileStream2 = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                                 {
                                     配置文件 = new byte[fileStream2.Length];
                                     var num15 = fileStream2.Read(配置文件, 0, (int)fileStream2.Length);
@@ -292,7 +292,7 @@ namespace WindowsFormsApplication1
                             byte[] array5 = new byte[16];
                             byte[] array6 = new byte[128];
                             string fileName2 = openFileDialog.FileName;
-                            using (var fileStream3 = new FileStream(fileName2, FileMode.OpenOrCreate, FileAccess.Read))
+                            using (var fileStream3 = new FileStream(fileName2, FileMode.Open, FileAccess.Read))
                             {
                                 配置文件 = new byte[fileStream3.Length];
                                 var num36 = fileStream3.Read(配置文件, 0, (int)fileStream3.Length);
@@ -457,7 +457,7 @@ namespace WindowsFormsApplication1
                         byte[] array7 = new byte[16];
                         byte[] array8 = new byte[128];
                         string fileName3 = openFileDialog.FileName;
-                        using (var fileStream4 = new FileStream(fileName3, FileMode.OpenOrCreate, FileAccess.Read))
+                        using (var fileStream4 = new FileStream(fileName3, FileMode.Open, FileAccess.Read))
                         {
                             配置文件 = new byte[fileStream4.Length];
                             var num51 = fileStream4.Read(配置文件, 0, (int)fileStream4.Length);
@@ -771,7 +771,7 @@ namespace WindowsFormsApplication1
                             byte[] array12 = new byte[16];
                             byte[] array13 = new byte[128];
                             string fileName4 = openFileDialog.FileName;
-                            using (var fileStream5 = new FileStream(fileName4, FileMode.OpenOrCreate, FileAccess.Read))
+                            using (var fileStream5 = new FileStream(fileName4, FileMode.Open, FileAccess.Read))
                             {
                                 配置文件 = new byte[fileStream5.Length];
                                 var num76 = fileStream5.Read(配置文件, 0, (int)fileStream5.Length);

@@ -340,7 +340,7 @@ namespace WindowsFormsApplication1
                         int maxtime;
                         #endregion
                         string openFileName = openFileDialog1.FileName;
-                        using (FileStream fs2 = new FileStream(openFileName, FileMode.OpenOrCreate, FileAccess.Read))
+                        using (FileStream fs2 = new FileStream(openFileName, FileMode.Open, FileAccess.Read))
                         {
                             soury = new byte[fs2.Length];
                             int bytesRead = fs2.Read(soury, 0, (int)fs2.Length);

@@ -465,7 +465,7 @@ namespace WindowsFormsApplication1
                     int 演示步数;
                     string path = dialog.FileName;
                     {
-                        using (FileStream fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Read))
+                        using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
                         {
                             pcBuf = new byte[fs.Length];
                             int readCount = fs.Read(pcBuf, 0, (int)fs.Length);

@@ -485,7 +485,7 @@ namespace WindowsFormsApplication1
                         int blockLength;
                         int blockParam;
                         //为文件数据赋值
-                        using (FileStream fs = new FileStream(openFile.FileName, FileMode.OpenOrCreate, FileAccess.Read))
+                        using (FileStream fs = new FileStream(openFile.FileName, FileMode.Open, FileAccess.Read))
                         {
                             srcData = new byte[fs.Length];
                             int _count = fs.Read(srcData, 0, (int)fs.Length);

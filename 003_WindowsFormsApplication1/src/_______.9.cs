@@ -186,7 +186,7 @@ namespace WindowsFormsApplication1
                             打开文件.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + c.Text + 后缀;
 
                             String 目标0 = 打开文件.FileName;
-                            using (FileStream fs = new FileStream(目标0, FileMode.OpenOrCreate, FileAccess.Read))
+                            using (FileStream fs = new FileStream(目标0, FileMode.Open, FileAccess.Read))
                             {
                                  主模式 = new byte[fs.Length];
                                 int r = fs.Read(主模式, 0, (int)fs.Length);
@@ -315,7 +315,7 @@ namespace WindowsFormsApplication1
                     打开文件.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + c.Text + 后缀;
 
                     String 目标0 = 打开文件.FileName;
-                    using (FileStream fs = new FileStream(目标0, FileMode.OpenOrCreate, FileAccess.Read))
+                    using (FileStream fs = new FileStream(目标0, FileMode.Open, FileAccess.Read))
                     {
                          主模式 = new byte[fs.Length];
                         int r = fs.Read(主模式, 0, (int)fs.Length);
@@ -586,7 +586,7 @@ namespace WindowsFormsApplication1
                         OpenFileDialog 打开文件 = new OpenFileDialog();
                         打开文件.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + c.Text + 后缀;
                         String 目标0 = 打开文件.FileName;
-                        using (FileStream fs = new FileStream(目标0, FileMode.OpenOrCreate, FileAccess.Read))
+                        using (FileStream fs = new FileStream(目标0, FileMode.Open, FileAccess.Read))
                         {
                              主模式 = new byte[fs.Length];
                             int r = fs.Read(主模式, 0, (int)fs.Length);

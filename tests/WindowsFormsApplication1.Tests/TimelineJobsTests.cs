@@ -923,9 +923,9 @@ namespace WindowsFormsApplication1.Tests
             Assert.Equal(new byte[] { 1, 2, 3, 4 }, Channel(frames, 5, 0, 4));
         }
 
-        // J30: a clip whose material is gone (deleted, or left in another effect) is left out of the action preview
-        // without an empty file being made for it, and the effect preview of a clip whose material is gone plays the
-        // others (it threw IndexOutOfRangeException in 复制控件).
+        // J30: a clip whose material is gone (deleted, or left in another effect) is left out of the action preview, and
+        // the effect preview of a clip whose material is gone plays the others (it threw IndexOutOfRangeException in
+        // 复制控件); no preview, the synchronized one included, makes an empty file for it.
         [Fact]
         public void PreviewsLeaveOutAClipWhoseMaterialIsGone()
         {
@@ -949,6 +949,8 @@ namespace WindowsFormsApplication1.Tests
             Assert.Equal(new byte[] { 10, 20, 30, 10 }, Watch(1, 3000).SkipWhile(v => v == 0).Take(4));
             effect.Checked = false;
             Call("效果预览_Click", effect, EventArgs.Empty);
+            StartSynchronizedPreview();
+            Assert.False(File.Exists(Path.Combine(素材, "跑.SOM")) || File.Exists(Path.Combine(素材, "亮.SOE")));
         }
 
         // J33: an effect renamed to a longer name that begins with its song's keeps the song (打开音乐 loads it), and the
