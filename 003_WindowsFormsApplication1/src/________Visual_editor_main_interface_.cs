@@ -182,7 +182,7 @@ namespace WindowsFormsApplication1
                                             // Maps a position in the concatenated mask rows back
                                             // to a fixture index by taking it modulo the fixture
                                             // count.
-                                            if (j >= TempCount)
+                                            if (j >= aaa.lstRead.Items.Count)
                                                 jj = j % aaa.lstRead.Items.Count;
                                             素材文件[1024 + jj * 16 + i * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];  //不包括通信部分
                                         }
@@ -210,7 +210,7 @@ namespace WindowsFormsApplication1
                                         if (a[j] == 1)
                                         {
                                             int jj = j;
-                                            if (j >= TempCount)
+                                            if (j >= aaa.lstRead.Items.Count)
                                                 jj = j % aaa.lstRead.Items.Count;
                                             素材文件[1024 + jj * 16 + i * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];  //不包括通信部分
                                         }
@@ -339,10 +339,10 @@ namespace WindowsFormsApplication1
                         if (aaa.Style.SelectedIndex == 1)  //逐步亮
                         {
                             int n = 1;
-                            // Build-up with delay: TempCount / delay steps are generated, using
-                            // integer division, plus one extra row. For example, 9 fixtures with
-                            // delay 2 gives 4 + 1 = 5 rows.
-                            for (int i = 0; i < TempCount / delay + n; i++)
+                            // Build-up with delay: TempCount / delay steps are generated, rounded
+                            // up so that the fixtures left over light in a last step, plus one
+                            // extra row. For example, 9 fixtures with delay 2 gives 5 + 1 = 6 rows.
+                            for (int i = 0; i < (TempCount + delay - 1) / delay + n; i++)
                             {
                                 string b = (ListStep.Items.Count + 1).ToString();
                                 ListViewItem bbb = this.ListStep.Items.Add(b);
@@ -350,7 +350,7 @@ namespace WindowsFormsApplication1
                             }
                             for (int g = 0; g < aaa.Group.SelectedIndex + 1; g++)     //u
                             {
-                                for (int h = 0; h < TempCount / delay; h++)
+                                for (int h = 0; h < (TempCount + delay - 1) / delay; h++)
                                 {
                                     for (int f = 0; f < aaa.临时.Items.Count - FillStart; f++)
                                     {
@@ -366,7 +366,7 @@ namespace WindowsFormsApplication1
                                     }
                                 }
                             }
-                            总步数.Text = (TempCount / delay + n).ToString();
+                            总步数.Text = ((TempCount + delay - 1) / delay + n).ToString();
                         }
                         if (aaa.Style.SelectedIndex == 2)    //快捷回退
                         {
@@ -498,7 +498,9 @@ namespace WindowsFormsApplication1
                         if (aaa.Style.SelectedIndex == 4)    // 金字塔
                         {
                             // Pyramid with delay treats each run of delay fixtures as one cell, so
-                            // the pyramid is built over TempCount / delay cells.
+                            // the pyramid is built over TempCount / delay cells. Group g still
+                            // starts at g times the group's fixture count, kept in 组灯数.
+                            int 组灯数 = TempCount;
                             TempCount = TempCount / delay;
                             int nnn = TempCount * (TempCount + 1) / 2;   //中间的5，横线数
                             for (int i = 0; i < nnn; i++)
@@ -524,7 +526,7 @@ namespace WindowsFormsApplication1
                                             for (int j = (i - x) * delay; j < (i - x) * delay + delay; j++)
                                             {
                                                 int jj = j;
-                                                素材文件[1024 + (g * TempCount + jj) * 16 + i * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];
+                                                素材文件[1024 + (g * 组灯数 + jj) * 16 + i * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];
                                             }
                                         }
                                         truei++;     //奇数
@@ -540,7 +542,7 @@ namespace WindowsFormsApplication1
                                             for (int j = (TempCount - y) * delay - delay; j < (TempCount - y) * delay; j++)
                                             {
                                                 int jj = j;
-                                                素材文件[1024 + (g * TempCount + jj) * 16 + i * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];
+                                                素材文件[1024 + (g * 组灯数 + jj) * 16 + i * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];
                                             }
                                         }
                                     }

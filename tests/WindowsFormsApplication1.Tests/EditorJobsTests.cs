@@ -527,5 +527,50 @@ namespace WindowsFormsApplication1.Tests
                 Assert.Equal(new[] { true, false }, new[] { letter.Handled, digit.Handled });
             }
         }
+
+        // J24: with 同亮数 (delay) 2 on nine fixtures, the pyramid of two groups runs group 2 on its own fixtures 5-8,
+        // and the build-up lights the ninth fixture in a fifth step before its closing dark row.
+        [Fact]
+        public void SweepStylesWithDelayLightEveryFixtureOfTheirGroup()
+        {
+            for (int i = 0; i < 9; i++) Fixture(i, 1 + i, 1);
+            Open(2, "跑马", Material(1, new byte[] { 1 }, 0, 1, 2, 3, 4, 5, 6, 7, 8));
+            Action<int, int> generate = (groups, style) =>
+            {
+                Ui.OnDialog<滑步设置>(d => { d.Group.SelectedIndex = groups - 1; d.Count.SelectedIndex = 1; d.Style.SelectedIndex = style; ((Button)d.AcceptButton).PerformClick(); });
+                Call("button14_Click", Get<Button>("滑步设置"), EventArgs.Empty);
+            };
+            generate(2, 4);                                         // 金字塔: groups of 4, cells of 2
+            for (int f = 0; f < 4; f++) Assert.Equal(Column(f), Column(4 + f));
+            Assert.Equal(new byte[] { 0, 255, 255 }, Column(7));
+            generate(1, 1);                                         // 逐步亮
+            Assert.Equal(6, M[32]);
+            Assert.Equal(new byte[] { 0, 0, 0, 0, 255, 0 }, Column(8));
+            Assert.Equal(new byte[] { 0, 0, 0, 255, 255, 0 }, Column(7));
+        }
+
+        // J24: in free mode the build-up lights, in step i, the fixtures of rows 1 to i, also when there are more rows
+        // than fixtures.
+        [Fact]
+        public void FreeBuildUpWithMoreRowsThanFixtures()
+        {
+            for (int i = 0; i < 2; i++) Fixture(i, 1 + i, 1);
+            Open(2, "跑马", Material(1, new byte[] { 1 }, 0, 1));
+            Ui.OnDialog<滑步设置>(d =>
+            {
+                d.free.Checked = true;
+                d.Style.SelectedIndex = 1;                          // 逐步亮
+                var lit = (CheckedListBox)d.Controls["行灯具"];
+                foreach (int fixture in new[] { 1, 0, -1 })         // row 1: fixture 2, row 2: fixture 1, row 3: none
+                {
+                    Ui.Call(d, "添加行_Click", d, EventArgs.Empty);
+                    if (fixture >= 0) lit.SetItemChecked(fixture, true);
+                }
+                ((Button)d.AcceptButton).PerformClick();
+            });
+            Call("button14_Click", Get<Button>("滑步设置"), EventArgs.Empty);
+            Assert.Equal(new byte[] { 0, 255, 255 }, Column(0));
+            Assert.Equal(new byte[] { 255, 255, 255 }, Column(1));
+        }
     }
 }
