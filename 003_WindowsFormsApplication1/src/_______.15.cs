@@ -189,9 +189,7 @@ namespace WindowsFormsApplication1
 
                     s = fileinfo[k].Name;
                     int index = s.IndexOf('_');
-                    // Only files modified in the last second are processed. Anything older is
-                    // ignored even when its name matches a group.
-                    if (index > 0 && ((DateTime.Now - fileinfo[k].LastWriteTime).TotalSeconds<1))
+                    if (index > 0)
                     {
                         s = s.Substring(0, index);
                         if (f.LightGroup.Items[i].Text == s)

@@ -529,5 +529,26 @@ namespace WindowsFormsApplication1.Tests
             item("J14宏2").Selected = true;
             Assert.Equal(2, boxes);
         }
+
+        // J08: 导出自动地址 writes the preset group's addresses into each of its materials in <project>\CC\素材 and
+        // puts it into the project's 素材, also one written an hour before.
+        [Fact]
+        public void AutoAddressExportTakesEarlierMaterials()
+        {
+            var f = new 预设(w) { LightGroup = new ListView() };
+            f.LightGroup.Items.Add("G1");
+            for (int i = 1; i < 20; i++) f.LightGroup.Items.Add("emptyspot");
+            f.自动地址分组[0, 0] = 1;
+            f.自动地址分组[0, 1] = 300;
+            List("预设列表").Items.Add(Path.GetFileName(dir)).Tag = f;
+            string preset = Path.Combine(dir, "CC", "素材", "G1_a.SOM");
+            Directory.CreateDirectory(Path.GetDirectoryName(preset));
+            File.WriteAllBytes(preset, new byte[1024]);
+            File.SetLastWriteTime(preset, DateTime.Now.AddHours(-1));
+            _ = Ui.Get<Label>(w, "正在生成").Handle;   // the progress label takes BeginInvoke
+            Raise("导出自动地址ToolStripMenuItem_Click");
+            byte[] b = File.ReadAllBytes(Mat("G1_a.SOM"));
+            Assert.Equal(new byte[] { 1, 0x2C, 0x01 }, new[] { b[33], b[48], b[49] });
+        }
     }
 }
