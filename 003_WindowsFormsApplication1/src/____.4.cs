@@ -561,39 +561,48 @@ namespace WindowsFormsApplication1
                             // follow-action flag, and byte 45 is the lead-in step count.
                             saveFileDialog3.FileName = Path.GetDirectoryName(文件路径) + @"\素材\" + 滑动.Text + ".SOS";
                             string path = saveFileDialog3.FileName;
-                            // OpenOrCreate creates an empty file when it is missing. In that case
-                            // the reads at offsets 37 to 45 throw.
-                            using (FileStream filestream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Read))
-                            {
-
-                                byte[] filetemp;
-                                filetemp = new byte[filestream.Length];
-                                int r = filestream.Read(filetemp, 0, (int)filestream.Length);
-                                filestream.Close();
-                                滑步间隔 = filetemp[37];
-                                是否跟随动作 = filetemp[42];
-                                预埋步数 = filetemp[45];
-                                预埋倒计时 = filetemp[45];
-                            }
-                            // With no lead-in steps, the chase starts at once and the next colour
-                            // block is queued. Otherwise the lead-in runs first through 演示下一步, and
-                            // the chase starts once its countdown ends.
-                            if (预埋步数 == 0)
+                            // A chase whose material is missing, or shorter than the 46 bytes read
+                            // below, is passed over: its colour block is skipped and the timeline
+                            // steps on.
+                            if (!File.Exists(path) || new FileInfo(path).Length < 46)
                             {
                                 滑步次数++;
                                 if (滑步次数 == 滑步颜色块.Count) 滑步次数 = 0;
-                                进入滑步 = 1;
-                                生成滑步预览(滑动);
-                                滑步步数 = 滑动.Width / 放大倍率 / 4 * 滑步间隔;
-                                滑步播放 = 滑动;
                             }
                             else
                             {
-                                ByteCopy(预埋信息, 0, temp, 0, fsize);
-                                生成滑步预览(滑动);
-                                ByteCopy(预埋_第一步, 0, 滑步演示文件, 0, fsize);
-                                预埋播放 = 滑动;
-                                演示下一步();
+                                using (FileStream filestream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Read))
+                                {
+
+                                    byte[] filetemp;
+                                    filetemp = new byte[filestream.Length];
+                                    int r = filestream.Read(filetemp, 0, (int)filestream.Length);
+                                    filestream.Close();
+                                    滑步间隔 = filetemp[37];
+                                    是否跟随动作 = filetemp[42];
+                                    预埋步数 = filetemp[45];
+                                    预埋倒计时 = filetemp[45];
+                                }
+                                // With no lead-in steps, the chase starts at once and the next colour
+                                // block is queued. Otherwise the lead-in runs first through 演示下一步, and
+                                // the chase starts once its countdown ends.
+                                if (预埋步数 == 0)
+                                {
+                                    滑步次数++;
+                                    if (滑步次数 == 滑步颜色块.Count) 滑步次数 = 0;
+                                    进入滑步 = 1;
+                                    生成滑步预览(滑动);
+                                    滑步步数 = 滑动.Width / 放大倍率 / 4 * 滑步间隔;
+                                    滑步播放 = 滑动;
+                                }
+                                else
+                                {
+                                    ByteCopy(预埋信息, 0, temp, 0, fsize);
+                                    生成滑步预览(滑动);
+                                    ByteCopy(预埋_第一步, 0, 滑步演示文件, 0, fsize);
+                                    预埋播放 = 滑动;
+                                    演示下一步();
+                                }
                             }
                         }
                         else
@@ -635,34 +644,45 @@ namespace WindowsFormsApplication1
                             OpenFileDialog saveFileDialog3 = new OpenFileDialog();
                             saveFileDialog3.FileName = Path.GetDirectoryName(文件路径) + @"\素材\" + 滑动.Text + ".SOS";
                             string path = saveFileDialog3.FileName;
-                            using (FileStream filestream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Read))
-                            {
-
-                                byte[] filetemp;
-                                filetemp = new byte[filestream.Length];
-                                int r = filestream.Read(filetemp, 0, (int)filestream.Length);
-                                filestream.Close();
-                                滑步间隔 = filetemp[37];
-                                是否跟随动作 = filetemp[42];
-                                预埋步数 = filetemp[45];
-                                预埋倒计时 = filetemp[45];
-                            }
-                            if (预埋步数 == 0)
+                            // A chase whose material is missing, or shorter than the 46 bytes read
+                            // below, is passed over: its colour block is skipped and the timeline
+                            // steps on.
+                            if (!File.Exists(path) || new FileInfo(path).Length < 46)
                             {
                                 滑步次数++;
                                 if (滑步次数 == 滑步颜色块.Count) 滑步次数 = 0;
-                                进入滑步 = 1;
-                                生成滑步预览(滑动);
-                                滑步步数 = 滑动.Width / 放大倍率 / 4 * 滑步间隔;
-                                滑步播放 = 滑动;
                             }
                             else
                             {
-                                ByteCopy(预埋信息, 0, temp, 0, fsize);
-                                生成滑步预览(滑动);
-                                ByteCopy(预埋_第一步, 0, 滑步演示文件, 0, fsize);
-                                预埋播放 = 滑动;
-                                演示下一步();
+                                using (FileStream filestream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Read))
+                                {
+
+                                    byte[] filetemp;
+                                    filetemp = new byte[filestream.Length];
+                                    int r = filestream.Read(filetemp, 0, (int)filestream.Length);
+                                    filestream.Close();
+                                    滑步间隔 = filetemp[37];
+                                    是否跟随动作 = filetemp[42];
+                                    预埋步数 = filetemp[45];
+                                    预埋倒计时 = filetemp[45];
+                                }
+                                if (预埋步数 == 0)
+                                {
+                                    滑步次数++;
+                                    if (滑步次数 == 滑步颜色块.Count) 滑步次数 = 0;
+                                    进入滑步 = 1;
+                                    生成滑步预览(滑动);
+                                    滑步步数 = 滑动.Width / 放大倍率 / 4 * 滑步间隔;
+                                    滑步播放 = 滑动;
+                                }
+                                else
+                                {
+                                    ByteCopy(预埋信息, 0, temp, 0, fsize);
+                                    生成滑步预览(滑动);
+                                    ByteCopy(预埋_第一步, 0, 滑步演示文件, 0, fsize);
+                                    预埋播放 = 滑动;
+                                    演示下一步();
+                                }
                             }
                         }
                         else
@@ -700,33 +720,44 @@ namespace WindowsFormsApplication1
                         OpenFileDialog saveFileDialog3 = new OpenFileDialog();
                         saveFileDialog3.FileName = Path.GetDirectoryName(文件路径) + @"\素材\" + 滑动.Text + ".SOS";
                         string path = saveFileDialog3.FileName;
-                        using (FileStream filestream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Read))
-                        {
-                            byte[] filetemp;
-                            filetemp = new byte[filestream.Length];
-                            int r = filestream.Read(filetemp, 0, (int)filestream.Length);
-                            filestream.Close();
-                            滑步间隔 = filetemp[37];
-                            是否跟随动作 = filetemp[42];
-                            预埋步数 = filetemp[45];
-                            预埋倒计时 = filetemp[45];
-                        }
-                        if (预埋步数 == 0)
+                        // A chase whose material is missing, or shorter than the 46 bytes read
+                        // below, is passed over: its colour block is skipped and the timeline
+                        // steps on.
+                        if (!File.Exists(path) || new FileInfo(path).Length < 46)
                         {
                             滑步次数++;
                             if (滑步次数 == 滑步颜色块.Count) 滑步次数 = 0;
-                            进入滑步 = 1;
-                            生成滑步预览(滑动);
-                            滑步步数 = 滑动.Width / 放大倍率 / 4 * 滑步间隔;
-                            滑步播放 = 滑动;
                         }
                         else
                         {
-                            ByteCopy(预埋信息, 0, temp, 0, fsize);
-                            生成滑步预览(滑动);
-                            ByteCopy(预埋_第一步, 0, 滑步演示文件, 0, fsize);
-                            预埋播放 = 滑动;
-                            演示下一步();
+                            using (FileStream filestream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Read))
+                            {
+                                byte[] filetemp;
+                                filetemp = new byte[filestream.Length];
+                                int r = filestream.Read(filetemp, 0, (int)filestream.Length);
+                                filestream.Close();
+                                滑步间隔 = filetemp[37];
+                                是否跟随动作 = filetemp[42];
+                                预埋步数 = filetemp[45];
+                                预埋倒计时 = filetemp[45];
+                            }
+                            if (预埋步数 == 0)
+                            {
+                                滑步次数++;
+                                if (滑步次数 == 滑步颜色块.Count) 滑步次数 = 0;
+                                进入滑步 = 1;
+                                生成滑步预览(滑动);
+                                滑步步数 = 滑动.Width / 放大倍率 / 4 * 滑步间隔;
+                                滑步播放 = 滑动;
+                            }
+                            else
+                            {
+                                ByteCopy(预埋信息, 0, temp, 0, fsize);
+                                生成滑步预览(滑动);
+                                ByteCopy(预埋_第一步, 0, 滑步演示文件, 0, fsize);
+                                预埋播放 = 滑动;
+                                演示下一步();
+                            }
                         }
                     }
                     else

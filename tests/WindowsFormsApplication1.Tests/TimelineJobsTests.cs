@@ -546,5 +546,29 @@ namespace WindowsFormsApplication1.Tests
             }
             finally { File.Delete(copy); }
         }
+
+        // J30: a chase clip whose material is gone once the effect preview runs is passed over: no empty file takes
+        // its place and the preview steps on to the clip after it.
+        [Fact]
+        public void EffectPreviewPassesOverAChaseWhoseMaterialIsGone()
+        {
+            string chase = Path.Combine(素材, "跑马.SOS");
+            Material("跑马.SOS", "SORS", 1, new byte[] { 70, 80 }, 1024);
+            Call("加载素材列表", 素材 + "\\");
+            Get<TabControl>("素材列表").SelectedIndex = 2;
+            Drop("效果层背景_DragDrop", Get<Panel>("效果层背景"), Item("滑步跑马素材1", "跑马"), 75, 10);   // steps 0-1
+            Get<TabControl>("素材列表").SelectedIndex = 1;
+            Drop("效果层背景_DragDrop", Get<Panel>("效果层背景"), Item("效果层素材1", "闪"), 83, 10);      // ch 2: 10 at step 3
+            CheckBox effect = Get<CheckBox>("效果预览");
+            effect.Checked = true;
+            Call("效果预览_Click", effect, EventArgs.Empty);
+            Get<Timer>("演示").Enabled = false;
+            File.Delete(chase);
+            for (int tick = 0; tick < 16; tick++) Call("演示_Tick", null, EventArgs.Empty);   // steps 0-3, one each 5 ticks
+            Assert.Equal(10, w.DMX512[1]);
+            Assert.False(File.Exists(chase));
+            effect.Checked = false;
+            Call("效果预览_Click", effect, EventArgs.Empty);
+        }
     }
 }
