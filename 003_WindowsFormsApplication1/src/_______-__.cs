@@ -266,7 +266,7 @@ namespace WindowsFormsApplication1
             {
                 fftBuffer[i] = new NAudio.Dsp.Complex
                 {
-                    X = (float)(windowedSamples[i] * Math.Cos(2.0 * Math.PI * i / FFT_SIZE)),
+                    X = windowedSamples[i],
                     Y = 0
                 };
             }
@@ -541,12 +541,14 @@ namespace WindowsFormsApplication1
                     // The spectrogram reads reader to the end, so it must run after LoadAudio has
                     // opened reader.
                     DrawSpectrogram(g, width, height);
-                    waveDisplay.Image = resultBitmap;
+                    // The strip is a control of the UI thread, so its image is set there.
+                    waveDisplay.Invoke((Action)(() => waveDisplay.Image = resultBitmap));
                 }
                 AnalyzeMP3File(fileInfo.ToString());
                 // Must follow the analysis, because DrawBeatMarkers uses beatPositions and
-                // audioSamples.
-                DrawResults();
+                // audioSamples. It draws on the bitmap the strip shows, so it runs on the UI
+                // thread.
+                waveDisplay.Invoke((Action)DrawResults);
             });
                         // Stops at the first match. The branch below only runs for files that come
                         // before a match.
@@ -564,8 +566,13 @@ namespace WindowsFormsApplication1
             {
                 // 任务被取消，这是预期的行为，不需要特殊处理
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // A load that fails (no music folder, a file that does not decode) shows no song,
+                // as a folder without a match does, and says why instead of the loading message.
+                音乐区.Visible = false;
+                歌名.Text = "音乐加载失败: " + ex.Message;
+                歌名.Tag = null;
             }
             finally
             {

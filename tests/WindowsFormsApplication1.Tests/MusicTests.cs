@@ -45,5 +45,20 @@ namespace WindowsFormsApplication1.Tests
                 Assert.Equal(PlayStates.Stop, w.Music.PlayState);
             }
         }
+
+        // J33: the spectrum of a frame has its peak in the bin of the frame's tone: 64 cycles in 1024 samples, bin 64.
+        [Fact]
+        public void SpectrumPeaksAtTheTonesBin()
+        {
+            using (var w = Ui.Window())
+            {
+                float[] tone = new float[1024];
+                for (int i = 0; i < tone.Length; i++) tone[i] = (float)Math.Sin(2 * Math.PI * 64 * i / tone.Length);
+                double[] spectrum = (double[])Ui.Call(w, "CalculateFFTSpectrum", (object)tone);
+                int peak = 0;
+                for (int k = 1; k < spectrum.Length; k++) if (spectrum[k] > spectrum[peak]) peak = k;
+                Assert.Equal(64, peak);
+            }
+        }
     }
 }

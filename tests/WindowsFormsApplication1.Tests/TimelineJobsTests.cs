@@ -570,5 +570,29 @@ namespace WindowsFormsApplication1.Tests
             effect.Checked = false;
             Call("效果预览_Click", effect, EventArgs.Empty);
         }
+
+        // J33: with the music strip open, a song added is analysed in the background, but its waveform and beat marks
+        // are put on the strip from the window's own thread, so a check of cross-thread control access lets them through.
+        [Fact]
+        public void SongStripIsDrawnOnTheWindowsThread()
+        {
+            string song = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "song120.mp3");
+            string copy = Path.Combine(w.根目录, "音乐", "song120.mp3");
+            bool checking = Control.CheckForIllegalCrossThreadCalls;
+            for (Control c = Get<Panel>("音乐扩展区"); c != null; c = c.Parent) c.Visible = true;
+            Control.CheckForIllegalCrossThreadCalls = true;
+            try
+            {
+                var wave = Get<PictureBox>("waveDisplay");
+                Answer(() => Call("button36_Click", null, EventArgs.Empty), song);
+                Assert.True(Until(() => Drawn(wave, Color.Yellow), 20000), "beat marks");
+                Assert.True(Drawn(wave, Color.Green), "waveform");
+            }
+            finally
+            {
+                Control.CheckForIllegalCrossThreadCalls = checking;
+                File.Delete(copy);
+            }
+        }
     }
 }
