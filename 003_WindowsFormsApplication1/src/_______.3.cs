@@ -901,6 +901,8 @@ namespace WindowsFormsApplication1
                     break;
                 }
             }
+            // A material whose file is gone has no length, and no file is made for it.
+            if (c == "") return 0;
             // For SOR files the result is the 2-byte value at 32 multiplied by byte 37. For
             // example, 10 and 5 give 50.
             if (c == "SOR")

@@ -728,10 +728,11 @@ namespace WindowsFormsApplication1
                 OpenFileDialog ofd = new OpenFileDialog();
 
                 // The .SOS file is looked up by label text in the 素材 folder beside the project.
-                // OpenOrCreate creates an empty file if it is missing. An empty file has no byte
-                // 45, so indexing it throws.
+                // A missing file, or one too short to hold byte 45, shows no marker, and no empty
+                // file is created.
                 ofd.FileName = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + temp.Text + ".SOS";  //素材只要名称
                 string bbb = ofd.FileName;     //bbb为素材.SOS
+                if (!File.Exists(bbb) || new FileInfo(bbb).Length < 46) return;
 
                 using (FileStream sssbbb = new FileStream(bbb, FileMode.OpenOrCreate, FileAccess.Read))
                 {
@@ -932,6 +933,9 @@ namespace WindowsFormsApplication1
                 ofd.FileName = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + ((Label)sender).Text + c;  //素材只要名称
                 byte[] bytes1 = new byte[1];
                 string a = ofd.FileName;     //a为素材文件
+                // A material that is missing or too short to hold byte 37 shows no read-out, and
+                // no empty file is created.
+                if (!File.Exists(a) || new FileInfo(a).Length < 38) return;
                 using (FileStream ssbbb = new FileStream(a, FileMode.OpenOrCreate, FileAccess.Read))
                 {
                     bytes1 = new byte[ssbbb.Length];
@@ -939,11 +943,11 @@ namespace WindowsFormsApplication1
                     ssbbb.Close();
 
                     // Byte 37 is the dwell per step in 100 ms units. It divides the width to get a
-                    // step count. Looping materials (byte 36 > 1) use 1.
+                    // step count. Looping materials (byte 36 > 1), and a dwell of 0, use 1.
                     b = bytes1[37];                  //b为素材时间遮挡窗
 
 
-                    if (bytes1[36] > 1)      //判断一个素材是不是循环素材
+                    if (bytes1[36] > 1 || b == 0)      //判断一个素材是不是循环素材
                     {
                         b = 1;     //不足一秒，单位是100ms
                     }

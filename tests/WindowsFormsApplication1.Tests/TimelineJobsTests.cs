@@ -547,8 +547,8 @@ namespace WindowsFormsApplication1.Tests
             finally { File.Delete(copy); }
         }
 
-        // J28: 坐标修改 and 确定 on an action clip whose material holds 0 (byte 37) count a step as one frame; on a clip
-        // whose material file is gone they leave the clip as it is and make no empty file.
+        // J28: the hover read-out, 坐标修改 and 确定 on an action clip whose material holds 0 (byte 37) count a step as
+        // one frame; on a clip whose material file is gone they leave the clip as it is and make no empty file.
         [Fact]
         public void NumericPositionOfAZeroHoldOrMissingMaterial()
         {
@@ -561,6 +561,8 @@ namespace WindowsFormsApplication1.Tests
             var actions = Get<Control>("动作层背景");
             Drop("动作层背景_DragDrop", actions, Item("动作层素材1", "停"), 115, 10);
             Label stop = Clip(actions, "停");
+            Mouse("label27_MouseMove", stop, MouseButtons.None, 1, 10);
+            Assert.Equal("停 2步", Get<Label>("yidong").Text);
             Mouse("label27_MouseUp", stop, MouseButtons.Right, 1, 10);
             Call("坐标修改ToolStripMenuItem_Click", null, EventArgs.Empty);
             TextBox start = Get<TextBox>("坐标起点"), length = Get<TextBox>("坐标长度");
@@ -570,6 +572,7 @@ namespace WindowsFormsApplication1.Tests
             Assert.Equal(new[] { 115, 6 }, new[] { stop.Left, stop.Width });
 
             File.Delete(file);
+            Mouse("label27_MouseMove", stop, MouseButtons.None, 1, 10);
             Call("坐标修改ToolStripMenuItem_Click", null, EventArgs.Empty);
             Call("坐标起点_KeyPress", start, new KeyPressEventArgs('\r'));
             Assert.Equal(new[] { 115, 6 }, new[] { stop.Left, stop.Width });
@@ -590,7 +593,8 @@ namespace WindowsFormsApplication1.Tests
         }
 
         // J27: a chase material whose .SOS is shorter than its header (46 bytes) dropped on its list for effect row 1, or
-        // on the effect timeline, adds a chase clip there, and its file stays as it was (indexing byte 47 threw).
+        // on the effect timeline, adds a chase clip there, and its file stays as it was (indexing byte 47 threw); one
+        // whose .SOS is gone makes no file (an empty one was made, and the drop threw).
         [Fact]
         public void ShortChaseFileDropsAsAChaseClip()
         {
@@ -608,6 +612,9 @@ namespace WindowsFormsApplication1.Tests
             Drop("效果层背景_DragDrop", effects, Item("滑步跑马素材1", "滑"), 300, 40);
             Assert.Equal(w.滑步颜色, effects.Controls.OfType<Label>().Single(l => l.Text == "滑" && l.Top > 30).BackColor);
             Assert.Equal(m, File.ReadAllBytes(Path.Combine(素材, "滑.SOS")));
+            File.Delete(Path.Combine(素材, "滑.SOS"));                                      // gone: no file is made
+            Drop("效果层背景_DragDrop", effects, Item("滑步跑马素材1", "滑"), 300, 70);
+            Assert.Empty(Directory.GetFiles(素材, "滑*"));
         }
 
         // J28: a right-click on a clip that a clip of a one-letter name follows offers 生成过渡素材 for it (the test
