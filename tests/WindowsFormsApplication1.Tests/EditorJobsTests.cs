@@ -250,10 +250,8 @@ namespace WindowsFormsApplication1.Tests
             Assert.False(Get<Timer>("播放").Enabled);
         }
 
-        // J23: a click on the motion pad makes a circle: half a turn out and back, at the same tilt, for every
-        // fixture of the action.
-        [Fact]
-        public void MotionPadMakesACircle()
+        // An action of two pan/tilt fixtures, opened, and a click on the motion pad's circle.
+        void CircleOnTwoFixtures()
         {
             Fixture(0, 1, PanTilt);
             Fixture(1, 11, PanTilt);
@@ -261,6 +259,14 @@ namespace WindowsFormsApplication1.Tests
             var pad = Get<Panel>("模拟区");
             Call("模拟区_MouseDown", pad, Left(170, 120));
             Call("模拟区_MouseUp", pad, Left(170, 120));
+        }
+
+        // J23: a click on the motion pad makes a circle: half a turn out and back, at the same tilt, for every
+        // fixture of the action.
+        [Fact]
+        public void MotionPadMakesACircle()
+        {
+            CircleOnTwoFixtures();
             Raise("toolStripButton12_Click");
             Assert.Equal(36, M[32]);
             Assert.Equal(36, Steps.Items.Count);
@@ -532,12 +538,7 @@ namespace WindowsFormsApplication1.Tests
         [Fact]
         public void ClearedPhaseOffsetLeavesTheSteps()
         {
-            Fixture(0, 1, PanTilt);
-            Fixture(1, 11, PanTilt);
-            Open(0, "圆", Material(1, PanTilt, 0, 10));
-            var pad = Get<Panel>("模拟区");
-            Call("模拟区_MouseDown", pad, Left(170, 120));
-            Call("模拟区_MouseUp", pad, Left(170, 120));
+            CircleOnTwoFixtures();
             var offset = Get<TextBox>("偏移步数");
             offset.Text = "3";
             Invoke(Get<CheckBox>("偏移"), "OnClick", EventArgs.Empty);

@@ -418,6 +418,16 @@ namespace WindowsFormsApplication1.Tests
             return steps.Skip(1).Zip(steps.Skip(2), (a, b) => b - a).ToList();
         }
 
+        // As the window's closing does: the pipe loop ends at its next read; then the beat program is stopped.
+        void EndBeat(System.Diagnostics.Process beats)
+        {
+            Get<System.Threading.CancellationTokenSource>("cancellationTokenSource").Cancel();
+            Get<System.IO.Pipes.NamedPipeClientStream>("pipeClient")?.Dispose();
+            for (int i = 0; i < 100 && Get<object>("pipeClient") != null; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(50); }
+            if (!beats.HasExited) beats.Kill();
+            beats.WaitForExit();
+        }
+
         static string Stubs()
         {
             string root = AppDomain.CurrentDomain.BaseDirectory;
@@ -442,12 +452,7 @@ namespace WindowsFormsApplication1.Tests
             }
             finally
             {
-                // As the window's closing does: the pipe loop ends at its next read.
-                Get<System.Threading.CancellationTokenSource>("cancellationTokenSource").Cancel();
-                Get<System.IO.Pipes.NamedPipeClientStream>("pipeClient")?.Dispose();
-                for (int i = 0; i < 100 && Get<object>("pipeClient") != null; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(50); }
-                beats.Kill();
-                beats.WaitForExit();
+                EndBeat(beats);
             }
         }
 
@@ -472,11 +477,7 @@ namespace WindowsFormsApplication1.Tests
             }
             finally
             {
-                Get<System.Threading.CancellationTokenSource>("cancellationTokenSource").Cancel();
-                Get<System.IO.Pipes.NamedPipeClientStream>("pipeClient")?.Dispose();
-                for (int i = 0; i < 100 && Get<object>("pipeClient") != null; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(50); }
-                if (!beats.HasExited) beats.Kill();
-                beats.WaitForExit();
+                EndBeat(beats);
             }
         }
 
@@ -678,11 +679,7 @@ namespace WindowsFormsApplication1.Tests
             }
             finally
             {
-                Get<System.Threading.CancellationTokenSource>("cancellationTokenSource").Cancel();
-                Get<System.IO.Pipes.NamedPipeClientStream>("pipeClient")?.Dispose();
-                for (int i = 0; i < 100 && Get<object>("pipeClient") != null; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(50); }
-                beats.Kill();
-                beats.WaitForExit();
+                EndBeat(beats);
             }
         }
 
