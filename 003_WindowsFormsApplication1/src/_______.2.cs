@@ -626,6 +626,14 @@ namespace WindowsFormsApplication1
                             // themselves.
                             背景素材.Remove(移动素材);
                         }
+                        // The stops at the left edge and the last or first row are found first,
+                        // so each block is checked at the offset the group moves by.
+                        foreach (Label 选中素材 in 素材选中表)
+                        {
+                            if ((选中素材.Left + muscleval - 75) / Width * Width + 75 < 动作预览.Width) muscleval = 动作预览.Width - 选中素材.Left;
+                            if ((选中素材.Top + lineval) / this.动作刻度.Height > 29) lineval = this.动作刻度.Height * 29 + 2 - 选中素材.Top;
+                            if (选中素材.Top + lineval < 0) lineval = 2 - 选中素材.Top;
+                        }
                         foreach (Label 选中素材 in 素材选中表)
                         {
                             Btr[0] = 选中素材.Left + muscleval;

@@ -901,8 +901,9 @@ namespace WindowsFormsApplication1
                     break;
                 }
             }
-            // A material whose file is gone has no length, and no file is made for it.
-            if (c == "") return 0;
+            // A material whose file is gone, or too short to hold the bytes read below, has no
+            // length, and no file is made for it.
+            if (c == "" || new FileInfo(System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + temp).Length < (c == "SOR" ? 38 : 46)) return 0;
             // For SOR files the result is the 2-byte value at 32 multiplied by byte 37. For
             // example, 10 and 5 give 50.
             if (c == "SOR")

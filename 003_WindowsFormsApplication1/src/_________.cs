@@ -112,6 +112,13 @@ namespace WindowsFormsApplication1 {
                             // the group never block one another.
                             listed.Remove(ns);
                         }
+                        // The stops at the left edge and the last or first row are found first,
+                        // so each clip is checked at the dx/dy the group moves by.
+                        foreach (Label sc in 素材选中表) {
+                            if ((sc.Left + dx - 75) / grid * grid + 75 < 动作预览.Width) dx = 动作预览.Width - sc.Left;
+                            if ((sc.Top + dy) / 动作刻度.Height > 29) dy = 动作刻度.Height * 29 + 2 - sc.Top;
+                            if (sc.Top + dy < 0) dy = 2 - sc.Top;
+                        }
                         foreach (Label sc in 素材选中表) {
                             pos[0] = sc.Left + dx;
                             pos[0] = (pos[0] - 75) / grid * grid + 75;

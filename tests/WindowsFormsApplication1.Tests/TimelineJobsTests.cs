@@ -595,7 +595,8 @@ namespace WindowsFormsApplication1.Tests
 
         // J27: a chase material whose .SOS is shorter than its header (46 bytes) dropped on its list for effect row 1, or
         // on the effect timeline, adds a chase clip there, and its file stays as it was (indexing byte 47 threw); one
-        // whose .SOS is gone makes no file (an empty one was made, and the drop threw).
+        // whose .SOS is gone makes no file (an empty one was made, and the drop threw), and one too short for its
+        // length byte 45 drops as a chase clip too (reading its length threw).
         [Fact]
         public void ShortChaseFileDropsAsAChaseClip()
         {
@@ -616,6 +617,9 @@ namespace WindowsFormsApplication1.Tests
             File.Delete(Path.Combine(素材, "滑.SOS"));                                      // gone: no file is made
             Drop("效果层背景_DragDrop", effects, Item("滑步跑马素材1", "滑"), 300, 70);
             Assert.Empty(Directory.GetFiles(素材, "滑*"));
+            File.WriteAllBytes(Path.Combine(素材, "滑.SOS"), new byte[40]);                  // too short for its length byte 45
+            Drop("效果层背景_DragDrop", effects, Item("滑步跑马素材1", "滑"), 300, 100);
+            Assert.Equal(w.滑步颜色, effects.Controls.OfType<Label>().Single(l => l.Text == "滑" && l.Top > 90).BackColor);
         }
 
         // J28: a right-click on a clip that a clip of a one-letter name follows offers 生成过渡素材 for it (the test
@@ -636,8 +640,9 @@ namespace WindowsFormsApplication1.Tests
             Assert.Equal(156, walk.Left);
         }
 
-        // J28: two effect clips dragged together until the first reaches the start: the other is still checked at
-        // where the group stops, and as a clip is there the group stays (it moved onto that clip).
+        // J28: two effect clips dragged together until the first reaches the start: the other, selected before or
+        // after it, is checked at where the group stops, and as a clip is there the group stays (it moved onto that
+        // clip).
         [Fact]
         public void EffectGroupStoppedAtTheStartLandsOnNoClip()
         {
@@ -647,12 +652,16 @@ namespace WindowsFormsApplication1.Tests
             Drop("效果层背景_DragDrop", effects, Item("效果层素材1", "亮"), 195, 40);   // row 1
             Drop("效果层背景_DragDrop", effects, Item("效果层素材1", "闪"), 203, 40);   // row 1 after it, 12 px
             Label first = effects.Controls.OfType<Label>().Single(l => l.Text == "亮" && l.Top == 2), flash = Clip(effects, "闪");
-            Get<List<Control>>("素材选中表").AddRange(new Control[] { first, flash });  // as Ctrl+clicks select them
-
-            Mouse("效果素材块_MouseDown", flash, MouseButtons.Left, 6, 5);
-            Mouse("效果素材块_MouseMove", flash, MouseButtons.Left, -25, 5);   // 32 px left: the first stops 8 px left
-            Mouse("效果素材块_MouseUp", flash, MouseButtons.Left, -25, 5);
-            Assert.Equal(new[] { 83, 203 }, new[] { first.Left, flash.Left });
+            var selected = Get<List<Control>>("素材选中表");
+            foreach (var order in new[] { new Control[] { first, flash }, new Control[] { flash, first } })
+            {
+                selected.Clear();
+                selected.AddRange(order);  // as Ctrl+clicks select them, the stopping clip first or last
+                Mouse("效果素材块_MouseDown", flash, MouseButtons.Left, 6, 5);
+                Mouse("效果素材块_MouseMove", flash, MouseButtons.Left, -25, 5);   // 32 px left: the first stops 8 px left
+                Mouse("效果素材块_MouseUp", flash, MouseButtons.Left, -25, 5);
+                Assert.Equal(new[] { 83, 203 }, new[] { first.Left, flash.Left });
+            }
         }
 
         // J32: choosing 外部节拍 again after another speed keeps the one pipe loop (each choice started one more, and
