@@ -887,6 +887,7 @@ namespace WindowsFormsApplication1
         private int 加载素材长度(string temp, int p)
         {
             string c = "";
+            long size = 0;
             DirectoryInfo tempd = new DirectoryInfo(System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\");
             foreach (FileInfo d in tempd.GetFiles())
             {
@@ -896,14 +897,14 @@ namespace WindowsFormsApplication1
                 {
                     if (d.Name.Length > 3)
                     {
-                        c = d.Name.Substring(d.Name.Length - 3, 3).ToUpper(); temp = d.Name;
+                        c = d.Name.Substring(d.Name.Length - 3, 3).ToUpper(); temp = d.Name; size = d.Length;
                     }
                     break;
                 }
             }
             // A material whose file is gone, or too short to hold the bytes read below, has no
             // length, and no file is made for it.
-            if (c == "" || new FileInfo(System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + temp).Length < (c == "SOR" ? 38 : 46)) return 0;
+            if (c == "" || size < (c == "SOR" ? 38 : 46)) return 0;
             // For SOR files the result is the 2-byte value at 32 multiplied by byte 37. For
             // example, 10 and 5 give 50.
             if (c == "SOR")
