@@ -10,28 +10,28 @@ namespace WMPLib
     /// </summary>
     [ComImport]
     [Guid("74C09E02-F828-11D2-A74B-00A0C905F36E")]
-    [TypeLibType((short) 0x1040)]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
     public interface IWMPControls
     {
     }
 
     [ComImport]
     [Guid("3614C646-3B3B-4DE7-A81E-930E3F2127B3")]
-    [TypeLibType((short) 0x1040)]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
     public interface IWMPErrorItem
     {
     }
 
     [ComImport]
     [Guid("3DF47861-7DF1-4C1F-A81B-4C26F0F7A7C6")]
-    [TypeLibType((short) 0x1040)]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
     public interface IWMPLibrary
     {
     }
 
     [ComImport]
     [Guid("8363BC22-B4B4-4B19-989D-1CD765749DD1")]
-    [TypeLibType((short) 0x1040)]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
     public interface IWMPMediaCollection
     {
     }

@@ -9,7 +9,7 @@ namespace WMPLib
     /// inserting or deleting a member shifts every later slot and sends calls to the wrong native
     /// method.
     /// </summary>
-    [ComImport, TypeLibType((short) 0x100), InterfaceType((short) 1), Guid("DD578A4E-79B1-426C-BF8F-3ADD9072500B")]
+    [ComImport, TypeLibType(TypeLibTypeFlags.FOleAutomation), InterfaceType(ComInterfaceType.InterfaceIsIUnknown), Guid("DD578A4E-79B1-426C-BF8F-3ADD9072500B")]
     public interface IWMPLibrary2 : IWMPLibrary
     {
         /// <summary>
@@ -33,7 +33,7 @@ namespace WMPLib
     /// <summary>
     /// Also vtable-bound through IUnknown. The declaration order below is the slot order.
     /// </summary>
-    [ComImport, InterfaceType((short) 1), Guid("39C2F8D5-1CF2-4D5E-AE09-D73492CF9EAA"), TypeLibType((short) 0x100)]
+    [ComImport, InterfaceType(ComInterfaceType.InterfaceIsIUnknown), Guid("39C2F8D5-1CF2-4D5E-AE09-D73492CF9EAA"), TypeLibType(TypeLibTypeFlags.FOleAutomation)]
     public interface IWMPLibraryServices
     {
         /// <summary>
@@ -50,7 +50,7 @@ namespace WMPLib
     /// <summary>
     /// Vtable-bound like the interfaces above, so these three methods keep this order.
     /// </summary>
-    [TypeLibType((short) 0x100), InterfaceType((short) 1), Guid("82CBA86B-9F04-474B-A365-D6DD1466E541"), ComImport]
+    [TypeLibType(TypeLibTypeFlags.FOleAutomation), InterfaceType(ComInterfaceType.InterfaceIsIUnknown), Guid("82CBA86B-9F04-474B-A365-D6DD1466E541"), ComImport]
     public interface IWMPLibrarySharingServices
     {
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
@@ -68,7 +68,7 @@ namespace WMPLib
     /// No InterfaceType is given, so the runtime treats this as a dual interface. Member order
     /// fixes the vtable slots, and each DispId must match the type library for late-bound callers.
     /// </summary>
-    [ComImport, TypeLibType(0x1040), Guid("FC1880CE-83B9-43A7-A066-C44CE8C82583")]
+    [ComImport, TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual), Guid("FC1880CE-83B9-43A7-A066-C44CE8C82583")]
     public interface IWMPListBoxCtrl
     {
         /// <summary>
@@ -104,7 +104,7 @@ namespace WMPLib
         void dismiss();
     }
 
-    [TypeLibType(0x1040), ComImport, Guid("D255DFB8-C22A-42CF-B8B7-F15D7BCF65D6")]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual), ComImport, Guid("D255DFB8-C22A-42CF-B8B7-F15D7BCF65D6")]
     public interface IWMPListBoxItem
     {
         /// <summary>
@@ -119,7 +119,7 @@ namespace WMPLib
     /// Dual interface whose slot order is this declaration order. IWMPMedia2 and IWMPMedia3 repeat
     /// these members in the same order, so a change here must be mirrored there.
     /// </summary>
-    [ComImport, TypeLibType(0x1040), Guid("94D55E95-3FAC-11D3-B155-00C04F79FAA6")]
+    [ComImport, TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual), Guid("94D55E95-3FAC-11D3-B155-00C04F79FAA6")]
     public interface IWMPMedia
     {
         /// <summary>
@@ -163,7 +163,7 @@ namespace WMPLib
     /// Repeats every IWMPMedia member in the base order, then adds its own. Inherited slots must be
     /// redeclared for the derived vtable and dispatch table to line up.
     /// </summary>
-    [ComImport, TypeLibType(0x1040), Guid("AB7C88BB-143E-4EA4-ACC3-E4350B2106C3")]
+    [ComImport, TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual), Guid("AB7C88BB-143E-4EA4-ACC3-E4350B2106C3")]
     public interface IWMPMedia2 : IWMPMedia
     {
         /// <summary>
@@ -223,7 +223,7 @@ namespace WMPLib
     /// Redeclares all IWMPMedia2 members in the same order before adding the two members at the
     /// end. Dropping or reordering any of them moves the new slots.
     /// </summary>
-    [ComImport, TypeLibType(0x1040), Guid("F118EFC7-F03A-4FB4-99C9-1C02A5C1065B")]
+    [ComImport, TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual), Guid("F118EFC7-F03A-4FB4-99C9-1C02A5C1065B")]
     public interface IWMPMedia3 : IWMPMedia2
     {
         [IndexerName("isIdentical"), DispId(0x2fb)]

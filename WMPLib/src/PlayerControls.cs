@@ -8,12 +8,12 @@ namespace WMPLib
 {
     /// <summary>
     /// Declaration order sets the vtable slot order for calls made through this interface, because
-    /// 0x1040 marks it as dual and dispatchable. Reordering or inserting members here shifts every
+    /// it is marked dual and dispatchable. Reordering or inserting members here shifts every
     /// later slot and sends calls to the wrong native method.
     /// </summary>
     [Guid("6F030D25-0890-480F-9775-1F7E40AB5B8E")]
     [ComImport]
-    [TypeLibType((short) 0x1040)]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
     public interface IWMPControls2 : IWMPControls
     {
         /// <summary>
@@ -70,7 +70,7 @@ namespace WMPLib
     /// methods. That keeps the new methods in the slots after the inherited ones.
     /// </summary>
     [Guid("A1D1110E-D545-476A-9A78-AC3E4CB1E6BD")]
-    [TypeLibType((short) 0x1040)]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
     [ComImport]
     public interface IWMPControls3 : IWMPControls2
     {
@@ -123,7 +123,7 @@ namespace WMPLib
     /// No MethodImpl body exists in managed code. InternalCall with Runtime has the CLR route each
     /// call to the COM object.
     /// </summary>
-    [TypeLibType((short) 0x1040)]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
     [ComImport]
     [Guid("D84CCA99-CCE2-11D2-9ECC-0000F8085981")]
     public interface IWMPCore
@@ -135,7 +135,7 @@ namespace WMPLib
     }
 
     [Guid("BC17E5B7-7561-4C18-BB90-17D485775659")]
-    [TypeLibType((short) 0x1040)]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
     [ComImport]
     public interface IWMPCore2 : IWMPCore
     {
@@ -145,7 +145,7 @@ namespace WMPLib
         void launchURL([In, MarshalAs(UnmanagedType.BStr)] string bstrURL);
     }
 
-    [TypeLibType((short) 0x1040)]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
     [Guid("7587C667-628F-499F-88E7-6A6F4E888464")]
     [ComImport]
     public interface IWMPCore3 : IWMPCore2
@@ -163,8 +163,8 @@ namespace WMPLib
     }
 
     [Guid("95F45AA4-ED0A-11D2-BA67-0000F80855E6")]
-    [InterfaceType(2)]
-    [TypeLibType((short) 0x1000)]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable)]
     [ComImport]
     public interface IWMPCustomSliderCtrlEvents
     {
@@ -195,7 +195,7 @@ namespace WMPLib
 
 
     [Guid("8DA61686-4668-4A5C-AE5D-803193293DBE")]
-    [TypeLibType((short) 0x1040)]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
     [ComImport]
     public interface IWMPDVD
     {
@@ -215,7 +215,7 @@ namespace WMPLib
         void resume();
     }
 
-    [TypeLibType((short) 0x1040)]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
     [ComImport]
     [Guid("BBD6801A-A1D4-4D05-9F2D-29E0024C3FD9")]
     public interface IWMPDolbyDigitalSettingsCtrl
@@ -226,7 +226,7 @@ namespace WMPLib
 
     [Guid("70E1217C-C617-4CFD-BD8A-69CA2043E70B")]
     [DefaultMember("value")]
-    [TypeLibType((short) 0x1040)]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
     [ComImport]
     public interface IWMPEditCtrl
     {
@@ -256,7 +256,7 @@ namespace WMPLib
     }
 
     [Guid("A9EFAB80-0A60-4C3F-BBD1-4558DD2A9769")]
-    [TypeLibType((short) 0x1040)]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
     [ComImport]
     public interface IWMPEffectsCtrl
     {
@@ -283,7 +283,7 @@ namespace WMPLib
         string get_effectType([In] int index);
     }
 
-    [TypeLibType((short) 0x1040)]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
     [Guid("2BD3716F-A914-49FB-8655-996D5F495498")]
     [ComImport]
     public interface IWMPEqualizerSettingsCtrl
@@ -304,7 +304,7 @@ namespace WMPLib
     }
 
     [Guid("A12DCF7D-14AB-4C1B-A8CD-63909F06025B")]
-    [TypeLibType((short) 0x1040)]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
     [ComImport]
     public interface IWMPError
     {
@@ -326,7 +326,7 @@ namespace WMPLib
     /// </summary>
     [ComImport]
     [Guid("F75CCEC0-C67C-475C-931E-8719870BEE7D")]
-    [TypeLibType((short) 0x1040)]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
     public interface IWMPErrorItem2 : IWMPErrorItem
     {
         [DispId(0x385)]

@@ -8,7 +8,7 @@ namespace WMPLib
     ///Windows Media Player playlist
     ///</summary>
     [ComImport]
-    [TypeLibType((short) 0x1040)]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
     [Guid("D5F0F4F1-130C-11D3-B14E-00C04F79FAA6")]
     public interface IWMPPlaylist
     {
@@ -59,7 +59,7 @@ namespace WMPLib
     /// <summary>
     ///Array of Windows Media Player playlists
     ///</summary>
-    [TypeLibType((short) 0x1040)]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
     [Guid("679409C0-99F7-11D3-9FB7-00105AA620BB")]
     [ComImport]
     public interface IWMPPlaylistArray
@@ -81,7 +81,7 @@ namespace WMPLib
     /// <summary>
     ///Windows Media Player playlists collection
     ///</summary>
-    [TypeLibType((short) 0x1040)]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
     [ComImport]
     [Guid("10A13217-23A7-439B-B1C0-D847C79B7774")]
     public interface IWMPPlaylistCollection
@@ -113,7 +113,7 @@ namespace WMPLib
     /// <summary>
     ///Windows Media Player playlist control interface
     ///</summary>
-    [TypeLibType((short) 0x1040)]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
     [Guid("5F9CFD92-8CAD-11D3-9A7E-00C04F8EFB70")]
     [ComImport]
     public interface IWMPPlaylistCtrl
@@ -175,7 +175,7 @@ namespace WMPLib
     /// <summary>
     ///Playlist column of Windows Media Player
     ///</summary>
-    [TypeLibType((short) 0x1040)]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
     [ComImport]
     [Guid("63D9D30F-AE4C-4678-8CA8-5720F4FE4419")]
     public interface IWMPPlaylistCtrlColumn
@@ -203,7 +203,7 @@ namespace WMPLib
     ///</summary>
     [ComImport]
     [Guid("5D0AD945-289E-45C5-A9C6-F301F0152108")]
-    [TypeLibType((short) 0x1040)]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
     public interface IWMPPluginUIHost
     {
         [DispId(0x1839)]
@@ -228,7 +228,7 @@ namespace WMPLib
     /// <summary>
     ///Object for running queries for Windows Media Player media items
     ///</summary>
-    [TypeLibType((short) 0x1040)]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
     [Guid("A00918F3-A6B0-4BFB-9189-FD834C7BC5A5")]
     [ComImport]
     public interface IWMPQuery
@@ -249,7 +249,7 @@ namespace WMPLib
     /// <summary>
     ///Adds custom buttons to the Windows Media Player user interface.
     ///</summary>
-    [TypeLibType((short) 0x1040)]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
     [Guid("58D507B2-2354-11D3-BD41-00C04F6EA5AE")]
     [ComImport]
     public interface IWMPRegionalButton
@@ -265,7 +265,7 @@ namespace WMPLib
     ///Interface for controlling WindowsMedia Player's regional buttons.
     ///</summary>
     [ComImport]
-    [TypeLibType((short) 0x1040)]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
     [Guid("58D507B1-2354-11D3-BD41-00C04F6EA5AE")]
     public interface IWMPRegionalButtonCtrl
     {
@@ -293,7 +293,7 @@ namespace WMPLib
     /// <summary>
     ///Events for Windows Media Player regional buttons.
     ///</summary>
-    [ComImport, Guid("50FC8D31-67AC-11D3-BD4C-00C04F6EA5AE"), TypeLibType((short) 0x1000), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    [ComImport, Guid("50FC8D31-67AC-11D3-BD4C-00C04F6EA5AE"), TypeLibType(TypeLibTypeFlags.FDispatchable), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface IWMPRegionalButtonEvents
     {
         /// <summary>
@@ -402,7 +402,7 @@ namespace WMPLib
     /// <summary>
     ///Provides access to Windows Media Player remote media services
     ///</summary>
-    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown), ComImport, TypeLibType((short) 0x100), Guid("CBB92747-741F-44FE-AB5B-F1A48F3B2A59")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown), ComImport, TypeLibType(TypeLibTypeFlags.FOleAutomation), Guid("CBB92747-741F-44FE-AB5B-F1A48F3B2A59")]
     public interface IWMPRemoteMediaServices
     {
         /// <summary>
