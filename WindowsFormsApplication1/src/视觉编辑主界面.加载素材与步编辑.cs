@@ -24,7 +24,7 @@ namespace WindowsFormsApplication1
         /// </summary>
         private void 加载素材(string temp)
         {
-            OpenFileDialog value = new OpenFileDialog();
+            OpenFileDialog dialog = new OpenFileDialog();
             if (选中素材列表 == 1)
                 temp += ".SOM";
             if (选中素材列表 == 2)
@@ -33,26 +33,26 @@ namespace WindowsFormsApplication1
                 temp += ".SOS";
             if (选中素材列表 == 4)
                 temp += ".SOB";
-            value.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + temp;
-            var array = new byte[1];
-            string fileName = value.FileName;
+            dialog.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + temp;
+            var fileData = new byte[1];
+            string fileName = dialog.FileName;
             using (FileStream stream = new FileStream(fileName, FileMode.OpenOrCreate, FileAccess.Read))
             {
-                array = new byte[stream.Length];
-                int count = stream.Read(array, 0, (int)stream.Length);
+                fileData = new byte[stream.Length];
+                int count = stream.Read(fileData, 0, (int)stream.Length);
                 stream.Close();
                 // An empty file (FileMode.OpenOrCreate creates it when missing) leaves the current
                 // material, list and controls untouched.
-                if (array.Length == 0)
+                if (fileData.Length == 0)
                     return;
-                Array.Resize(ref 素材文件, array.Length);
-                ByteCopy(素材文件, 0, array, 0, array.Length);
+                Array.Resize(ref 素材文件, fileData.Length);
+                ByteCopy(素材文件, 0, fileData, 0, fileData.Length);
                 // The byte sum wraps at the width of 素材校验, so it acts only as a change fingerprint
                 // of the loaded bytes.
                 素材校验 = 0;
-                foreach (byte arr in 素材文件)
+                foreach (byte fileByte in 素材文件)
                 {
-                    素材校验 += arr;
+                    素材校验 += fileByte;
                 }
 
                 ListStep.Items.Clear();
@@ -63,11 +63,11 @@ namespace WindowsFormsApplication1
                 // Fixed header layout: byte 32 is the step count, 34 the occupied channels, 35
                 // skip, 36 fade, 37 hold, 43 back, 44 offset, 45 preset, 46 motion type and 47
                 // rhythm chase.
-                占用通道.Text = array[34].ToString();
-                总步数.Text = array[32].ToString();
-                渐变时间.Text = array[36].ToString();
-                预埋.Text = array[45].ToString();
-                if (array[36] < 1)
+                占用通道.Text = fileData[34].ToString();
+                总步数.Text = fileData[32].ToString();
+                渐变时间.Text = fileData[36].ToString();
+                预埋.Text = fileData[45].ToString();
+                if (fileData[36] < 1)
                 {
                     每步渐变.Checked = false;
                 }
@@ -75,7 +75,7 @@ namespace WindowsFormsApplication1
                 {
                     每步渐变.Checked = true;
                 }
-                if (array[35] > 0)
+                if (fileData[35] > 0)
                 {
                     跳步.Checked = true;
                 }
@@ -83,7 +83,7 @@ namespace WindowsFormsApplication1
                 {
                     跳步.Checked = false;
                 }
-                if (array[43] > 0)
+                if (fileData[43] > 0)
                 {
                     back.Checked = true;
                 }
@@ -91,7 +91,7 @@ namespace WindowsFormsApplication1
                 {
                     back.Checked = false;
                 }
-                if (array[44] > 0)
+                if (fileData[44] > 0)
                 {
                     偏移.Checked = true;
                 }
@@ -103,9 +103,9 @@ namespace WindowsFormsApplication1
                 {
                     // Only movement files use byte 46 as the motion-type index. A value beyond the
                     // combo's item count throws.
-                    comboBox3.SelectedIndex = (int)array[46];
+                    comboBox3.SelectedIndex = (int)fileData[46];
                 }
-                if (array[47] > 0)
+                if (fileData[47] > 0)
                 {
                     节奏跑马.Checked = true;
                 }
@@ -124,41 +124,41 @@ namespace WindowsFormsApplication1
                     // For movement and chase files each step occupies a 1024-byte block starting
                     // at offset 1024, so ten steps copy 10240 bytes. Effect and macro files hold
                     // 16 bytes per step instead.
-                    ByteCopy(临时步数, 0, array, 1024, 1024 * array[32]);
+                    ByteCopy(临时步数, 0, fileData, 1024, 1024 * fileData[32]);
                 }
                 else
                 {
-                    ByteCopy(临时步数, 0, array, 1024, array[32] * 16);
+                    ByteCopy(临时步数, 0, fileData, 1024, fileData[32] * 16);
                 }
                 // Header bytes 176..191 hold one icon code per slider channel. Code 0 means no
                 // icon, codes 1..71 select image code-1, and any larger code shows the image after
                 // the last channel name.
                 ByteCopy(lTrackBar1.通道图, 0, 素材文件, 176, 16);
-                int num = lTrackBar1.通道名.Length - 1;
+                int lastNameIndex = lTrackBar1.通道名.Length - 1;
                 for (int i = 0; i < 16; i++)
                 {
-                    if ((int)array[176 + i] - 1 < 0)
+                    if ((int)fileData[176 + i] - 1 < 0)
                     {
                         单通道选择[i].Image = null;
                     }
-                    else if ((int)array[176 + i] - 1 > 70)
+                    else if ((int)fileData[176 + i] - 1 > 70)
                     {
-                        单通道选择[i].Image = imageList1.Images[num + 1];
+                        单通道选择[i].Image = imageList1.Images[lastNameIndex + 1];
                     }
                     else
                     {
-                        单通道选择[i].Image = imageList1.Images[(int)array[176 + i] - 1];
+                        单通道选择[i].Image = imageList1.Images[(int)fileData[176 + i] - 1];
                     }
                 }
                 lTrackBar1.重绘();
 
-                for (int j = 0; j < (int)array[32]; j++)
+                for (int j = 0; j < (int)fileData[32]; j++)
                 {
                     string suffix = (ListStep.Items.Count + 1).ToString();
                     ListViewItem listViewItem = ListStep.Items.Add(suffix);
                     // The hold time is stored in units of 100 ms, so a stored value of 4 is shown
                     // as "停留400ms". Every row gets the same file-wide hold value.
-                    listViewItem.SubItems.Add("停留" + (array[37] * 100).ToString() + "ms");
+                    listViewItem.SubItems.Add("停留" + (fileData[37] * 100).ToString() + "ms");
                 }
                 if (每步渐变.Checked)
                 {
@@ -166,7 +166,7 @@ namespace WindowsFormsApplication1
                     // fade 2, hold 4 and 10 steps give 960 bytes.
                     渐变演示 = new byte[(素材文件[36] + 素材文件[37]) * ListStep.Items.Count * 16];
                 }
-                停留时间.Text = array[37].ToString();
+                停留时间.Text = fileData[37].ToString();
                 加载已选灯具();
             }
         }
@@ -213,8 +213,8 @@ namespace WindowsFormsApplication1
             // With no steps there is nothing to edit, so the DMX panel is disabled.
             if (ListStep.Items.Count == 0)
             {
-                var value = new byte[16];
-                ByteCopy(lTrackBar1.DMX, 0, value, 0, 16);
+                var zeros = new byte[16];
+                ByteCopy(lTrackBar1.DMX, 0, zeros, 0, 16);
                 Dmx.Enabled = false;
             }
             else
@@ -229,29 +229,29 @@ namespace WindowsFormsApplication1
         /// </summary>
         private void 拉框加载宏素材(string temp)
         {
-            OpenFileDialog value = new OpenFileDialog();
-            value.FileName = 根目录 + "\\宏素材\\" + temp + ".SOB";
-            var array = new byte[1];
-            string fileName = value.FileName;
+            OpenFileDialog dialog = new OpenFileDialog();
+            dialog.FileName = 根目录 + "\\宏素材\\" + temp + ".SOB";
+            var fileData = new byte[1];
+            string fileName = dialog.FileName;
             if (File.Exists(fileName))
             {
                 using (FileStream stream = new FileStream(fileName, FileMode.OpenOrCreate, FileAccess.Read))
                 {
-                    array = new byte[stream.Length];
-                    int count = stream.Read(array, 0, (int)stream.Length);
+                    fileData = new byte[stream.Length];
+                    int count = stream.Read(fileData, 0, (int)stream.Length);
                     stream.Close();
                     // Only the step count, header bytes 34..39 and the icon/channel bytes 176..207
                     // are taken from the macro file into the current material. The rest of the
                     // current header is kept.
-                    int num = 素材文件[32] = array[32];
-                    ByteCopy(素材文件, 34, array, 34, 6);
-                    ByteCopy(素材文件, 176, array, 176, 32);
+                    int stepCount = 素材文件[32] = fileData[32];
+                    ByteCopy(素材文件, 34, fileData, 34, 6);
+                    ByteCopy(素材文件, 176, fileData, 176, 32);
 
                     ListStep.Items.Clear();
-                    占用通道.Text = array[34].ToString();
-                    总步数.Text = array[32].ToString();
-                    渐变时间.Text = array[36].ToString();
-                    if (array[36] < 1)
+                    占用通道.Text = fileData[34].ToString();
+                    总步数.Text = fileData[32].ToString();
+                    渐变时间.Text = fileData[36].ToString();
+                    if (fileData[36] < 1)
                     {
                         每步渐变.Checked = false;
                     }
@@ -259,7 +259,7 @@ namespace WindowsFormsApplication1
                     {
                         每步渐变.Checked = true;
                     }
-                    if (array[35] > 0)
+                    if (fileData[35] > 0)
                     {
                         跳步.Checked = true;
                     }
@@ -267,14 +267,14 @@ namespace WindowsFormsApplication1
                     {
                         跳步.Checked = false;
                     }
-                    ByteCopy(lTrackBar1.通道图, 0, array, 176, 16);
+                    ByteCopy(lTrackBar1.通道图, 0, fileData, 176, 16);
                     // Macro steps are 16 bytes each. They are copied into the step buffer and then
                     // back into the material at offset 1024, so both stay in step.
-                    ByteCopy(临时步数, 0, array, 1024, array[32] * 16);
+                    ByteCopy(临时步数, 0, fileData, 1024, fileData[32] * 16);
 
                     for (int i = 0; i < 16; i++)
                     {
-                        if ((int)array[176 + i] - 1 < 0)
+                        if ((int)fileData[176 + i] - 1 < 0)
                         {
                             单通道选择[i].Image = null;
                         }
@@ -282,19 +282,19 @@ namespace WindowsFormsApplication1
                         {
                             // Unlike the general loader, codes above 71 are not clamped here, so
                             // the code must stay within the image list.
-                            单通道选择[i].Image = imageList1.Images[(int)array[176 + i] - 1];
+                            单通道选择[i].Image = imageList1.Images[(int)fileData[176 + i] - 1];
                         }
                     }
                     lTrackBar1.重绘();
 
-                    for (int j = 0; j < (int)array[32]; j++)
+                    for (int j = 0; j < (int)fileData[32]; j++)
                     {
                         string suffix = (ListStep.Items.Count + 1).ToString();
                         ListViewItem listViewItem = ListStep.Items.Add(suffix);
-                        listViewItem.SubItems.Add("停留" + (array[37] * 100).ToString() + "ms");
+                        listViewItem.SubItems.Add("停留" + (fileData[37] * 100).ToString() + "ms");
                     }
-                    ByteCopy(素材文件, 1024, 临时步数, 0, num * 16);
-                    停留时间.Text = array[37].ToString();
+                    ByteCopy(素材文件, 1024, 临时步数, 0, stepCount * 16);
+                    停留时间.Text = fileData[37].ToString();
                     播放.Enabled = false;
                     button12.Enabled = true;
                     ListStep.SelectedItems.Clear();
@@ -315,23 +315,23 @@ namespace WindowsFormsApplication1
             // The DMX output is rebuilt from zero on each call, so channels of fixtures that are
             // not matched stay at 0.
             DMX512 = new byte[fsize];
-            var value = new byte[16];
-            int num = 0;
-            ByteCopy(value, 0, 素材文件, 176, 16);
+            var channelTypes = new byte[16];
+            int stepOffset = 0;
+            ByteCopy(channelTypes, 0, 素材文件, 176, 16);
             if (已选灯具列表.SelectedItems.Count > 0 && ListStep.SelectedItems.Count > 0)
             {
                 // Byte 33 is the fixture count. Each fixture's 2-byte start address is read from
                 // offset 48 + 2×index and matched against configuration records of 64 bytes
                 // starting at offset 64.
-                for (int num2 = 0; num2 < (int)素材文件[33]; num2++)
+                for (int fixtureIndex = 0; fixtureIndex < (int)素材文件[33]; fixtureIndex++)
                 {
-                    int num3 = 0;
-                    num3 = ByteCopy(num3, 素材文件, 48 + num2 * 2, 2);
-                    for (int num4 = 0; num4 < (int)配置[3]; num4++)
+                    int startAddress = 0;
+                    startAddress = ByteCopy(startAddress, 素材文件, 48 + fixtureIndex * 2, 2);
+                    for (int recordIndex = 0; recordIndex < (int)配置[3]; recordIndex++)
                     {
-                        int num5 = 0;
-                        num5 = ByteCopy(num5, 配置, 64 + 64 * num4 + 16, 2);
-                        if (num3 == num5)
+                        int recordAddress = 0;
+                        recordAddress = ByteCopy(recordAddress, 配置, 64 + 64 * recordIndex + 16, 2);
+                        if (startAddress == recordAddress)
                         {
                             for (int m = 0; m < 4; m++)
                             {
@@ -342,11 +342,11 @@ namespace WindowsFormsApplication1
                                     // Record byte 18 is the fixture's channel count, and bytes
                                     // 20.. hold each channel's type code. A slot is written when
                                     // its type matches the requested type.
-                                    for (int n = 0; n < (int)配置[64 + 64 * num4 + 18]; n++)
+                                    for (int n = 0; n < (int)配置[64 + 64 * recordIndex + 18]; n++)
                                     {
-                                        if ((int)临时通道数组[m] == (int)配置[64 + 64 * num4 + 20 + n])
+                                        if ((int)临时通道数组[m] == (int)配置[64 + 64 * recordIndex + 20 + n])
                                         {
-                                            DMX512[num3 + n] = 临时通道数组值[m];
+                                            DMX512[startAddress + n] = 临时通道数组值[m];
                                         }
                                     }
                                 }
@@ -357,11 +357,11 @@ namespace WindowsFormsApplication1
                             }
                             for (int k = 0; k < 16; k++)
                             {
-                                if (value[k] != 0)
+                                if (channelTypes[k] != 0)
                                 {
-                                    for (int n = 0; n < (int)配置[64 + 64 * num4 + 18]; n++)
+                                    for (int n = 0; n < (int)配置[64 + 64 * recordIndex + 18]; n++)
                                     {
-                                        if ((int)value[k] == (int)配置[64 + 64 * num4 + 20 + n])
+                                        if ((int)channelTypes[k] == (int)配置[64 + 64 * recordIndex + 20 + n])
                                         {
                                             int selected = ListStep.SelectedItems[0].Index;
                                             if (选中素材列表 == 1 || 选中素材列表 == 3)
@@ -370,13 +370,13 @@ namespace WindowsFormsApplication1
                                                 // the selected step's 1024-byte block plus a 16-byte
                                                 // slot per fixture. For example, step 2 and fixture
                                                 // 3 give 2×1024 + 3×16 = 2096.
-                                                num = selected * 1024 + num2 * 16;
+                                                stepOffset = selected * 1024 + fixtureIndex * 16;
                                             }
                                             else
                                             {
-                                                num = selected * 16;
+                                                stepOffset = selected * 16;
                                             }
-                                            DMX512[num3 + n] = 素材文件[1024 + k + num];
+                                            DMX512[startAddress + n] = 素材文件[1024 + k + stepOffset];
                                             if (每步渐变.Checked)
                                             {
                                                 if (选中素材列表 == 4 || 选中素材列表 == 2)
@@ -385,11 +385,11 @@ namespace WindowsFormsApplication1
                                                     // indexed by the play counter replaces the raw step
                                                     // value, using the same per-step and per-fixture
                                                     // strides.
-                                                    DMX512[num3 + n] = 渐变演示[k + 播放计数 * 16];
+                                                    DMX512[startAddress + n] = 渐变演示[k + 播放计数 * 16];
                                                 }
                                                 else
                                                 {
-                                                    DMX512[num3 + n] = 渐变演示[k + 播放计数 * 1024 + num2 * 16];
+                                                    DMX512[startAddress + n] = 渐变演示[k + 播放计数 * 1024 + fixtureIndex * 16];
                                                 }
                                             }
                                         }
@@ -453,9 +453,8 @@ namespace WindowsFormsApplication1
             {
                 // Each tab stamps its 4-byte type signature at offset 0 of the material. The
                 // movement and effect tabs both write "SORE".
-                const string text = "SORB";
-                var bytes = System.Text.Encoding.Default.GetBytes(text);
-                ByteCopy(素材文件, 0, bytes, 0, 4);
+                var signature = System.Text.Encoding.Default.GetBytes("SORB");
+                ByteCopy(素材文件, 0, signature, 0, 4);
                 通道选择.Items.Clear();
                 模拟区.BackgroundImage = null;
                 红绿蓝区.Visible = true;
@@ -480,9 +479,8 @@ namespace WindowsFormsApplication1
             {
                 comboBox2.Visible = true;
                 comboBox3.Visible = false;
-                const string text2 = "SORE";
-                var bytes2 = System.Text.Encoding.Default.GetBytes(text2);
-                ByteCopy(素材文件, 0, bytes2, 0, 4);
+                var signature = System.Text.Encoding.Default.GetBytes("SORE");
+                ByteCopy(素材文件, 0, signature, 0, 4);
                 模拟区.BackgroundImage = null;
                 红绿蓝区.Visible = true;
                 画圆区.Visible = false;
@@ -499,9 +497,8 @@ namespace WindowsFormsApplication1
             }
             if (素材区.SelectedTab.Text == "跑马素材")
             {
-                const string text3 = "SORS";
-                var bytes3 = System.Text.Encoding.Default.GetBytes(text3);
-                ByteCopy(素材文件, 0, bytes3, 0, 4);
+                var signature = System.Text.Encoding.Default.GetBytes("SORS");
+                ByteCopy(素材文件, 0, signature, 0, 4);
                 comboBox2.Visible = false;
                 comboBox3.Visible = false;
                 comboBox3.Text = "直线运动";
@@ -524,9 +521,8 @@ namespace WindowsFormsApplication1
             {
                 comboBox2.Visible = false;
                 comboBox3.Visible = true;
-                const string text4 = "SORE";
-                var bytes4 = System.Text.Encoding.Default.GetBytes(text4);
-                ByteCopy(素材文件, 0, bytes4, 0, 4);
+                var signature = System.Text.Encoding.Default.GetBytes("SORE");
+                ByteCopy(素材文件, 0, signature, 0, 4);
                 comboBox3.Text = "圆周运动";
                 画圆区.Visible = true;
                 红绿蓝区.Visible = true;
@@ -552,19 +548,19 @@ namespace WindowsFormsApplication1
                 // is shifted up by one step. The list only appends a row at the end, because rows
                 // are labeled by position.
                 int index = ListStep.SelectedItems[0].Index;
-                var value = new byte[1];
+                var tail = new byte[1];
                 if (选中素材列表 == 1 || 选中素材列表 == 3)
                 {
-                    int num = ListStep.Items.Count;
-                    value = new byte[1024 * (num - index)];
-                    ByteCopy(value, 0, 素材文件, index * 1024 + 1024, value.Length);
-                    ByteCopy(素材文件, (index + 1) * 1024 + 1024, value, 0, value.Length);
+                    int stepCount = ListStep.Items.Count;
+                    tail = new byte[1024 * (stepCount - index)];
+                    ByteCopy(tail, 0, 素材文件, index * 1024 + 1024, tail.Length);
+                    ByteCopy(素材文件, (index + 1) * 1024 + 1024, tail, 0, tail.Length);
                 }
                 // The step buffer is treated as 300 steps of 16 bytes. The tail is shifted up by
                 // one slot and the last slot is dropped, so an index of 300 or more throws.
-                value = new byte[16 * (300 - index)];
-                ByteCopy(value, 0, 临时步数, index * 16, 16 * (300 - index));
-                ByteCopy(临时步数, (index + 1) * 16, value, 0, 16 * (299 - index));
+                tail = new byte[16 * (300 - index)];
+                ByteCopy(tail, 0, 临时步数, index * 16, 16 * (300 - index));
+                ByteCopy(临时步数, (index + 1) * 16, tail, 0, 16 * (299 - index));
                 string suffix = (ListStep.Items.Count + 1).ToString();
                 ListViewItem listViewItem = ListStep.Items.Add(suffix);
                 listViewItem.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
@@ -581,23 +577,23 @@ namespace WindowsFormsApplication1
         {
             if (ListStep.SelectedItems.Count > 0)
             {
-                int num = ListStep.SelectedItems.Count;
+                int selectedCount = ListStep.SelectedItems.Count;
                 // Each pass removes the first selected step. The following data is shifted down
                 // one step and the last list row is dropped, because rows are labeled by position.
-                for (int i = 0; i < num; i++)
+                for (int i = 0; i < selectedCount; i++)
                 {
                     int index = ListStep.SelectedItems[0].Index;
-                    var value = new byte[ListStep.Items.Count * 16];
+                    var tail = new byte[ListStep.Items.Count * 16];
                     if (选中素材列表 == 1 || 选中素材列表 == 3)
                     {
-                        int num2 = ListStep.Items.Count;
-                        value = new byte[1024 * (num2 - index)];
-                        ByteCopy(value, 0, 素材文件, (index + 1) * 1024 + 1024, value.Length);
-                        ByteCopy(素材文件, index * 1024 + 1024, value, 0, value.Length);
+                        int stepCount = ListStep.Items.Count;
+                        tail = new byte[1024 * (stepCount - index)];
+                        ByteCopy(tail, 0, 素材文件, (index + 1) * 1024 + 1024, tail.Length);
+                        ByteCopy(素材文件, index * 1024 + 1024, tail, 0, tail.Length);
                     }
-                    value = new byte[value.Length - (index + 1) * 16];
-                    ByteCopy(value, 0, 临时步数, (index + 1) * 16, value.Length);
-                    ByteCopy(临时步数, index * 16, value, 0, value.Length);
+                    tail = new byte[tail.Length - (index + 1) * 16];
+                    ByteCopy(tail, 0, 临时步数, (index + 1) * 16, tail.Length);
+                    ByteCopy(临时步数, index * 16, tail, 0, tail.Length);
                     ListStep.Items.Remove(ListStep.Items[ListStep.Items.Count - 1]);
                     // When the last step was deleted, the selection moves to the new last step so
                     // that editing keeps a target.
@@ -658,15 +654,15 @@ namespace WindowsFormsApplication1
             {
                 if (选中素材列表 == 2 || 选中素材列表 == 4)
                 {
-                    int index2 = ListStep.SelectedItems[0].Index;
-                    ByteCopy(临时步数, index2 * 16, lTrackBar1.DMX, 0, 16);
-                    for (int l = 0; l < 16; l++)
+                    int index = ListStep.SelectedItems[0].Index;
+                    ByteCopy(临时步数, index * 16, lTrackBar1.DMX, 0, 16);
+                    for (int i = 0; i < 16; i++)
                     {
-                        if (lTrackBar1.点红[l] > 0)
+                        if (lTrackBar1.点红[i] > 0)
                         {
-                            for (int m = 0; m < (int)素材文件[32]; m++)
+                            for (int j = 0; j < (int)素材文件[32]; j++)
                             {
-                                临时步数[m * 16 + l] = lTrackBar1.DMX[l];
+                                临时步数[j * 16 + i] = lTrackBar1.DMX[i];
                             }
                         }
                     }
@@ -674,9 +670,9 @@ namespace WindowsFormsApplication1
                     {
                         // This assumes the selected steps are contiguous, starting at the first
                         // selected index.
-                        for (int i2 = index2; i2 < index2 + ListStep.SelectedItems.Count; i2++)
+                        for (int k = index; k < index + ListStep.SelectedItems.Count; k++)
                         {
-                            临时步数[i2 * 16 + lTrackBar1.derx] = lTrackBar1.DMX[lTrackBar1.derx];
+                            临时步数[k * 16 + lTrackBar1.derx] = lTrackBar1.DMX[lTrackBar1.derx];
                         }
                     }
                     保存步数();
@@ -685,124 +681,124 @@ namespace WindowsFormsApplication1
                 {
                     // For several fixtures in movement or chase files, each fixture's 16-byte
                     // slice of every 1024-byte step is edited in place.
-                    int index3 = ListStep.SelectedItems[0].Index;
+                    int index = ListStep.SelectedItems[0].Index;
                     保存步数();
-                    int num3 = (int)素材文件[32];
-                    var array = new byte[num3 * 16];
+                    int stepCount = (int)素材文件[32];
+                    var fixtureSteps = new byte[stepCount * 16];
                     foreach (ListViewItem item in 已选灯具列表.SelectedItems)
                     {
                         if (item == 已选灯具列表.SelectedItems[0])
                         {
-                            string text = item.Text;
-                            text = text.Replace(" ", "");
-                            string text2 = text.Substring(0, 1);
+                            string label = item.Text;
+                            label = label.Replace(" ", "");
+                            string universe = label.Substring(0, 1);
                             // A fixture label has the form "<universe letter><address>-...".
                             // Universes B, C and D add 512, 1024 and 1536, so "B10-..." gives
                             // address 522.
-                            text = text.Substring(0, text.IndexOf('-'));
-                            text = System.Text.RegularExpressions.Regex.Replace(text, "[^\\d]*", "");
-                            int num4 = int.Parse(text);
-                            if (text2 == "B")
-                                num4 += 512;
-                            if (text2 == "C")
-                                num4 += 1024;
-                            if (text2 == "D")
-                                num4 += 1536;
-                            var array2 = new byte[128];
-                            ByteCopy(array2, 0, 素材文件, 48, 128);
-                            int num5 = 0;
-                            for (int num6 = 0; num6 < (int)素材文件[33]; num6++)
+                            label = label.Substring(0, label.IndexOf('-'));
+                            label = System.Text.RegularExpressions.Regex.Replace(label, "[^\\d]*", "");
+                            int address = int.Parse(label);
+                            if (universe == "B")
+                                address += 512;
+                            if (universe == "C")
+                                address += 1024;
+                            if (universe == "D")
+                                address += 1536;
+                            var startAddresses = new byte[128];
+                            ByteCopy(startAddresses, 0, 素材文件, 48, 128);
+                            int slot = 0;
+                            for (int fixture = 0; fixture < (int)素材文件[33]; fixture++)
                             {
-                                int num7 = 0;
-                                num7 = ByteCopy(num7, array2, num6 * 2, 2);
+                                int storedAddress = 0;
+                                storedAddress = ByteCopy(storedAddress, startAddresses, fixture * 2, 2);
                                 // The stored start address is zero-based, so 1 is added before
                                 // comparing it with the label address. If no fixture matches, the
                                 // slot index ends equal to the fixture count.
-                                if (num4 == num7 + 1)
+                                if (address == storedAddress + 1)
                                 {
                                     break;
                                 }
-                                num5++;
+                                slot++;
                             }
-                            for (int num8 = 0; num8 < num3; num8++)
+                            for (int step = 0; step < stepCount; step++)
                             {
-                                ByteCopy(临时步数, num8 * 16, 素材文件, 1024 + num5 * 16 + num8 * 1024, 16);
+                                ByteCopy(临时步数, step * 16, 素材文件, 1024 + slot * 16 + step * 1024, 16);
                             }
                             临时步数[ListStep.SelectedItems[0].Index * 16 + lTrackBar1.derx] = lTrackBar1.DMX[lTrackBar1.derx];
-                            for (int num9 = 0; num9 < 16; num9++)
+                            for (int channel = 0; channel < 16; channel++)
                             {
-                                if (lTrackBar1.点红[num9] > 0)
+                                if (lTrackBar1.点红[channel] > 0)
                                 {
-                                    for (int num10 = 0; num10 < (int)素材文件[32]; num10++)
+                                    for (int step = 0; step < (int)素材文件[32]; step++)
                                     {
-                                        临时步数[num10 * 16 + num9] = lTrackBar1.DMX[num9];
+                                        临时步数[step * 16 + channel] = lTrackBar1.DMX[channel];
                                     }
                                 }
                                 if (ListStep.SelectedItems.Count > 1)
                                 {
-                                    for (int num11 = index3; num11 < index3 + ListStep.SelectedItems.Count; num11++)
+                                    for (int step = index; step < index + ListStep.SelectedItems.Count; step++)
                                     {
-                                        临时步数[num11 * 16 + lTrackBar1.derx] = lTrackBar1.DMX[lTrackBar1.derx];
+                                        临时步数[step * 16 + lTrackBar1.derx] = lTrackBar1.DMX[lTrackBar1.derx];
                                     }
                                 }
                             }
-                            for (int num12 = 0; num12 < num3; num12++)
+                            for (int step = 0; step < stepCount; step++)
                             {
-                                ByteCopy(素材文件, 1024 + num5 * 16 + num12 * 1024, 临时步数, num12 * 16, 16);
+                                ByteCopy(素材文件, 1024 + slot * 16 + step * 1024, 临时步数, step * 16, 16);
                             }
                         }
                         else
                         {
-                            string text3 = item.Text;
-                            text3 = text3.Replace(" ", "");
-                            string text4 = text3.Substring(0, 1);
-                            text3 = text3.Substring(0, text3.IndexOf('-'));
-                            text3 = System.Text.RegularExpressions.Regex.Replace(text3, "[^\\d]*", "");
-                            int num13 = int.Parse(text3);
-                            if (text4 == "B")
-                                num13 += 512;
-                            if (text4 == "C")
-                                num13 += 1024;
-                            if (text4 == "D")
-                                num13 += 1536;
-                            var array3 = new byte[128];
-                            ByteCopy(array3, 0, 素材文件, 48, 128);
-                            int num14 = 0;
-                            for (int num15 = 0; num15 < (int)素材文件[33]; num15++)
+                            string label = item.Text;
+                            label = label.Replace(" ", "");
+                            string universe = label.Substring(0, 1);
+                            label = label.Substring(0, label.IndexOf('-'));
+                            label = System.Text.RegularExpressions.Regex.Replace(label, "[^\\d]*", "");
+                            int address = int.Parse(label);
+                            if (universe == "B")
+                                address += 512;
+                            if (universe == "C")
+                                address += 1024;
+                            if (universe == "D")
+                                address += 1536;
+                            var startAddresses = new byte[128];
+                            ByteCopy(startAddresses, 0, 素材文件, 48, 128);
+                            int slot = 0;
+                            for (int fixture = 0; fixture < (int)素材文件[33]; fixture++)
                             {
-                                int num16 = 0;
-                                num16 = ByteCopy(num16, array3, num15 * 2, 2);
-                                if (num13 == num16 + 1)
+                                int storedAddress = 0;
+                                storedAddress = ByteCopy(storedAddress, startAddresses, fixture * 2, 2);
+                                if (address == storedAddress + 1)
                                 {
                                     break;
                                 }
-                                num14++;
+                                slot++;
                             }
-                            for (int num17 = 0; num17 < num3; num17++)
+                            for (int step = 0; step < stepCount; step++)
                             {
-                                ByteCopy(array, num17 * 16, 素材文件, 1024 + num14 * 16 + num17 * 1024, 16);
+                                ByteCopy(fixtureSteps, step * 16, 素材文件, 1024 + slot * 16 + step * 1024, 16);
                             }
-                            array[ListStep.SelectedItems[0].Index * 16 + lTrackBar1.derx] = lTrackBar1.DMX[lTrackBar1.derx];
-                            for (int num18 = 0; num18 < 16; num18++)
+                            fixtureSteps[ListStep.SelectedItems[0].Index * 16 + lTrackBar1.derx] = lTrackBar1.DMX[lTrackBar1.derx];
+                            for (int channel = 0; channel < 16; channel++)
                             {
-                                if (lTrackBar1.点红[num18] > 0)
+                                if (lTrackBar1.点红[channel] > 0)
                                 {
-                                    for (int num19 = 0; num19 < (int)素材文件[32]; num19++)
+                                    for (int step = 0; step < (int)素材文件[32]; step++)
                                     {
-                                        array[num19 * 16 + num18] = lTrackBar1.DMX[num18];
+                                        fixtureSteps[step * 16 + channel] = lTrackBar1.DMX[channel];
                                     }
                                 }
                                 if (ListStep.SelectedItems.Count > 1)
                                 {
-                                    for (int num20 = index3; num20 < index3 + ListStep.SelectedItems.Count; num20++)
+                                    for (int step = index; step < index + ListStep.SelectedItems.Count; step++)
                                     {
-                                        array[num20 * 16 + lTrackBar1.derx] = lTrackBar1.DMX[lTrackBar1.derx];
+                                        fixtureSteps[step * 16 + lTrackBar1.derx] = lTrackBar1.DMX[lTrackBar1.derx];
                                     }
                                 }
                             }
-                            for (int num21 = 0; num21 < num3; num21++)
+                            for (int step = 0; step < stepCount; step++)
                             {
-                                ByteCopy(素材文件, 1024 + num14 * 16 + num21 * 1024, array, num21 * 16, 16);
+                                ByteCopy(素材文件, 1024 + slot * 16 + step * 1024, fixtureSteps, step * 16, 16);
                             }
                         }
                     }
@@ -847,9 +843,9 @@ namespace WindowsFormsApplication1
                 }
                 else
                 {
-                    int index2 = ListStep.SelectedItems[0].Index;
+                    int index = ListStep.SelectedItems[0].Index;
                     复制步数 = ListStep.SelectedItems.Count;
-                    ByteCopy(临时复制, 0, 临时步数, index2 * 16, 复制步数 * 16);
+                    ByteCopy(临时复制, 0, 临时步数, index * 16, 复制步数 * 16);
                     toolStripButton10.Enabled = true;
                 }
             }
@@ -871,12 +867,12 @@ namespace WindowsFormsApplication1
                         // fixture's slice is then reloaded into the step buffer so that the
                         // sliders match.
                         ByteCopy(素材文件, 1024 + index * 1024, 临时复制, 0, 1024);
-                        int index2 = 已选灯具列表.SelectedItems[0].Index;
+                        int fixtureIndex = 已选灯具列表.SelectedItems[0].Index;
                         if (选中素材列表 == 1 || 选中素材列表 == 3)
                         {
                             for (int j = 0; j < (int)素材文件[32]; j++)
                             {
-                                ByteCopy(临时步数, j * 16, 素材文件, 1024 + index2 * 16 + j * 1024, 16);
+                                ByteCopy(临时步数, j * 16, 素材文件, 1024 + fixtureIndex * 16 + j * 1024, 16);
                             }
                         }
                         else
@@ -891,24 +887,24 @@ namespace WindowsFormsApplication1
                     }
                     else
                     {
-                        var value = new byte[((int)素材文件[32] - index) * 1024];
+                        var tail = new byte[((int)素材文件[32] - index) * 1024];
                         // Several copied steps shift the data after the selected step up by the
                         // copied count and are placed from the following step onward.
                         Array.Resize(ref 临时步数, 临时步数.Length + 复制步数 * 1024);
-                        ByteCopy(value, 0, 素材文件, 1024 + index * 1024, value.Length);
-                        ByteCopy(素材文件, 1024 + (index + 复制步数) * 1024, value, 0, value.Length);
+                        ByteCopy(tail, 0, 素材文件, 1024 + index * 1024, tail.Length);
+                        ByteCopy(素材文件, 1024 + (index + 复制步数) * 1024, tail, 0, tail.Length);
                         ByteCopy(素材文件, 1024 + (index + 1) * 1024, 临时复制, 0, 复制步数 * 1024);
-                        for (int l = 0; l < 复制步数; l++)
+                        for (int i = 0; i < 复制步数; i++)
                         {
                             ListViewItem listViewItem = ListStep.Items.Add((ListStep.Items.Count + 1).ToString());
                             listViewItem.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
                             素材文件[32] = (byte)(素材文件[32] + 1);
                             总步数.Text = 素材文件[32].ToString();
                         }
-                        int index3 = 已选灯具列表.SelectedItems[0].Index;
-                        for (int m = 0; m < (int)素材文件[32]; m++)
+                        int fixtureIndex = 已选灯具列表.SelectedItems[0].Index;
+                        for (int j = 0; j < (int)素材文件[32]; j++)
                         {
-                            ByteCopy(临时步数, m * 16, 素材文件, 1024 + index3 * 16 + m * 1024, 16);
+                            ByteCopy(临时步数, j * 16, 素材文件, 1024 + fixtureIndex * 16 + j * 1024, 16);
                         }
                     }
                 }
@@ -925,15 +921,15 @@ namespace WindowsFormsApplication1
                         for (int n = 0; n < 复制步数; n++)
                         {
                             index = ListStep.SelectedItems[0].Index;
-                            var value2 = new byte[16 * (300 - index)];
-                            ByteCopy(value2, 0, 临时步数, index * 16, 16 * (300 - index));
-                            ByteCopy(临时步数, (index + 1) * 16, value2, 0, 16 * (299 - index));
+                            var tail = new byte[16 * (300 - index)];
+                            ByteCopy(tail, 0, 临时步数, index * 16, 16 * (300 - index));
+                            ByteCopy(临时步数, (index + 1) * 16, tail, 0, 16 * (299 - index));
                             ByteCopy(临时步数, index * 16, 临时复制, n * 16, 16);
                             string suffix = (ListStep.Items.Count + 1).ToString();
-                            ListViewItem listViewItem2 = ListStep.Items.Add(suffix);
+                            ListViewItem listViewItem = ListStep.Items.Add(suffix);
                             // Pasted steps here display a fixed "停留1s" instead of the file's hold
                             // value.
-                            listViewItem2.SubItems.Add("停留1s");
+                            listViewItem.SubItems.Add("停留1s");
                             ListStep.SelectedItems.Clear();
                             ListStep.Items[index + 1].Selected = true;
                             素材文件[32] = (byte)(素材文件[32] + 1);
@@ -987,34 +983,33 @@ namespace WindowsFormsApplication1
         private void button11_Click_1(object sender, EventArgs e)
         {
             素材保存提示();
-            var bytes = new byte[262144];
-            const string text = "SORB";
-            byte[] bytes2 = System.Text.Encoding.Default.GetBytes(text);
-            ByteCopy(bytes, 0, bytes2, 0, 4);
-            string text2 = (宏素材.Items.Count + 1).ToString();
+            var material = new byte[262144];
+            byte[] signature = System.Text.Encoding.Default.GetBytes("SORB");
+            ByteCopy(material, 0, signature, 0, 4);
+            string itemNumber = (宏素材.Items.Count + 1).ToString();
             // The name is cut to 26 bytes in the default encoding and stored from offset 5.
             const int maxFileLen = 26;
-            string text3 = "宏素材" + text2 + ".SOB";
-            string text4 = text3.Substring(0, text3.Length - 4);
-            byte[] bytes3 = System.Text.Encoding.Default.GetBytes(text4);
-            int num = bytes3.Length;
-            if (num > maxFileLen)
+            string sobName = "宏素材" + itemNumber + ".SOB";
+            string materialName = sobName.Substring(0, sobName.Length - 4);
+            byte[] nameBytes = System.Text.Encoding.Default.GetBytes(materialName);
+            int nameLength = nameBytes.Length;
+            if (nameLength > maxFileLen)
             {
-                num = maxFileLen;
+                nameLength = maxFileLen;
             }
-            ByteCopy(bytes, 5, bytes3, 0, num);
-            ListViewItem listViewItem = 宏素材.Items.Add(text2);
-            listViewItem.SubItems.Add(text4);
+            ByteCopy(material, 5, nameBytes, 0, nameLength);
+            ListViewItem listViewItem = 宏素材.Items.Add(itemNumber);
+            listViewItem.SubItems.Add(materialName);
             listViewItem.SubItems.Add("1");
-            comboBox2.Items.Add(text4);
-            bytes[37] = 4; // 默认停留 4 * 100ms
+            comboBox2.Items.Add(materialName);
+            material[37] = 4; // 默认停留 4 * 100ms
             // Byte 4 takes the new item count plus one.
-            bytes[4] = (byte)(宏素材.Items.Count + 1);
+            material[4] = (byte)(宏素材.Items.Count + 1);
             SaveFileDialog saveFileDialog = new SaveFileDialog();
-            saveFileDialog.FileName = 根目录 + "\\宏素材\\" + text3;
+            saveFileDialog.FileName = 根目录 + "\\宏素材\\" + sobName;
             // FileMode.Create overwrites an existing file with the same name.
             FileStream fileStream = new FileStream(saveFileDialog.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
-            fileStream.Write(bytes, 0, bytes.Length);
+            fileStream.Write(material, 0, material.Length);
             fileStream.Close();
             宏素材.SelectedItems.Clear();
             素材修改保存 = false;
@@ -1024,7 +1019,7 @@ namespace WindowsFormsApplication1
             {
                 // The new item is found again by name after the list reload, because reloading
                 // rebuilds the items.
-                if (宏素材.Items[i].SubItems[1].Text == text3.Substring(0, text3.Length - 4))
+                if (宏素材.Items[i].SubItems[1].Text == sobName.Substring(0, sobName.Length - 4))
                 {
                     宏素材.Items[i].Selected = true;
                     宏素材.Items[i].EnsureVisible();
