@@ -22,21 +22,20 @@ namespace WindowsFormsApplication1
         /// 加载某素材文件。根据选中素材列表 (1=动作 SOM, 2=效果 SOE, 3=滑步 SOS, 4=宏 SOB)
         /// 读取对应扩展名的素材内容, 并填充步数 ListView 与通道图标。
         /// </summary>
-        private void 加载素材(string temp)
+        private void 加载素材(string materialName)
         {
             OpenFileDialog dialog = new OpenFileDialog();
             if (选中素材列表 == 1)
-                temp += ".SOM";
+                materialName += ".SOM";
             if (选中素材列表 == 2)
-                temp += ".SOE";
+                materialName += ".SOE";
             if (选中素材列表 == 3)
-                temp += ".SOS";
+                materialName += ".SOS";
             if (选中素材列表 == 4)
-                temp += ".SOB";
-            dialog.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + temp;
+                materialName += ".SOB";
+            dialog.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + materialName;
             var fileData = new byte[1];
-            string fileName = dialog.FileName;
-            using (FileStream stream = new FileStream(fileName, FileMode.OpenOrCreate, FileAccess.Read))
+            using (FileStream stream = new FileStream(dialog.FileName, FileMode.OpenOrCreate, FileAccess.Read))
             {
                 fileData = new byte[stream.Length];
                 int count = stream.Read(fileData, 0, (int)stream.Length);
@@ -154,8 +153,7 @@ namespace WindowsFormsApplication1
 
                 for (int j = 0; j < (int)fileData[32]; j++)
                 {
-                    string suffix = (ListStep.Items.Count + 1).ToString();
-                    ListViewItem listViewItem = ListStep.Items.Add(suffix);
+                    ListViewItem listViewItem = ListStep.Items.Add((ListStep.Items.Count + 1).ToString());
                     // The hold time is stored in units of 100 ms, so a stored value of 4 is shown
                     // as "停留400ms". Every row gets the same file-wide hold value.
                     listViewItem.SubItems.Add("停留" + (fileData[37] * 100).ToString() + "ms");
@@ -227,10 +225,10 @@ namespace WindowsFormsApplication1
         /// <summary>
         /// 从"宏素材"子目录按名称加载 *.SOB 文件, 填充步数列表并选中第一步。
         /// </summary>
-        private void 拉框加载宏素材(string temp)
+        private void 拉框加载宏素材(string macroName)
         {
             OpenFileDialog dialog = new OpenFileDialog();
-            dialog.FileName = 根目录 + "\\宏素材\\" + temp + ".SOB";
+            dialog.FileName = 根目录 + "\\宏素材\\" + macroName + ".SOB";
             var fileData = new byte[1];
             string fileName = dialog.FileName;
             if (File.Exists(fileName))
@@ -289,8 +287,7 @@ namespace WindowsFormsApplication1
 
                     for (int j = 0; j < (int)fileData[32]; j++)
                     {
-                        string suffix = (ListStep.Items.Count + 1).ToString();
-                        ListViewItem listViewItem = ListStep.Items.Add(suffix);
+                        ListViewItem listViewItem = ListStep.Items.Add((ListStep.Items.Count + 1).ToString());
                         listViewItem.SubItems.Add("停留" + (fileData[37] * 100).ToString() + "ms");
                     }
                     ByteCopy(素材文件, 1024, 临时步数, 0, stepCount * 16);
@@ -551,8 +548,7 @@ namespace WindowsFormsApplication1
                 var tail = new byte[1];
                 if (选中素材列表 == 1 || 选中素材列表 == 3)
                 {
-                    int stepCount = ListStep.Items.Count;
-                    tail = new byte[1024 * (stepCount - index)];
+                    tail = new byte[1024 * (ListStep.Items.Count - index)];
                     ByteCopy(tail, 0, 素材文件, index * 1024 + 1024, tail.Length);
                     ByteCopy(素材文件, (index + 1) * 1024 + 1024, tail, 0, tail.Length);
                 }
@@ -561,8 +557,7 @@ namespace WindowsFormsApplication1
                 tail = new byte[16 * (300 - index)];
                 ByteCopy(tail, 0, 临时步数, index * 16, 16 * (300 - index));
                 ByteCopy(临时步数, (index + 1) * 16, tail, 0, 16 * (299 - index));
-                string suffix = (ListStep.Items.Count + 1).ToString();
-                ListViewItem listViewItem = ListStep.Items.Add(suffix);
+                ListViewItem listViewItem = ListStep.Items.Add((ListStep.Items.Count + 1).ToString());
                 listViewItem.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
                 // The step count is a single header byte, so it wraps past 255.
                 素材文件[32] = (byte)(素材文件[32] + 1);
@@ -586,8 +581,7 @@ namespace WindowsFormsApplication1
                     var tail = new byte[ListStep.Items.Count * 16];
                     if (选中素材列表 == 1 || 选中素材列表 == 3)
                     {
-                        int stepCount = ListStep.Items.Count;
-                        tail = new byte[1024 * (stepCount - index)];
+                        tail = new byte[1024 * (ListStep.Items.Count - index)];
                         ByteCopy(tail, 0, 素材文件, (index + 1) * 1024 + 1024, tail.Length);
                         ByteCopy(素材文件, index * 1024 + 1024, tail, 0, tail.Length);
                     }
@@ -925,8 +919,7 @@ namespace WindowsFormsApplication1
                             ByteCopy(tail, 0, 临时步数, index * 16, 16 * (300 - index));
                             ByteCopy(临时步数, (index + 1) * 16, tail, 0, 16 * (299 - index));
                             ByteCopy(临时步数, index * 16, 临时复制, n * 16, 16);
-                            string suffix = (ListStep.Items.Count + 1).ToString();
-                            ListViewItem listViewItem = ListStep.Items.Add(suffix);
+                            ListViewItem listViewItem = ListStep.Items.Add((ListStep.Items.Count + 1).ToString());
                             // Pasted steps here display a fixed "停留1s" instead of the file's hold
                             // value.
                             listViewItem.SubItems.Add("停留1s");
