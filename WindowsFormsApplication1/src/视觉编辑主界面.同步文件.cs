@@ -15,7 +15,7 @@ namespace WindowsFormsApplication1
         /// </summary>
         private void 生成同步文件()//用来生成在各种效果层块的总工程
         {
-            int totalFrames = this.lTrackBar1.通道名.Length - 1;//通道名数量减一
+            int lastNameIndex = this.lTrackBar1.通道名.Length - 1;//通道名数量减一
             double bpmValue = 0;//这个值用来存储BPM的数值
             if (this.BPM.SelectedIndex == 0)
                 bpmValue = 60;
@@ -50,19 +50,19 @@ namespace WindowsFormsApplication1
                 }
             }
             //对滑步块排序
-            滑步块 = 滑步块.OrderByDescending(o => o.Left).ToList();//对滑步块根据左侧的坐标进行排序
+            滑步块 = 滑步块.OrderByDescending(control => control.Left).ToList();//对滑步块根据左侧的坐标进行排序
             // OrderByDescending is a stable sort, so this second sort decides the final order.
             // Blocks end up sorted by Top descending, and blocks on the same Top stay sorted by
             // Left descending.
-            滑步块 = 滑步块.OrderByDescending(o => o.Top).ToList();//对滑步块根据左侧的坐标进行排序
-            滑步颜色块 = 滑步颜色块.OrderByDescending(o => o.Top).ToList();//对滑步颜色块根据左侧的坐标进行排序
+            滑步块 = 滑步块.OrderByDescending(control => control.Top).ToList();//对滑步块根据左侧的坐标进行排序
+            滑步颜色块 = 滑步颜色块.OrderByDescending(control => control.Top).ToList();//对滑步颜色块根据左侧的坐标进行排序
             // Also stable: colour blocks end up sorted by Left ascending, with ties kept in
             // Top-descending order.
-            滑步颜色块 = 滑步颜色块.OrderBy(o => o.Left).ToList();//对滑步颜色块根据左侧的坐标进行排序
-            labels = labels.OrderBy(o => o.Left).ToList();//对标签根据左侧的坐标进行排序
+            滑步颜色块 = 滑步颜色块.OrderBy(control => control.Left).ToList();//对滑步颜色块根据左侧的坐标进行排序
+            labels = labels.OrderBy(control => control.Left).ToList();//对标签根据左侧的坐标进行排序
             // Labels end up ordered row by row from the top, and left to right within a row.
             // Swapping the two sorts would order them by column instead.
-            labels = labels.OrderBy(o => o.Top).ToList();//对标签根据顶部的坐标进行排序
+            labels = labels.OrderBy(control => control.Top).ToList();//对标签根据顶部的坐标进行排序
 
             // Page index into 总工程. It stays 0 when nothing is selected in 非音频列表.
             int totalTreatmentProjPageCount = 0;//总工程数据的总页数
@@ -82,12 +82,12 @@ namespace WindowsFormsApplication1
             consolidatedFrame = new byte[endPage * 4096];//帧数据数组
             byte[] animationFrame = new byte[this.fsize];//临时动作帧数据
             this.ByteCopy(consolidatedFrame, 0, this.总工程, beginPage * 4096, consolidatedFrame.Length);//要赋值的数据
-            double FrameCount = 0;
+            double pageCount = 0;
             // Pads 滑步组 up to a whole number of 4096-byte pages, so 5000 bytes becomes 8192.
             // Existing bytes are kept.
-            FrameCount = this.滑步组.Length / 4096.0;
-            FrameCount = Math.Ceiling(FrameCount);
-            Array.Resize(ref this.滑步组, (int)FrameCount * 4096);
+            pageCount = this.滑步组.Length / 4096.0;
+            pageCount = Math.Ceiling(pageCount);
+            Array.Resize(ref this.滑步组, (int)pageCount * 4096);
             // Byte 35 of the item holds the page where its action info starts, and byte 32 holds
             // that info's size in 1024-byte units. The resize cuts the buffer off right after the
             // action info.
@@ -110,28 +110,28 @@ namespace WindowsFormsApplication1
                 {
                     if (label.Text != "")
                     {//在字符不为空的情况下进行操作
-                        string ss2;//定义刻度分度值，以及所需的后缀名
+                        string extension;//定义刻度分度值，以及所需的后缀名
                         if (label.BackColor == this.动作颜色)
                         {
-                            ss2 = ".SOM";
+                            extension = ".SOM";
                         }
                         else if (label.BackColor == this.滑步颜色)
                         {
-                            ss2 = ".SOS";
+                            extension = ".SOS";
                         }
                         else if (label.BackColor == this.效果颜色)
                         {
-                            ss2 = ".SOE";
+                            extension = ".SOE";
                         }
                         else
                         {
-                            ss2 = ".SOR";
+                            extension = ".SOR";
                         }
                         // Slide blocks are collected above but add nothing to tongbufugai here.
                         if (label.BackColor != this.滑步颜色)
                         {
                             OpenFileDialog openFile = new OpenFileDialog();
-                            openFile.FileName = Path.GetDirectoryName(this.文件路径) + @"\素材\" + label.Text + ss2;
+                            openFile.FileName = Path.GetDirectoryName(this.文件路径) + @"\素材\" + label.Text + extension;
                             byte[] srcData = new byte[1];
                             byte[] code = new byte[16];
                             byte[] require = new byte[128];//分别代表文件，用于检索的代号，以及必需件代号
@@ -156,14 +156,14 @@ namespace WindowsFormsApplication1
                                 this.ByteCopy(require, 0, srcData, 48, 128);//赋值必需件属性
                             }
                             start = label.Top / this.效果刻度.Height + 1;//获得左侧值、
-                            int specs;
+                            int neededFrames;
                             // Frames covered up to the label's right edge, at 4 pixels per frame,
                             // rounded up. For example, Left 300, preview width 100 and Width 40
                             // give (300−100+40)/4 = 60.
-                            specs = (int)Math.Ceiling((label.Left - this.效果预览.Width + label.Width) / 4.0);//获得需求长度
-                            if (maxFrameWidth < specs)
+                            neededFrames = (int)Math.Ceiling((label.Left - this.效果预览.Width + label.Width) / 4.0);//获得需求长度
+                            if (maxFrameWidth < neededFrames)
                             {
-                                maxFrameWidth = specs;
+                                maxFrameWidth = neededFrames;
                                 // The effect-layer buffer only grows, to the widest label seen so
                                 // far.
                                 Array.Resize(ref consolidatedFrame, maxFrameWidth * this.fsize * bpmStep);//刷新总数据量
@@ -187,13 +187,13 @@ namespace WindowsFormsApplication1
                                         {
                                             if (code[k] != 0)
                                             {
-                                                for (int kk = 0; kk < (this.配置[64 + 64 * n + 18]); kk++)
+                                                for (int channel = 0; channel < (this.配置[64 + 64 * n + 18]); channel++)
                                                 {
-                                                    if (code[k] == this.配置[64 + 64 * n + 20 + kk])//如果代码相吻合
+                                                    if (code[k] == this.配置[64 + 64 * n + 20 + channel])//如果代码相吻合
                                                     {
-                                                        // Records channel need+kk as covered whenever a file
+                                                        // Records channel need+channel as covered whenever a file
                                                         // code equals that channel's configured code.
-                                                        this.tongbufugai.Add(need + kk);//添加参数进行覆盖
+                                                        this.tongbufugai.Add(need + channel);//添加参数进行覆盖
                                                     }
                                                 }
 
@@ -230,34 +230,34 @@ namespace WindowsFormsApplication1
                 }
             }
             //按照左侧位置进行排序防止碰撞
-            labelControls = labelControls.OrderBy(o => o.Left).ToList();//对标签根据左侧的位置进行排序
-            labelControls = labelControls.OrderBy(o => o.Top).ToList();//对标签根据顶部的位置进行排序
-            List<Control> cons;//用于存储选中的滑步控件
-            cons = new List<Control>();
+            labelControls = labelControls.OrderBy(control => control.Left).ToList();//对标签根据左侧的位置进行排序
+            labelControls = labelControls.OrderBy(control => control.Top).ToList();//对标签根据顶部的位置进行排序
+            List<Control> slideLabels;//用于存储选中的滑步控件
+            slideLabels = new List<Control>();
             foreach (Label label in labelControls)//对动作进行总控制
             {
                 try
                 {
-                    string ss2;//定义刻度分度值，以及所需的后缀名
+                    string extension;//定义刻度分度值，以及所需的后缀名
                     if (label.BackColor == this.动作颜色)
                     {
-                        ss2 = ".SOM";
+                        extension = ".SOM";
                     }
                     else if (label.BackColor == this.滑步颜色)
                     {
-                        ss2 = ".SOS";
+                        extension = ".SOS";
                     }
                     else if (label.BackColor == this.效果颜色)
                     {
-                        ss2 = ".SOE";
+                        extension = ".SOE";
                     }
                     else
                     {
-                        ss2 = ".SOR";
+                        extension = ".SOR";
                     }
 
                     OpenFileDialog openFile = new OpenFileDialog();
-                    openFile.FileName = Path.GetDirectoryName(this.文件路径) + @"\素材\" + label.Text + ss2;
+                    openFile.FileName = Path.GetDirectoryName(this.文件路径) + @"\素材\" + label.Text + extension;
                     byte[] srcData = new byte[1];
                     byte[] code = new byte[16];
                     byte[] require = new byte[128];//分别代表文件，用于检索的代号，以及必需件代号
@@ -286,10 +286,10 @@ namespace WindowsFormsApplication1
                         length = this.ByteCopy(length, srcData, 34, 2);
                         // Unlike the effect layer on line 128, no 1 is added to the row here.
                         start = label.Top / this.动作刻度.Height;//获得左侧值、
-                        int specs = (int)(Math.Ceiling((label.Left - this.效果预览.Width + label.Width) / 4.0));//获得需求长度
-                        if (maxFrameWidth < specs)
+                        int neededFrames = (int)(Math.Ceiling((label.Left - this.效果预览.Width + label.Width) / 4.0));//获得需求长度
+                        if (maxFrameWidth < neededFrames)
                         {
-                            maxFrameWidth = specs;
+                            maxFrameWidth = neededFrames;
                             // The action buffer and fugai grow together to twice fsize per frame
                             // of the widest label, so that writes at two pixels per frame stay
                             // inside them.
@@ -302,22 +302,22 @@ namespace WindowsFormsApplication1
                         // width of 100 gives frame 20.
                         bei = (label.Left - this.效果预览.Width) / 2;
 
-                        // Buffer filled with 1s, fsize bytes for each of the 2 × specs frames. It is
+                        // Buffer filled with 1s, fsize bytes for each of the 2 × neededFrames frames. It is
                         // copied into fugai to mark recorded bytes as covered.
-                        byte[] kk = new byte[specs * 2 * this.fsize];
-                        for (int kkk = 0; kkk < specs * 2 * this.fsize; kkk++)
-                            kk[kkk] = 1;
+                        byte[] coverMarks = new byte[neededFrames * 2 * this.fsize];
+                        for (int i = 0; i < neededFrames * 2 * this.fsize; i++)
+                            coverMarks[i] = 1;
                         blockLength = this.ByteCopy(blockLength, srcData, 32, 2);//获得动作数据块的长度
-                        for (int k1 = 0; k1 < label.Width / 2 / srcData[37]; k1++)
+                        for (int step = 0; step < label.Width / 2 / srcData[37]; step++)
                         {
 
-                            // k2 cycles through the blockLength recorded blocks of 512 bytes each,
+                            // block cycles through the blockLength recorded blocks of 512 bytes each,
                             // stored after a 1024-byte header. Each step is written to byte-37
                             // consecutive frames, at offset pos with length bytes.
-                            for (int k2 = k1 % blockLength, k3 = 0; k3 < srcData[37]; k3++)
+                            for (int block = step % blockLength, repeat = 0; repeat < srcData[37]; repeat++)
                             {
-                                this.ByteCopy(consolidatedFrame, ((bei + k1 * srcData[37] + k3) * this.fsize + pos), srcData, (1024 + k2 * 512 + pos), length);//把动作文本赋值给动作层
-                                this.ByteCopy(this.fugai, ((bei + k1 * srcData[37] + k3) * this.fsize + pos), kk, (k2 * this.fsize + pos), length);//把动作文本赋值给动作层
+                                this.ByteCopy(consolidatedFrame, ((bei + step * srcData[37] + repeat) * this.fsize + pos), srcData, (1024 + block * 512 + pos), length);//把动作文本赋值给动作层
+                                this.ByteCopy(this.fugai, ((bei + step * srcData[37] + repeat) * this.fsize + pos), coverMarks, (block * this.fsize + pos), length);//把动作文本赋值给动作层
 
                             }
 
@@ -330,7 +330,7 @@ namespace WindowsFormsApplication1
                         if (srcData[36] > 1)
                         {
                             //渐变
-                            if (ss2 == ".SOE")
+                            if (extension == ".SOE")
                                 this.生成渐变文件(openFile.FileName, 1);
                             else
                                 this.生成渐变文件(openFile.FileName, 0);
@@ -340,17 +340,17 @@ namespace WindowsFormsApplication1
                         }
 
                         start = label.Top / this.动作刻度.Height;//获得左侧值
-                        int specs = (int)(Math.Ceiling((label.Left - this.效果预览.Width + label.Width) / 4.0));//获得需求长度
-                        if (maxFrameWidth < specs)
+                        int neededFrames = (int)(Math.Ceiling((label.Left - this.效果预览.Width + label.Width) / 4.0));//获得需求长度
+                        if (maxFrameWidth < neededFrames)
                         {
-                            maxFrameWidth = specs;
+                            maxFrameWidth = neededFrames;
                             Array.Resize(ref consolidatedFrame, maxFrameWidth * this.fsize * 2);//刷新总数据量
                             Array.Resize(ref this.fugai, maxFrameWidth * this.fsize * 2);//刷新总数据量
 
                         }
                         double[] xishu = new double[blockLength];
-                        for (int o = 0; o < blockLength; o++)
-                            xishu[o] = 1.0;
+                        for (int control = 0; control < blockLength; control++)
+                            xishu[control] = 1.0;
                         for (int m = 0; m < srcData[33]; m++)
                         {
                             int need = 0;
@@ -367,35 +367,35 @@ namespace WindowsFormsApplication1
                                     {
                                         if (code[k] != 0)
                                         {
-                                            for (int kk = 0; kk < (this.配置[64 + 64 * n + 18]); kk++)
+                                            for (int channel = 0; channel < (this.配置[64 + 64 * n + 18]); channel++)
                                             {
-                                                // A label with a code equal to totalFrames is queued
+                                                // A label with a code equal to lastNameIndex is queued
                                                 // for the slide pass once, however many channels and
                                                 // parameters match it.
-                                                if (code[k] == totalFrames && !cons.Contains(label)) { cons.Add(label); }//如果代号与该值相同就添加进
-                                                if (code[k] == this.配置[64 + 64 * n + 20 + kk])//如果代码相吻合
+                                                if (code[k] == lastNameIndex && !slideLabels.Contains(label)) { slideLabels.Add(label); }//如果代号与该值相同就添加进
+                                                if (code[k] == this.配置[64 + 64 * n + 20 + channel])//如果代码相吻合
                                                 {
 
-                                                    this.tongbu.Add(need + kk);//添加参数进行覆盖
+                                                    this.tongbu.Add(need + channel);//添加参数进行覆盖
                                                     // Start frame at 2 pixels per frame, matching the
                                                     // action-layer resize on line 288.
-                                                    int kkkk = (label.Left - this.效果预览.Width) / 2;//特殊偏移量
+                                                    int startFrame = (label.Left - this.效果预览.Width) / 2;//特殊偏移量
                                                     if (srcData[36] > 1)
                                                     {
                                                         //渐变操作
-                                                        for (int k1 = 0; k1 < label.Width / 2; k1++)
+                                                        for (int frame = 0; frame < label.Width / 2; frame++)
                                                         {
                                                             //进行比例控制
-                                                            int m1 = k1 % (srcData[32] * (srcData[36] + srcData[37]) - 1);//比例控制数
+                                                            int factorIndex = frame % (srcData[32] * (srcData[36] + srcData[37]) - 1);//比例控制数
 
                                                             // Records the scaling factor as value/255, so 255
                                                             // gives 1.0 and 128 gives about 0.5.
-                                                            if (code[k] == totalFrames) xishu[m1] = ((double)this.渐变演示[k + m1 * 16]) / (double)(255);
+                                                            if (code[k] == lastNameIndex) xishu[factorIndex] = ((double)this.渐变演示[k + factorIndex * 16]) / (double)(255);
                                                             // Gradient data writes one frame per step. The
                                                             // non-gradient branch below instead repeats each
                                                             // step byte-37 times.
-                                                            consolidatedFrame[((kkkk + k1)) * this.fsize + need + kk] = this.渐变演示[k + m1 * 16];//读取动作数据并覆盖
-                                                            this.fugai[((kkkk + k1)) * this.fsize + need + kk] = code[k];
+                                                            consolidatedFrame[((startFrame + frame)) * this.fsize + need + channel] = this.渐变演示[k + factorIndex * 16];//读取动作数据并覆盖
+                                                            this.fugai[((startFrame + frame)) * this.fsize + need + channel] = code[k];
 
                                                         }
 
@@ -403,26 +403,26 @@ namespace WindowsFormsApplication1
                                                     else
                                                     {
 
-                                                        for (int k1 = 0; k1 < (label.Width / 2 / srcData[37]); k1++)
+                                                        for (int step = 0; step < (label.Width / 2 / srcData[37]); step++)
                                                         {
-                                                            for (int k2 = k1 % (srcData[32]), k3 = 0; k3 < srcData[37]; k3++)
+                                                            for (int block = step % (srcData[32]), repeat = 0; repeat < srcData[37]; repeat++)
                                                             {
 
 
                                                                 // Ordinary materials keep 1024 bytes per block and
                                                                 // 16 bytes per required parameter.
-                                                                consolidatedFrame[(kkkk + k1 * srcData[37] + k3) * this.fsize + need + kk] = srcData[1024 + k + k2 * 1024 + m * 16];//为该标签内容赋值
+                                                                consolidatedFrame[(startFrame + step * srcData[37] + repeat) * this.fsize + need + channel] = srcData[1024 + k + block * 1024 + m * 16];//为该标签内容赋值
                                                                 if (label.BackColor == this.效果颜色)//补偿效果颜色
                                                                 {
                                                                     // Effect-coloured materials instead pack 16 bytes
                                                                     // per block with no per-parameter offset, and this
                                                                     // write replaces the one just made.
-                                                                    consolidatedFrame[(kkkk + k1 * srcData[37] + k3) * this.fsize + need + kk] = srcData[1024 + k + k2 * 16];//为该标签内容赋值
+                                                                    consolidatedFrame[(startFrame + step * srcData[37] + repeat) * this.fsize + need + channel] = srcData[1024 + k + block * 16];//为该标签内容赋值
                                                                 }
                                                                 // fugai stores the matching code for each written
                                                                 // byte, marking which codes cover it.
-                                                                this.fugai[(kkkk + k1 * srcData[37] + k3) * this.fsize + need + kk] = code[k];
-                                                                if (code[k] == totalFrames) xishu[k2] = consolidatedFrame[((kkkk + k1 * srcData[37] + k3)) * this.fsize + need + kk] / (double)(255);
+                                                                this.fugai[(startFrame + step * srcData[37] + repeat) * this.fsize + need + channel] = code[k];
+                                                                if (code[k] == lastNameIndex) xishu[block] = consolidatedFrame[((startFrame + step * srcData[37] + repeat)) * this.fsize + need + channel] / (double)(255);
                                                             }
                                                         }
                                                     }
@@ -450,7 +450,7 @@ namespace WindowsFormsApplication1
 
             //对动作覆盖进行赋值后，对滑步数据进行赋动作信息赋值
             List<int> slideParams = new List<int>();//用于存储需要按滑步比例调整的参数
-            foreach (Label label in cons)//逐个将滑步颜色中间的属性进行覆盖
+            foreach (Label label in slideLabels)//逐个将滑步颜色中间的属性进行覆盖
             {
                 // Restarts the list for each label, so scaling only touches this label's
                 // parameters.
@@ -459,26 +459,26 @@ namespace WindowsFormsApplication1
                 {
                     try
                     {
-                        string ss2;//定义刻度分度值，以及所需的后缀名
+                        string extension;//定义刻度分度值，以及所需的后缀名
                         if (label.BackColor == this.动作颜色)
                         {
-                            ss2 = ".SOM";
+                            extension = ".SOM";
                         }
                         else if (label.BackColor == this.滑步颜色)
                         {
-                            ss2 = ".SOS";
+                            extension = ".SOS";
                         }
                         else if (label.BackColor == this.效果颜色)
                         {
-                            ss2 = ".SOE";
+                            extension = ".SOE";
                         }
                         else
                         {
-                            ss2 = ".SOR";
+                            extension = ".SOR";
                         }
 
                         OpenFileDialog openFile = new OpenFileDialog();
-                        openFile.FileName = Path.GetDirectoryName(this.文件路径) + @"\素材\" + label.Text + ss2;
+                        openFile.FileName = Path.GetDirectoryName(this.文件路径) + @"\素材\" + label.Text + extension;
                         byte[] srcData = new byte[1];
                         byte[] code = new byte[16];
                         byte[] require = new byte[128];//分别代表文件，用于检索的代号，以及必需件代号
@@ -504,7 +504,7 @@ namespace WindowsFormsApplication1
                         if (srcData[36] > 1)
                         {
                             //渐变
-                            if (ss2 == ".SOE")
+                            if (extension == ".SOE")
                             {
                                 this.生成渐变文件(openFile.FileName, 1);
                                 //显示文件
@@ -527,8 +527,8 @@ namespace WindowsFormsApplication1
                         }
 
                         double[] xishu = new double[blockLength];
-                        for (int o = 0; o < blockLength; o++)
-                            xishu[o] = 1.0;
+                        for (int control = 0; control < blockLength; control++)
+                            xishu[control] = 1.0;
                         for (int m = 0; m < srcData[33]; m++)
                         {
                             int need = 0;
@@ -541,33 +541,33 @@ namespace WindowsFormsApplication1
                                 {
                                     for (int k = 15; k >= 0; k--)
                                     {
-                                        if (code[k] == totalFrames)
+                                        if (code[k] == lastNameIndex)
                                         {
-                                            for (int kk = 0; kk < (this.配置[64 + 64 * n + 18]); kk++)
+                                            for (int channel = 0; channel < (this.配置[64 + 64 * n + 18]); channel++)
                                             {
                                                 // Channels whose configured code is between 1 and 4
                                                 // are the ones later scaled by the slide factors.
-                                                if (this.配置[64 + 64 * n + 20 + kk] == 1 || this.配置[64 + 64 * n + 20 + kk] == 2 || this.配置[64 + 64 * n + 20 + kk] == 3 || this.配置[64 + 64 * n + 20 + kk] == 4)//如果配置代号为1到4，添加参数
+                                                if (this.配置[64 + 64 * n + 20 + channel] == 1 || this.配置[64 + 64 * n + 20 + channel] == 2 || this.配置[64 + 64 * n + 20 + channel] == 3 || this.配置[64 + 64 * n + 20 + channel] == 4)//如果配置代号为1到4，添加参数
                                                 {
-                                                    slideParams.Add(need + kk);
+                                                    slideParams.Add(need + channel);
                                                 }
-                                                if (code[k] == this.配置[64 + 64 * n + 20 + kk])//如果代码相吻合
+                                                if (code[k] == this.配置[64 + 64 * n + 20 + channel])//如果代码相吻合
                                                 {
-                                                    this.tongbu.Add(need + kk);//添加参数进行覆盖
-                                                    int kkkk = (label.Left - this.效果预览.Width) / 2;//特殊偏移量
+                                                    this.tongbu.Add(need + channel);//添加参数进行覆盖
+                                                    int startFrame = (label.Left - this.效果预览.Width) / 2;//特殊偏移量
                                                     if (srcData[36] > 1)
                                                     {
                                                         //渐变操作
-                                                        for (int k1 = 0; k1 < label.Width / 2; k1++)
+                                                        for (int frame = 0; frame < label.Width / 2; frame++)
                                                         {
                                                             //进行比例控制
                                                             // The factor array's own length, blockLength, is the
                                                             // period here.
-                                                            int m1 = k1 % blockLength;//比例控制数
+                                                            int factorIndex = frame % blockLength;//比例控制数
 
-                                                            if (code[k] == totalFrames) xishu[m1] = ((double)this.渐变演示[k + m1 * 16]) / (double)(255);
-                                                            consolidatedFrame[((kkkk + k1)) * this.fsize + need + kk] = this.渐变演示[k + m1 * 16];//读取动作数据并覆盖
-                                                            this.fugai[((kkkk + k1)) * this.fsize + need + kk] = code[k];
+                                                            if (code[k] == lastNameIndex) xishu[factorIndex] = ((double)this.渐变演示[k + factorIndex * 16]) / (double)(255);
+                                                            consolidatedFrame[((startFrame + frame)) * this.fsize + need + channel] = this.渐变演示[k + factorIndex * 16];//读取动作数据并覆盖
+                                                            this.fugai[((startFrame + frame)) * this.fsize + need + channel] = code[k];
 
                                                         }
 
@@ -575,17 +575,17 @@ namespace WindowsFormsApplication1
                                                     else
                                                     {
 
-                                                        for (int k1 = 0; k1 < (label.Width / 2 / srcData[37]); k1++)
+                                                        for (int step = 0; step < (label.Width / 2 / srcData[37]); step++)
                                                         {
-                                                            for (int k2 = k1 % (srcData[32]), k3 = 0; k3 < srcData[37]; k3++)
+                                                            for (int block = step % (srcData[32]), repeat = 0; repeat < srcData[37]; repeat++)
                                                             {
-                                                                consolidatedFrame[(kkkk + k1 * srcData[37] + k3) * this.fsize + need + kk] = srcData[1024 + k + k2 * 1024 + m * 16];//为该标签内容赋值
+                                                                consolidatedFrame[(startFrame + step * srcData[37] + repeat) * this.fsize + need + channel] = srcData[1024 + k + block * 1024 + m * 16];//为该标签内容赋值
                                                                 if (label.BackColor == this.效果颜色)//补偿效果颜色
                                                                 {
-                                                                    consolidatedFrame[(kkkk + k1 * srcData[37] + k3) * this.fsize + need + kk] = srcData[1024 + k + k2 * 16];//为该标签内容赋值
+                                                                    consolidatedFrame[(startFrame + step * srcData[37] + repeat) * this.fsize + need + channel] = srcData[1024 + k + block * 16];//为该标签内容赋值
                                                                 }
-                                                                this.fugai[(kkkk + k1 * srcData[37] + k3) * this.fsize + need + kk] = code[k];
-                                                                if (code[k] == totalFrames) xishu[k2] = consolidatedFrame[((kkkk + k1 * srcData[37] + k3)) * this.fsize + need + kk] / (double)(255);
+                                                                this.fugai[(startFrame + step * srcData[37] + repeat) * this.fsize + need + channel] = code[k];
+                                                                if (code[k] == lastNameIndex) xishu[block] = consolidatedFrame[((startFrame + step * srcData[37] + repeat)) * this.fsize + need + channel] / (double)(255);
                                                             }
                                                         }
                                                     }
@@ -600,18 +600,18 @@ namespace WindowsFormsApplication1
                             }
                         }
                         // Start frame at 2 pixels per frame, the offset used for writing above.
-                        int mmm = (label.Left - this.效果预览.Width) / 2;//标签上方动作块的位置
+                        int firstFrame = (label.Left - this.效果预览.Width) / 2;//标签上方动作块的位置
                         for (int m = 0; m < label.Width / 2; m++)//根据滑步的数据修改帧内容
                         {
 
                             // Factor index is the step the write above gave this frame: each step
                             // lasts byte-37 frames, and factors repeat every blockLength steps.
-                            int m1 = m / srcData[37] % blockLength;//比例控制因子
+                            int factorIndex = m / srcData[37] % blockLength;//比例控制因子
                             foreach (int k in slideParams)
                             {
                                 // The result is cut to a byte. For example, 200 × 0.5 gives 100,
                                 // and a factor of 1.0 leaves the value as it is.
-                                consolidatedFrame[(mmm + m) * this.fsize + k] = (byte)(consolidatedFrame[(mmm + m) * this.fsize + k] * xishu[m1]);
+                                consolidatedFrame[(firstFrame + m) * this.fsize + k] = (byte)(consolidatedFrame[(firstFrame + m) * this.fsize + k] * xishu[factorIndex]);
 
                             }
                         }
