@@ -56,10 +56,10 @@ namespace WindowsFormsApplication1
             tongbufugai.Clear();
 
 
-            List<Control> List1 = new List<Control>();
+            List<Control> 效果层块 = new List<Control>();
             滑步块 = new List<Control>();
             滑步颜色块 = new List<Control>();
-            // Collects copies of all labels on the effect layer into List1. A slide block becomes
+            // Collects copies of all labels on the effect layer into 效果层块. A slide block becomes
             // a slide target only when byte 47 of its .SOS file is 0, and for each such block both
             // the copy and the original label are kept.
             foreach (Control c in 效果层背景.Controls)
@@ -67,21 +67,21 @@ namespace WindowsFormsApplication1
                 if (c is Label)
                 {
                     Label 材料 = 复制控件(c);
-                    List1.Add(材料);
+                    效果层块.Add(材料);
                     if (材料.BackColor == 滑步颜色)
                     {
                         string 后缀 = ".SOS";
                         OpenFileDialog 打开文件 = new OpenFileDialog();
                         打开文件.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + c.Text + 后缀;
                         byte[] 数据序列 = new byte[1];
-                        String 目标0 = 打开文件.FileName;
+                        String 文件名 = 打开文件.FileName;
                         // A block whose material is missing or shorter than 48 bytes is not a
                         // slide target, and no empty file is made for it.
-                        if (!File.Exists(目标0) || new FileInfo(目标0).Length < 48) continue;
-                        using (FileStream fs = new FileStream(目标0, FileMode.OpenOrCreate, FileAccess.Read))
+                        if (!File.Exists(文件名) || new FileInfo(文件名).Length < 48) continue;
+                        using (FileStream fs = new FileStream(文件名, FileMode.OpenOrCreate, FileAccess.Read))
                         {
                             数据序列 = new byte[fs.Length];
-                            int r = fs.Read(数据序列, 0, (int)fs.Length);
+                            int 读取字节数 = fs.Read(数据序列, 0, (int)fs.Length);
                             fs.Close();
                         }
                         if (数据序列[47] == 0)
@@ -96,12 +96,12 @@ namespace WindowsFormsApplication1
             // Each OrderBy or OrderByDescending call is a stable sort, so only the last call sets
             // the primary key and the earlier one acts as the tie-break. Swapping the two lines
             // changes the order.
-            滑步块 = 滑步块.OrderByDescending((o) => o.Left).ToList();
-            滑步块 = 滑步块.OrderByDescending((o) => o.Top).ToList();
-            滑步颜色块 = 滑步颜色块.OrderByDescending((o) => o.Top).ToList();
-            滑步颜色块 = 滑步颜色块.OrderBy((o) => o.Left).ToList();
-            List1 = List1.OrderBy((o) => o.Left).ToList();
-            List1 = List1.OrderBy((o) => o.Top).ToList();
+            滑步块 = 滑步块.OrderByDescending((控件) => 控件.Left).ToList();
+            滑步块 = 滑步块.OrderByDescending((控件) => 控件.Top).ToList();
+            滑步颜色块 = 滑步颜色块.OrderByDescending((控件) => 控件.Top).ToList();
+            滑步颜色块 = 滑步颜色块.OrderBy((控件) => 控件.Left).ToList();
+            效果层块 = 效果层块.OrderBy((控件) => 控件.Left).ToList();
+            效果层块 = 效果层块.OrderBy((控件) => 控件.Top).ToList();
             foreach (Label c in 滑步颜色块)
             {
                 // Every slide block that begins more than one cell before the start line is
@@ -149,7 +149,7 @@ namespace WindowsFormsApplication1
             // 演示文件 receives a copy of the group block that was just cut out of the project data.
             Array.Resize(ref 演示文件, 材料数据.Length);
             ByteCopy(演示文件, 0, 材料数据, 0, 材料数据.Length);
-            foreach (Label c in List1)
+            foreach (Label c in 效果层块)
             {
                 // A failure on a single block (a missing or short file, or an index out of range)
                 // is swallowed. That block is then skipped and the rest still load.
@@ -185,11 +185,11 @@ namespace WindowsFormsApplication1
                             OpenFileDialog 打开文件 = new OpenFileDialog();
                             打开文件.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + c.Text + 后缀;
 
-                            String 目标0 = 打开文件.FileName;
-                            using (FileStream fs = new FileStream(目标0, FileMode.Open, FileAccess.Read))
+                            String 文件名 = 打开文件.FileName;
+                            using (FileStream fs = new FileStream(文件名, FileMode.Open, FileAccess.Read))
                             {
                                  主模式 = new byte[fs.Length];
-                                int r = fs.Read(主模式, 0, (int)fs.Length);
+                                int 读取字节数 = fs.Read(主模式, 0, (int)fs.Length);
                                 fs.Close();
                                 步数 = 主模式[32];
                                 主次数 = 主模式[34];
@@ -283,8 +283,8 @@ namespace WindowsFormsApplication1
             }
             // As above, the sort by Top is applied last, so rows are primary and Left breaks ties
             // within a row.
-            List排序 = List排序.OrderBy((o) => o.Left).ToList();
-            List排序 = List排序.OrderBy((o) => o.Top).ToList();
+            List排序 = List排序.OrderBy((控件) => 控件.Left).ToList();
+            List排序 = List排序.OrderBy((控件) => 控件.Top).ToList();
             foreach (Label c in List排序)
             {
                 try
@@ -314,11 +314,11 @@ namespace WindowsFormsApplication1
                     OpenFileDialog 打开文件 = new OpenFileDialog();
                     打开文件.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + c.Text + 后缀;
 
-                    String 目标0 = 打开文件.FileName;
-                    using (FileStream fs = new FileStream(目标0, FileMode.Open, FileAccess.Read))
+                    String 文件名 = 打开文件.FileName;
+                    using (FileStream fs = new FileStream(文件名, FileMode.Open, FileAccess.Read))
                     {
                          主模式 = new byte[fs.Length];
-                        int r = fs.Read(主模式, 0, (int)fs.Length);
+                        int 读取字节数 = fs.Read(主模式, 0, (int)fs.Length);
                         fs.Close();
                         步数 = 主模式[32];
                         主次数 = 主模式[34];
@@ -329,15 +329,15 @@ namespace WindowsFormsApplication1
                     // 75-pixel margin. For example, Left 235 at 放大倍率 2 gives 155.
                     int 块位置16 = (c.Left - 75) / 放大倍率 + 75;
                     int 结束位置16 = c.Width / 放大倍率;
-                    // Recording blocks copy raw frames, A8 bytes starting at channel offset A5,
+                    // Recording blocks copy raw frames, 通道长度 bytes starting at channel offset 通道偏移,
                     // from 512-byte steps at 1024. Each step is held for byte 37 frames, and they
                     // loop at the step count.
                     if (c.BackColor == 录制颜色)
                     {
-                        int A5 = 0;
-                        int A8 = 0;
-                        A5 = ByteCopy(A5, 主模式, 48, 2);
-                        A8 = ByteCopy(A8, 主模式, 34, 2);
+                        int 通道偏移 = 0;
+                        int 通道长度 = 0;
+                        通道偏移 = ByteCopy(通道偏移, 主模式, 48, 2);
+                        通道长度 = ByteCopy(通道长度, 主模式, 34, 2);
                         读取位置 = c.Top / 动作刻度.Height;
 
                         int 结束位置 = (int)(Math.Ceiling((块位置16 - 效果预览.Width + 结束位置16) / 2.0));
@@ -367,8 +367,8 @@ namespace WindowsFormsApplication1
 
                             for (int k = i % 步数, y = 0; y < 主模式[37]; y++)
                             {
-                                ByteCopy(临时文件, (开始位置 + i * 主模式[37] + y) * fsize + A5, 主模式, 1024 + k * 512 + A5, A8);
-                                ByteCopy(fugai, (开始位置 + i * 主模式[37] + y) * fsize + A5, 临时结果, k * fsize + A5, A8);
+                                ByteCopy(临时文件, (开始位置 + i * 主模式[37] + y) * fsize + 通道偏移, 主模式, 1024 + k * 512 + 通道偏移, 通道长度);
+                                ByteCopy(fugai, (开始位置 + i * 主模式[37] + y) * fsize + 通道偏移, 临时结果, k * fsize + 通道偏移, 通道长度);
                             }
 
                         }
@@ -384,11 +384,11 @@ namespace WindowsFormsApplication1
                         if (主模式[36] > 1)//制作渐变文件
                         {
                             if (后缀 == ".SOE")//全通道 
-                                生成渐变文件(目标0, 1);
+                                生成渐变文件(文件名, 1);
                             else if (后缀 == ".SOS")//主 
-                                生成渐变文件(目标0, 0);
+                                生成渐变文件(文件名, 0);
                             else
-                                生成渐变文件(目标0, 2);//奇偶
+                                生成渐变文件(文件名, 2);//奇偶
                         }
                         if (主模式[45] > 0)
                         {
@@ -475,61 +475,61 @@ namespace WindowsFormsApplication1
                                                     文件放置 += 主模式[45] * 主模式[37];
                                                     if (编组[x] == 13 || 编组[x] == 14)//得到组合中上部渐变对应的编组
                                                     {
-                                                        for (int aa = 0; aa < 主模式[45] * 主模式[37]; aa++)
+                                                        for (int 帧 = 0; 帧 < 主模式[45] * 主模式[37]; 帧++)
                                                         {
-                                                            临时文件[(文件开始位置 + aa) * fsize + 目标 + y] = 节点[x + j * 16];
-                                                            fugai[(文件开始位置 + aa) * fsize + 目标 + y] = 编组[x];
+                                                            临时文件[(文件开始位置 + 帧) * fsize + 目标 + y] = 节点[x + j * 16];
+                                                            fugai[(文件开始位置 + 帧) * fsize + 目标 + y] = 编组[x];
                                                         }
                                                     }
                                                     if (主模式[36] > 1)
                                                     {
                                                         if (c.BackColor == 录制颜色 || c.BackColor == 滑步颜色)
                                                         {
-                                                            for (int jj = 0; jj < 结束位置16 / 2 - 主模式[45] * 主模式[37]; jj++)
+                                                            for (int 帧 = 0; 帧 < 结束位置16 / 2 - 主模式[45] * 主模式[37]; 帧++)
                                                             {
                                                                 // The fade index wraps one short of the total fade
                                                                 // length, so the final fade frame is never reached.
-                                                                int ttt = jj % (主模式[33] * 主模式[37] - 1);
-                                                                临时文件[(文件放置 + jj) * fsize + 目标 + y] = 渐变演示[x + ttt * 1024 + j * 16];
-                                                                fugai[(文件放置 + jj) * fsize + 目标 + y] = 编组[x];
+                                                                int 步号 = 帧 % (主模式[33] * 主模式[37] - 1);
+                                                                临时文件[(文件放置 + 帧) * fsize + 目标 + y] = 渐变演示[x + 步号 * 1024 + j * 16];
+                                                                fugai[(文件放置 + 帧) * fsize + 目标 + y] = 编组[x];
                                                             }
                                                         }
                                                         else if (c.BackColor == 效果颜色)
                                                         {
-                                                            for (int jj = 0; jj < 结束位置16 / 2 - 主模式[45] * 主模式[37]; jj++)
+                                                            for (int 帧 = 0; 帧 < 结束位置16 / 2 - 主模式[45] * 主模式[37]; 帧++)
                                                             {
-                                                                int ttt = jj % (主模式[32] * (主模式[36] + 主模式[37]) - 1);
-                                                                临时文件[(文件放置 + jj) * fsize + 目标 + y] = 渐变演示[x + ttt * 16];
-                                                                fugai[(文件放置 + jj) * fsize + 目标 + y] = 编组[x];
+                                                                int 步号 = 帧 % (主模式[32] * (主模式[36] + 主模式[37]) - 1);
+                                                                临时文件[(文件放置 + 帧) * fsize + 目标 + y] = 渐变演示[x + 步号 * 16];
+                                                                fugai[(文件放置 + 帧) * fsize + 目标 + y] = 编组[x];
                                                             }
                                                         }
                                                         else if (c.BackColor == 动作颜色)
                                                         {
-                                                            for (int jj = 0; jj < 结束位置16 / 2 - 主模式[45] * 主模式[37]; jj++)
+                                                            for (int 帧 = 0; 帧 < 结束位置16 / 2 - 主模式[45] * 主模式[37]; 帧++)
                                                             {
-                                                                int ttt = jj % (主模式[32] * (主模式[36] + 主模式[37]) - 1);
-                                                                临时文件[(文件放置 + jj) * fsize + 目标 + y] = 渐变演示[x + ttt * 1024 + j * 16];
-                                                                fugai[(文件放置 + jj) * fsize + 目标 + y] = 编组[x];
+                                                                int 步号 = 帧 % (主模式[32] * (主模式[36] + 主模式[37]) - 1);
+                                                                临时文件[(文件放置 + 帧) * fsize + 目标 + y] = 渐变演示[x + 步号 * 1024 + j * 16];
+                                                                fugai[(文件放置 + 帧) * fsize + 目标 + y] = 编组[x];
                                                             }
                                                         }
                                                     }
                                                     else
                                                     {
-                                                        for (int jj = 0; jj < 结束位置16 / 2 - 主模式[45] * 主模式[37]; jj++)
+                                                        for (int 帧 = 0; 帧 < 结束位置16 / 2 - 主模式[45] * 主模式[37]; 帧++)
                                                         {
                                                             // Each step is held for byte 37 frames and then
                                                             // wraps over the byte 32 steps. For example, with a
                                                             // hold of 3 and 4 steps, frame 7 uses step 2.
-                                                            int t = jj / 主模式[37] % 主模式[32];
-                                                            临时文件[(文件放置 + jj) * fsize + 目标 + y] = 主模式[1024 + x + t * 1024 + j * 16];
+                                                            int 步号 = 帧 / 主模式[37] % 主模式[32];
+                                                            临时文件[(文件放置 + 帧) * fsize + 目标 + y] = 主模式[1024 + x + 步号 * 1024 + j * 16];
                                                             if (c.BackColor == 效果颜色)
                                                             {
                                                                 // Effect files keep 16 bytes per step instead of
                                                                 // 1024, so the value written just above is replaced
                                                                 // for effect blocks.
-                                                                临时文件[(文件放置 + jj) * fsize + 目标 + y] = 主模式[1024 + x + t * 16];
+                                                                临时文件[(文件放置 + 帧) * fsize + 目标 + y] = 主模式[1024 + x + 步号 * 16];
                                                             }
-                                                            fugai[(文件放置 + jj) * fsize + 目标 + y] = 编组[x];
+                                                            fugai[(文件放置 + 帧) * fsize + 目标 + y] = 编组[x];
                                                         }
                                                     }
                                                 }
@@ -585,11 +585,11 @@ namespace WindowsFormsApplication1
                         }
                         OpenFileDialog 打开文件 = new OpenFileDialog();
                         打开文件.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + c.Text + 后缀;
-                        String 目标0 = 打开文件.FileName;
-                        using (FileStream fs = new FileStream(目标0, FileMode.Open, FileAccess.Read))
+                        String 文件名 = 打开文件.FileName;
+                        using (FileStream fs = new FileStream(文件名, FileMode.Open, FileAccess.Read))
                         {
                              主模式 = new byte[fs.Length];
-                            int r = fs.Read(主模式, 0, (int)fs.Length);
+                            int 读取字节数 = fs.Read(主模式, 0, (int)fs.Length);
                             fs.Close();
                             步数 = 主模式[32];
                             主次数 = 主模式[34];
@@ -598,15 +598,15 @@ namespace WindowsFormsApplication1
                         }
                         int 块位置16 = (c.Left - 75) / 放大倍率 + 75;
                         int 结束位置16 = c.Width / 放大倍率;
-                        int A5 = 0;
-                        int A8 = 0;
-                        A5 = ByteCopy(A5, 主模式, 48, 2);
-                        A8 = ByteCopy(A8, 主模式, 34, 2);
+                        int 通道偏移 = 0;
+                        int 通道长度 = 0;
+                        通道偏移 = ByteCopy(通道偏移, 主模式, 48, 2);
+                        通道长度 = ByteCopy(通道长度, 主模式, 34, 2);
                         if (主模式[36] > 1)//制作渐变文件
                         {
                             if (后缀 == ".SOE")//全通道 
                             {
-                                生成渐变文件(目标0, 1);
+                                生成渐变文件(文件名, 1);
                                 // With fades the hold is folded into the step count, so byte 37 is
                                 // set to 1 in this copy only.
                                 步数 = (主模式[37] + 主模式[36]) * 主模式[32] - 1;
@@ -614,13 +614,13 @@ namespace WindowsFormsApplication1
                             }
                             else if (后缀 == ".SOS")//主 
                             {
-                                生成渐变文件(目标0, 0);
+                                生成渐变文件(文件名, 0);
                                 步数 = 主模式[33] * 主模式[37] - 1;
                                 主模式[37] = 1;
                             }
                             else//奇偶
                             {
-                                生成渐变文件(目标0, 2);
+                                生成渐变文件(文件名, 2);
                                 步数 = (主模式[37] + 主模式[36]) * 主模式[32] - 1;
                                 主模式[37] = 1;
                             }
@@ -628,9 +628,9 @@ namespace WindowsFormsApplication1
                         // This holds the dimmer level, from 0 to 1, for each step. It starts at 1
                         // so that steps which are never filled leave the channels unscaled.
                         double[] 比较 = new double[步数];
-                        for (int 二 = 0; 二 < 步数; 二++)
+                        for (int i = 0; i < 步数; i++)
                         {
-                            比较[二] = 1;
+                            比较[i] = 1;
                         }
                         for (int i = 0; i < 主模式[33]; i++)
                         {
@@ -668,34 +668,34 @@ namespace WindowsFormsApplication1
                                                     int 文件开始位置 = (块位置16 - 效果预览.Width) / 2;
                                                     if (主模式[36] > 1)
                                                     {
-                                                        for (int aa = 0; aa < 结束位置16 / 2; aa++)
+                                                        for (int 帧 = 0; 帧 < 结束位置16 / 2; 帧++)
                                                         {
                                                             // The fade wraps at 步数 frames, as in the write pass
-                                                            // (byte 37 is 1 here), so t stays within 比较.
-                                                            int t = aa % 步数;
+                                                            // (byte 37 is 1 here), so 步号 stays within 比较.
+                                                            int 步号 = 帧 % 步数;
                                                             // Effect fades keep 16 bytes per frame, the others
                                                             // 1024, as in the write pass.
-                                                            临时文件[(文件开始位置 + aa) * fsize + 目标 + y] = 渐变演示[k + t * 1024 + i * 16];
+                                                            临时文件[(文件开始位置 + 帧) * fsize + 目标 + y] = 渐变演示[k + 步号 * 1024 + i * 16];
                                                             if (c.BackColor == 效果颜色)
                                                             {
-                                                                临时文件[(文件开始位置 + aa) * fsize + 目标 + y] = 渐变演示[k + t * 16];
+                                                                临时文件[(文件开始位置 + 帧) * fsize + 目标 + y] = 渐变演示[k + 步号 * 16];
                                                             }
-                                                            if (编组[k] == 设备位置) 比较[t] = 临时文件[(文件开始位置 + aa) * fsize + 目标 + y] / 255.0;
-                                                            fugai[(文件开始位置 + aa) * fsize + 目标 + y] = 编组[k];
+                                                            if (编组[k] == 设备位置) 比较[步号] = 临时文件[(文件开始位置 + 帧) * fsize + 目标 + y] / 255.0;
+                                                            fugai[(文件开始位置 + 帧) * fsize + 目标 + y] = 编组[k];
                                                         }
                                                     }
                                                     else
                                                     {
-                                                        for (int aa = 0; aa < 结束位置16 / 2 - 主模式[45] * 主模式[37]; aa++)//此处结束位置偏置
+                                                        for (int 帧 = 0; 帧 < 结束位置16 / 2 - 主模式[45] * 主模式[37]; 帧++)//此处结束位置偏置
                                                         {
-                                                            int t = aa / 主模式[37] % 主模式[32];
-                                                            临时文件[(文件开始位置 + aa) * fsize + 目标 + y] = 主模式[1024 + k + t * 1024 + i * 16];
+                                                            int 步号 = 帧 / 主模式[37] % 主模式[32];
+                                                            临时文件[(文件开始位置 + 帧) * fsize + 目标 + y] = 主模式[1024 + k + 步号 * 1024 + i * 16];
                                                             if (c.BackColor == 效果颜色)
                                                             {
-                                                                临时文件[(文件开始位置 + aa) * fsize + 目标 + y] = 主模式[1024 + k + t * 16];
+                                                                临时文件[(文件开始位置 + 帧) * fsize + 目标 + y] = 主模式[1024 + k + 步号 * 16];
                                                             }
-                                                            fugai[(文件开始位置 + aa) * fsize + 目标 + y] = 编组[k];
-                                                            if (编组[k] == 设备位置) 比较[t] = 临时文件[(文件开始位置 + aa) * fsize + 目标 + y] / 255.0;
+                                                            fugai[(文件开始位置 + 帧) * fsize + 目标 + y] = 编组[k];
+                                                            if (编组[k] == 设备位置) 比较[步号] = 临时文件[(文件开始位置 + 帧) * fsize + 目标 + y] / 255.0;
                                                         }
                                                     }
                                                 }
@@ -713,13 +713,13 @@ namespace WindowsFormsApplication1
                         int 个变量滑步部分中间 = (块位置16 - 效果预览.Width) / 2;//此为最终滑步数据块位置
                         for (int j = 0; j < 结束位置16 / 2; j++) //生成一个滑步加上效果组合的数据段，滑步的问题本质被文件制作侥幸越过
                         {
-                            int t = j / 主模式[37] % 步数;
+                            int 步号 = j / 主模式[37] % 步数;
                             foreach (int 目标 in 滑步目标)
                             {
                                 // Each slide channel is multiplied by the dimmer level of its
                                 // step. For example, 200 × 0.5 gives 100, truncated by the byte
                                 // cast.
-                                临时文件[(个变量滑步部分中间 + j) * fsize + 目标] = (byte)(临时文件[(个变量滑步部分中间 + j) * fsize + 目标] * 比较[t]);
+                                临时文件[(个变量滑步部分中间 + j) * fsize + 目标] = (byte)(临时文件[(个变量滑步部分中间 + j) * fsize + 目标] * 比较[步号]);
                             }
                         }
                     }
