@@ -185,8 +185,7 @@ namespace WindowsFormsApplication1
                             OpenFileDialog 打开文件 = new OpenFileDialog();
                             打开文件.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + c.Text + 后缀;
 
-                            String 文件名 = 打开文件.FileName;
-                            using (FileStream fs = new FileStream(文件名, FileMode.Open, FileAccess.Read))
+                            using (FileStream fs = new FileStream(打开文件.FileName, FileMode.Open, FileAccess.Read))
                             {
                                  主模式 = new byte[fs.Length];
                                 int 读取字节数 = fs.Read(主模式, 0, (int)fs.Length);
