@@ -349,8 +349,8 @@ namespace WindowsFormsApplication1
 
                         }
                         double[] xishu = new double[blockLength];
-                        for (int control = 0; control < blockLength; control++)
-                            xishu[control] = 1.0;
+                        for (int o = 0; o < blockLength; o++)
+                            xishu[o] = 1.0;
                         for (int m = 0; m < srcData[33]; m++)
                         {
                             int need = 0;
@@ -527,8 +527,8 @@ namespace WindowsFormsApplication1
                         }
 
                         double[] xishu = new double[blockLength];
-                        for (int control = 0; control < blockLength; control++)
-                            xishu[control] = 1.0;
+                        for (int o = 0; o < blockLength; o++)
+                            xishu[o] = 1.0;
                         for (int m = 0; m < srcData[33]; m++)
                         {
                             int need = 0;
