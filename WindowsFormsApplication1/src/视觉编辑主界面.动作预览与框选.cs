@@ -35,10 +35,10 @@ namespace WindowsFormsApplication1
             #region 预览部分
             // The preview buffer starts as one frame of fsize bytes. It only grows, through the
             // Array.Resize calls below, and every step occupies fsize bytes.
-            byte[] renamedyanshi = new byte[fsize];//演示数组长度
+            byte[] yanshi = new byte[fsize];//演示数组长度
             int 演示长度 = 0;//每次要生成的演示文件长度
             int maxchannel = lTrackBar1.通道名.Length - 1;//配置选择框的最高通道
-            List<Control> isselect = new List<Control>();
+            List<Control> maxChannelClips = new List<Control>();
             List<Control> myControl = new List<Control>();
 
             foreach (Control c in 动作层背景.Controls)//找出所有素材
@@ -65,30 +65,30 @@ namespace WindowsFormsApplication1
                     //紫色
                     else { EXname = ".SOR"; }
                     int THISTIME;
-                    OpenFileDialog openFileDialog1 = new OpenFileDialog
+                    OpenFileDialog openFileDialog = new OpenFileDialog
                     {
                         FileName = System.IO.Path.GetDirectoryName(文件路径) + @"\素材\" + c.Text + EXname
                     };
-                    byte[] soury = new byte[1];
-                    byte[] chnanel = new byte[16];
+                    byte[] clipBytes = new byte[1];
+                    byte[] channelTypes = new byte[16];
                     byte[] peizhi = new byte[128];
                     int maxtime;
 
                     #endregion
-                    string openFileName = openFileDialog1.FileName;
+                    string openFileName = openFileDialog.FileName;
                     // A clip whose material is missing or shorter than its header is skipped, and no
                     // empty file is created for it.
                     if (!File.Exists(openFileName) || new FileInfo(openFileName).Length < 192) continue;
-                    using (FileStream fs2 = new FileStream(openFileName, FileMode.OpenOrCreate, FileAccess.Read))
+                    using (FileStream fs = new FileStream(openFileName, FileMode.OpenOrCreate, FileAccess.Read))
                     {
-                        soury = new byte[fs2.Length];
-                        int bytesRead = fs2.Read(soury, 0, (int)fs2.Length);
-                        fs2.Close();
+                        clipBytes = new byte[fs.Length];
+                        int bytesRead = fs.Read(clipBytes, 0, (int)fs.Length);
+                        fs.Close();
                     }
-                    THISTIME = soury[32];
-                    maxtime = soury[34];
-                    ByteCopy(chnanel, 0, soury, 176, 16);
-                    ByteCopy(peizhi, 0, soury, 48, 128);
+                    THISTIME = clipBytes[32];
+                    maxtime = clipBytes[34];
+                    ByteCopy(channelTypes, 0, clipBytes, 176, 16);
+                    ByteCopy(peizhi, 0, clipBytes, 48, 128);
 
                     // This maps the clip's on-screen left edge back to unzoomed timeline pixels,
                     // keeping the fixed 75 px margin. For example, Left 275 at zoom 2 gives
@@ -107,25 +107,25 @@ namespace WindowsFormsApplication1
                         // one never truncates data already written.
                         if (演示长度 < 长度 * 2)
                         {
-                            演示长度 = 长度 * 2; Array.Resize(ref renamedyanshi, 演示长度 * fsize);
+                            演示长度 = 长度 * 2; Array.Resize(ref yanshi, 演示长度 * fsize);
                         }
                         // THISTIME is re-read through ByteCopy as a two-byte field at offset 32,
                         // replacing the single byte read above.
-                        THISTIME = ByteCopy(THISTIME, soury, 32, 2);
+                        THISTIME = ByteCopy(THISTIME, clipBytes, 32, 2);
                         int xiu = (begin - 效果预览.Width) / 2; int daisu = 0, fenpian = 0;
                         // daisu is the channel start offset inside each frame, and fenpian is the
                         // number of bytes copied per recorded segment.
-                        daisu = ByteCopy(daisu, soury, 48, 2);//配置个数
-                        fenpian = ByteCopy(fenpian, soury, 34, 2);//分段数据个数
-                        for (int s = 0; s < endin / 2 / soury[37]; s++)
+                        daisu = ByteCopy(daisu, clipBytes, 48, 2);//配置个数
+                        fenpian = ByteCopy(fenpian, clipBytes, 34, 2);//分段数据个数
+                        for (int s = 0; s < endin / 2 / clipBytes[37]; s++)
                         {
                             // n is fixed once per step s, and wraps after the THISTIME recorded
-                            // frames. Every one of the soury[37] sub-steps copies the same recorded
+                            // frames. Every one of the clipBytes[37] sub-steps copies the same recorded
                             // frame. Recorded frames are 512 bytes each, starting at byte 1024 of
                             // the file.
-                            for (int n = s % THISTIME, i = 0; i < soury[37]; i++)
+                            for (int n = s % THISTIME, i = 0; i < clipBytes[37]; i++)
                             {
-                                this.ByteCopy(renamedyanshi, (xiu + s * soury[37] + i) * fsize + daisu, soury, 1024 + (n) * 512 + daisu, fenpian);
+                                this.ByteCopy(yanshi, (xiu + s * clipBytes[37] + i) * fsize + daisu, clipBytes, 1024 + (n) * 512 + daisu, fenpian);
                             }
                         }
                     }
@@ -135,57 +135,57 @@ namespace WindowsFormsApplication1
                         // A value above 1 at byte 36 marks a ping-pong clip, per the later
                         // comment. 生成渐变文件 fills 渐变演示, and THISTIME becomes the length of that
                         // expanded sequence instead of the raw frame count.
-                        if (soury[36] > 1)
+                        if (clipBytes[36] > 1)
                         {
                             if (EXname == ".SOE")
                             {
                                 生成渐变文件(openFileName, 1);
-                                THISTIME = (soury[37] + soury[36]) * soury[32] - 1;
+                                THISTIME = (clipBytes[37] + clipBytes[36]) * clipBytes[32] - 1;
                             }
                             else if (EXname == ".SOS")
                             {
                                 生成渐变文件(openFileName, 0);
-                                THISTIME = soury[33] * soury[37] - 1;
+                                THISTIME = clipBytes[33] * clipBytes[37] - 1;
                             }
                             else
                             {
                                 生成渐变文件(openFileName, 2);
-                                THISTIME = (soury[37] + soury[36]) * soury[32] - 1;
+                                THISTIME = (clipBytes[37] + clipBytes[36]) * clipBytes[32] - 1;
                             }
                         }
                         //强度
-                        int 强度 = soury[45];
+                        int 强度 = clipBytes[45];
                         byte[] 强度数据 = new byte[1024];
                         byte[] pingpong强度 = new byte[THISTIME * 1024];
-                        // When byte 45 is non-zero, a lead-in of soury[45]*soury[37] steps is
+                        // When byte 45 is non-zero, a lead-in of clipBytes[45]*clipBytes[37] steps is
                         // first filled for channel types 13 and 14 only. 强度数据 holds one 16-byte
                         // row per fixture entry (1024 bytes), taken from 渐变演示 for ping-pong clips
                         // or from the first frame of the file otherwise.
-                        if (soury[45] > 0)
+                        if (clipBytes[45] > 0)
                         {
-                            if (soury[36] > 1)
+                            if (clipBytes[36] > 1)
                             {
 
-                                for (int i3 = 0; i3 < soury[33]; i3++)
+                                for (int entry = 0; entry < clipBytes[33]; entry++)
                                 {
-                                    for (int i4 = 0; i4 < 16; i4++)
+                                    for (int slot = 0; slot < 16; slot++)
                                     {
-                                        if (chnanel[i4] == 13 || chnanel[i4] == 14)
+                                        if (channelTypes[slot] == 13 || channelTypes[slot] == 14)
                                         {
-                                            强度数据[i4 + i3 * 16] = 渐变演示[i4 + i3 * 16];
+                                            强度数据[slot + entry * 16] = 渐变演示[slot + entry * 16];
                                         }
                                     }
                                 }
                             }
                             else
                             {
-                                for (int i3 = 0; i3 < soury[33]; i3++)
+                                for (int entry = 0; entry < clipBytes[33]; entry++)
                                 {
-                                    for (int i4 = 0; i4 < 16; i4++)
+                                    for (int slot = 0; slot < 16; slot++)
                                     {
-                                        if (chnanel[i4] == 13 || chnanel[i4] == 14)
+                                        if (channelTypes[slot] == 13 || channelTypes[slot] == 14)
                                         {
-                                            强度数据[i4 + i3 * 16] = soury[1024 + i4 + i3 * 16];
+                                            强度数据[slot + entry * 16] = clipBytes[1024 + slot + entry * 16];
                                         }
                                     }
                                 }
@@ -196,15 +196,15 @@ namespace WindowsFormsApplication1
                         int 长度 = (int)Math.Ceiling((double)(begin - 效果预览.Width + endin) / 2);
                         if (演示长度 < 长度)
                         {
-                            演示长度 = 长度; Array.Resize(ref renamedyanshi, 演示长度 * fsize);
+                            演示长度 = 长度; Array.Resize(ref yanshi, 演示长度 * fsize);
                         }
 
                         // This loops over each fixture address stored in the clip. peizhi holds
                         // two bytes per entry, starting at byte 48 of the file.
-                        for (int i2 = 0; i2 < soury[33]; i2++)
+                        for (int entry = 0; entry < clipBytes[33]; entry++)
                         {
                             int shuzhu = 0;
-                            shuzhu = ByteCopy(shuzhu, peizhi, i2 * 2, 2);
+                            shuzhu = ByteCopy(shuzhu, peizhi, entry * 2, 2);
                             // 配置[3] is the fixture count. Each fixture record is 64 bytes starting
                             // at offset 64: the address is at +16, the channel count at +18, and
                             // the channel types from +20 on.
@@ -218,76 +218,76 @@ namespace WindowsFormsApplication1
                                     {
                                         // The clip's 16 channel types are zero-terminated, so the
                                         // first 0 ends the scan through the else-break below.
-                                        if (chnanel[k] != 0)
+                                        if (channelTypes[k] != 0)
                                         {
                                             // A clip that uses the last channel type in the
                                             // selector list is kept once for the second pass,
                                             // which scales other channels by it.
-                                            if (chnanel[k] == maxchannel && !isselect.Contains(c))
-                                                isselect.Add(c);
+                                            if (channelTypes[k] == maxchannel && !maxChannelClips.Contains(c))
+                                                maxChannelClips.Add(c);
                                             for (int l = 0; l < 配置[64 + 64 * j + 18]; l++)//通道合并 
                                             {
-                                                if (chnanel[k] == 配置[64 + 64 * j + 20 + l])
+                                                if (channelTypes[k] == 配置[64 + 64 * j + 20 + l])
                                                 {
                                                     int xiu = (begin - 效果预览.Width) / 2;
-                                                    int renamexiu = xiu;
+                                                    int leadInStart = xiu;
                                                     // The main output starts after the intensity
-                                                    // lead-in. For example, soury[45] = 2 and soury[37]
+                                                    // lead-in. For example, clipBytes[45] = 2 and clipBytes[37]
                                                     // = 3 shift the start by 6 steps.
-                                                    xiu += soury[45] * soury[37];
-                                                    if (chnanel[k] == 13 || chnanel[k] == 14)
+                                                    xiu += clipBytes[45] * clipBytes[37];
+                                                    if (channelTypes[k] == 13 || channelTypes[k] == 14)
                                                     {
-                                                        for (int i5 = 0; i5 < soury[45] * soury[37]; i5++)
+                                                        for (int step = 0; step < clipBytes[45] * clipBytes[37]; step++)
                                                         {
-                                                            renamedyanshi[(renamexiu + i5) * fsize + shuzhu + l] = 强度数据[k + i2 * 16];
+                                                            yanshi[(leadInStart + step) * fsize + shuzhu + l] = 强度数据[k + entry * 16];
                                                         }
                                                     }
-                                                    if (soury[36] > 1)//处理pingpong文件
+                                                    if (clipBytes[36] > 1)//处理pingpong文件
                                                     {
                                                         if (c.BackColor == 效果颜色)
                                                         {
-                                                            for (int i5 = 0; i5 < endin / 2 - soury[45] * soury[37]; i5++)
+                                                            for (int step = 0; step < endin / 2 - clipBytes[45] * clipBytes[37]; step++)
                                                             {
                                                                 // This wraps around the expanded ping-pong sequence,
                                                                 // so a clip longer than one cycle repeats it.
-                                                                int syou = i5 % (soury[32] * (soury[36] + soury[37]) - 1);
-                                                                renamedyanshi[(xiu + i5) * fsize + shuzhu + l] = 渐变演示[k + syou * 16];
+                                                                int frameIndex = step % (clipBytes[32] * (clipBytes[36] + clipBytes[37]) - 1);
+                                                                yanshi[(xiu + step) * fsize + shuzhu + l] = 渐变演示[k + frameIndex * 16];
                                                             }
                                                         }
                                                         else if (c.BackColor == 滑步颜色)
                                                         {
-                                                            for (int i5 = 0; i5 < endin / 2 - soury[45] * soury[37]; i5++)
+                                                            for (int step = 0; step < endin / 2 - clipBytes[45] * clipBytes[37]; step++)
                                                             {
-                                                                int syou = i5 % (soury[33] * soury[37] - 1);
-                                                                renamedyanshi[(xiu + i5) * fsize + shuzhu + l] = 渐变演示[k + syou * 1024 + i2 * 16];
+                                                                int frameIndex = step % (clipBytes[33] * clipBytes[37] - 1);
+                                                                yanshi[(xiu + step) * fsize + shuzhu + l] = 渐变演示[k + frameIndex * 1024 + entry * 16];
                                                             }
                                                         }
                                                         else if (c.BackColor == 动作颜色)
                                                         {
-                                                            for (int i5 = 0; i5 < endin / 2 - soury[45] * soury[37]; i5++)
+                                                            for (int step = 0; step < endin / 2 - clipBytes[45] * clipBytes[37]; step++)
                                                             {
-                                                                int syou = i5 % (soury[32] * (soury[36] + soury[37]) - 1);
-                                                                renamedyanshi[(xiu + i5) * fsize + shuzhu + l] = 渐变演示[k + syou * 1024 + i2 * 16];
+                                                                int frameIndex = step % (clipBytes[32] * (clipBytes[36] + clipBytes[37]) - 1);
+                                                                yanshi[(xiu + step) * fsize + shuzhu + l] = 渐变演示[k + frameIndex * 1024 + entry * 16];
                                                             }
                                                         }
 
                                                     }
                                                     else
                                                     {
-                                                        for (int i5 = 0; i5 < endin / 2 - soury[45] * soury[37]; i5++)
+                                                        for (int step = 0; step < endin / 2 - clipBytes[45] * clipBytes[37]; step++)
                                                         {
-                                                            // Each source frame is held for soury[37]
-                                                            // consecutive steps and then wraps after soury[32]
+                                                            // Each source frame is held for clipBytes[37]
+                                                            // consecutive steps and then wraps after clipBytes[32]
                                                             // frames. For example, with 3 steps per frame, steps
                                                             // 0 to 2 use frame 0.
-                                                            int syou = i5 / soury[37] % (soury[32]);
-                                                            renamedyanshi[(xiu + i5) * fsize + shuzhu + l] = soury[1024 + k + syou * 1024 + i2 * 16]; //放大彩色
+                                                            int frameIndex = step / clipBytes[37] % (clipBytes[32]);
+                                                            yanshi[(xiu + step) * fsize + shuzhu + l] = clipBytes[1024 + k + frameIndex * 1024 + entry * 16]; //放大彩色
                                                             if (c.BackColor == 效果颜色)
                                                             {
                                                                 // Effect clips index by 16-byte rows with no
                                                                 // per-fixture 1024-byte block, so this overwrites
                                                                 // the colour value just written.
-                                                                renamedyanshi[(xiu + i5) * fsize + shuzhu + l] = soury[1024 + k + syou * 16]; //效果灰度
+                                                                yanshi[(xiu + step) * fsize + shuzhu + l] = clipBytes[1024 + k + frameIndex * 16]; //效果灰度
                                                             }
                                                         }
                                                     }
@@ -310,12 +310,12 @@ namespace WindowsFormsApplication1
             }
             #region 效果预处理
             List<int> tongtong = new List<int>();
-            foreach (Label q in isselect)
+            foreach (Label clip in maxChannelClips)
             {
                 // The list of scalable channels is rebuilt for each clip, so scaling from one clip
                 // never applies to another clip's fixtures.
                 tongtong = new List<int>();
-                if (q.Text != "" && q.Width > 0)
+                if (clip.Text != "" && clip.Width > 0)
                 {
                     try
                     {
@@ -323,60 +323,60 @@ namespace WindowsFormsApplication1
                         int THISTIME;
                         string EXname;
                         //绿色
-                        if (q.BackColor == 动作颜色) { EXname = ".SOM"; }
+                        if (clip.BackColor == 动作颜色) { EXname = ".SOM"; }
                         //紫色
-                        else if (q.BackColor == 录制颜色) { EXname = ".SOR"; }
+                        else if (clip.BackColor == 录制颜色) { EXname = ".SOR"; }
                         //黄色
-                        else if (q.BackColor == 效果颜色) { EXname = ".SOE"; }
+                        else if (clip.BackColor == 效果颜色) { EXname = ".SOE"; }
                         //淡蓝色
                         else { EXname = ".SOS"; }
-                        OpenFileDialog openFileDialog1 = new OpenFileDialog
+                        OpenFileDialog openFileDialog = new OpenFileDialog
                         {
-                            FileName = System.IO.Path.GetDirectoryName(文件路径) + @"\素材\" + q.Text + EXname
+                            FileName = System.IO.Path.GetDirectoryName(文件路径) + @"\素材\" + clip.Text + EXname
                         };
-                        byte[] soury = new byte[1];
-                        byte[] chnanel = new byte[16];
+                        byte[] clipBytes = new byte[1];
+                        byte[] channelTypes = new byte[16];
                         byte[] peizhi = new byte[128];
                         int maxtime;
                         #endregion
-                        string openFileName = openFileDialog1.FileName;
-                        using (FileStream fs2 = new FileStream(openFileName, FileMode.Open, FileAccess.Read))
+                        string openFileName = openFileDialog.FileName;
+                        using (FileStream fs = new FileStream(openFileName, FileMode.Open, FileAccess.Read))
                         {
-                            soury = new byte[fs2.Length];
-                            int bytesRead = fs2.Read(soury, 0, (int)fs2.Length);
-                            fs2.Close();
+                            clipBytes = new byte[fs.Length];
+                            int bytesRead = fs.Read(clipBytes, 0, (int)fs.Length);
+                            fs.Close();
                         }
-                        THISTIME = soury[32];
-                        maxtime = soury[34];
-                        ByteCopy(chnanel, 0, soury, 176, 16);
-                        ByteCopy(peizhi, 0, soury, 48, 128);
-                        int begin = (q.Left - 75) / 放大倍率 + 75;
-                        int endin = q.Width / 放大倍率;
+                        THISTIME = clipBytes[32];
+                        maxtime = clipBytes[34];
+                        ByteCopy(channelTypes, 0, clipBytes, 176, 16);
+                        ByteCopy(peizhi, 0, clipBytes, 48, 128);
+                        int begin = (clip.Left - 75) / 放大倍率 + 75;
+                        int endin = clip.Width / 放大倍率;
                         int daisu = 0, fenpian = 0;
-                        daisu = ByteCopy(daisu, soury, 48, 2);//配置个数
-                        fenpian = ByteCopy(fenpian, soury, 34, 2);//分段数据个数
-                        if (soury[36] > 1)
+                        daisu = ByteCopy(daisu, clipBytes, 48, 2);//配置个数
+                        fenpian = ByteCopy(fenpian, clipBytes, 34, 2);//分段数据个数
+                        if (clipBytes[36] > 1)
                         {
                             if (EXname == ".SOE")
                             {
                                 生成渐变文件(openFileName, 1);
-                                THISTIME = (soury[37] + soury[36]) * soury[32] - 1;
+                                THISTIME = (clipBytes[37] + clipBytes[36]) * clipBytes[32] - 1;
                                 // The expanded ping-pong sequence already contains every step.
                                 // Setting the hold count to 1 makes the loops below walk it one
                                 // entry per step.
-                                soury[37] = 1;
+                                clipBytes[37] = 1;
                             }
                             else if (EXname == ".SOS")
                             {
                                 生成渐变文件(openFileName, 0);
-                                THISTIME = soury[33] * soury[37] - 1;
-                                soury[37] = 1;
+                                THISTIME = clipBytes[33] * clipBytes[37] - 1;
+                                clipBytes[37] = 1;
                             }
                             else
                             {
                                 生成渐变文件(openFileName, 2);
-                                THISTIME = (soury[37] + soury[36]) * soury[32] - 1;
-                                soury[37] = 1;
+                                THISTIME = (clipBytes[37] + clipBytes[36]) * clipBytes[32] - 1;
+                                clipBytes[37] = 1;
                             }
 
                         }
@@ -386,10 +386,10 @@ namespace WindowsFormsApplication1
                         {
                             myoffset[duoshao] = 1;
                         }
-                        for (int i2 = 0; i2 < soury[33]; i2++)
+                        for (int entry = 0; entry < clipBytes[33]; entry++)
                         {
                             int shuzhu = 0;
-                            shuzhu = ByteCopy(shuzhu, peizhi, i2 * 2, 2);
+                            shuzhu = ByteCopy(shuzhu, peizhi, entry * 2, 2);
                             for (int j = 0; j < 配置[3]; j++)
                             {
                                 int peizhi2 = 0;
@@ -400,7 +400,7 @@ namespace WindowsFormsApplication1
                                     // the first pass, there is no zero-terminator break.
                                     for (int k = 15; k >= 0; k--)
                                     {
-                                        if (chnanel[k] == maxchannel)
+                                        if (channelTypes[k] == maxchannel)
                                         {
                                             for (int l = 0; l < 配置[64 + 64 * j + 18]; l++)//通道合并 
                                             {
@@ -408,50 +408,50 @@ namespace WindowsFormsApplication1
                                                 // collected as the channels to be scaled.
                                                 if (配置[64 + 64 * j + 20 + l] == 1 || 配置[64 + 64 * j + 20 + l] == 2 || 配置[64 + 64 * j + 20 + l] == 3 || 配置[64 + 64 * j + 20 + l] == 4)
                                                     tongtong.Add(shuzhu + l);
-                                                if (chnanel[k] == 配置[64 + 64 * j + 20 + l])
+                                                if (channelTypes[k] == 配置[64 + 64 * j + 20 + l])
                                                 {
                                                     tongbu.Add(shuzhu + l);
                                                     int xiu = (begin - 效果预览.Width) / 2;//开始时间
-                                                    if (soury[36] > 1)
+                                                    if (clipBytes[36] > 1)
                                                     {
-                                                        if (q.BackColor == 效果颜色)
+                                                        if (clip.BackColor == 效果颜色)
                                                         {
-                                                            for (int i5 = 0; i5 < endin / 2 - soury[45] * soury[37]; i5++)
+                                                            for (int step = 0; step < endin / 2 - clipBytes[45] * clipBytes[37]; step++)
                                                             {
-                                                                int syou = i5 % (soury[32] * (soury[36] + soury[37]) - 1);
-                                                                renamedyanshi[(xiu + i5) * fsize + shuzhu + l] = 渐变演示[k + syou * 16];
+                                                                int frameIndex = step % (clipBytes[32] * (clipBytes[36] + clipBytes[37]) - 1);
+                                                                yanshi[(xiu + step) * fsize + shuzhu + l] = 渐变演示[k + frameIndex * 16];
                                                             }
                                                         }
-                                                        else if (q.BackColor == 滑步颜色)
+                                                        else if (clip.BackColor == 滑步颜色)
                                                         {
-                                                            for (int i5 = 0; i5 < endin / 2 - soury[45] * soury[37]; i5++)
+                                                            for (int step = 0; step < endin / 2 - clipBytes[45] * clipBytes[37]; step++)
                                                             {
-                                                                int syou = i5 % (soury[33] * soury[37] - 1);
-                                                                renamedyanshi[(xiu + i5) * fsize + shuzhu + l] = 渐变演示[k + syou * 1024 + i2 * 16];
+                                                                int frameIndex = step % (clipBytes[33] * clipBytes[37] - 1);
+                                                                yanshi[(xiu + step) * fsize + shuzhu + l] = 渐变演示[k + frameIndex * 1024 + entry * 16];
                                                             }
                                                         }
-                                                        else if (q.BackColor == 动作颜色)
+                                                        else if (clip.BackColor == 动作颜色)
                                                         {
-                                                            for (int i5 = 0; i5 < endin / 2 - soury[45] * soury[37]; i5++)
+                                                            for (int step = 0; step < endin / 2 - clipBytes[45] * clipBytes[37]; step++)
                                                             {
-                                                                int syou = i5 % (soury[32] * (soury[36] + soury[37]) - 1);
-                                                                renamedyanshi[(xiu + i5) * fsize + shuzhu + l] = 渐变演示[k + syou * 1024 + i2 * 16];
+                                                                int frameIndex = step % (clipBytes[32] * (clipBytes[36] + clipBytes[37]) - 1);
+                                                                yanshi[(xiu + step) * fsize + shuzhu + l] = 渐变演示[k + frameIndex * 1024 + entry * 16];
                                                             }
                                                         }
 
                                                     }
                                                     else
                                                     {
-                                                        for (int i5 = 0; i5 < endin / 2 - soury[45] * soury[37]; i5++)
+                                                        for (int step = 0; step < endin / 2 - clipBytes[45] * clipBytes[37]; step++)
                                                         {
-                                                            int syou = i5 / soury[37] % (soury[32]);
-                                                            renamedyanshi[(xiu + i5) * fsize + shuzhu + l] = soury[1024 + k + syou * 1024 + i2 * 16]; //放大彩色
-                                                            if (q.BackColor == 效果颜色)
+                                                            int frameIndex = step / clipBytes[37] % (clipBytes[32]);
+                                                            yanshi[(xiu + step) * fsize + shuzhu + l] = clipBytes[1024 + k + frameIndex * 1024 + entry * 16]; //放大彩色
+                                                            if (clip.BackColor == 效果颜色)
                                                             {
-                                                                renamedyanshi[(xiu + i5) * fsize + shuzhu + l] = soury[1024 + k + syou * 16]; //效果灰度
+                                                                yanshi[(xiu + step) * fsize + shuzhu + l] = clipBytes[1024 + k + frameIndex * 16]; //效果灰度
                                                             }
-                                                            if (chnanel[k] == maxchannel)
-                                                                myoffset[syou] = renamedyanshi[(xiu + i5) * fsize + shuzhu + l] / 255.0;
+                                                            if (channelTypes[k] == maxchannel)
+                                                                myoffset[frameIndex] = yanshi[(xiu + step) * fsize + shuzhu + l] / 255.0;
                                                         }
                                                     }
                                                 }
@@ -466,12 +466,12 @@ namespace WindowsFormsApplication1
                         // This scales every collected channel by its frame's factor, at 2 px a
                         // frame and with the step index the write above used. For example, a
                         // stored 200 with factor 0.502 becomes 100.
-                        for (int i5 = 0; i5 < endin / 2; i5++)
+                        for (int step = 0; step < endin / 2; step++)
                         {
-                            int yuyu = i5 / soury[37] % soury[32];
-                            foreach (int itc in tongtong)
+                            int frameIndex = step / clipBytes[37] % clipBytes[32];
+                            foreach (int channel in tongtong)
                             {
-                                renamedyanshi[(dizhi + i5) * fsize + itc] = (byte)(renamedyanshi[(dizhi + i5) * fsize + itc] * myoffset[yuyu]);
+                                yanshi[(dizhi + step) * fsize + channel] = (byte)(yanshi[(dizhi + step) * fsize + channel] * myoffset[frameIndex]);
                             }
                         }
                     }
@@ -481,8 +481,8 @@ namespace WindowsFormsApplication1
             #endregion
             // 演示文件 is resized to match the buffer exactly before the copy, so its length always
             // equals the rendered length.
-            Array.Resize(ref 演示文件, renamedyanshi.Length);
-            this.ByteCopy(演示文件, 0, renamedyanshi, 0, renamedyanshi.Length);
+            Array.Resize(ref 演示文件, yanshi.Length);
+            this.ByteCopy(演示文件, 0, yanshi, 0, yanshi.Length);
             #region 预览开启 
             // The playback timer starts only if at least one clip actually extended the buffer.
             if (演示长度 > 0)
@@ -517,13 +517,13 @@ namespace WindowsFormsApplication1
                     }
                     if (歌名.Tag != null && 音乐扩展区.Visible)
                     {
-                        string start, stop;
+                        string songTitle, itemTitle;
                         // The song is started only when the loaded title and the selected item's
                         // second column agree over the shorter length, as 加载音乐 matched them.
-                        int bc = Math.Min(非音频列表.Items[非音频列表.SelectedItems[0].Index].SubItems[1].Text.Length, 歌名.Text.Length);
-                        start = 歌名.Text.Substring(0, bc);
-                        stop = 非音频列表.Items[非音频列表.SelectedItems[0].Index].SubItems[1].Text.Substring(0, bc);
-                        if (start == stop)
+                        int length = Math.Min(非音频列表.Items[非音频列表.SelectedItems[0].Index].SubItems[1].Text.Length, 歌名.Text.Length);
+                        songTitle = 歌名.Text.Substring(0, length);
+                        itemTitle = 非音频列表.Items[非音频列表.SelectedItems[0].Index].SubItems[1].Text.Substring(0, length);
+                        if (songTitle == itemTitle)
                         {
                             // Schedule is the start position as a fraction of the waveform width.
                             // For example, (375-0-75)/3000 = 0.1.
@@ -536,9 +536,9 @@ namespace WindowsFormsApplication1
                 {
                     Music.Stop();
                     Music.Schedule = 0;
-                    foreach (Label ll in 滑步颜色块)
+                    foreach (Label block in 滑步颜色块)
                     {
-                        ll.BackColor = 滑步颜色;
+                        block.BackColor = 滑步颜色;
                     }
                     动作预览.BackColor = Color.Gainsboro;
                     动作预览.Text = "预览";
@@ -572,7 +572,7 @@ namespace WindowsFormsApplication1
             }
 
         }
-        private void Device_OnPlaybackStopped(object obj, StoppedEventArgs arg)
+        private void Device_OnPlaybackStopped(object sender, StoppedEventArgs e)
         {
             StopAction();
         }
@@ -635,8 +635,8 @@ namespace WindowsFormsApplication1
             {
                 // The count is captured up front because every removal shrinks SelectedItems. Each
                 // pass therefore handles SelectedItems[0].
-                int iii = 临时.SelectedItems.Count;
-                for (int i = 0; i < iii; i++)
+                int count = 临时.SelectedItems.Count;
+                for (int i = 0; i < count; i++)
                 {
                     if (临时.SelectedItems[0].Index != 临时.Items.Count - 1)
                     {
@@ -781,54 +781,54 @@ namespace WindowsFormsApplication1
         /// This adds four 2 px blue labels inside the control as a selection border. 素材取消选中 later
         /// removes any child Label whose colour is Color.Blue.
         /// </summary>
-        private void 素材选中(Control temp)
+        private void 素材选中(Control target)
         {
-            Label ss = new Label();
-            ss.Parent = temp;
-            ss.Width = 2;
-            ss.Height = temp.Height - 4;
-            ss.Left = 2;
-            ss.Top = 2;
-            ss.BackColor = Color.Blue;
-            ss.Visible = true;
-            ss.Show();
-            ss = new Label();
-            ss.Parent = temp;
-            ss.Width = temp.Width - 4;
-            ss.Height = 2;
-            ss.Left = 2;
-            ss.Top = 2;
-            ss.BackColor = Color.Blue;
-            ss.Visible = true;
-            ss.Show();
-            ss = new Label();
-            ss.Parent = temp;
-            ss.Width = temp.Width - 4;
-            ss.Height = 2;
-            ss.Left = 2;
-            ss.Top = temp.Height - 4;
-            ss.BackColor = Color.Blue;
-            ss.Visible = true;
-            ss.Show();
-            ss = new Label();
-            ss.Parent = temp;
-            ss.Width = 2;
-            ss.Height = temp.Height - 4;
-            ss.Left = temp.Width - 4;
-            ss.Top = 2;
-            ss.BackColor = Color.Blue;
-            ss.Visible = true;
-            ss.Show();
+            Label border = new Label();
+            border.Parent = target;
+            border.Width = 2;
+            border.Height = target.Height - 4;
+            border.Left = 2;
+            border.Top = 2;
+            border.BackColor = Color.Blue;
+            border.Visible = true;
+            border.Show();
+            border = new Label();
+            border.Parent = target;
+            border.Width = target.Width - 4;
+            border.Height = 2;
+            border.Left = 2;
+            border.Top = 2;
+            border.BackColor = Color.Blue;
+            border.Visible = true;
+            border.Show();
+            border = new Label();
+            border.Parent = target;
+            border.Width = target.Width - 4;
+            border.Height = 2;
+            border.Left = 2;
+            border.Top = target.Height - 4;
+            border.BackColor = Color.Blue;
+            border.Visible = true;
+            border.Show();
+            border = new Label();
+            border.Parent = target;
+            border.Width = 2;
+            border.Height = target.Height - 4;
+            border.Left = target.Width - 4;
+            border.Top = 2;
+            border.BackColor = Color.Blue;
+            border.Visible = true;
+            border.Show();
         }
-        private void 素材取消选中(Control temp)
+        private void 素材取消选中(Control target)
         {
             List<Control> myControl = new List<Control>();
 
-            foreach (Control c in temp.Controls)//找出所有素材
+            foreach (Control c in target.Controls)//找出所有素材
             { if (c is Label && c.BackColor == Color.Blue) { myControl.Add(c); } }
             foreach (Label c in myControl)
             {
-                temp.Controls.Remove(c);
+                target.Controls.Remove(c);
             }
         }
 
@@ -1033,14 +1033,14 @@ namespace WindowsFormsApplication1
         {
             if (LightGroup.SelectedItems.Count > 0)
             {
-                重命名 a = new 重命名(this);
-                a.ShowDialog();
+                重命名 dialog = new 重命名(this);
+                dialog.ShowDialog();
                 LightGroup.SelectedItems[0].Text = contextMenuStrip2.Tag.ToString();
                 // The name is stored as at most 16 bytes in the system ANSI code page,
                 // zero-padded, in the group table at offset 9216 with 16 bytes per group.
-                byte[] renamezm = System.Text.Encoding.Default.GetBytes(LightGroup.SelectedItems[0].Text);
-                Array.Resize(ref renamezm, 16);
-                this.ByteCopy(配置, 9216 + LightGroup.SelectedItems[0].Index * 16, renamezm, 0, 16);
+                byte[] nameBytes = System.Text.Encoding.Default.GetBytes(LightGroup.SelectedItems[0].Text);
+                Array.Resize(ref nameBytes, 16);
+                this.ByteCopy(配置, 9216 + LightGroup.SelectedItems[0].Index * 16, nameBytes, 0, 16);
             }
         }
 
