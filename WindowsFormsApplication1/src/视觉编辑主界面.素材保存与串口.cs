@@ -27,21 +27,21 @@ namespace WindowsFormsApplication1
 				// As in the other lists' handlers, the prompt runs before 选中素材列表 changes.
 				素材保存提示();
 				选中素材列表 = 4;
-				string 宏ssss = 宏素材.SelectedItems[0].SubItems[1].Text;
-				宏素材页.Tag = 宏ssss;
-				宏ssss += ".SOB";
-				System.Windows.Forms.OpenFileDialog openFileDialog1 = new System.Windows.Forms.OpenFileDialog();
-				openFileDialog1.FileName = 根目录 + "\\宏素材\\" + 宏ssss;
-				string name = openFileDialog1.FileName;
-				using (System.IO.FileStream sw = new System.IO.FileStream(name, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Read))
+				string 宏名 = 宏素材.SelectedItems[0].SubItems[1].Text;
+				宏素材页.Tag = 宏名;
+				宏名 += ".SOB";
+				System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog();
+				openFileDialog.FileName = 根目录 + "\\宏素材\\" + 宏名;
+				string name = openFileDialog.FileName;
+				using (System.IO.FileStream fs = new System.IO.FileStream(name, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Read))
 				{
 					// An empty file (FileMode.OpenOrCreate creates it when missing) leaves the current
 					// material, list and controls untouched, as in 加载素材.
-					if (sw.Length == 0)
+					if (fs.Length == 0)
 						return;
-					Array.Resize(ref 素材文件, (int)sw.Length);
-					int data = sw.Read(素材文件, 0, (int)sw.Length);
-					sw.Close();
+					Array.Resize(ref 素材文件, (int)fs.Length);
+					int bytesRead = fs.Read(素材文件, 0, (int)fs.Length);
+					fs.Close();
 					ListStep.Items.Clear();
 					占用通道.Text = 素材文件[34].ToString();
 					总步数.Text = 素材文件[32].ToString();
@@ -70,11 +70,11 @@ namespace WindowsFormsApplication1
 					lTrackBar1.重绘();
 					for (int i = 0; i < 素材文件[32]; i++)
 					{
-						var name1 = (ListStep.Items.Count + 1).ToString();
-						ListViewItem ListViewItem1 = ListStep.Items.Add(name1);
+						var number = (ListStep.Items.Count + 1).ToString();
+						ListViewItem item = ListStep.Items.Add(number);
 						// All steps show the same dwell from byte 37. A value of 5 shows as 500
 						// ms.
-						ListViewItem1.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
+						item.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
 					}
 					// The first copy takes 16 bytes per step. This one then copies everything
 					// after the header, overwriting those same bytes and adding the rest.
@@ -106,9 +106,9 @@ namespace WindowsFormsApplication1
 				// save from that value.
 				素材保存提示();
 				选中素材列表 = 1;
-				string 动作sss = 动作层素材2.SelectedItems[0].SubItems[1].Text;
-				动作素材页.Tag = 动作sss;
-				加载素材(动作sss);
+				string 动作名 = 动作层素材2.SelectedItems[0].SubItems[1].Text;
+				动作素材页.Tag = 动作名;
+				加载素材(动作名);
 				切换();
 				toolStripButton12_Click(sender, e);
 				ListStep.SelectedItems.Clear();
@@ -123,12 +123,12 @@ namespace WindowsFormsApplication1
 		/// </summary>
 		private void 素材保存提示()
 		{
-			int a = 0;
-			foreach (byte i in 素材文件)
+			int sum = 0;
+			foreach (byte b in 素材文件)
 			{
-				a += i;
+				sum += b;
 			}
-			if (a != 素材校验 && 素材修改保存)
+			if (sum != 素材校验 && 素材修改保存)
 			{
 				System.Windows.Forms.DialogResult Result = System.Windows.Forms.MessageBox.Show("尚有修改未保存,确认保存?", "保存", System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question);
 				if (Result == System.Windows.Forms.DialogResult.Yes)
@@ -205,9 +205,9 @@ namespace WindowsFormsApplication1
 				保存素材(根目录 + "\\宏素材\\" + 宏素材页.Tag + ".SOB");
 			}
 			素材校验 = 0;
-			foreach (byte i in 素材文件)
+			foreach (byte b in 素材文件)
 			{
-				素材校验 += i;
+				素材校验 += b;
 			}
 
 		}
@@ -239,13 +239,13 @@ namespace WindowsFormsApplication1
 				if (滑步跑马素材2.SelectedItems.Count > 0)
 				{
 					滑步跑马素材2.SelectedItems[0].SubItems[2].Text = 总步数.Text;
-					string y = 滑步跑马素材2.SelectedItems[0].SubItems[1].Text;
-					foreach (ListViewItem x in 滑步跑马素材1.Items)
+					string selectedName = 滑步跑马素材2.SelectedItems[0].SubItems[1].Text;
+					foreach (ListViewItem item in 滑步跑马素材1.Items)
 					{
-						string name = x.SubItems[1].Text;
-						if (y == name)
+						string name = item.SubItems[1].Text;
+						if (selectedName == name)
 						{
-							x.SubItems[2].Text = 总步数.Text;
+							item.SubItems[2].Text = 总步数.Text;
 							break;
 						}
 					}
@@ -256,13 +256,13 @@ namespace WindowsFormsApplication1
 				if (效果层素材2.SelectedItems.Count > 0)
 				{
 					效果层素材2.SelectedItems[0].SubItems[2].Text = 总步数.Text;
-					string y = 效果层素材2.SelectedItems[0].SubItems[1].Text;
-					foreach (System.Windows.Forms.ListViewItem x in 效果层素材1.Items)
+					string selectedName = 效果层素材2.SelectedItems[0].SubItems[1].Text;
+					foreach (System.Windows.Forms.ListViewItem item in 效果层素材1.Items)
 					{
-						string name = x.SubItems[1].Text;
-						if (y == name)
+						string name = item.SubItems[1].Text;
+						if (selectedName == name)
 						{
-							x.SubItems[2].Text = 总步数.Text;
+							item.SubItems[2].Text = 总步数.Text;
 							break;
 						}
 					}
@@ -273,13 +273,13 @@ namespace WindowsFormsApplication1
 				if (动作层素材2.SelectedItems.Count > 0)
 				{
 					动作层素材2.SelectedItems[0].SubItems[2].Text = 总步数.Text;
-					string y = 动作层素材2.SelectedItems[0].SubItems[1].Text;
-					foreach (System.Windows.Forms.ListViewItem x in 动作层素材1.Items)
+					string selectedName = 动作层素材2.SelectedItems[0].SubItems[1].Text;
+					foreach (System.Windows.Forms.ListViewItem item in 动作层素材1.Items)
 					{
-						string name = x.SubItems[1].Text;
-						if (y == name)
+						string name = item.SubItems[1].Text;
+						if (selectedName == name)
 						{
-							x.SubItems[2].Text = 总步数.Text;
+							item.SubItems[2].Text = 总步数.Text;
 							break;
 						}
 					}
@@ -296,23 +296,23 @@ namespace WindowsFormsApplication1
 		public void 发送联机()
 		{
 			// The 9-byte command sits in a 2051-byte zero-filled frame.
-			Byte[] sendb = new Byte[2051];
-			sendb[0] = 0xf5;
-			sendb[1] = 0xab;
-			sendb[2] = 0x5a;
-			sendb[3] = 0x57;
-			sendb[4] = 0x58;
-			sendb[5] = 0x4b;
-			sendb[6] = 0x4a;
-			sendb[7] = 0x43;
-			sendb[8] = 0x4f;
+			Byte[] command = new Byte[2051];
+			command[0] = 0xf5;
+			command[1] = 0xab;
+			command[2] = 0x5a;
+			command[3] = 0x57;
+			command[4] = 0x58;
+			command[5] = 0x4b;
+			command[6] = 0x4a;
+			command[7] = 0x43;
+			command[8] = 0x4f;
 			Byte[] linshi = new Byte[20];
 			ByteCopy(received_buf, 0, linshi, 0, 20);
 			// Up to 3 attempts are made. Each one waits about 400 ms in 串口校验, on the calling
 			// thread.
 			for (int i = 0; i < 3; i++)
 			{
-				串口发送(sendb);
+				串口发送(command);
 				串口校验();
 				if (received_buf[0] > 0)
 				{
@@ -324,8 +324,8 @@ namespace WindowsFormsApplication1
 				linshi = new Byte[20];
 				// The firmware version text is read from reply bytes 2-21.
 				ByteCopy(linshi, 0, received_buf, 2, 20);
-				var _str = System.Text.Encoding.Default.GetString(linshi);
-				label6.Text = "联机成功 固件版本 " + _str;
+				var version = System.Text.Encoding.Default.GetString(linshi);
+				label6.Text = "联机成功 固件版本 " + version;
 				label6.ForeColor = System.Drawing.Color.Green;
 			}
 			else
@@ -478,7 +478,7 @@ namespace WindowsFormsApplication1
 
 			}
 		}
-		private void DataReceived(Byte[] temp)
+		private void DataReceived(Byte[] data)
 		{
 			if (port.serialPort.BytesToRead == 0)
 			{
@@ -509,11 +509,11 @@ namespace WindowsFormsApplication1
 		{
 			if (this.录制步数.InvokeRequired)
 			{
-				Action t = delegate ()
+				Action onUiThread = delegate ()
 				{
 					WriteTextSafe();
 				};
-				this.录制步数.Invoke(t);
+				this.录制步数.Invoke(onUiThread);
 			}
 			else
 			{
@@ -523,8 +523,8 @@ namespace WindowsFormsApplication1
 				{
 					ByteCopy(临时步数, 录制步数.Items.Count * 512, received_buf, 2, 512);
 					var name = (录制步数.Items.Count + 1).ToString();
-					ListViewItem ListViewItem1 = 录制步数.Items.Add(name);
-					ListViewItem1.SubItems.Add("停留" + 100 + "ms");
+					ListViewItem item = 录制步数.Items.Add(name);
+					item.SubItems.Add("停留" + 100 + "ms");
 				}
 				// The buffer is replaced after each frame, so a stale 0xF8 is never recorded
 				// twice.
@@ -581,12 +581,12 @@ namespace WindowsFormsApplication1
 			{
 				素材保存提示();
 				选中素材列表 = 3;
-				string 跑马ssss = 滑步跑马素材2.SelectedItems[0].SubItems[1].Text;
-				跑马素材页.Tag = 跑马ssss;
+				string 跑马名 = 滑步跑马素材2.SelectedItems[0].SubItems[1].Text;
+				跑马素材页.Tag = 跑马名;
 				// The index is kept for 导入动作, so an import goes to this chase entry.
 				导入动作.Tag = 滑步跑马素材2.SelectedItems[0].Index;
 				切换();
-				加载素材(跑马ssss);
+				加载素材(跑马名);
 				toolStripButton12_Click(sender, e);
 				ListStep.SelectedItems.Clear();
 				if (ListStep.Items.Count > 0)
@@ -600,9 +600,9 @@ namespace WindowsFormsApplication1
 			{
 				素材保存提示();
 				选中素材列表 = 2;
-				string 效果ssss = 效果层素材2.SelectedItems[0].SubItems[1].Text;
-				效果素材页.Tag = 效果ssss;
-				加载素材(效果ssss);
+				string 效果名 = 效果层素材2.SelectedItems[0].SubItems[1].Text;
+				效果素材页.Tag = 效果名;
+				加载素材(效果名);
 				切换();
 				toolStripButton12_Click(sender, e);
 				ListStep.SelectedItems.Clear();
@@ -617,9 +617,9 @@ namespace WindowsFormsApplication1
 
 		private void 重命名ToolStripMenuItem_Click(System.Object sender, System.EventArgs e)
 		{
-			重命名 open = new 重命名(this);
-			open.ShowDialog();
-			if (open.queren)
+			重命名 dialog = new 重命名(this);
+			dialog.ShowDialog();
+			if (dialog.queren)
 			{
 				string oldname = "";
 				string oldpath = "";
@@ -664,12 +664,12 @@ namespace WindowsFormsApplication1
 							// Tag stays the current recording's index, which saving and recording parse.
 							录制列表.Tag = 录制列表.SelectedItems[0].Index;
 						}
-						foreach (System.Windows.Forms.ListViewItem x in 动作层素材1.Items)
+						foreach (System.Windows.Forms.ListViewItem item in 动作层素材1.Items)
 						{
-							string name = x.SubItems[1].Text;
+							string name = item.SubItems[1].Text;
 							if (oldname == name)
 							{
-								x.SubItems[1].Text = newname;
+								item.SubItems[1].Text = newname;
 								break;
 							}
 						}
@@ -678,16 +678,16 @@ namespace WindowsFormsApplication1
 						// no save prompt follows.
 						if (newpath != "")
 						{
-							System.Windows.Forms.SaveFileDialog openFileDialog1 = new System.Windows.Forms.SaveFileDialog();
-							openFileDialog1.FileName = newpath;
-							System.IO.FileStream sw = new System.IO.FileStream(openFileDialog1.FileName, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None);
-							sw.Write(录制素材文件, 0, 录制素材文件.Length);
+							System.Windows.Forms.SaveFileDialog saveFileDialog = new System.Windows.Forms.SaveFileDialog();
+							saveFileDialog.FileName = newpath;
+							System.IO.FileStream fs = new System.IO.FileStream(saveFileDialog.FileName, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None);
+							fs.Write(录制素材文件, 0, 录制素材文件.Length);
 							录制素材校验 = 0;
-							foreach (byte i in 录制素材文件)
+							foreach (byte value in 录制素材文件)
 							{
-								录制素材校验 += i;
+								录制素材校验 += value;
 							}
-							sw.Close();
+							fs.Close();
 						}
 					}
 				}
@@ -736,12 +736,12 @@ namespace WindowsFormsApplication1
 								宏素材.SelectedItems[0].SubItems[1].Text = newname;
 								宏素材页.Tag = newname;
 							}
-							foreach (System.Windows.Forms.ListViewItem x in 宏素材.Items)
+							foreach (System.Windows.Forms.ListViewItem item in 宏素材.Items)
 							{
-								string name = x.SubItems[1].Text;
+								string name = item.SubItems[1].Text;
 								if (oldname == name)
 								{
-									x.SubItems[1].Text = newname;
+									item.SubItems[1].Text = newname;
 									break;
 								}
 							}
@@ -782,12 +782,12 @@ namespace WindowsFormsApplication1
 								滑步跑马素材2.SelectedItems[0].SubItems[1].Text = newname;
 								跑马素材页.Tag = newname;
 							}
-							foreach (System.Windows.Forms.ListViewItem x in 滑步跑马素材1.Items)
+							foreach (System.Windows.Forms.ListViewItem item in 滑步跑马素材1.Items)
 							{
-								string name = x.SubItems[1].Text;
+								string name = item.SubItems[1].Text;
 								if (oldname == name)
 								{
-									x.SubItems[1].Text = newname;
+									item.SubItems[1].Text = newname;
 									break;
 								}
 							}
@@ -827,12 +827,12 @@ namespace WindowsFormsApplication1
 								效果层素材2.SelectedItems[0].SubItems[1].Text = newname;
 								效果素材页.Tag = newname;
 							}
-							foreach (System.Windows.Forms.ListViewItem x in 效果层素材1.Items)
+							foreach (System.Windows.Forms.ListViewItem item in 效果层素材1.Items)
 							{
-								string name = x.SubItems[1].Text;
+								string name = item.SubItems[1].Text;
 								if (oldname == name)
 								{
-									x.SubItems[1].Text = newname;
+									item.SubItems[1].Text = newname;
 									break;
 								}
 							}
@@ -872,12 +872,12 @@ namespace WindowsFormsApplication1
 								动作层素材2.SelectedItems[0].SubItems[1].Text = newname;
 								动作素材页.Tag = newname;
 							}
-							foreach (System.Windows.Forms.ListViewItem x in 动作层素材1.Items)
+							foreach (System.Windows.Forms.ListViewItem item in 动作层素材1.Items)
 							{
-								string name = x.SubItems[1].Text;
+								string name = item.SubItems[1].Text;
 								if (oldname == name)
 								{
-									x.SubItems[1].Text = newname;
+									item.SubItems[1].Text = newname;
 									break;
 								}
 							}
@@ -886,64 +886,64 @@ namespace WindowsFormsApplication1
 					}
 					if (newpath != "")
 					{
-						System.Windows.Forms.SaveFileDialog openFileDialog1 = new System.Windows.Forms.SaveFileDialog();
-						openFileDialog1.FileName = newpath;
-						System.IO.FileStream sw = new System.IO.FileStream(openFileDialog1.FileName, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None);
-						sw.Write(素材文件, 0, 素材文件.Length);
+						System.Windows.Forms.SaveFileDialog saveFileDialog = new System.Windows.Forms.SaveFileDialog();
+						saveFileDialog.FileName = newpath;
+						System.IO.FileStream fs = new System.IO.FileStream(saveFileDialog.FileName, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None);
+						fs.Write(素材文件, 0, 素材文件.Length);
 						素材校验 = 0;
-						foreach (byte i in 素材文件)
+						foreach (byte value in 素材文件)
 						{
-							素材校验 += i;
+							素材校验 += value;
 						}
-						sw.Close();
+						fs.Close();
 					}
 				}
 				// Timeline blocks with the old name are matched to their records in 效果文件 by
 				// position. The row is Top / 动作刻度.Height + 1, compared with record byte 0. The
 				// start is stored in bytes 1-2 in 4-pixel units, so start 10 sits at 40 px past
 				// 效果预览.
-				foreach (System.Windows.Forms.Control x in 动作层背景.Controls)
+				foreach (System.Windows.Forms.Control control in 动作层背景.Controls)
 				{
 
-					if (x.Text == oldname)
+					if (control.Text == oldname)
 					{
 						// The control shows the untrimmed text from the rename dialog, while the
 						// record stores it cut to 26 bytes.
-						x.Text = contextMenuStrip2.Tag.ToString();
-						int a = 0;
-						a = ByteCopy(a, 效果文件, 34, 2);
-						for (int i = 0; i < a; i++)
+						control.Text = contextMenuStrip2.Tag.ToString();
+						int count = 0;
+						count = ByteCopy(count, 效果文件, 34, 2);
+						for (int i = 0; i < count; i++)
 						{
-							int b = 0;
-							int c = x.Top / 动作刻度.Height + 1;
-							b = ByteCopy(b, 效果文件, i * 32 + 4096 + 1, 2);
-							if ((x.Left - 效果预览.Width) == b * 4 && (c == 效果文件[i * 32 + 4096]))
+							int start = 0;
+							int row = control.Top / 动作刻度.Height + 1;
+							start = ByteCopy(start, 效果文件, i * 32 + 4096 + 1, 2);
+							if ((control.Left - 效果预览.Width) == start * 4 && (row == 效果文件[i * 32 + 4096]))
 							{
-								Byte[] b1 = System.Text.Encoding.Default.GetBytes(x.Text);
-								Array.Resize(ref b1, 26);
-								ByteCopy(效果文件, i * 32 + 4096 + 4, b1, 0, 26);
+								Byte[] nameBytes = System.Text.Encoding.Default.GetBytes(control.Text);
+								Array.Resize(ref nameBytes, 26);
+								ByteCopy(效果文件, i * 32 + 4096 + 4, nameBytes, 0, 26);
 							}
 						}
 					}
 				}
-				foreach (System.Windows.Forms.Control x in 效果层背景.Controls)
+				foreach (System.Windows.Forms.Control control in 效果层背景.Controls)
 				{
 
-					if (x.Text == oldname)
+					if (control.Text == oldname)
 					{
-						x.Text = contextMenuStrip2.Tag.ToString();
-						int a = 0;
-						a = ByteCopy(a, 效果文件, 34, 2);
-						for (int i = 0; i < a; i++)
+						control.Text = contextMenuStrip2.Tag.ToString();
+						int count = 0;
+						count = ByteCopy(count, 效果文件, 34, 2);
+						for (int i = 0; i < count; i++)
 						{
-							int b = 0;
-							int c = x.Top / 动作刻度.Height + 1;
-							b = ByteCopy(b, 效果文件, i * 32 + 4096 + 1, 2);
-							if ((x.Left - 效果预览.Width) == b * 4 && (c == 效果文件[i * 32 + 4096]))
+							int start = 0;
+							int row = control.Top / 动作刻度.Height + 1;
+							start = ByteCopy(start, 效果文件, i * 32 + 4096 + 1, 2);
+							if ((control.Left - 效果预览.Width) == start * 4 && (row == 效果文件[i * 32 + 4096]))
 							{
-								Byte[] b1 = System.Text.Encoding.Default.GetBytes(x.Text);
-								Array.Resize(ref b1, 26);
-								ByteCopy(效果文件, i * 32 + 4096 + 4, b1, 0, 26);
+								Byte[] nameBytes = System.Text.Encoding.Default.GetBytes(control.Text);
+								Array.Resize(ref nameBytes, 26);
+								ByteCopy(效果文件, i * 32 + 4096 + 4, nameBytes, 0, 26);
 							}
 						}
 					}
@@ -953,9 +953,9 @@ namespace WindowsFormsApplication1
 				素材同步重命名(oldname, newname);
 				加载素材列表(System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\");
 				导入索引();
-				foreach (System.Windows.Forms.ListViewItem x in list.Items)
+				foreach (System.Windows.Forms.ListViewItem item in list.Items)
 				{
-					if (contextMenuStrip2.Tag.ToString() == x.SubItems[1].Text)
+					if (contextMenuStrip2.Tag.ToString() == item.SubItems[1].Text)
 					{
 						// Handlers are detached while reselecting the renamed item, so selecting
 						// it does not reload the file or ask to save.
@@ -963,8 +963,8 @@ namespace WindowsFormsApplication1
 						this.效果层素材2.SelectedIndexChanged -= new System.EventHandler(this.效果层素材2_SelectedIndexChanged);
 						this.滑步跑马素材2.SelectedIndexChanged -= new System.EventHandler(this.滑步跑马素材2_SelectedIndexChanged);
 						this.动作层素材2.SelectedIndexChanged -= new System.EventHandler(this.动作层素材2_SelectedIndexChanged);
-						x.Selected = true;
-						x.EnsureVisible();
+						item.Selected = true;
+						item.EnsureVisible();
 						this.宏素材.SelectedIndexChanged += new System.EventHandler(this.宏素材_SelectedIndexChanged);
 						this.效果层素材2.SelectedIndexChanged += new System.EventHandler(this.效果层素材2_SelectedIndexChanged);
 						this.滑步跑马素材2.SelectedIndexChanged += new System.EventHandler(this.滑步跑马素材2_SelectedIndexChanged);
@@ -987,36 +987,36 @@ namespace WindowsFormsApplication1
 			int len = 非音频列表.Items.Count;
 			for (int i = 0; i < len; i++)
 			{
-				Byte[] temp = new Byte[0];
-				int a = 0;
-				int b = 0;
-				a = ByteCopy(a, 总工程, 24578 + i * 2, 2);
-				b = ByteCopy(b, 总工程, 24578 + (i + 1) * 2, 2);
-				int l = b - a;
-				Array.Resize(ref temp, l * 1024 * 4);
-				ByteCopy(temp, 0, 总工程, a * 1024 * 4, l * 1024 * 4);
-				int c = 0;
+				Byte[] entry = new Byte[0];
+				int startBlock = 0;
+				int endBlock = 0;
+				startBlock = ByteCopy(startBlock, 总工程, 24578 + i * 2, 2);
+				endBlock = ByteCopy(endBlock, 总工程, 24578 + (i + 1) * 2, 2);
+				int blocks = endBlock - startBlock;
+				Array.Resize(ref entry, blocks * 1024 * 4);
+				ByteCopy(entry, 0, 总工程, startBlock * 1024 * 4, blocks * 1024 * 4);
+				int count = 0;
 				// Bytes 34-35 of an entry hold its record count. Records are 32 bytes each from
 				// offset 4096, and each record keeps a 26-byte zero-padded name at +4.
-				c = ByteCopy(c, temp, 34, 2);
-				for (int j = 0; j < c; j++)
+				count = ByteCopy(count, entry, 34, 2);
+				for (int j = 0; j < count; j++)
 				{
-					Byte[] by = new Byte[26];
-					ByteCopy(by, 0, temp, j * 32 + 4096 + 4, 26);
+					Byte[] nameBytes = new Byte[26];
+					ByteCopy(nameBytes, 0, entry, j * 32 + 4096 + 4, 26);
 					// Padding zeros are stripped before comparing, because the stored name is
 					// always padded to 26 bytes.
-					var name = System.Text.Encoding.Default.GetString(by).Replace("\0", "");
+					var name = System.Text.Encoding.Default.GetString(nameBytes).Replace("\0", "");
 					if (name == oldname)
 					{
-						Byte[] b1 = System.Text.Encoding.Default.GetBytes(newname);
-						Array.Resize(ref b1, 26);
-						ByteCopy(temp, j * 32 + 4096 + 4, b1, 0, 26);
+						Byte[] newBytes = System.Text.Encoding.Default.GetBytes(newname);
+						Array.Resize(ref newBytes, 26);
+						ByteCopy(entry, j * 32 + 4096 + 4, newBytes, 0, 26);
 					}
 
 				}
 				// The edited copy is written back over exactly the same block range, so the sizes
 				// of other entries never shift.
-				ByteCopy(总工程, a * 1024 * 4, temp, 0, l * 1024 * 4);
+				ByteCopy(总工程, startBlock * 1024 * 4, entry, 0, blocks * 1024 * 4);
 			}
 		}
 
