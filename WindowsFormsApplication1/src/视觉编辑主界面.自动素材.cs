@@ -121,13 +121,13 @@ namespace WindowsFormsApplication1
                                                 for (int n = 0; n < 配置[3]; n++)
                                                 {
                                                     //读取输出通道
-                                                    int pdo = 0;
+                                                    int 输出通道 = 0;
                                                     // Output records are 64 bytes each, starting at
                                                     // offset 64. Two bytes at offset 16 of a record give
                                                     // its output number, stored zero-based. Record n=2
                                                     // has that field at 64 + 16 + 128 = 208.
-                                                    pdo = ByteCopy(pdo, 配置, 64 + 16 + n * 64, 2);
-                                                    if (选择输出 == pdo + 1)
+                                                    输出通道 = ByteCopy(输出通道, 配置, 64 + 16 + n * 64, 2);
+                                                    if (选择输出 == 输出通道 + 1)
                                                     {
                                                         //读取输出通道内容
                                                         byte[] data = new byte[64];
@@ -139,11 +139,11 @@ namespace WindowsFormsApplication1
                                                         // matching records of all selected fixtures.
                                                         // Duplicates are allowed because it is only used for
                                                         // membership tests.
-                                                        int num = data[18];
+                                                        int 通道数 = data[18];
                                                         //将读取的通道ID存入动作类素材内
                                                         int 查询ID = 复制通道.Length;
-                                                        Array.Resize(ref 复制通道, 复制通道.Length + num);
-                                                        ByteCopy(复制通道, 查询ID, data, 20, num);
+                                                        Array.Resize(ref 复制通道, 复制通道.Length + 通道数);
+                                                        ByteCopy(复制通道, 查询ID, data, 20, 通道数);
                                                     }
                                                 }
                                                 //将电表写入素材
@@ -198,13 +198,13 @@ namespace WindowsFormsApplication1
                                         // slot 1 into slots 2, 3 and 4 of every step. If fewer
                                         // fixtures are selected than the template holds, the inner
                                         // loop does not run.
-                                        for (int fi = 0; fi < 自动素材[32]; fi++)
+                                        for (int 步序 = 0; 步序 < 自动素材[32]; 步序++)
                                         {
                                             byte[] oldCol = new byte[16];
-                                            ByteCopy(oldCol, 0, 自动素材, 1024 + fi * 1024 + (素材帧数 - 1) * 16, 16);
-                                            for (int pi = 素材帧数; pi < 素材帧转计数; pi++)
+                                            ByteCopy(oldCol, 0, 自动素材, 1024 + 步序 * 1024 + (素材帧数 - 1) * 16, 16);
+                                            for (int 灯位 = 素材帧数; 灯位 < 素材帧转计数; 灯位++)
                                             {
-                                                ByteCopy(自动素材, (1024 + fi * 1024 + pi * 16),oldCol, 0, 16);
+                                                ByteCopy(自动素材, (1024 + 步序 * 1024 + 灯位 * 16),oldCol, 0, 16);
                                             }
                                         }
                                     }
@@ -214,8 +214,7 @@ namespace WindowsFormsApplication1
                                     // keeps whatever the template file held.
                                     if (自动素材[34] > 0)
                                     {
-                                        string label1 = "SORM";
-                                        Byte[] b = System.Text.Encoding.Default.GetBytes(label1);
+                                        Byte[] b = System.Text.Encoding.Default.GetBytes("SORM");
                                         // The first four bytes are overwritten with the SORM tag,
                                         // which marks this as a motion material. The other passes
                                         // write SORE or SORS instead.
@@ -228,18 +227,18 @@ namespace WindowsFormsApplication1
                                         //隐藏文件大小标签后4格
                                         string libiao = baocunmingcheng.Substring(0, baocunmingcheng.Length - 4);
                                         //写入素材2缓存的文件名 lujing 传递参数为"",写入素材1的文件名为"1";
-                                        Byte[] admin = new Byte[26];
+                                        Byte[] 命名 = new Byte[26];
                                         // The 26-byte name field at offset 5 is zeroed first, so a
                                         // shorter new name leaves no trailing bytes from the
                                         // template.
-                                        ByteCopy(自动素材, 5, admin, 0, 26);
-                                        admin = System.Text.Encoding.Default.GetBytes(libiao);
-                                        int a = admin.Length;
-                                        if (a > 26) { a = 26; }
+                                        ByteCopy(自动素材, 5, 命名, 0, 26);
+                                        命名 = System.Text.Encoding.Default.GetBytes(libiao);
+                                        int 命名长度 = 命名.Length;
+                                        if (命名长度 > 26) { 命名长度 = 26; }
                                         // At most 26 encoded bytes are copied, so any longer name
                                         // is cut, possibly in the middle of a multi-byte
                                         // character.
-                                        ByteCopy(自动素材, 5, admin, 0, a);
+                                        ByteCopy(自动素材, 5, 命名, 0, 命名长度);
                                         SaveFileDialog saveFileDialog = new SaveFileDialog();
                                         saveFileDialog.FileName = System.IO.Path.GetDirectoryName(文件路径) + @"\素材\" + baocunmingcheng;
 
@@ -328,19 +327,19 @@ namespace WindowsFormsApplication1
                                                 for (int n = 0; n < 配置[3]; n++)
                                                 {
                                                     //读取输出通道
-                                                    int pdo = 0;
-                                                    pdo = ByteCopy(pdo, 配置, 64 + 16 + n * 64, 2);
-                                                    if (选择输出 == pdo + 1)
+                                                    int 输出通道 = 0;
+                                                    输出通道 = ByteCopy(输出通道, 配置, 64 + 16 + n * 64, 2);
+                                                    if (选择输出 == 输出通道 + 1)
                                                     {
                                                         //读取输出通道内容
                                                         byte[] data = new byte[64];
                                                         ByteCopy(data, 0, 配置, 64 + n * 64, 64);
 
-                                                        int num = data[18];
+                                                        int 通道数 = data[18];
                                                         //将读取的通道ID存入动作类素材内
                                                         int 查询ID = 复制通道.Length;
-                                                        Array.Resize(ref 复制通道, 复制通道.Length + num);
-                                                        ByteCopy(复制通道, 查询ID, data, 20, num);
+                                                        Array.Resize(ref 复制通道, 复制通道.Length + 通道数);
+                                                        ByteCopy(复制通道, 查询ID, data, 20, 通道数);
                                                     }
                                                 }
                                                 //将电表写入素材
@@ -379,8 +378,7 @@ namespace WindowsFormsApplication1
 
                                     if (自动素材[34] > 0)
                                     {
-                                        string label1 = "SORE";
-                                        Byte[] b = System.Text.Encoding.Default.GetBytes(label1);
+                                        Byte[] b = System.Text.Encoding.Default.GetBytes("SORE");
                                         ByteCopy(自动素材, 0, b, 0, 4);
                                         //此处根据素材库数量判断
                                         int jishu = 效果层素材2.Items.Count + 1;
@@ -390,12 +388,12 @@ namespace WindowsFormsApplication1
                                         //隐藏文件大小标签后4格
                                         string libiao = baocunmingcheng.Substring(0, baocunmingcheng.Length - 4);
                                         //写入素材2缓存的文件名 lujing 传递参数为"",写入素材1的文件名为"1";
-                                        Byte[] admin = new Byte[26];
-                                        ByteCopy(自动素材, 5, admin, 0, 26);
-                                        admin = System.Text.Encoding.Default.GetBytes(libiao);
-                                        int a = admin.Length;
-                                        if (a > 26) { a = 26; }
-                                        ByteCopy(自动素材, 5, admin, 0, a);
+                                        Byte[] 命名 = new Byte[26];
+                                        ByteCopy(自动素材, 5, 命名, 0, 26);
+                                        命名 = System.Text.Encoding.Default.GetBytes(libiao);
+                                        int 命名长度 = 命名.Length;
+                                        if (命名长度 > 26) { 命名长度 = 26; }
+                                        ByteCopy(自动素材, 5, 命名, 0, 命名长度);
                                         SaveFileDialog saveFileDialog = new SaveFileDialog();
                                         saveFileDialog.FileName = System.IO.Path.GetDirectoryName(文件路径) + @"\素材\" + baocunmingcheng;
 
@@ -478,19 +476,19 @@ namespace WindowsFormsApplication1
                                                 for (int n = 0; n < 配置[3]; n++)
                                                 {
                                                     //读取输出通道
-                                                    int pdo = 0;
-                                                    pdo = ByteCopy(pdo, 配置, 64 + 16 + n * 64, 2);
-                                                    if (选择输出 == pdo + 1)
+                                                    int 输出通道 = 0;
+                                                    输出通道 = ByteCopy(输出通道, 配置, 64 + 16 + n * 64, 2);
+                                                    if (选择输出 == 输出通道 + 1)
                                                     {
                                                         //读取输出通道内容
                                                         byte[] data = new byte[64];
                                                         ByteCopy(data, 0, 配置, 64 + n * 64, 64);
 
-                                                        int num = data[18];
+                                                        int 通道数 = data[18];
                                                         //将读取的通道ID存入动作类素材内
                                                         int 查询ID = 复制通道.Length;
-                                                        Array.Resize(ref 复制通道, 复制通道.Length + num);
-                                                        ByteCopy(复制通道, 查询ID, data, 20, num);
+                                                        Array.Resize(ref 复制通道, 复制通道.Length + 通道数);
+                                                        ByteCopy(复制通道, 查询ID, data, 20, 通道数);
                                                     }
                                                 }
                                                 //将电表写入素材
@@ -539,13 +537,13 @@ namespace WindowsFormsApplication1
                                         int 最大通道 = 自动素材[34];
                                         int 转移 = 0;
                                         bool 重复 = false;
-                                        for (int ii = 0; ii < 增加.Length; ii++)
+                                        for (int j = 0; j < 增加.Length; j++)
                                         {
                                             重复 = false;
                                             for (int n = 0; n < 最大通道; n++)
                                             {
                                                 //获取素材内部品都
-                                                if (自动素材[176 + n]==(Byte)(增加[ii] + 1)) 重复 = true;                                              
+                                                if (自动素材[176 + n]==(Byte)(增加[j] + 1)) 重复 = true;                                              
                                             }
                                             if (!重复)
                                             {
@@ -553,13 +551,13 @@ namespace WindowsFormsApplication1
                                                 // against each other, because the check covers only
                                                 // the first 最大通道 entries and not ones appended in
                                                 // this loop.
-                                                自动素材[176 + 最大通道 + 转移] = (Byte)(增加[ii] + 1);
-                                                for (int xx = 0; xx < 自动素材[32]; xx++)
+                                                自动素材[176 + 最大通道 + 转移] = (Byte)(增加[j] + 1);
+                                                for (int 步序 = 0; 步序 < 自动素材[32]; 步序++)
                                                 {
                                                     // The new column is addressed with a 16-byte step
                                                     // stride from 1024. The value 0xFF is written for
                                                     // each of the byte-32 steps.
-                                                    自动素材[1024 + xx*16 + 最大通道 + 转移] = 0xFF;
+                                                    自动素材[1024 + 步序*16 + 最大通道 + 转移] = 0xFF;
                                                 }
                                                 转移++;
                                                
@@ -571,8 +569,7 @@ namespace WindowsFormsApplication1
                                         // This pass is entered only when at least one channel
                                         // survived the filter.
                                         自动素材[34] = (byte)(最大通道 + 转移);
-                                        string label1 = "SORE";
-                                        Byte[] b = System.Text.Encoding.Default.GetBytes(label1);
+                                        Byte[] b = System.Text.Encoding.Default.GetBytes("SORE");
                                         ByteCopy(自动素材, 0, b, 0, 4);
                                         //此处根据素材库数量判断
                                         int jishu = 效果层素材2.Items.Count + 1;
@@ -582,12 +579,12 @@ namespace WindowsFormsApplication1
                                         //隐藏文件大小标签后4格
                                         string libiao = baocunmingcheng.Substring(0, baocunmingcheng.Length - 4);
                                         //写入素材2缓存的文件名 lujing 传递参数为"",写入素材1的文件名为"1";
-                                        Byte[] admin = new Byte[26];
-                                        ByteCopy(自动素材, 5, admin, 0, 26);
-                                        admin = System.Text.Encoding.Default.GetBytes(libiao);
-                                        int a = admin.Length;
-                                        if (a > 26) { a = 26; }
-                                        ByteCopy(自动素材, 5, admin, 0, a);
+                                        Byte[] 命名 = new Byte[26];
+                                        ByteCopy(自动素材, 5, 命名, 0, 26);
+                                        命名 = System.Text.Encoding.Default.GetBytes(libiao);
+                                        int 命名长度 = 命名.Length;
+                                        if (命名长度 > 26) { 命名长度 = 26; }
+                                        ByteCopy(自动素材, 5, 命名, 0, 命名长度);
                                         SaveFileDialog saveFileDialog = new SaveFileDialog();
                                         saveFileDialog.FileName = System.IO.Path.GetDirectoryName(文件路径) + @"\素材\" + baocunmingcheng;
 
@@ -625,20 +622,19 @@ namespace WindowsFormsApplication1
                 {
                     if (file.Name.Length > 3)
                     {
-                        string h = file.Name.Substring(file.Name.Length - 3, 3).ToUpper();
+                        string 扩展名 = file.Name.Substring(file.Name.Length - 3, 3).ToUpper();
                         // Candidates are .ZDK files whose name contains "_颜色板1". The text before
                         // the first '_' is compared with the selected fixtures' four-character
                         // codes.
-                        if (h == "ZDK")
+                        if (扩展名 == "ZDK")
                         {
-                            int n = file.Name.IndexOf("_颜色板1");
-                            bool m = !(n == -1);
-                            if (m)
+                            int 板位置 = file.Name.IndexOf("_颜色板1");
+                            if (!(板位置 == -1))
                             {
-                                string secon = file.Name.Substring(0, file.Name.IndexOf('_'));
+                                string 前缀 = file.Name.Substring(0, file.Name.IndexOf('_'));
                                 // A file starting with '_' has an empty prefix. It is always a
                                 // candidate, even with no group selected.
-                                if(secon == "")  颜色盘list.Add(file.Name);
+                                if(前缀 == "")  颜色盘list.Add(file.Name);
                                 if (LightGroup.SelectedItems.Count > 0)
                                 {
                                     //循环取出要输出的灯具电表
@@ -655,11 +651,11 @@ namespace WindowsFormsApplication1
                                             // is no "--". For "X1--AB12-9" the code is "AB12".
                                             // Fewer than four characters after that point make
                                             // Substring throw.
-                                            int g = 灯具名.IndexOf("--");
-                                            if (g < 0) { g = 0; }
-                                            else { g = g + 2; }
-                                            灯具名 = 灯具名.Substring(g, 4);
-                                            if (secon == 灯具名)
+                                            int 代码位置 = 灯具名.IndexOf("--");
+                                            if (代码位置 < 0) { 代码位置 = 0; }
+                                            else { 代码位置 = 代码位置 + 2; }
+                                            灯具名 = 灯具名.Substring(代码位置, 4);
+                                            if (前缀 == 灯具名)
                                             {
                                                 颜色盘list.Add(file.Name);
                                                 // break stops after the first matching fixture, so
@@ -710,8 +706,8 @@ namespace WindowsFormsApplication1
                         // Each output file is a fresh 262144-byte buffer, so any byte not set
                         // below is written as zero.
                         byte[] 临时文件 = new byte[262144];
-                        string label1 = "SORE";
-                        Byte[] b = System.Text.Encoding.Default.GetBytes(label1);
+                        string 标识 = "SORE";
+                        Byte[] b = System.Text.Encoding.Default.GetBytes(标识);
                         ByteCopy(临时文件, 0, b, 0, 4);
                         //这里更换素材保存格式名称
                         string baocunmingcheng = contextMenuStrip2.Tag.ToString() + "_颜色盘多色.SOE";
@@ -732,8 +728,8 @@ namespace WindowsFormsApplication1
                         // colours keep n steps.
                         if (颜色数 > 2) 临时文件[32] = (byte)(颜色数*2-2);
                         
-                                SaveFileDialog saveFileDialog1 = new SaveFileDialog();
-                                saveFileDialog1.FileName = System.IO.Path.GetDirectoryName(文件路径) + @"\素材\" + baocunmingcheng;
+                                SaveFileDialog saveFileDialog = new SaveFileDialog();
+                                saveFileDialog.FileName = System.IO.Path.GetDirectoryName(文件路径) + @"\素材\" + baocunmingcheng;
                                 // This is the same fixture-to-output mapping as the motion pass,
                                 // applied to the new buffer instead of a template file.
                                 if (LightGroup.SelectedItems.Count > 0)
@@ -760,19 +756,19 @@ namespace WindowsFormsApplication1
                                             for (int n = 0; n < 配置[3]; n++)
                                             {
                                                 //读取输出通道
-                                                int pdo = 0;
-                                                pdo = ByteCopy(pdo, 配置, 64 + 16 + n * 64, 2);
-                                                if (选择输出 == pdo + 1)
+                                                int 输出通道 = 0;
+                                                输出通道 = ByteCopy(输出通道, 配置, 64 + 16 + n * 64, 2);
+                                                if (选择输出 == 输出通道 + 1)
                                                 {
                                                     //读取输出通道内容
                                                     byte[] data = new byte[64];
                                                     ByteCopy(data, 0, 配置, 64 + n * 64, 64);
 
-                                                    int num = data[18];
+                                                    int 通道数 = data[18];
                                                     //将读取的通道ID存入动作类素材内
                                                     int 查询ID = 复制通道.Length;
-                                                    Array.Resize(ref 复制通道, 复制通道.Length + num);
-                                                    ByteCopy(复制通道, 查询ID, data, 20, num);
+                                                    Array.Resize(ref 复制通道, 复制通道.Length + 通道数);
+                                                    ByteCopy(复制通道, 查询ID, data, 20, 通道数);
                                                 }
                                             }
                                             //将电表写入素材
@@ -828,7 +824,7 @@ namespace WindowsFormsApplication1
                                     临时文件[37] = 4;
                                     临时文件[4] = (byte)(素材总表.Items.Count);
                                     //创建文件并将缓存写入文件
-                                    FileStream 保存流 = new FileStream(saveFileDialog1.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
+                                    FileStream 保存流 = new FileStream(saveFileDialog.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
                                     保存流.Write(临时文件, 0, 临时文件.Length);
                                     保存流.Close();
                                     }
@@ -836,16 +832,16 @@ namespace WindowsFormsApplication1
 
                         // One four-step material is written per palette entry, each step holding
                         // that entry's value, under the name Tag + "_颜色盘" + entry name + "色.SOE".
-                        for (int si = 0; si < 颜色数; si++) {
+                        for (int 序号 = 0; 序号 < 颜色数; 序号++) {
                             ByteCopy(颜色数, 自动素材, 30, 2);
                              // A new buffer is taken for each entry, so the mapping, the channel
                              // filter and the name start fresh every time.
                              临时文件 = new byte[262144];
-                            label1 = "SORE";
-                            b = System.Text.Encoding.Default.GetBytes(label1);
+                            标识 = "SORE";
+                            b = System.Text.Encoding.Default.GetBytes(标识);
                             ByteCopy(临时文件, 0, b, 0, 4);
                             //这里更换素材保存格式名称
-                            baocunmingcheng = contextMenuStrip2.Tag.ToString() + "_颜色盘"+ 颜色盘名[si] + "色.SOE";
+                            baocunmingcheng = contextMenuStrip2.Tag.ToString() + "_颜色盘"+ 颜色盘名[序号] + "色.SOE";
                             //隐藏文件大小标签后4格
                             lujing = baocunmingcheng.Substring(0, baocunmingcheng.Length - 4);
                             //写入素材2缓存的文件名 lujing 传递参数为"",写入素材1的文件名为"1";
@@ -858,8 +854,8 @@ namespace WindowsFormsApplication1
                             临时文件[176] = 5;
                             临时文件[32] = 4;
 
-                             saveFileDialog1 = new SaveFileDialog();
-                            saveFileDialog1.FileName = System.IO.Path.GetDirectoryName(文件路径) + @"\素材\" + baocunmingcheng;
+                             saveFileDialog = new SaveFileDialog();
+                            saveFileDialog.FileName = System.IO.Path.GetDirectoryName(文件路径) + @"\素材\" + baocunmingcheng;
                             if (LightGroup.SelectedItems.Count > 0)
                             {
                                 int 素材帧转计数 = 0;
@@ -884,19 +880,19 @@ namespace WindowsFormsApplication1
                                         for (int n = 0; n < 配置[3]; n++)
                                         {
                                             //读取输出通道
-                                            int pdo = 0;
-                                            pdo = ByteCopy(pdo, 配置, 64 + 16 + n * 64, 2);
-                                            if (选择输出 == pdo + 1)
+                                            int 输出通道 = 0;
+                                            输出通道 = ByteCopy(输出通道, 配置, 64 + 16 + n * 64, 2);
+                                            if (选择输出 == 输出通道 + 1)
                                             {
                                                 //读取输出通道内容
                                                 byte[] data = new byte[64];
                                                 ByteCopy(data, 0, 配置, 64 + n * 64, 64);
 
-                                                int num = data[18];
+                                                int 通道数 = data[18];
                                                 //将读取的通道ID存入动作类素材内
                                                 int 查询ID = 复制通道.Length;
-                                                Array.Resize(ref 复制通道, 复制通道.Length + num);
-                                                ByteCopy(复制通道, 查询ID, data, 20, num);
+                                                Array.Resize(ref 复制通道, 复制通道.Length + 通道数);
+                                                ByteCopy(复制通道, 查询ID, data, 20, 通道数);
                                             }
                                         }
                                         //将电表写入素材
@@ -937,13 +933,13 @@ namespace WindowsFormsApplication1
 
                             if (临时文件[34] > 0)
                             {
-                                for (int m = 0; m < 4; m++) { 临时文件[1024 + m * 16] = 颜色盘总数[si]; }
+                                for (int m = 0; m < 4; m++) { 临时文件[1024 + m * 16] = 颜色盘总数[序号]; }
                                 if (label27.Text.Length > 3)
                                 {
                                     临时文件[37] = 4;
                                     临时文件[4] = (byte)(素材总表.Items.Count);
                                     //创建文件并将缓存写入文件
-                                    FileStream 保存流 = new FileStream(saveFileDialog1.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
+                                    FileStream 保存流 = new FileStream(saveFileDialog.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
                                     保存流.Write(临时文件, 0, 临时文件.Length);
                                     保存流.Close();
                                 }
@@ -964,17 +960,16 @@ namespace WindowsFormsApplication1
                 {
                     if (file.Name.Length > 3)
                     {
-                        string h = file.Name.Substring(file.Name.Length - 3, 3).ToUpper();
-                        if (h == "ZDK")
+                        string 扩展名 = file.Name.Substring(file.Name.Length - 3, 3).ToUpper();
+                        if (扩展名 == "ZDK")
                         {
                             // Candidates are .ZDK files containing "_图案板1", with the same
                             // prefix-to-fixture-code match as the colour pass.
-                            int n = file.Name.IndexOf("_图案板1");
-                            bool m = !(n == -1);
-                            if (m)
+                            int 板位置 = file.Name.IndexOf("_图案板1");
+                            if (!(板位置 == -1))
                             {
-                                string secon = file.Name.Substring(0, file.Name.IndexOf('_'));
-                                if (secon == "") 颜色盘list.Add(file.Name);
+                                string 前缀 = file.Name.Substring(0, file.Name.IndexOf('_'));
+                                if (前缀 == "") 颜色盘list.Add(file.Name);
                                 if (LightGroup.SelectedItems.Count > 0)
                                 {
                                     //循环取出要输出的灯具电表
@@ -986,11 +981,11 @@ namespace WindowsFormsApplication1
                                         if (配置[9729 + i + 128 * LightGroup.SelectedItems[0].Index] == 1)
                                         {
                                             string 灯具名 = light[i].Name;
-                                            int g = 灯具名.IndexOf("--");
-                                            if (g < 0) { g = 0; }
-                                            else { g = g + 2; }
-                                            灯具名 = 灯具名.Substring(g, 4);
-                                            if (secon == 灯具名)
+                                            int 代码位置 = 灯具名.IndexOf("--");
+                                            if (代码位置 < 0) { 代码位置 = 0; }
+                                            else { 代码位置 = 代码位置 + 2; }
+                                            灯具名 = 灯具名.Substring(代码位置, 4);
+                                            if (前缀 == 灯具名)
                                             {
                                                 颜色盘list.Add(file.Name);
                                                 break;
@@ -1033,8 +1028,8 @@ namespace WindowsFormsApplication1
                         }
                         ByteCopy(图案数, 自动素材, 30, 2);
                         byte[] 临时文件 = new byte[262144];
-                        string label1 = "SORE";
-                        Byte[] b = System.Text.Encoding.Default.GetBytes(label1);
+                        string 标识 = "SORE";
+                        Byte[] b = System.Text.Encoding.Default.GetBytes(标识);
                         ByteCopy(临时文件, 0, b, 0, 4);
                         //这里更换素材保存格式名称
                         string baocunmingcheng = contextMenuStrip2.Tag.ToString() + "_图案板多图.SOE";
@@ -1053,8 +1048,8 @@ namespace WindowsFormsApplication1
                         // layout as the colour pass.
                         if (图案数 > 2) 临时文件[32] = (byte)(图案数 * 2 - 2);
 
-                        SaveFileDialog saveFileDialog1 = new SaveFileDialog();
-                        saveFileDialog1.FileName = System.IO.Path.GetDirectoryName(文件路径) + @"\素材\" + baocunmingcheng;
+                        SaveFileDialog saveFileDialog = new SaveFileDialog();
+                        saveFileDialog.FileName = System.IO.Path.GetDirectoryName(文件路径) + @"\素材\" + baocunmingcheng;
 
                         if (LightGroup.SelectedItems.Count > 0)
                         {
@@ -1080,19 +1075,19 @@ namespace WindowsFormsApplication1
                                     for (int n = 0; n < 配置[3]; n++)
                                     {
                                         //读取输出通道
-                                        int pdo = 0;
-                                        pdo = ByteCopy(pdo, 配置, 64 + 16 + n * 64, 2);
-                                        if (选择输出 == pdo + 1)
+                                        int 输出通道 = 0;
+                                        输出通道 = ByteCopy(输出通道, 配置, 64 + 16 + n * 64, 2);
+                                        if (选择输出 == 输出通道 + 1)
                                         {
                                             //读取输出通道内容
                                             byte[] data = new byte[64];
                                             ByteCopy(data, 0, 配置, 64 + n * 64, 64);
 
-                                            int num = data[18];
+                                            int 通道数 = data[18];
                                             //将读取的通道ID存入动作类素材内
                                             int 查询ID = 复制通道.Length;
-                                            Array.Resize(ref 复制通道, 复制通道.Length + num);
-                                            ByteCopy(复制通道, 查询ID, data, 20, num);
+                                            Array.Resize(ref 复制通道, 复制通道.Length + 通道数);
+                                            ByteCopy(复制通道, 查询ID, data, 20, 通道数);
                                         }
                                     }
                                     //将电表写入素材
@@ -1143,7 +1138,7 @@ namespace WindowsFormsApplication1
                                 临时文件[37] = 4;
                                 临时文件[4] = (byte)(素材总表.Items.Count);
                                 //创建文件并将缓存写入文件
-                                FileStream 保存流 = new FileStream(saveFileDialog1.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
+                                FileStream 保存流 = new FileStream(saveFileDialog.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
                                 保存流.Write(临时文件, 0, 临时文件.Length);
                                 保存流.Close();
                             }
@@ -1151,15 +1146,15 @@ namespace WindowsFormsApplication1
 
                         // One four-step file is written per pattern entry, named Tag + "_图案板" +
                         // entry name + ".SOE".
-                        for (int si = 0; si < 图案数; si++)
+                        for (int 序号 = 0; 序号 < 图案数; 序号++)
                         {
                             ByteCopy(图案数, 自动素材, 30, 2);
                             临时文件 = new byte[262144];
-                            label1 = "SORE";
-                            b = System.Text.Encoding.Default.GetBytes(label1);
+                            标识 = "SORE";
+                            b = System.Text.Encoding.Default.GetBytes(标识);
                             ByteCopy(临时文件, 0, b, 0, 4);
                             //这里更换素材保存格式名称
-                            baocunmingcheng = contextMenuStrip2.Tag.ToString() + "_图案板" + 颜色盘名[si] + ".SOE";
+                            baocunmingcheng = contextMenuStrip2.Tag.ToString() + "_图案板" + 颜色盘名[序号] + ".SOE";
                             //隐藏文件大小标签后4格
                             lujing = baocunmingcheng.Substring(0, baocunmingcheng.Length - 4);
                             //写入素材2缓存的文件名 lujing 传递参数为"",写入素材1的文件名为"1";
@@ -1170,8 +1165,8 @@ namespace WindowsFormsApplication1
                             临时文件[176] = 7;
                             临时文件[32] = 4;
 
-                            saveFileDialog1 = new SaveFileDialog();
-                            saveFileDialog1.FileName = System.IO.Path.GetDirectoryName(文件路径) + @"\素材\" + baocunmingcheng;
+                            saveFileDialog = new SaveFileDialog();
+                            saveFileDialog.FileName = System.IO.Path.GetDirectoryName(文件路径) + @"\素材\" + baocunmingcheng;
                             if (LightGroup.SelectedItems.Count > 0)
                             {
                                 int 素材帧转计数 = 0;
@@ -1196,19 +1191,19 @@ namespace WindowsFormsApplication1
                                         for (int n = 0; n < 配置[3]; n++)
                                         {
                                             //读取输出通道
-                                            int pdo = 0;
-                                            pdo = ByteCopy(pdo, 配置, 64 + 16 + n * 64, 2);
-                                            if (选择输出 == pdo + 1)
+                                            int 输出通道 = 0;
+                                            输出通道 = ByteCopy(输出通道, 配置, 64 + 16 + n * 64, 2);
+                                            if (选择输出 == 输出通道 + 1)
                                             {
                                                 //读取输出通道内容
                                                 byte[] data = new byte[64];
                                                 ByteCopy(data, 0, 配置, 64 + n * 64, 64);
 
-                                                int num = data[18];
+                                                int 通道数 = data[18];
                                                 //将读取的通道ID存入动作类素材内
                                                 int 查询ID = 复制通道.Length;
-                                                Array.Resize(ref 复制通道, 复制通道.Length + num);
-                                                ByteCopy(复制通道, 查询ID, data, 20, num);
+                                                Array.Resize(ref 复制通道, 复制通道.Length + 通道数);
+                                                ByteCopy(复制通道, 查询ID, data, 20, 通道数);
                                             }
                                         }
                                         //将电表写入素材
@@ -1249,13 +1244,13 @@ namespace WindowsFormsApplication1
 
                             if (临时文件[34] > 0)
                             {
-                                for (int m = 0; m < 4; m++) { 临时文件[1024 + m * 16] = 颜色盘总数[si]; }
+                                for (int m = 0; m < 4; m++) { 临时文件[1024 + m * 16] = 颜色盘总数[序号]; }
                                 if (label27.Text.Length > 3)
                                 {
                                     临时文件[37] = 4;
                                     临时文件[4] = (byte)(素材总表.Items.Count);
                                     //创建文件并将缓存写入文件
-                                    FileStream 保存流 = new FileStream(saveFileDialog1.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
+                                    FileStream 保存流 = new FileStream(saveFileDialog.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
                                     保存流.Write(临时文件, 0, 临时文件.Length);
                                     保存流.Close();
                                 }
@@ -1292,7 +1287,7 @@ namespace WindowsFormsApplication1
                         using (FileStream fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Read))
                         {
                             自动素材 = new byte[(int)fs.Length];
-                            int n = fs.Read(自动素材, 0, (int)fs.Length);
+                            int 读取长度 = fs.Read(自动素材, 0, (int)fs.Length);
 
                             fileSize = fs.Length;
                             fs.Close();
@@ -1344,22 +1339,22 @@ namespace WindowsFormsApplication1
                                             if (从设备类型 == "B") 选择输出 += 512;
                                             if (从设备类型 == "C") 选择输出 += 1024;
                                             if (从设备类型 == "D") 选择输出 += 1536;
-                                            for (int ii = 0; ii < 配置[3]; ii++)
+                                            for (int n = 0; n < 配置[3]; n++)
                                             {
                                                 //读取输出通道
                                                 int 输出通道 = 0;
-                                                输出通道 = ByteCopy(输出通道, 配置, 64 + 16 + ii * 64, 2);
+                                                输出通道 = ByteCopy(输出通道, 配置, 64 + 16 + n * 64, 2);
                                                 if (选择输出 == 输出通道 + 1)
                                                 {
                                                     //读取输出通道内容
                                                     byte[] data = new byte[64];
-                                                    ByteCopy(data, 0, 配置, 64 + ii * 64, 64);
+                                                    ByteCopy(data, 0, 配置, 64 + n * 64, 64);
 
-                                                    int num = data[18];
+                                                    int 通道数 = data[18];
                                                     //将读取的通道ID存入动作类素材内
                                                     int 查询ID = 复制通道.Length;
-                                                    Array.Resize(ref 复制通道, 复制通道.Length + num);
-                                                    ByteCopy(复制通道, 查询ID, data, 20, num);
+                                                    Array.Resize(ref 复制通道, 复制通道.Length + 通道数);
+                                                    ByteCopy(复制通道, 查询ID, data, 20, 通道数);
                                                 }
                                             }
                                             //将电表写入素材
@@ -1401,8 +1396,7 @@ namespace WindowsFormsApplication1
                                     // fixtures.
                                     if(管距 == 素材帧转计数 || 管距 == 素材帧转计数+1)
                                     {
-                                    string label1 = "SORS";
-                                    Byte[] b = System.Text.Encoding.Default.GetBytes(label1);
+                                    Byte[] b = System.Text.Encoding.Default.GetBytes("SORS");
                                     ByteCopy(自动素材, 0, b, 0, 4);
                                     //此处根据素材库数量判断
                                     int jishu = 滑步跑马素材2.Items.Count + 1;
@@ -1418,8 +1412,8 @@ namespace WindowsFormsApplication1
                                     int 命名长度 = 命名.Length;
                                     if (命名长度 > 26) { 命名长度 = 26; }
                                     ByteCopy(自动素材, 5, 命名, 0, 命名长度);
-                                    SaveFileDialog saveFileDialog1 = new SaveFileDialog();
-                                    saveFileDialog1.FileName = System.IO.Path.GetDirectoryName(文件路径) + @"\素材\" + baocunmingcheng;
+                                    SaveFileDialog saveFileDialog = new SaveFileDialog();
+                                    saveFileDialog.FileName = System.IO.Path.GetDirectoryName(文件路径) + @"\素材\" + baocunmingcheng;
 
 
                                     if (label27.Text.Length > 3)
@@ -1429,7 +1423,7 @@ namespace WindowsFormsApplication1
                                             素材总表.Items.Add(baocunmingcheng);
                                             自动素材[4] = (byte)(素材总表.Items.Count);
                                             //创建文件并将缓存写入文件
-                                            FileStream 保存流 = new FileStream(saveFileDialog1.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
+                                            FileStream 保存流 = new FileStream(saveFileDialog.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
                                             保存流.Write(自动素材, 0, 自动素材.Length);
                                             保存流.Close();
                                         }
