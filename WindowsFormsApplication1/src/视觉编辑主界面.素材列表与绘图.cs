@@ -17,19 +17,19 @@ namespace WindowsFormsApplication1
             comboBox2.Items.Clear();
             宏素材.Items.Clear();
             string foname = 根目录 + "\\宏素材\\";
-            DirectoryInfo temp = new DirectoryInfo($@"{foname}");//实例化方法
-            foreach (System.IO.FileInfo file in temp.GetFiles())//遍历目录下文件
+            DirectoryInfo dir = new DirectoryInfo($@"{foname}");//实例化方法
+            foreach (System.IO.FileInfo file in dir.GetFiles())//遍历目录下文件
             {
 
                 if (file.Name.Length > 3)
                 {
-                    string a;
+                    string ext;
 
                     long filesize = 0;
                     // The extension check is case-insensitive here, and 素材名 drops the last 4
                     // characters on the assumption of a dot plus three letters.
-                    a = file.Name.Substring(file.Name.Length - 3, 3).ToUpper();
-                    if (a == "SOB")
+                    ext = file.Name.Substring(file.Name.Length - 3, 3).ToUpper();
+                    if (ext == "SOB")
                     {
                         OpenFileDialog Openbin = new OpenFileDialog();
                         Openbin.FileName = foname + file.Name;
@@ -39,8 +39,8 @@ namespace WindowsFormsApplication1
 
                         using (FileStream Stream = new FileStream(地址, FileMode.OpenOrCreate, FileAccess.Read))
                         {
-                            byte[] b = new byte[Stream.Length];
-                            int dataLength = Stream.Read(b, 0, (int)Stream.Length);
+                            byte[] data = new byte[Stream.Length];
+                            int dataLength = Stream.Read(data, 0, (int)Stream.Length);
                             filesize = Stream.Length;
                             Stream.Close();
                             if (filesize == 0)
@@ -57,7 +57,7 @@ namespace WindowsFormsApplication1
 
                                 ListViewItem listitem = 宏素材.Items.Add(序号);
                                 listitem.SubItems.Add(素材名);
-                                listitem.SubItems.Add(b[32].ToString());
+                                listitem.SubItems.Add(data[32].ToString());
 
                                 comboBox2.Items.Add(素材名);
                             }
@@ -77,7 +77,7 @@ namespace WindowsFormsApplication1
         {
 
 
-            DirectoryInfo temp = new DirectoryInfo($@"{path}");//实例化方法
+            DirectoryInfo dir = new DirectoryInfo($@"{path}");//实例化方法
             Byte 素材层 = 0;
             动作层素材1.Items.Clear();
             滑步跑马素材1.Items.Clear();
@@ -87,18 +87,18 @@ namespace WindowsFormsApplication1
             效果层素材2.Items.Clear();
 
             录制列表.Items.Clear();
-            if (!temp.Exists)//不存在目录就跳出
+            if (!dir.Exists)//不存在目录就跳出
                 return;
-            foreach (System.IO.FileInfo file in temp.GetFiles())//遍历目录下文件
+            foreach (System.IO.FileInfo file in dir.GetFiles())//遍历目录下文件
             {
 
                 if (file.Name.Length > 3)
                 {
-                    string a;
+                    string ext;
 
                     long filesize = 0;
-                    a = file.Name.Substring(file.Name.Length - 3, 3).ToUpper();
-                    if (a == "SOB")
+                    ext = file.Name.Substring(file.Name.Length - 3, 3).ToUpper();
+                    if (ext == "SOB")
                     {
                         OpenFileDialog Openbin = new OpenFileDialog();
                         Openbin.FileName = path + file.Name;
@@ -108,8 +108,8 @@ namespace WindowsFormsApplication1
 
                         using (FileStream Stream = new FileStream(地址, FileMode.OpenOrCreate, FileAccess.Read))
                         {
-                            byte[] b = new byte[Stream.Length];
-                            int dataLength = Stream.Read(b, 0, (int)Stream.Length);
+                            byte[] data = new byte[Stream.Length];
+                            int dataLength = Stream.Read(data, 0, (int)Stream.Length);
                             filesize = Stream.Length;
                             Stream.Close();
                             if (filesize == 0)
@@ -125,13 +125,13 @@ namespace WindowsFormsApplication1
                                 素材文件[4] = 素材层;
                                 ListViewItem listitem = 宏素材.Items.Add(序号);
                                 listitem.SubItems.Add(素材名);
-                                listitem.SubItems.Add(b[32].ToString());
+                                listitem.SubItems.Add(data[32].ToString());
 
                                 comboBox2.Items.Add(素材名);
                             }
                         }
                     }
-                    if (a == "SOM")
+                    if (ext == "SOM")
                     {
                         OpenFileDialog Openbin = new OpenFileDialog();
                         Openbin.FileName = path + file.Name;
@@ -140,8 +140,8 @@ namespace WindowsFormsApplication1
 
                         using (FileStream Stream = new FileStream(地址, FileMode.OpenOrCreate, FileAccess.Read))
                         {
-                            byte[] b = new byte[Stream.Length];
-                            int dataLength = Stream.Read(b, 0, (int)Stream.Length);
+                            byte[] data = new byte[Stream.Length];
+                            int dataLength = Stream.Read(data, 0, (int)Stream.Length);
                             filesize = Stream.Length;
                             Stream.Close();
                             if (filesize == 0)
@@ -156,7 +156,7 @@ namespace WindowsFormsApplication1
                         素材总表.Items.Add("1");
 
                     }
-                    if (a == "SOE")
+                    if (ext == "SOE")
                     {
                         OpenFileDialog Openbin = new OpenFileDialog();
                         Openbin.FileName = path + file.Name;
@@ -166,8 +166,8 @@ namespace WindowsFormsApplication1
 
                         using (FileStream Stream = new FileStream(地址, FileMode.OpenOrCreate, FileAccess.Read))
                         {
-                            byte[] b = new byte[Stream.Length];
-                            int dataLength = Stream.Read(b, 0, (int)Stream.Length);
+                            byte[] data = new byte[Stream.Length];
+                            int dataLength = Stream.Read(data, 0, (int)Stream.Length);
                             filesize = Stream.Length;
                             Stream.Close();
                             if (filesize == 0)
@@ -181,7 +181,7 @@ namespace WindowsFormsApplication1
                         }
                         素材总表.Items.Add("1");
                     }
-                    if (a == "SOS")
+                    if (ext == "SOS")
                     {
                         OpenFileDialog Openbin = new OpenFileDialog();
                         Openbin.FileName = path + file.Name;
@@ -191,8 +191,8 @@ namespace WindowsFormsApplication1
 
                         using (FileStream Stream = new FileStream(地址, FileMode.OpenOrCreate, FileAccess.Read))
                         {
-                            byte[] b = new byte[Stream.Length];
-                            int dataLength = Stream.Read(b, 0, (int)Stream.Length);
+                            byte[] data = new byte[Stream.Length];
+                            int dataLength = Stream.Read(data, 0, (int)Stream.Length);
                             filesize = Stream.Length;
                             Stream.Close();
                             if (filesize == 0)
@@ -207,7 +207,7 @@ namespace WindowsFormsApplication1
                         素材总表.Items.Add("1");
 
                     }
-                    if (a == "SOR")
+                    if (ext == "SOR")
                     {
                         OpenFileDialog Openbin = new OpenFileDialog();
                         Openbin.FileName = path + file.Name;
@@ -217,8 +217,8 @@ namespace WindowsFormsApplication1
 
                         using (FileStream Stream = new FileStream(地址, FileMode.OpenOrCreate, FileAccess.Read))
                         {
-                            byte[] b = new byte[Stream.Length];
-                            int dataLength = Stream.Read(b, 0, (int)Stream.Length);
+                            byte[] data = new byte[Stream.Length];
+                            int dataLength = Stream.Read(data, 0, (int)Stream.Length);
                             filesize = Stream.Length;
                             Stream.Close();
                             if (filesize == 0)
@@ -234,19 +234,19 @@ namespace WindowsFormsApplication1
                     // The sum runs once per file, so 素材校验 holds the total of the bytes of 素材文件 as
                     // they stood after the last file.
                     素材校验 = 0;
-                    foreach (byte test in 素材文件)
+                    foreach (byte value in 素材文件)
                     {
-                        素材校验 += test;
+                        素材校验 += value;
                     }
                 }
             }
 
-            foreach (System.IO.FileInfo file in temp.GetFiles())//遍历目录下文件
+            foreach (System.IO.FileInfo file in dir.GetFiles())//遍历目录下文件
             {
                 // Unlike the first pass, this compare has no ToUpper, so only upper-case
                 // extensions reach the lists.
-                string a = file.Name.Length > 3 ? file.Name.Substring(file.Name.Length - 3, 3) : "";
-                if (file.Name.Length > 3 && (a == "SOM" || a == "SOS" || a == "SOE" || a == "SOR"))
+                string ext = file.Name.Length > 3 ? file.Name.Substring(file.Name.Length - 3, 3) : "";
+                if (file.Name.Length > 3 && (ext == "SOM" || ext == "SOS" || ext == "SOE" || ext == "SOR"))
                 {
                     OpenFileDialog Openbin = new OpenFileDialog();
                     Openbin.FileName = path + file.Name;
@@ -254,13 +254,13 @@ namespace WindowsFormsApplication1
                     string 素材名 = file.Name.Substring(0, file.Name.Length - 4);
                     using (FileStream Stream = new FileStream(地址, FileMode.OpenOrCreate, FileAccess.Read))
                     {
-                        byte[] b = new byte[Stream.Length];
-                        int dataLength = Stream.Read(b, 0, (int)Stream.Length);
+                        byte[] data = new byte[Stream.Length];
+                        int dataLength = Stream.Read(data, 0, (int)Stream.Length);
                         long filesize = Stream.Length;
                         Stream.Close();
 
 
-                        if (a == "SOM")
+                        if (ext == "SOM")
                         {
                             // Both panels get the same item with the same number, taken from the
                             // second list's count, so the two lists stay in step.
@@ -268,39 +268,39 @@ namespace WindowsFormsApplication1
                             ListViewItem listitem = 动作层素材2.Items.Add(序号);
 
                             listitem.SubItems.Add(素材名);
-                            listitem.SubItems.Add(b[32].ToString());
+                            listitem.SubItems.Add(data[32].ToString());
 
                             listitem = 动作层素材1.Items.Add(序号);
                             listitem.SubItems.Add(素材名);
-                            listitem.SubItems.Add(b[32].ToString());
+                            listitem.SubItems.Add(data[32].ToString());
                         }
 
-                        if (a == "SOE")
+                        if (ext == "SOE")
                         {
                             string 序号 = (效果层素材2.Items.Count + 1).ToString();
                             ListViewItem listitem = 效果层素材2.Items.Add(序号);
 
                             listitem.SubItems.Add(素材名);
-                            listitem.SubItems.Add(b[32].ToString());
+                            listitem.SubItems.Add(data[32].ToString());
 
                             listitem = 效果层素材1.Items.Add(序号);
                             listitem.SubItems.Add(素材名);
-                            listitem.SubItems.Add(b[32].ToString());
+                            listitem.SubItems.Add(data[32].ToString());
                         }
 
-                        if (a == "SOS")
+                        if (ext == "SOS")
                         {
                             string 序号 = (滑步跑马素材2.Items.Count + 1).ToString();
                             ListViewItem listitem = 滑步跑马素材2.Items.Add(序号);
 
                             listitem.SubItems.Add(素材名);
-                            listitem.SubItems.Add(b[32].ToString());
+                            listitem.SubItems.Add(data[32].ToString());
 
                             listitem = 滑步跑马素材1.Items.Add(序号);
                             listitem.SubItems.Add(素材名);
-                            listitem.SubItems.Add(b[32].ToString());
+                            listitem.SubItems.Add(data[32].ToString());
                         }
-                        if (a == "SOR")
+                        if (ext == "SOR")
                         {
                             // 步数 is read from two bytes starting at offset 32. The item also goes
                             // into the first action list, coloured blue, using 录制列表's numbering
@@ -310,7 +310,7 @@ namespace WindowsFormsApplication1
 
                             listitem.SubItems.Add(素材名);
                             int 步数 = 0;
-                            步数 = ByteCopy(步数, b, 32, 2);
+                            步数 = ByteCopy(步数, data, 32, 2);
                             listitem.SubItems.Add(步数.ToString());
 
                             listitem = 动作层素材1.Items.Add(序号);
@@ -344,10 +344,10 @@ namespace WindowsFormsApplication1
 
             Pen p = new Pen(Color.Black, 1F);
 
-            Brush b = new SolidBrush(Color.FromArgb(100, 100, 100));
-            Brush b1 = new SolidBrush(Color.Black);
-            Brush b2 = new SolidBrush(Color.DarkRed);
-            Brush b4 = b1;
+            Brush grayBrush = new SolidBrush(Color.FromArgb(100, 100, 100));
+            Brush blackBrush = new SolidBrush(Color.Black);
+            Brush redBrush = new SolidBrush(Color.DarkRed);
+            Brush textBrush = blackBrush;
 
             System.Drawing.StringFormat sf = new System.Drawing.StringFormat();
             sf.Alignment = System.Drawing.StringAlignment.Center;
@@ -358,11 +358,11 @@ namespace WindowsFormsApplication1
             for (int i = 0; i <= 30; i++)
             {
                 // Labels start a third of a row down so they sit roughly centred in each row.
-                Rectangle dif = new Rectangle(0, i * 动作刻度.Height + 动作刻度.Height / 3, 动作预览.Width, 动作预览.Height);
+                Rectangle labelRect = new Rectangle(0, i * 动作刻度.Height + 动作刻度.Height / 3, 动作预览.Width, 动作预览.Height);
 
                 g.DrawLine(p, new Point(0, 动作刻度.Top + i * 动作刻度.Height), new Point(动作层背景.Width, 动作刻度.Top + i * 动作刻度.Height));
 
-                g.DrawString("时间层" + (i + 1).ToString(), new Font("宋体", 9), new SolidBrush(Color.Black), dif, sf);
+                g.DrawString("时间层" + (i + 1).ToString(), new Font("宋体", 9), new SolidBrush(Color.Black), labelRect, sf);
             }
 
             return bmp;
@@ -383,10 +383,10 @@ namespace WindowsFormsApplication1
 
             Pen p = new Pen(Color.Black, 1F);
 
-            Brush b = new SolidBrush(Color.FromArgb(100, 100, 100));
-            Brush b1 = new SolidBrush(Color.Black);
-            Brush b2 = new SolidBrush(Color.DarkRed);
-            Brush b4 = b1;
+            Brush grayBrush = new SolidBrush(Color.FromArgb(100, 100, 100));
+            Brush blackBrush = new SolidBrush(Color.Black);
+            Brush redBrush = new SolidBrush(Color.DarkRed);
+            Brush textBrush = blackBrush;
 
             System.Drawing.StringFormat sf = new System.Drawing.StringFormat();
             sf.Alignment = System.Drawing.StringAlignment.Center;
@@ -402,11 +402,11 @@ namespace WindowsFormsApplication1
 
             for (int i = 0; i <= 30; i++)
             {
-                Rectangle dif = new Rectangle(0, i * 效果刻度.Height + 效果刻度.Height / 3, 效果预览.Width, 效果预览.Height);
+                Rectangle labelRect = new Rectangle(0, i * 效果刻度.Height + 效果刻度.Height / 3, 效果预览.Width, 效果预览.Height);
 
                 g.DrawLine(p, new Point(0, 效果刻度.Top + i * 效果刻度.Height), new Point(效果层背景.Width, 效果刻度.Top + i * 效果刻度.Height));
 
-                g.DrawString("节拍层" + (i + 1).ToString(), new Font("宋体", 9), new SolidBrush(Color.Black), dif, sf);
+                g.DrawString("节拍层" + (i + 1).ToString(), new Font("宋体", 9), new SolidBrush(Color.Black), labelRect, sf);
             }
             return bmp;
 
@@ -419,16 +419,16 @@ namespace WindowsFormsApplication1
         private Bitmap Draw效果刻度()
         {
             效果刻度.Width = 3000 * 放大倍率 + 效果预览.Width;
-            Bitmap bmp = new Bitmap((int)(效果刻度.Width), 60);
+            Bitmap bmp = new Bitmap(效果刻度.Width, 60);
             Graphics g = Graphics.FromImage(bmp);
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
 
             Pen p = new Pen(Color.Black, 1F);
 
-            Brush b = new SolidBrush(Color.FromArgb(100, 100, 100));
-            Brush b1 = new SolidBrush(Color.Black);
-            Brush b2 = new SolidBrush(Color.DarkRed);
-            Brush b4 = b1;
+            Brush grayBrush = new SolidBrush(Color.FromArgb(100, 100, 100));
+            Brush blackBrush = new SolidBrush(Color.Black);
+            Brush redBrush = new SolidBrush(Color.DarkRed);
+            Brush textBrush = blackBrush;
 
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
@@ -445,13 +445,13 @@ namespace WindowsFormsApplication1
                 if (i % 10 == 0)
                 {
                     g.DrawLine(p, new Point(i * 4 * 放大倍率 + 效果预览.Width, 效果刻度.Height / 2), new Point(i * 4 * 放大倍率 + 效果预览.Width, 效果刻度.Height));
-                    g.DrawString(i.ToString(), new Font("宋体", 9), b1, new Point(i * 4 * 放大倍率 - i.ToString().Length + 效果预览.Width, 0));
+                    g.DrawString(i.ToString(), new Font("宋体", 9), blackBrush, new Point(i * 4 * 放大倍率 - i.ToString().Length + 效果预览.Width, 0));
                 }
                 else
                 {
                     g.DrawLine(p, new Point(i * 4 * 放大倍率 + 效果预览.Width, 3 * 效果刻度.Height / 4), new Point(i * 4 * 放大倍率 + 效果预览.Width, 效果刻度.Height));
                 }
-                g.DrawString("(步)", new Font("宋体", 9), b1, new Point(4 + 动作预览.Width, 0));
+                g.DrawString("(步)", new Font("宋体", 9), blackBrush, new Point(4 + 动作预览.Width, 0));
             }
             效果刻度.Width = 3000 * 放大倍率 + 效果预览.Width;
             return bmp;
@@ -481,16 +481,16 @@ namespace WindowsFormsApplication1
             // 326 s at zoom 5).
             动作层背景.Width = Math.Min(16040 * 放大倍率 + 动作预览.Width, 32767);
             动作刻度.Width = Math.Min(16040 * 放大倍率 + 动作预览.Width, 32766);
-            Bitmap bmp = new Bitmap((int)(动作刻度.Width), 60);
+            Bitmap bmp = new Bitmap(动作刻度.Width, 60);
             Graphics g = Graphics.FromImage(bmp);
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
 
             Pen p = new Pen(Color.Black, 1F);
 
-            Brush b = new SolidBrush(Color.FromArgb(100, 100, 100));
-            Brush b1 = new SolidBrush(Color.Black);
-            Brush b2 = new SolidBrush(Color.DarkRed);
-            Brush b4 = b1;
+            Brush grayBrush = new SolidBrush(Color.FromArgb(100, 100, 100));
+            Brush blackBrush = new SolidBrush(Color.Black);
+            Brush redBrush = new SolidBrush(Color.DarkRed);
+            Brush textBrush = blackBrush;
 
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
@@ -507,13 +507,13 @@ namespace WindowsFormsApplication1
                 if (i % 10 == 0)
                 {
                     g.DrawLine(p, new Point(i * 4 * 放大倍率 + 动作预览.Width, 动作刻度.Height / 2), new Point(i * 4 * 放大倍率 + 动作预览.Width, 动作刻度.Height));
-                    g.DrawString((i / 5).ToString(), new Font("宋体", 9), b1, new Point(i * 4 * 放大倍率 - i.ToString().Length + 动作预览.Width, 0));
+                    g.DrawString((i / 5).ToString(), new Font("宋体", 9), blackBrush, new Point(i * 4 * 放大倍率 - i.ToString().Length + 动作预览.Width, 0));
                 }
                 else
                 {
                     g.DrawLine(p, new Point(i * 4 * 放大倍率 + 动作预览.Width, 3 * 动作刻度.Height / 4), new Point(i * 4 * 放大倍率 + 动作预览.Width, 动作刻度.Height));
                 }
-                g.DrawString("(秒)", new Font("宋体", 9), b1, new Point(4 + 动作预览.Width, 0));
+                g.DrawString("(秒)", new Font("宋体", 9), blackBrush, new Point(4 + 动作预览.Width, 0));
             }
             return bmp;
         }
@@ -598,11 +598,11 @@ namespace WindowsFormsApplication1
                 // The radius is the start point's distance from the centre; the end point is
                 // ignored for circles.
                 double r = Math.Sqrt((qidian.X - 120) * (qidian.X - 120) + ((qidian.Y - 120) * (qidian.Y - 120)));
-                int r_ = (int)r;
-                Rectangle rect1 = new Rectangle(120 - r_, 120 - r_, 2 * r_, 2 * r_);
+                int radius = (int)r;
+                Rectangle circle = new Rectangle(120 - radius, 120 - radius, 2 * radius, 2 * radius);
                 g.DrawEllipse(p, 120, 120, 2, 2);
 
-                g.DrawEllipse(p, rect1);
+                g.DrawEllipse(p, circle);
                 Point 圆心 = 坐标输出(new Point(120, 120));
 
                 圆心X.Text = 圆心.X.ToString();
@@ -630,7 +630,7 @@ namespace WindowsFormsApplication1
                 {
                     Point t_zhongdian = new Point();
 
-                    int i = 0;
+                    int shifted = 0;
                     // The products (dx·dy) have the same sign when both points lie in quadrants of
                     // the same diagonal pair. In that case the end point is mirrored through the
                     // centre (240 − x), except when both points share one quadrant. Only the
@@ -655,13 +655,13 @@ namespace WindowsFormsApplication1
 
                         // When both points are below the centre, the one to the right of it gets
                         // 175 added to its encoded X after conversion. If both are right, only the
-                        // end point is shifted, because i is overwritten.
+                        // end point is shifted, because shifted is overwritten.
                         if (qidian.Y > 120 && zhongdian.Y > 120)
                         {
                             if (qidian.X > 120)
-                                i = 1;      //在第二象限
+                                shifted = 1;      //在第二象限
                             if (zhongdian.X > 120)
-                                i = 2;
+                                shifted = 2;
                         }
                         象限相对 = 1;
                     }
@@ -673,9 +673,9 @@ namespace WindowsFormsApplication1
                     zhongdian = 坐标输出(zhongdian);
                     if (qidian2center * center2zhongdian > 0)
                         zhongdian.X = t_zhongdian.X;
-                    if (i == 1)
+                    if (shifted == 1)
                         qidian.X += 175;
-                    if (i == 2)
+                    if (shifted == 2)
                         zhongdian.X += 175;
                     X1.Text = qidian.X.ToString();
                     Y1.Text = qidian.Y.ToString();
@@ -747,10 +747,10 @@ namespace WindowsFormsApplication1
 
             Pen p = new Pen(Color.Black, 2F);
 
-            Brush b = new SolidBrush(Color.FromArgb(100, 100, 100));
-            Brush b1 = new SolidBrush(Color.Black);
-            Brush b2 = new SolidBrush(Color.DarkRed);
-            Brush b4 = b1;
+            Brush grayBrush = new SolidBrush(Color.FromArgb(100, 100, 100));
+            Brush blackBrush = new SolidBrush(Color.Black);
+            Brush redBrush = new SolidBrush(Color.DarkRed);
+            Brush textBrush = blackBrush;
 
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
@@ -760,22 +760,22 @@ namespace WindowsFormsApplication1
             System.Drawing.StringFormat sf = new System.Drawing.StringFormat();
             sf.Alignment = System.Drawing.StringAlignment.Center;
 
-            int x_temp = 继电器.Width - panel1.Width / 2 - label5.Width;
-            int y_temp = 继电器.Height;
+            int gridWidth = 继电器.Width - panel1.Width / 2 - label5.Width;
+            int gridHeight = 继电器.Height;
 
             for (int i = 0; i < 14; i++)
             {
-                g.DrawLine(p, new Point(label5.Width + i * x_temp / 12, 0), new Point(label5.Width + i * x_temp / 12, y_temp));
+                g.DrawLine(p, new Point(label5.Width + i * gridWidth / 12, 0), new Point(label5.Width + i * gridWidth / 12, gridHeight));
             }
 
             for (int i = 0; i < 8; i++)
             {
                 p = new Pen(Color.Black, 2F);
 
-                Rectangle rect = new Rectangle(label5.Width + i * x_temp / 12 + 3 * x_temp / 96, y_temp / 2, x_temp / 48, x_temp / 48);
+                Rectangle rect = new Rectangle(label5.Width + i * gridWidth / 12 + 3 * gridWidth / 96, gridHeight / 2, gridWidth / 48, gridWidth / 48);
 
-                g.DrawEllipse(p, label5.Width + i * x_temp / 12 + 3 * x_temp / 96, y_temp / 8, x_temp / 48, x_temp / 48);
-                g.DrawString(继电器名[i], new Font("黑体", 10, FontStyle.Bold), b1, rect, sf);
+                g.DrawEllipse(p, label5.Width + i * gridWidth / 12 + 3 * gridWidth / 96, gridHeight / 8, gridWidth / 48, gridWidth / 48);
+                g.DrawString(继电器名[i], new Font("黑体", 10, FontStyle.Bold), blackBrush, rect, sf);
 
             }
 
@@ -784,10 +784,10 @@ namespace WindowsFormsApplication1
                 p = new Pen(Color.Black, 2F);
 
                 // The last two circles are larger, 1/36 of the width instead of 1/48.
-                Rectangle rect = new Rectangle(label5.Width + i * x_temp / 12 + x_temp / 36, y_temp / 2, x_temp / 36, x_temp / 36);
+                Rectangle rect = new Rectangle(label5.Width + i * gridWidth / 12 + gridWidth / 36, gridHeight / 2, gridWidth / 36, gridWidth / 36);
 
-                g.DrawEllipse(p, label5.Width + i * x_temp / 12 + x_temp / 36, y_temp / 8, x_temp / 36, x_temp / 36);
-                g.DrawString(继电器名[i], new Font("黑体", 10, FontStyle.Bold), b1, rect, sf);
+                g.DrawEllipse(p, label5.Width + i * gridWidth / 12 + gridWidth / 36, gridHeight / 8, gridWidth / 36, gridWidth / 36);
+                g.DrawString(继电器名[i], new Font("黑体", 10, FontStyle.Bold), blackBrush, rect, sf);
 
 
             }
@@ -797,7 +797,7 @@ namespace WindowsFormsApplication1
         /// <summary>
         /// Converts a preview point into controller coordinates, measured from the preview centre
         /// (120,120). X is the angle: straight down is 0, right is 90, up is 180, left is 270,
-        /// scaled to 0..184. For example (170,120) gives a = 90 and X = 46, and (120,70) gives a =
+        /// scaled to 0..184. For example (170,120) gives angle = 90 and X = 46, and (120,70) gives angle =
         /// 180 and X = 92. For circles, or when 象限相对 is 1, Y = 127 − r/100·127, so r = 50 gives 63
         /// and anything past r = 100 is held at 0. Otherwise the distance is signed: points on or
         /// below the centre line count as negative, so (120,70) gives Y = 190 and (120,170) gives Y
@@ -826,16 +826,16 @@ namespace WindowsFormsApplication1
             }
             // Screen Y grows downward, so subtracting atan2 from 90 makes "straight down" 0 and
             // the angle grow clockwise toward the right.
-            double a = Math.Atan2((qidian.Y - 120.0), (qidian.X - 120.0)) * 180 / Math.PI;             //返回值是弧度
-            a = (-a) + 90;
+            double angle = Math.Atan2((qidian.Y - 120.0), (qidian.X - 120.0)) * 180 / Math.PI;             //返回值是弧度
+            angle = (-angle) + 90;
             // atan2(0,0) is 0, which would read as 90; the exact centre is forced to 180 instead.
             if (qidian.Y == 120 && qidian.X == 120)
-                a = 180;
-            if (a < 0)
+                angle = 180;
+            if (angle < 0)
             {
-                a = 360 + a;
+                angle = 360 + angle;
             }
-            zhongdian.X = (int)(a / 360 * 184);
+            zhongdian.X = (int)(angle / 360 * 184);
 
             return zhongdian;
         }
@@ -864,15 +864,15 @@ namespace WindowsFormsApplication1
                 }
                 zhongdian.Y = (int)(127 + r / 100 * 127);
             }
-            double a = Math.Atan2((y - 120.0), (x - 120.0)) * 180 / Math.PI;             //返回值是弧度
-            a = (-a) + 90;
+            double angle = Math.Atan2((y - 120.0), (x - 120.0)) * 180 / Math.PI;             //返回值是弧度
+            angle = (-angle) + 90;
             if (y == 120 && x == 120)
-                a = 180;
-            if (a < 0)
+                angle = 180;
+            if (angle < 0)
             {
-                a = 360 + a;
+                angle = 360 + angle;
             }
-            zhongdian.X = (int)(a / 360 * 184);
+            zhongdian.X = (int)(angle / 360 * 184);
 
             return zhongdian;
         }
