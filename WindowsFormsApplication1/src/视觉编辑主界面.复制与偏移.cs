@@ -49,9 +49,9 @@ namespace WindowsFormsApplication1
                         录制列表.Items[录制列表.Items.Count - 1].EnsureVisible();
                         // The name is written into the recording's header (the copy, loaded by the
                         // selection above) as 26 bytes from offset 5, zero-padded or cut off.
-                        byte[] bb = System.Text.Encoding.Default.GetBytes(name);
-                        System.Array.Resize(ref bb, 26);
-                        ByteCopy(录制素材文件, 5, bb, 0, 26);
+                        byte[] nameBytes = System.Text.Encoding.Default.GetBytes(name);
+                        System.Array.Resize(ref nameBytes, 26);
+                        ByteCopy(录制素材文件, 5, nameBytes, 0, 26);
                     }
                 }
                 else
@@ -78,9 +78,9 @@ namespace WindowsFormsApplication1
                             宏素材.SelectedItems.Clear();
                             宏素材.Items[宏素材.Items.Count - 1].Selected = true;
                             宏素材.Items[宏素材.Items.Count - 1].EnsureVisible();
-                            byte[] bb = System.Text.Encoding.Default.GetBytes(name);
-                            System.Array.Resize(ref bb, 26);
-                            ByteCopy(素材文件, 5, bb, 0, 26);
+                            byte[] nameBytes = System.Text.Encoding.Default.GetBytes(name);
+                            System.Array.Resize(ref nameBytes, 26);
+                            ByteCopy(素材文件, 5, nameBytes, 0, 26);
                         }
                     }
                     if (选中素材列表 == 3)
@@ -107,9 +107,9 @@ namespace WindowsFormsApplication1
                             滑步跑马素材2.SelectedItems.Clear();
                             滑步跑马素材2.Items[滑步跑马素材2.Items.Count - 1].Selected = true;
                             滑步跑马素材2.Items[滑步跑马素材2.Items.Count - 1].EnsureVisible();
-                            byte[] bb = System.Text.Encoding.Default.GetBytes(name);
-                            System.Array.Resize(ref bb, 26);
-                            ByteCopy(素材文件, 5, bb, 0, 26);
+                            byte[] nameBytes = System.Text.Encoding.Default.GetBytes(name);
+                            System.Array.Resize(ref nameBytes, 26);
+                            ByteCopy(素材文件, 5, nameBytes, 0, 26);
                         }
                     }
 
@@ -137,9 +137,9 @@ namespace WindowsFormsApplication1
                             效果层素材2.SelectedItems.Clear();
                             效果层素材2.Items[效果层素材2.Items.Count - 1].Selected = true;
                             效果层素材2.Items[效果层素材2.Items.Count - 1].EnsureVisible();
-                            byte[] bb = System.Text.Encoding.Default.GetBytes(name);
-                            System.Array.Resize(ref bb, 26);
-                            ByteCopy(素材文件, 5, bb, 0, 26);
+                            byte[] nameBytes = System.Text.Encoding.Default.GetBytes(name);
+                            System.Array.Resize(ref nameBytes, 26);
+                            ByteCopy(素材文件, 5, nameBytes, 0, 26);
                         }
                     }
 
@@ -168,9 +168,9 @@ namespace WindowsFormsApplication1
                             动作层素材2.SelectedItems.Clear();
                             动作层素材2.Items[动作层素材2.Items.Count - 1].Selected = true;
                             动作层素材2.Items[动作层素材2.Items.Count - 1].EnsureVisible();
-                            byte[] bb = System.Text.Encoding.Default.GetBytes(name);
-                            System.Array.Resize(ref bb, 26);
-                            ByteCopy(素材文件, 5, bb, 0, 26);
+                            byte[] nameBytes = System.Text.Encoding.Default.GetBytes(name);
+                            System.Array.Resize(ref nameBytes, 26);
+                            ByteCopy(素材文件, 5, nameBytes, 0, 26);
                         }
                     }
 
@@ -216,38 +216,38 @@ namespace WindowsFormsApplication1
                 else if (lab.BackColor == 效果颜色) leixing = ".SOE";
                 else leixing = ".SOR";
 
-                int z;
+                int repeat;
                 OpenFileDialog ofd = new OpenFileDialog();
                 ofd.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + lab.Text + leixing;
                 byte[] Buff = new byte[1];
-                string filename2 = ofd.FileName;
+                string clipFile = ofd.FileName;
                 // A clip file that is missing or too short to hold byte 37 leaves the boxes as they
                 // are, and no empty file is created.
-                if (!File.Exists(filename2) || new FileInfo(filename2).Length < 38) return;
-                using (FileStream fs2 = new FileStream(filename2, FileMode.OpenOrCreate, FileAccess.Read))
+                if (!File.Exists(clipFile) || new FileInfo(clipFile).Length < 38) return;
+                using (FileStream fs = new FileStream(clipFile, FileMode.OpenOrCreate, FileAccess.Read))
                 {
-                    Buff = new byte[fs2.Length];
-                    int bytesRead2 = fs2.Read(Buff, 0, (int)fs2.Length);
-                    fs2.Close();
-                    z = Buff[37];
+                    Buff = new byte[fs.Length];
+                    int bytesRead = fs.Read(Buff, 0, (int)fs.Length);
+                    fs.Close();
+                    repeat = Buff[37];
                     // When byte 36 is above 1, or byte 37 is 0, the length uses a factor of 1.
-                    if (Buff[36] > 1 || z == 0) z = 1;
+                    if (Buff[36] > 1 || repeat == 0) repeat = 1;
                 }
 
                 // On the motion layer a clip is 2 px per step per repeat at the current zoom,
-                // unless byte 36 is above 1 or byte 37 is 0. Example: Width 240, z=3, zoom 2 gives
+                // unless byte 36 is above 1 or byte 37 is 0. Example: Width 240, repeat=3, zoom 2 gives
                 // 240/2/3/2 = 20.
-                int rr = lab.Width / 2 / z / 放大倍率;
+                int length = lab.Width / 2 / repeat / 放大倍率;
 
                 坐标起点.Text = ((lab.Left - 动作预览.Width) / 2 / 放大倍率).ToString();
-                坐标长度.Text = rr.ToString();
+                坐标长度.Text = length.ToString();
             }
             else
             {
                 // Other layers use 4 px per unit at the current zoom, with no repeat factor.
-                int rr = lab.Width / 4;
+                int length = lab.Width / 4;
                 坐标起点.Text = ((lab.Left - 动作预览.Width) / 4 / 放大倍率).ToString();
-                坐标长度.Text = (rr / 放大倍率).ToString();
+                坐标长度.Text = (length / 放大倍率).ToString();
             }
         }
 
@@ -266,26 +266,26 @@ namespace WindowsFormsApplication1
                 else if (lab.BackColor == 效果颜色) leixing = ".SOE";
                 else leixing = ".SOR";
 
-                int z;
+                int repeat;
                 OpenFileDialog ofd = new OpenFileDialog();
                 ofd.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + lab.Text + leixing;
                 byte[] Buff = new byte[1];
-                string filename2 = ofd.FileName;
-                if (!File.Exists(filename2) || new FileInfo(filename2).Length < 38) return;
-                using (FileStream fs2 = new FileStream(filename2, FileMode.OpenOrCreate, FileAccess.Read))
+                string clipFile = ofd.FileName;
+                if (!File.Exists(clipFile) || new FileInfo(clipFile).Length < 38) return;
+                using (FileStream fs = new FileStream(clipFile, FileMode.OpenOrCreate, FileAccess.Read))
                 {
-                    Buff = new byte[fs2.Length];
-                    int bytesRead2 = fs2.Read(Buff, 0, (int)fs2.Length);
-                    fs2.Close();
-                    z = Buff[37];
-                    if (Buff[36] > 1 || z == 0) z = 1;
+                    Buff = new byte[fs.Length];
+                    int bytesRead = fs.Read(Buff, 0, (int)fs.Length);
+                    fs.Close();
+                    repeat = Buff[37];
+                    if (Buff[36] > 1 || repeat == 0) repeat = 1;
                 }
 
 
                 // The inverse of the conversion in 坐标修改: the typed start and length are scaled
                 // back to pixels, and the preview column width is added back as the left margin.
                 lab.Left = int.Parse(坐标起点.Text) * 2 * 放大倍率 + 动作预览.Width;
-                lab.Width = int.Parse(坐标长度.Text) * 2 * z * 放大倍率;
+                lab.Width = int.Parse(坐标长度.Text) * 2 * repeat * 放大倍率;
             }
             else
             {
@@ -337,12 +337,12 @@ namespace WindowsFormsApplication1
             if (e.Button == MouseButtons.Right)
             {
                 Point mousePt = lTrackBar2.PointToClient(Control.MousePosition);
-                // Each slider column is 40 px wide; q is the column index under the mouse, and
+                // Each slider column is 40 px wide; column is the index under the mouse, and
                 // 临时灯库 holds the column assignments from index 4.
-                int q = mousePt.X / 40;
-                if (临时灯库[4 + q] != 0)
+                int column = mousePt.X / 40;
+                if (临时灯库[4 + column] != 0)
                 {
-                    自定义删除.Tag = q;
+                    自定义删除.Tag = column;
                     自定义删除.Show(lTrackBar2, e.Location);
                 }
             }
@@ -380,14 +380,14 @@ namespace WindowsFormsApplication1
 
         private void listView1_MouseUp(object sender, MouseEventArgs e)
         {
-            int h;
+            int addImage;
 
-            h = lTrackBar1.通道名.Length - 1;
+            addImage = lTrackBar1.通道名.Length - 1;
             if (listView1.SelectedItems.Count > 0)
             {
-                // Only custom attributes (image index h+1) can be removed from the list; Tag -1
+                // Only custom attributes (image index addImage+1) can be removed from the list; Tag -1
                 // tells the remove handler that the item is a list entry and not a slider column.
-                if (e.Button == MouseButtons.Right && listView1.SelectedItems[0].ImageIndex == h + 1)
+                if (e.Button == MouseButtons.Right && listView1.SelectedItems[0].ImageIndex == addImage + 1)
                 {
                     自定义删除.Tag = -1;
                     自定义删除.Show(listView1, e.Location);
@@ -458,26 +458,26 @@ namespace WindowsFormsApplication1
 
             if (listView1.SelectedItems.Count > 0)
             {
-                int h;
-                h = lTrackBar1.通道名.Length - 1;
+                int addImage;
+                addImage = lTrackBar1.通道名.Length - 1;
 
-                if (listView1.SelectedItems[0].Index > h - 1)
+                if (listView1.SelectedItems[0].Index > addImage - 1)
                 {
 
                     // The last built-in image index marks the "add new attribute" item: dropping
-                    // it asks for a name and puts a custom entry (image h+1) above a fresh "add"
+                    // it asks for a name and puts a custom entry (image addImage+1) above a fresh "add"
                     // item.
-                    if (listView1.SelectedItems[0].ImageIndex == h)
+                    if (listView1.SelectedItems[0].ImageIndex == addImage)
                     {
                         if (label27.Text.Length > 5)
                         {
-                            添加 a = new 添加();
-                            a.ShowDialog();
+                            添加 dialog = new 添加();
+                            dialog.ShowDialog();
 
                             listView1.Items[listView1.Items.Count - 1].Remove();
 
-                            listView1.Items.Add(a.Tname.Text, h + 1);
-                            listView1.Items.Add("添加新属性", h);
+                            listView1.Items.Add(dialog.Tname.Text, addImage + 1);
+                            listView1.Items.Add("添加新属性", addImage);
 
                             保存自定义参数();
                         }
@@ -594,9 +594,9 @@ namespace WindowsFormsApplication1
                     // Loads the first fixture's record of every step into 临时步数 (16 bytes per step)
                     // so the first fixture, selected above, is shown without going through the
                     // click handler. Only motion (1) and slide (3) clips have this layout.
-                    for (int v = 0; v < 素材文件[32]; v++)
+                    for (int step = 0; step < 素材文件[32]; step++)
                     {
-                        ByteCopy(临时步数, v * 16, 素材文件, 1024 + v * 1024, 16);
+                        ByteCopy(临时步数, step * 16, 素材文件, 1024 + step * 1024, 16);
                     }
                 }
                 已选灯具列表.Click += 已选灯具列表_Click;
@@ -655,27 +655,27 @@ namespace WindowsFormsApplication1
                 // left as they are.
                 if (偏移.Checked && 偏移值 != 0)
                 {
-                    // Per-fixture offset: for fixture k1, step ii is moved to step (ii +
-                    // k1*offset) mod total steps. With 8 total steps and an offset of 2, fixture 3
+                    // Per-fixture offset: for each fixture, step is moved to step (step +
+                    // fixture*offset) mod total steps. With 8 total steps and an offset of 2, fixture 3
                     // takes its step 0 at step 6, so each fixture runs the same move shifted in
                     // time.
-                    for (int k1 = 0; k1 < 素材文件[33]; k1++)
+                    for (int fixture = 0; fixture < 素材文件[33]; fixture++)
                     {
                         // The fixture's 16-byte records are collected from every step block first,
                         // so the writes below do not overwrite records that have not yet been
                         // read.
-                        byte[] nr = new byte[素材文件[32] * 16];
-                        for (int ii = 0; ii < 素材文件[32]; ii++)
+                        byte[] records = new byte[素材文件[32] * 16];
+                        for (int step = 0; step < 素材文件[32]; step++)
                         {
-                            ByteCopy(nr, ii * 16, 素材文件, 1024 + k1 * 16 + ii * 1024, 16);
+                            ByteCopy(records, step * 16, 素材文件, 1024 + fixture * 16 + step * 1024, 16);
                         }
                         //自己写法
-                        for (int iii = 0; iii < 素材文件[32]; iii++)
+                        for (int step = 0; step < 素材文件[32]; step++)
                         {
                             // This relies on 总步数 being nonzero and matching 素材文件[32]; an index
-                            // from nr past the copied length can go out of range.
-                            int rrr = (iii + k1 * int.Parse(偏移步数.Text)) % int.Parse(总步数.Text);
-                            ByteCopy(素材文件, 1024 + k1 * 16 + iii * 1024, nr, rrr * 16, 16);
+                            // from records past the copied length can go out of range.
+                            int srcStep = (step + fixture * int.Parse(偏移步数.Text)) % int.Parse(总步数.Text);
+                            ByteCopy(素材文件, 1024 + fixture * 16 + step * 1024, records, srcStep * 16, 16);
                         }
                     }
                 }
@@ -690,9 +690,9 @@ namespace WindowsFormsApplication1
 
                 if (选中素材列表 == 1 || 选中素材列表 == 3)
                 {
-                    for (int v = 0; v < 素材文件[32]; v++)
+                    for (int step = 0; step < 素材文件[32]; step++)
                     {
-                        ByteCopy(临时步数, v * 16, 素材文件, 1024 + v * 1024, 16);
+                        ByteCopy(临时步数, step * 16, 素材文件, 1024 + step * 1024, 16);
                     }
                 }
                 已选灯具列表.Click += 已选灯具列表_Click;
@@ -726,28 +726,28 @@ namespace WindowsFormsApplication1
             已选灯具列表.Click -= 已选灯具列表_Click;
             已选灯具列表.SelectedIndexChanged -= 已选灯具列表_SelectedIndexChanged;
 
-            int tip1 = 已选灯具列表.SelectedItems[0].Index;
-            int cjwz = 已选灯具列表.InsertionMark.Index;
+            int oldIndex = 已选灯具列表.SelectedItems[0].Index;
+            int newIndex = 已选灯具列表.InsertionMark.Index;
             // With no insertion mark the drop does nothing, and only the handlers are put back.
-            if (cjwz == -1)
+            if (newIndex == -1)
             {
                 已选灯具列表.Click += 已选灯具列表_Click;
                 已选灯具列表.SelectedIndexChanged += 已选灯具列表_SelectedIndexChanged;
             }
             else
             {
-                if (已选灯具列表.InsertionMark.AppearsAfterItem) cjwz++;
-                ListViewItem lvdi = (ListViewItem)e.Data.GetData(typeof(ListViewItem));
+                if (已选灯具列表.InsertionMark.AppearsAfterItem) newIndex++;
+                ListViewItem dragged = (ListViewItem)e.Data.GetData(typeof(ListViewItem));
                 已选灯具列表.BeginUpdate();
                 // A clone is inserted before the original is removed, because a ListViewItem
                 // cannot belong to the list twice.
-                已选灯具列表.Items.Insert(cjwz, (ListViewItem)lvdi.Clone());
-                已选灯具列表.Items.Remove(lvdi);
+                已选灯具列表.Items.Insert(newIndex, (ListViewItem)dragged.Clone());
+                已选灯具列表.Items.Remove(dragged);
                 已选灯具列表.EndUpdate();
 
                 // Rebuilds the 128-byte address table at 素材文件[48] from the new list order: two
                 // bytes per fixture, so 64 fixtures at most.
-                byte[] dz = new byte[128];
+                byte[] buffer = new byte[128];
 
                 for (int i = 0; i < 已选灯具列表.Items.Count; i++)
                 {
@@ -758,53 +758,52 @@ namespace WindowsFormsApplication1
                     txt = txt.Replace(" ", "");
                     string zu = txt.Substring(0, 1);
                     txt = txt.Substring(0, txt.IndexOf('-'));
-                    string szi = Regex.Replace(txt, @"[^\d]*", "");
-                    int ii = int.Parse(szi);
-                    if (zu == "B") ii += 512;
-                    if (zu == "C") ii += 1024;
-                    if (zu == "D") ii += 1536;
-                    int oo = ii;
-                    ByteCopy(dz, i * 2, oo - 1, 2);
+                    string digits = Regex.Replace(txt, @"[^\d]*", "");
+                    int address = int.Parse(digits);
+                    if (zu == "B") address += 512;
+                    if (zu == "C") address += 1024;
+                    if (zu == "D") address += 1536;
+                    ByteCopy(buffer, i * 2, address - 1, 2);
                 }
-                ByteCopy(素材文件, 48, dz, 0, 128);
+                ByteCopy(素材文件, 48, buffer, 0, 128);
 
                 已选灯具列表.Click += 已选灯具列表_Click;
                 已选灯具列表.SelectedIndexChanged += 已选灯具列表_SelectedIndexChanged;
 
                 // The step data must land at the item's final index: when the original sat before
                 // the insert position, removing it moved the inserted item back by one.
-                if (cjwz > tip1) cjwz--;
+                if (newIndex > oldIndex) newIndex--;
                 // Every step block (素材文件[32] of them, each 1024 bytes from offset 1024) holds one
                 // 16-byte record per fixture in list order; each record is moved the same way the
                 // list item was. Example: moving fixture 1 to slot 3 shifts records 2..3 down by
                 // 16 bytes and puts the saved record 1 at 3*16.
-                for (int k1 = 0; k1 < 素材文件[32]; k1++)
+                for (int step = 0; step < 素材文件[32]; step++)
                 {
                     // The span between the old and new positions, in whole 16-byte records; a
                     // zero-length span makes the move leave the block unchanged.
-                    dz = new byte[Math.Abs(cjwz - tip1) * 16];
-                    byte[] hc = new byte[16];
+                    buffer = new byte[Math.Abs(newIndex - oldIndex) * 16];
+                    byte[] saved = new byte[16];
                     // Saves the dragged fixture's record before the span is shifted over it.
-                    ByteCopy(hc, 0, 素材文件, 1024 + k1 * 1024 + tip1 * 16, 16);
+                    ByteCopy(saved, 0, 素材文件, 1024 + step * 1024 + oldIndex * 16, 16);
                     // When moving up, the records from the target up to the old slot shift one
                     // place toward the end, and the saved record goes into the freed target slot.
-                    if (cjwz < tip1)
+                    if (newIndex < oldIndex)
                     {
-                        ByteCopy(dz, 0, 素材文件, 1024 + k1 * 1024 + cjwz * 16, dz.Length);
-                        ByteCopy(素材文件, 1024 + k1 * 1024 + cjwz * 16, hc, 0, 16);
-                        ByteCopy(素材文件, 1024 + k1 * 1024 + (cjwz + 1) * 16, dz, 0, dz.Length);
+                        ByteCopy(buffer, 0, 素材文件, 1024 + step * 1024 + newIndex * 16, buffer.Length);
+                        ByteCopy(素材文件, 1024 + step * 1024 + newIndex * 16, saved, 0, 16);
+                        ByteCopy(素材文件, 1024 + step * 1024 + (newIndex + 1) * 16, buffer, 0, buffer.Length);
                     }
                     else
                     {
                         // When moving down, the records after the old slot shift one place toward
                         // the start, and the saved record goes into the target slot.
-                        ByteCopy(dz, 0, 素材文件, 1024 + k1 * 1024 + (tip1 + 1) * 16, dz.Length);
-                        ByteCopy(素材文件, 1024 + k1 * 1024 + tip1 * 16, dz, 0, dz.Length);
-                        ByteCopy(素材文件, 1024 + k1 * 1024 + cjwz * 16, hc, 0, 16);
+                        ByteCopy(buffer, 0, 素材文件, 1024 + step * 1024 + (oldIndex + 1) * 16, buffer.Length);
+                        ByteCopy(素材文件, 1024 + step * 1024 + oldIndex * 16, buffer, 0, buffer.Length);
+                        ByteCopy(素材文件, 1024 + step * 1024 + newIndex * 16, saved, 0, 16);
                     }
                 }
 
-                已选灯具列表.Items[cjwz].Selected = true;
+                已选灯具列表.Items[newIndex].Selected = true;
             }
         }
         private void 已选灯具列表_MouseDown(object sender, MouseEventArgs e)
@@ -845,7 +844,7 @@ namespace WindowsFormsApplication1
 
         private void 同步演示定时_Tick(object sender, EventArgs e)
         {
-            int J;
+            int frame;
             byte[] 有_无, 动作;
 
             if (Music.PlayState != PlayStates.Play)
@@ -869,10 +868,10 @@ namespace WindowsFormsApplication1
                 当前时间.Text = Music.GetFormatTime();
                 // With music playing, the position follows playback progress (0..1) across the
                 // waveform width, and 75 aligns it to the timeline origin.
-                double rr = Music.Schedule * waveDisplay.Width + 75;
-                动作线1.Left = (int)rr;
-                动作背景线1.Left = (int)rr + 动作层2.AutoScrollPosition.X;
-                音乐线1.Left = (int)rr - 73;
+                double linePos = Music.Schedule * waveDisplay.Width + 75;
+                动作线1.Left = (int)linePos;
+                动作背景线1.Left = (int)linePos + 动作层2.AutoScrollPosition.X;
+                音乐线1.Left = (int)linePos - 73;
                 Point p = 音乐区.AutoScrollPosition;
                 p.X = 音乐线1.Left / (音乐区.Width - 100) * (音乐区.Width - 100);
                 p.Y = Math.Abs(动作层2.AutoScrollPosition.Y);
@@ -882,16 +881,16 @@ namespace WindowsFormsApplication1
                 动作刻度.Left = 动作层2.AutoScrollPosition.X;
             }
 
-            // J is the frame under the play line: 2 px per frame at the current zoom, measured
+            // frame is the one under the play line: 2 px per frame at the current zoom, measured
             // past the preview column. Example: Left 300, column 100, zoom 2 gives frame 50.
-            J = (动作线1.Left - 效果预览.Width) / (2 * 放大倍率);
-            if (J < 同步演示.Length / fsize)
+            frame = (动作线1.Left - 效果预览.Width) / (2 * 放大倍率);
+            if (frame < 同步演示.Length / fsize)
             {
             }
             else
             {
                 // Past the last frame of 同步演示 playback wraps to frame 0.
-                J = 0;
+                frame = 0;
                 动作线1.Left = 动作预览.Width;
                 音乐线1.Left = 0;
             }
@@ -899,14 +898,14 @@ namespace WindowsFormsApplication1
             动作 = new byte[fsize];
             动作刻度.Left = 动作层2.AutoScrollPosition.X;
 
-            ByteCopy(动作, 0, 同步演示, J * fsize, fsize);
+            ByteCopy(动作, 0, 同步演示, frame * fsize, fsize);
             if (进入滑步 > 0)
             {
                 // While a slide is active, the coverage mask is applied only when the slide does
                 // not follow the motion.
-                if (是否跟随动作 == 0) ByteCopy(有_无, 0, fugai, J * fsize, fsize);
+                if (是否跟随动作 == 0) ByteCopy(有_无, 0, fugai, frame * fsize, fsize);
             }
-            else ByteCopy(有_无, 0, fugai, J * fsize, fsize);
+            else ByteCopy(有_无, 0, fugai, frame * fsize, fsize);
 
             for (int i = 0; i < fsize; i++)
             {
@@ -928,43 +927,43 @@ namespace WindowsFormsApplication1
             // The effect being edited is written back first, so the copy has its clips as they are now.
             保存块到工程();
             int i = int.Parse(非音频列表.Tag.ToString());
-            byte[] fzwj = new byte[1];
+            byte[] effectData = new byte[1];
             int yuan = 0;
             int shu = 0;
             // The table at 24576 holds a 2-byte count followed by 2-byte start blocks: effect i
             // spans from entry i to entry i+1, in 4096-byte blocks.
             yuan = ByteCopy(yuan, 总工程, 24578 + i * 2, 2);
             shu = ByteCopy(shu, 总工程, 24578 + (i + 1) * 2, 2);
-            int rs = shu - yuan;
-            System.Array.Resize(ref fzwj, rs * 4096);
-            ByteCopy(fzwj, 0, 总工程, yuan * 4096, rs * 4096);
+            int blockCount = shu - yuan;
+            System.Array.Resize(ref effectData, blockCount * 4096);
+            ByteCopy(effectData, 0, 总工程, yuan * 4096, blockCount * 4096);
 
-            string num = (非音频列表.Items.Count + 1).ToString();
-            string name = "效果" + num + "(复制)";
-            ListViewItem lvi = 非音频列表.Items.Add(num);
+            string number = (非音频列表.Items.Count + 1).ToString();
+            string name = "效果" + number + "(复制)";
+            ListViewItem lvi = 非音频列表.Items.Add(number);
             lvi.SubItems.Add(name);
             // The copy's title at 6 takes its listed name, as 保存块到工程 writes it.
             byte[] 标题 = Encoding.Default.GetBytes(name);
             System.Array.Resize(ref 标题, 26);
-            ByteCopy(fzwj, 6, 标题, 0, 26);
+            ByteCopy(effectData, 6, 标题, 0, 26);
 
             i = 0;
             i = ByteCopy(i, 总工程, 24576, 2);
             yuan = 0;
-            // Adds one table entry: the new effect starts where the last one ended and takes rs
+            // Adds one table entry: the new effect starts where the last one ended and takes blockCount
             // blocks. The data is then appended after resizing.
             i++;
             yuan = ByteCopy(yuan, 总工程, 24576 + i * 2, 2);
-            ByteCopy(总工程, 24576 + (i + 1) * 2, yuan + rs, 2);
+            ByteCopy(总工程, 24576 + (i + 1) * 2, yuan + blockCount, 2);
             ByteCopy(总工程, 24576, i, 2);
-            System.Array.Resize(ref 总工程, 总工程.Length + rs * 4096);
-            ByteCopy(总工程, yuan * 4096, fzwj, 0, rs * 4096);
+            System.Array.Resize(ref 总工程, 总工程.Length + blockCount * 4096);
+            ByteCopy(总工程, yuan * 4096, effectData, 0, blockCount * 4096);
         }
 
         private void 偏移设置_Click(object sender, EventArgs e)
         {
-            中心偏移 asdf = new 中心偏移(this);
-            asdf.ShowDialog();
+            中心偏移 dialog = new 中心偏移(this);
+            dialog.ShowDialog();
         }
 
         private void button28_Click(object sender, EventArgs e)
