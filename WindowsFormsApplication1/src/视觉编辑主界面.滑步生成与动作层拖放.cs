@@ -15,12 +15,12 @@ namespace WindowsFormsApplication1
     {
         private void button14_Click(object sender, EventArgs e)
         {
-            滑步设置 aaa = new 滑步设置(this);
-            aaa.ShowDialog();
+            滑步设置 dialog = new 滑步设置(this);
+            dialog.ShowDialog();
             if (滑步生成 == true)
             {
                 #region 滑步步数生成算法
-                占用通道.Text = aaa.临时.Items.Count.ToString();
+                占用通道.Text = dialog.临时.Items.Count.ToString();
 
                 // Scratch buffer of 1000 × 1024 bytes; it receives a snapshot of up to 255
                 // existing steps of the material before they are overwritten below.
@@ -32,13 +32,13 @@ namespace WindowsFormsApplication1
                 this.ByteCopy(素材文件, 1024, 临时步数, 0, 255 * 1024);
                 // Bytes 176..191 of the material hold the 16-byte channel map. The previous map
                 // goes to the dialog before the map from lTrackBar1 replaces it.
-                this.ByteCopy(素材文件, 176, aaa.选择通道, 0, 16);
+                this.ByteCopy(素材文件, 176, dialog.选择通道, 0, 16);
                 this.ByteCopy(lTrackBar1.通道图, 0, 素材文件, 176, 16);
 
                 // FillStart is the first channel slot written for each fixture. Every fill index
-                // below is FillStart + f, so slots before it keep what is already there.
+                // below is FillStart + ch, so slots before it keep what is already there.
                 int FillStart = 0;   //填充步数起始，填充IC为0，道具为1。
-                if (aaa.checkBox1.Checked == false)
+                if (dialog.checkBox1.Checked == false)
                 {
                     // The checkbox is inverted: unchecked stores 1 in byte 42, and checked stores
                     // 0.
@@ -59,61 +59,61 @@ namespace WindowsFormsApplication1
                 ListStep.Items.Clear();
 
                 // Fixtures per group, rounded to the nearest whole number. For example, 10
-                // fixtures in 3 groups gives 3.33, so TempCount is 3. Group.SelectedIndex is
+                // fixtures in 3 groups gives 3.33, so groupSize is 3. Group.SelectedIndex is
                 // zero-based, hence the + 1.
-                double temp = (double)aaa.lstRead.Items.Count / (aaa.Group.SelectedIndex + 1);
+                double perGroup = (double)dialog.lstRead.Items.Count / (dialog.Group.SelectedIndex + 1);
                 // delay is the number of adjacent fixtures lit together in one step (1 or more),
                 // taken from the zero-based Count selection.
-                int delay = aaa.Count.SelectedIndex + 1;
+                int delay = dialog.Count.SelectedIndex + 1;
                 // Byte offsets below are 1024 + fixture * 16 + step * 1024 + channel. For example,
                 // fixture 2, step 3, channel 1 with FillStart 0 gives 1024 + 32 + 3072 + 1 = 4129.
-                int TempCount = (int)System.Math.Round(temp);
+                int groupSize = (int)System.Math.Round(perGroup);
 
                 //正常的填充
-                for (int i = 0; i < TempCount; i++)
+                for (int i = 0; i < groupSize; i++)
                 {
-                    // Base pass: every fixture in the first TempCount steps gets the tongMIN value
+                    // Base pass: every fixture in the first groupSize steps gets the tongMIN value
                     // in all its channel slots. The pattern passes below then overwrite only the
                     // lit fixtures.
-                    for (int j = 0; j < aaa.lstRead.Items.Count; j++)
+                    for (int j = 0; j < dialog.lstRead.Items.Count; j++)
                     {
-                        for (int k = 0; k < aaa.临时.Items.Count - FillStart; k++)
-                            素材文件[1024 + j * 16 + i * 16 * 64 + FillStart + k] = byte.Parse(aaa.tongMIN.Text);
+                        for (int k = 0; k < dialog.临时.Items.Count - FillStart; k++)
+                            素材文件[1024 + j * 16 + i * 16 * 64 + FillStart + k] = byte.Parse(dialog.tongMIN.Text);
                     }
                 }
 
                 // With 渐变 checked, only two steps are listed and the fade is applied per step. The
                 // free and delay branches are skipped entirely.
-                if (aaa.渐变.Checked == true)    //预照true，后面else语句不执行，填充与上面的代码一样进行两步，最后后一步降为flashMIN,前一步渐变到各值
+                if (dialog.渐变.Checked == true)    //预照true，后面else语句不执行，填充与上面的代码一样进行两步，最后后一步降为flashMIN,前一步渐变到各值
                 {
-                    渐变时间.Text = aaa.渐变时间.Text;
+                    渐变时间.Text = dialog.渐变时间.Text;
                     每步渐变.Checked = true;
                     for (int i = 0; i < 2; i++)
                     {
-                        string a = (ListStep.Items.Count + 1).ToString();
-                        ListViewItem b = ListStep.Items.Add(a);
+                        string number = (ListStep.Items.Count + 1).ToString();
+                        ListViewItem item = ListStep.Items.Add(number);
                         // Each list row shows dwell time as byte 37 × 100 ms. For example, byte 37
                         // = 5 shows "停留500ms".
-                        b.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
+                        item.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
                     }
                     总步数.Text = 2.ToString();
-                    for (int g = 0; g < aaa.Group.SelectedIndex + 1; g++)     //u
+                    for (int group = 0; group < dialog.Group.SelectedIndex + 1; group++)     //u
                     {
-                        for (int h = 0; h < aaa.lstRead.Items.Count; h++)
+                        for (int start = 0; start < dialog.lstRead.Items.Count; start++)
                         {
-                            for (int f = 0; f < aaa.临时.Items.Count - FillStart; f++)
+                            for (int ch = 0; ch < dialog.临时.Items.Count - FillStart; ch++)
                             {
                                 //在一个组的时间内的步数设置
-                                for (int i = h; i < h + delay; i++)
+                                for (int i = start; i < start + delay; i++)
                                 {
-                                    int ii = i;
+                                    int fixture = i;
                                     // Wraps a fixture index that runs past the group back to its
-                                    // start. For example, TempCount 4, h 3, delay 2 gives indexes
+                                    // start. For example, groupSize 4, start 3, delay 2 gives indexes
                                     // 3 and 0.
-                                    if (i >= TempCount) ii = i - TempCount;
+                                    if (i >= groupSize) fixture = i - groupSize;
                                     // The extra + 1024 places this write in step 1 (the second
-                                    // step), with fixture index g * TempCount + ii.
-                                    素材文件[1024 + (g * TempCount + ii) * 16 + 1024 + FillStart + f] = aaa.临时通道数组值[f + FillStart];  //不包括通信部分    
+                                    // step), with fixture index group * groupSize + fixture.
+                                    素材文件[1024 + (group * groupSize + fixture) * 16 + 1024 + FillStart + ch] = dialog.临时通道数组值[ch + FillStart];  //不包括通信部分    
                                 }
                             }
                         }
@@ -122,103 +122,103 @@ namespace WindowsFormsApplication1
                 else
                 {
                     每步渐变.Checked = false;
-                    if (aaa.free.Checked == true)
+                    if (dialog.free.Checked == true)
                     {
-                        byte[] a = new byte[aaa.lstRead.Items.Count];
+                        byte[] mask = new byte[dialog.lstRead.Items.Count];
                         // In free mode the step count comes from listBox1, and each step has its
                         // own on/off mask in 虚拟分组.
-                        TempCount = aaa.listBox1.Items.Count;
-                        if (aaa.Style.SelectedIndex == 0 || aaa.Style.SelectedIndex == 3)  //单步跳跃     倒跳
+                        groupSize = dialog.listBox1.Items.Count;
+                        if (dialog.Style.SelectedIndex == 0 || dialog.Style.SelectedIndex == 3)  //单步跳跃     倒跳
                         {
-                            for (int h = 0; h < TempCount; h++)
+                            for (int row = 0; row < groupSize; row++)
                             {
-                                string t = (ListStep.Items.Count + 1).ToString();
-                                ListViewItem bbb = this.ListStep.Items.Add(t);
-                                bbb.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
+                                string number = (ListStep.Items.Count + 1).ToString();
+                                ListViewItem item = this.ListStep.Items.Add(number);
+                                item.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
                             }
-                            for (int i = 0; i < TempCount; i++)
+                            for (int i = 0; i < groupSize; i++)
                             {
                                 // Row i of 虚拟分组 is a mask with one byte per fixture. Only fixtures
                                 // whose mask byte is 1 receive the channel values in step i.
-                                this.ByteCopy(a, 0, aaa.虚拟分组, i * a.Length, a.Length);
-                                for (int f = 0; f < aaa.临时.Items.Count - FillStart; f++)
+                                this.ByteCopy(mask, 0, dialog.虚拟分组, i * mask.Length, mask.Length);
+                                for (int ch = 0; ch < dialog.临时.Items.Count - FillStart; ch++)
                                 {
-                                    for (int j = 0; j < a.Length; j++)
+                                    for (int j = 0; j < mask.Length; j++)
                                     {
-                                        if (a[j] == 1)     //等于1的灯进行跳动
+                                        if (mask[j] == 1)     //等于1的灯进行跳动
                                         {
-                                            素材文件[1024 + j * 16 + i * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];  //不包括通信部分
+                                            素材文件[1024 + j * 16 + i * 16 * 64 + FillStart + ch] = dialog.临时通道数组值[ch + FillStart];  //不包括通信部分
                                         }
                                     }
                                 }
                             }
 
-                            总步数.Text = TempCount.ToString();
+                            总步数.Text = groupSize.ToString();
                         }
 
-                        if (aaa.Style.SelectedIndex == 1)  //逐步亮
+                        if (dialog.Style.SelectedIndex == 1)  //逐步亮
                         {
-                            for (int i = 0; i < TempCount; i++)
+                            for (int i = 0; i < groupSize; i++)
                             {
-                                string b = (ListStep.Items.Count + 1).ToString();
-                                ListViewItem bbb = this.ListStep.Items.Add(b);
-                                bbb.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
+                                string number = (ListStep.Items.Count + 1).ToString();
+                                ListViewItem item = this.ListStep.Items.Add(number);
+                                item.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
                             }
 
-                            for (int i = 0; i < TempCount; i++)
+                            for (int i = 0; i < groupSize; i++)
                             {
                                 // Build-up: step i reads the first (i + 1) mask rows together.
                                 // Fixtures lit in any earlier row stay lit, so the pattern grows
                                 // step by step.
-                                a = new byte[aaa.lstRead.Items.Count * (i + 1)];
-                                this.ByteCopy(a, 0, aaa.虚拟分组, 0, a.Length);    //填充比较全面
-                                for (int f = 0; f < aaa.临时.Items.Count - FillStart; f++)
+                                mask = new byte[dialog.lstRead.Items.Count * (i + 1)];
+                                this.ByteCopy(mask, 0, dialog.虚拟分组, 0, mask.Length);    //填充比较全面
+                                for (int ch = 0; ch < dialog.临时.Items.Count - FillStart; ch++)
                                 {
-                                    for (int j = 0; j < a.Length; j++)
+                                    for (int j = 0; j < mask.Length; j++)
                                     {
-                                        if (a[j] == 1)
+                                        if (mask[j] == 1)
                                         {
-                                            int jj = j;
+                                            int fixture = j;
                                             // Maps a position in the concatenated mask rows back
                                             // to a fixture index by taking it modulo the fixture
                                             // count.
-                                            if (j >= aaa.lstRead.Items.Count)
-                                                jj = j % aaa.lstRead.Items.Count;
-                                            素材文件[1024 + jj * 16 + i * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];  //不包括通信部分
+                                            if (j >= dialog.lstRead.Items.Count)
+                                                fixture = j % dialog.lstRead.Items.Count;
+                                            素材文件[1024 + fixture * 16 + i * 16 * 64 + FillStart + ch] = dialog.临时通道数组值[ch + FillStart];  //不包括通信部分
                                         }
                                     }
                                 }
                             }
-                            总步数.Text = TempCount.ToString();
+                            总步数.Text = groupSize.ToString();
                         }
-                        if (aaa.Style.SelectedIndex == 2)
+                        if (dialog.Style.SelectedIndex == 2)
                         {
-                            for (int i = 0; i < TempCount; i++)
+                            for (int i = 0; i < groupSize; i++)
                             {
-                                string b = (ListStep.Items.Count + 1).ToString();
-                                ListViewItem bbb = this.ListStep.Items.Add(b);
-                                bbb.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
+                                string number = (ListStep.Items.Count + 1).ToString();
+                                ListViewItem item = this.ListStep.Items.Add(number);
+                                item.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
                             }
-                            for (int i = 0; i < TempCount; i++)
+                            for (int i = 0; i < groupSize; i++)
                             {
-                                a = new byte[aaa.lstRead.Items.Count * (i + 1)];
-                                this.ByteCopy(a, 0, aaa.虚拟分组, 0, a.Length);    //填充比较全面
-                                for (int f = 0; f < aaa.临时.Items.Count - FillStart; f++)
+                                mask = new byte[dialog.lstRead.Items.Count * (i + 1)];
+                                this.ByteCopy(mask, 0, dialog.虚拟分组, 0, mask.Length);    //填充比较全面
+                                for (int ch = 0; ch < dialog.临时.Items.Count - FillStart; ch++)
                                 {
-                                    for (int j = 0; j < a.Length; j++)
+                                    for (int j = 0; j < mask.Length; j++)
                                     {
-                                        if (a[j] == 1)
+                                        if (mask[j] == 1)
                                         {
-                                            int jj = j;
-                                            if (j >= aaa.lstRead.Items.Count)
-                                                jj = j % aaa.lstRead.Items.Count;
-                                            素材文件[1024 + jj * 16 + i * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];  //不包括通信部分
+                                            int fixture = j;
+                                            if (j >= dialog.lstRead.Items.Count)
+                                                fixture = j % dialog.lstRead.Items.Count;
+                                            素材文件[1024 + fixture * 16 + i * 16 * 64 + FillStart + ch] = dialog.临时通道数组值[ch + FillStart];  //不包括通信部分
                                         }
                                     }
                                 }
                             }
 
-                            总步数.Text = TempCount.ToString();
+                            总步数.Text = groupSize.ToString();
 
                             // back is forced on only while back_Click runs, so that handler takes
                             // the fall-back path. It is cleared straight after.
@@ -228,74 +228,74 @@ namespace WindowsFormsApplication1
 
                             // One more step row is appended after the fall-back steps, and 总步数 is
                             // raised by one to match it.
-                            string a1 = (ListStep.Items.Count + 1).ToString();
-                            ListViewItem bbb1 = this.ListStep.Items.Add(a1);
-                            bbb1.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
+                            string lastNumber = (ListStep.Items.Count + 1).ToString();
+                            ListViewItem lastItem = this.ListStep.Items.Add(lastNumber);
+                            lastItem.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
 
                             总步数.Text = (int.Parse(总步数.Text) + 1).ToString();
                         }
-                        if (aaa.Style.SelectedIndex == 4)    // 金字塔
+                        if (dialog.Style.SelectedIndex == 4)    // 金字塔
                         {
-                            // Pyramid step count is the triangular number of TempCount. For
+                            // Pyramid step count is the triangular number of groupSize. For
                             // example, 5 gives 5 * 6 / 2 = 15 steps.
-                            int nnn = TempCount * (TempCount + 1) / 2;   //中间的5，横线数
-                            for (int i = 0; i < nnn; i++)
+                            int stepCount = groupSize * (groupSize + 1) / 2;   //中间的5，横线数
+                            for (int i = 0; i < stepCount; i++)
                             {
-                                string bb = (ListStep.Items.Count + 1).ToString();
-                                ListViewItem item = this.ListStep.Items.Add(bb);
+                                string number = (ListStep.Items.Count + 1).ToString();
+                                ListViewItem item = this.ListStep.Items.Add(number);
                                 item.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
                             }
-                            总步数.Text = (nnn).ToString();
+                            总步数.Text = (stepCount).ToString();
 
-                            // a holds one listBox1-sized mask row per pyramid step. Each y pass
+                            // mask holds one listBox1-sized mask row per pyramid step. Each y pass
                             // lights a diagonal run, then keeps the end column lit in every later
                             // step.
-                            a = new byte[aaa.listBox1.Items.Count * nnn];
-                            for (int cnt = 0, x = 0, y = 0; y < TempCount; y++)   //y一共五次，
+                            mask = new byte[dialog.listBox1.Items.Count * stepCount];
+                            for (int cnt = 0, x = 0, y = 0; y < groupSize; y++)   //y一共五次，
                             {
-                                for (int i = x; i < x + TempCount - y; i++)
+                                for (int i = x; i < x + groupSize - y; i++)
                                 {
-                                    for (int f = 0; f < aaa.临时.Items.Count - FillStart; f++)
+                                    for (int ch = 0; ch < dialog.临时.Items.Count - FillStart; ch++)
                                     {
-                                        a[i * aaa.listBox1.Items.Count + i - x] = 1;
+                                        mask[i * dialog.listBox1.Items.Count + i - x] = 1;
                                     }
                                     cnt++;     //奇数
                                 }
                                 // x becomes the total number of steps used so far. The next run
                                 // starts there and is one step shorter.
                                 x = cnt;
-                                for (int i = x; i < nnn; i++)
+                                for (int i = x; i < stepCount; i++)
                                 {
-                                    for (int f = 0; f < aaa.临时.Items.Count - FillStart; f++)
+                                    for (int ch = 0; ch < dialog.临时.Items.Count - FillStart; ch++)
                                     {
-                                        a[i * aaa.listBox1.Items.Count + TempCount - y - 1] = 1;
+                                        mask[i * dialog.listBox1.Items.Count + groupSize - y - 1] = 1;
                                     }
                                 }
                             }
-                            for (int h = 0; h < nnn; h++)
+                            for (int step = 0; step < stepCount; step++)
                             {
-                                // bb is reloaded for each lit mask entry j with that row of 虚拟分组,
-                                // and its fixtures get the channel values in step h.
-                                byte[] bb = new byte[aaa.lstRead.Items.Count];
-                                byte[] c = new byte[aaa.listBox1.Items.Count];
-                                this.ByteCopy(c, 0, a, h * aaa.listBox1.Items.Count, aaa.listBox1.Items.Count);
-                                for (int f = 0; f < aaa.临时.Items.Count - FillStart; f++)
+                                // groupMask is reloaded for each lit mask entry j with that row of 虚拟分组,
+                                // and its fixtures get the channel values in that step.
+                                byte[] groupMask = new byte[dialog.lstRead.Items.Count];
+                                byte[] row = new byte[dialog.listBox1.Items.Count];
+                                this.ByteCopy(row, 0, mask, step * dialog.listBox1.Items.Count, dialog.listBox1.Items.Count);
+                                for (int ch = 0; ch < dialog.临时.Items.Count - FillStart; ch++)
                                 {
-                                    for (int j = 0; j < c.Length; j++)
+                                    for (int j = 0; j < row.Length; j++)
                                     {
-                                        if (c[j] == 1)
+                                        if (row[j] == 1)
                                         {
-                                            this.ByteCopy(bb, 0, aaa.虚拟分组, j * aaa.lstRead.Items.Count, bb.Length);
+                                            this.ByteCopy(groupMask, 0, dialog.虚拟分组, j * dialog.lstRead.Items.Count, groupMask.Length);
 
-                                            for (int t = 0; t < bb.Length; t++)
+                                            for (int k = 0; k < groupMask.Length; k++)
                                             {
-                                                if (bb[t] == 1)
+                                                if (groupMask[k] == 1)
                                                 {
-                                                    int jj = t;
-                                                    if (j >= TempCount)
-                                                        jj = t % aaa.lstRead.Items.Count;
+                                                    int fixture = k;
+                                                    if (j >= groupSize)
+                                                        fixture = k % dialog.lstRead.Items.Count;
 
-                                                    素材文件[1024 + jj * 16 + h * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];
+                                                    素材文件[1024 + fixture * 16 + step * 16 * 64 + FillStart + ch] = dialog.临时通道数组值[ch + FillStart];
                                                 }
                                             }
                                         }
@@ -308,241 +308,238 @@ namespace WindowsFormsApplication1
 
                     else
                     {
-                        if (aaa.Style.SelectedIndex == 0)   //单步跳跃
+                        if (dialog.Style.SelectedIndex == 0)   //单步跳跃
                         {
-                            for (int i = 0; i < TempCount; i++)
+                            for (int i = 0; i < groupSize; i++)
                             {
-                                string t = (ListStep.Items.Count + 1).ToString();
-                                ListViewItem bbb = this.ListStep.Items.Add(t);
-                                bbb.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
+                                string number = (ListStep.Items.Count + 1).ToString();
+                                ListViewItem item = this.ListStep.Items.Add(number);
+                                item.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
                             }
-                            // Each group g addresses its own fixture block starting at g *
-                            // TempCount, so groups run the same pattern in parallel.
-                            for (int g = 0; g < aaa.Group.SelectedIndex + 1; g++)     //u
+                            // Each group addresses its own fixture block starting at group *
+                            // groupSize, so groups run the same pattern in parallel.
+                            for (int group = 0; group < dialog.Group.SelectedIndex + 1; group++)     //u
                             {
-                                for (int h = 0; h < TempCount; h++)
+                                for (int step = 0; step < groupSize; step++)
                                 {
-                                    for (int f = 0; f < aaa.临时.Items.Count - FillStart; f++)
+                                    for (int ch = 0; ch < dialog.临时.Items.Count - FillStart; ch++)
                                     {
                                         //在一个组的时间内的步数设置
-                                        for (int i = h; i < h + delay; i++)
+                                        for (int i = step; i < step + delay; i++)
                                         {
-                                            int ii = i;
-                                            if (i >= TempCount) ii = i - TempCount;
-                                            素材文件[1024 + (g * TempCount + ii) * 16 + h * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];  //不包括通信部分    
+                                            int fixture = i;
+                                            if (i >= groupSize) fixture = i - groupSize;
+                                            素材文件[1024 + (group * groupSize + fixture) * 16 + step * 16 * 64 + FillStart + ch] = dialog.临时通道数组值[ch + FillStart];  //不包括通信部分    
                                         }
                                     }
                                 }
                             }
-                            总步数.Text = TempCount.ToString();
+                            总步数.Text = groupSize.ToString();
                         }
-                        if (aaa.Style.SelectedIndex == 1)  //逐步亮
+                        if (dialog.Style.SelectedIndex == 1)  //逐步亮
                         {
                             int n = 1;
-                            // Build-up with delay: TempCount / delay steps are generated, rounded
+                            // Build-up with delay: groupSize / delay steps are generated, rounded
                             // up so that the fixtures left over light in a last step, plus one
                             // extra row. For example, 9 fixtures with delay 2 gives 5 + 1 = 6 rows.
-                            for (int i = 0; i < (TempCount + delay - 1) / delay + n; i++)
+                            for (int i = 0; i < (groupSize + delay - 1) / delay + n; i++)
                             {
-                                string b = (ListStep.Items.Count + 1).ToString();
-                                ListViewItem bbb = this.ListStep.Items.Add(b);
-                                bbb.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
+                                string number = (ListStep.Items.Count + 1).ToString();
+                                ListViewItem item = this.ListStep.Items.Add(number);
+                                item.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
                             }
-                            for (int g = 0; g < aaa.Group.SelectedIndex + 1; g++)     //u
+                            for (int group = 0; group < dialog.Group.SelectedIndex + 1; group++)     //u
                             {
-                                for (int h = 0; h < (TempCount + delay - 1) / delay; h++)
+                                for (int step = 0; step < (groupSize + delay - 1) / delay; step++)
                                 {
-                                    for (int f = 0; f < aaa.临时.Items.Count - FillStart; f++)
+                                    for (int ch = 0; ch < dialog.临时.Items.Count - FillStart; ch++)
                                     {
-                                        // Step h lights the first (h + 1) * delay fixtures of the
-                                        // group. The i < TempCount check keeps the last step
+                                        // Each step lights the first (step + 1) * delay fixtures of the
+                                        // group. The i < groupSize check keeps the last step
                                         // inside the group.
-                                        for (int i = 0; i < (h + 1) * delay; i++)
+                                        for (int i = 0; i < (step + 1) * delay; i++)
                                         {
-                                            int ii = i;
-                                            if (i < TempCount)
-                                                素材文件[1024 + (g * TempCount + ii) * 16 + h * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];  //不包括通信部分    
+                                            if (i < groupSize)
+                                                素材文件[1024 + (group * groupSize + i) * 16 + step * 16 * 64 + FillStart + ch] = dialog.临时通道数组值[ch + FillStart];  //不包括通信部分    
                                         }
                                     }
                                 }
                             }
-                            总步数.Text = ((TempCount + delay - 1) / delay + n).ToString();
+                            总步数.Text = ((groupSize + delay - 1) / delay + n).ToString();
                         }
-                        if (aaa.Style.SelectedIndex == 2)    //快捷回退
+                        if (dialog.Style.SelectedIndex == 2)    //快捷回退
                         {
-                            // Only TempCount / delay rows are listed, but the fill below writes
-                            // TempCount steps.
-                            for (int i = 0; i < TempCount / delay; i++) //一个用的步数 i  动脑子想想
+                            // Only groupSize / delay rows are listed, but the fill below writes
+                            // groupSize steps.
+                            for (int i = 0; i < groupSize / delay; i++) //一个用的步数 i  动脑子想想
                             {
-                                string b = (ListStep.Items.Count + 1).ToString();
-                                ListViewItem bbb = this.ListStep.Items.Add(b);
-                                bbb.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
+                                string number = (ListStep.Items.Count + 1).ToString();
+                                ListViewItem item = this.ListStep.Items.Add(number);
+                                item.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
                             }
-                            for (int g = 0; g < aaa.Group.SelectedIndex + 1; g++)     //u
+                            for (int group = 0; group < dialog.Group.SelectedIndex + 1; group++)     //u
                             {
-                                for (int h = 0; h < TempCount; h++)
+                                for (int step = 0; step < groupSize; step++)
                                 {
-                                    for (int f = 0; f < aaa.临时.Items.Count - FillStart; f++)
+                                    for (int ch = 0; ch < dialog.临时.Items.Count - FillStart; ch++)
                                     {
-                                        for (int i = 0; i < (h + 1) * delay; i++)
+                                        for (int i = 0; i < (step + 1) * delay; i++)
                                         {
-                                            素材文件[1024 + (g * TempCount + i) * 16 + h * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];  //不包括通信部分    
+                                            素材文件[1024 + (group * groupSize + i) * 16 + step * 16 * 64 + FillStart + ch] = dialog.临时通道数组值[ch + FillStart];  //不包括通信部分    
                                         }
                                     }
                                 }
                             }
 
-                            总步数.Text = (TempCount / delay).ToString();
+                            总步数.Text = (groupSize / delay).ToString();
 
                             back.Checked = true;     //打开快捷勾选是，表示用回退算法
                             back_Click(sender, e);
                             back.Checked = false;
 
-                            string a1 = (ListStep.Items.Count + 1).ToString();
-                            ListViewItem bbb1 = this.ListStep.Items.Add(a1);
-                            bbb1.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
+                            string lastNumber = (ListStep.Items.Count + 1).ToString();
+                            ListViewItem lastItem = this.ListStep.Items.Add(lastNumber);
+                            lastItem.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
 
 
                             总步数.Text = (int.Parse(总步数.Text) + 1).ToString();
                         }
-                        if (aaa.Style.SelectedIndex == 3)   //窗帘样式
+                        if (dialog.Style.SelectedIndex == 3)   //窗帘样式
                         {
 
                             // The curtain formula divides by delay - 1, so a delay of 1 must take
                             // this single-step path instead.
                             if (delay == 1)     //delay为1时，走回常规逐步亮算法
                             {
-                                for (int i = 0; i < TempCount; i++)
+                                for (int i = 0; i < groupSize; i++)
                                 {
-                                    string t = (this.ListStep.Items.Count + 1).ToString();
-                                    ListViewItem bbb = this.ListStep.Items.Add(t);
-                                    bbb.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
+                                    string number = (this.ListStep.Items.Count + 1).ToString();
+                                    ListViewItem item = this.ListStep.Items.Add(number);
+                                    item.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
                                 }
 
-                                for (int g = 0; g < aaa.Group.SelectedIndex + 1; g++)     //u
+                                for (int group = 0; group < dialog.Group.SelectedIndex + 1; group++)     //u
                                 {
-                                    for (int h = 0; h < TempCount; h++)
+                                    for (int step = 0; step < groupSize; step++)
                                     {
-                                        for (int f = 0; f < aaa.临时.Items.Count - FillStart; f++)
+                                        for (int ch = 0; ch < dialog.临时.Items.Count - FillStart; ch++)
                                         {
                                             //在一个组的时间内的步数设置
-                                            for (int i = h; i < h + delay; i++)
+                                            for (int i = step; i < step + delay; i++)
                                             {
-                                                int ii = i;
-                                                if (i >= TempCount) ii = i - TempCount;
-                                                素材文件[1024 + (g * TempCount + ii) * 16 + h * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];  //不包括通信部分    
+                                                int fixture = i;
+                                                if (i >= groupSize) fixture = i - groupSize;
+                                                素材文件[1024 + (group * groupSize + fixture) * 16 + step * 16 * 64 + FillStart + ch] = dialog.临时通道数组值[ch + FillStart];  //不包括通信部分    
                                             }
                                         }
                                     }
                                 }
 
-                                总步数.Text = TempCount.ToString();
+                                总步数.Text = groupSize.ToString();
                             }
                             else       //delay不为1时，走窗帘算法
                             {
-                                int inde = 0;    //遍历
-                                int d = 0;
-                                int i = 0;
-                                List<int> Which = new List<int>();    //确定第几行
+                                int rowCount = 0;    //遍历
+                                int pos = 0;
+                                int half = 0;
+                                List<int> starts = new List<int>();    //确定第几行
                                 List<int> hang = new List<int>();    //确定第几行是什么
                                 int cols = delay;
                                 //hang
-                                int c = 0;
-                                int l = 0;
-                                // Builds one entry per step: Which is the 1-based first fixture
+                                int start = 0;
+                                int length = 0;
+                                // Builds one entry per step: starts is the 1-based first fixture
                                 // and hang is the run length. Odd rows shrink from the far side
                                 // and even rows grow. For example, delay 3 gives (1,1), (1,2),
                                 // (1,3), (2,2) and so on, until the start reaches the end of the
                                 // group.
-                                while (c + l < TempCount || c < TempCount)
+                                while (start + length < groupSize || start < groupSize)
                                 {
-                                    // d is the position inside a half-cycle of delay - 1 steps.
-                                    // The parity of i selects the growing or the shrinking half.
-                                    d = inde % (cols - 1);
-                                    i = inde / (cols - 1);
-                                    c = (i - i % 2) / 2 * (cols - 1) + 1 + d * (i % 2);
-                                    l = (d + 1) * (1 - i % 2) + (cols - d) * (i % 2);
+                                    // pos is the position inside a half-cycle of delay - 1 steps.
+                                    // The parity of half selects the growing or the shrinking half.
+                                    pos = rowCount % (cols - 1);
+                                    half = rowCount / (cols - 1);
+                                    start = (half - half % 2) / 2 * (cols - 1) + 1 + pos * (half % 2);
+                                    length = (pos + 1) * (1 - half % 2) + (cols - pos) * (half % 2);
 
-                                    Which.Add(c);
-                                    hang.Add(l);
+                                    starts.Add(start);
+                                    hang.Add(length);
 
-                                    inde = inde + 1;
+                                    rowCount = rowCount + 1;
                                 }
 
                                 //填充步数
-                                for (int g = 0; g < aaa.Group.SelectedIndex + 1; g++)
+                                for (int group = 0; group < dialog.Group.SelectedIndex + 1; group++)
                                 {
-                                    for (int k = 0; k < inde; k++)
+                                    for (int k = 0; k < rowCount; k++)
                                     {
-                                        for (int f = 0; f < aaa.临时.Items.Count - FillStart; f++)
+                                        for (int ch = 0; ch < dialog.临时.Items.Count - FillStart; ch++)
                                         {
-                                            // Lights fixtures Which[k] - 1 up to Which[k] - 2 +
-                                            // hang[k] of group g in step k.
-                                            for (int j = Which[k] - 1; j < Which[k] - 1 + hang[k]; j++)   //步数一直在跳，网控卡填充了前几行
+                                            // Lights fixtures starts[k] - 1 up to starts[k] - 2 +
+                                            // hang[k] of group in step k.
+                                            for (int j = starts[k] - 1; j < starts[k] - 1 + hang[k]; j++)   //步数一直在跳，网控卡填充了前几行
                                             {
-                                                素材文件[1024 + (g * TempCount + j) * 16 + k * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];  //不包括通信部分    
+                                                素材文件[1024 + (group * groupSize + j) * 16 + k * 16 * 64 + FillStart + ch] = dialog.临时通道数组值[ch + FillStart];  //不包括通信部分    
                                             }
                                         }
                                     }
                                 }
 
-                                for (int g = 0; g < inde; g++)
+                                for (int step = 0; step < rowCount; step++)
                                 {
-                                    string t = (ListStep.Items.Count + 1).ToString();
-                                    ListViewItem bbb = this.ListStep.Items.Add(t);
-                                    bbb.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
+                                    string number = (ListStep.Items.Count + 1).ToString();
+                                    ListViewItem item = this.ListStep.Items.Add(number);
+                                    item.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
                                 }
-                                总步数.Text = inde.ToString();
+                                总步数.Text = rowCount.ToString();
                             }
                         }
-                        if (aaa.Style.SelectedIndex == 4)    // 金字塔
+                        if (dialog.Style.SelectedIndex == 4)    // 金字塔
                         {
                             // Pyramid with delay treats each run of delay fixtures as one cell, so
-                            // the pyramid is built over TempCount / delay cells. Group g still
-                            // starts at g times the group's fixture count, kept in 组灯数.
-                            int 组灯数 = TempCount;
-                            TempCount = TempCount / delay;
-                            int nnn = TempCount * (TempCount + 1) / 2;   //中间的5，横线数
-                            for (int i = 0; i < nnn; i++)
+                            // the pyramid is built over groupSize / delay cells. Each group still
+                            // starts at group times the group's fixture count, kept in 组灯数.
+                            int 组灯数 = groupSize;
+                            groupSize = groupSize / delay;
+                            int stepCount = groupSize * (groupSize + 1) / 2;   //中间的5，横线数
+                            for (int i = 0; i < stepCount; i++)
                             {
                                 string bb = (ListStep.Items.Count + 1).ToString();
                                 ListViewItem item = this.ListStep.Items.Add(bb);
                                 item.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
                             }
 
-                            总步数.Text = (nnn).ToString();
+                            总步数.Text = (stepCount).ToString();
 
-                            for (int g = 0; g < aaa.Group.SelectedIndex + 1; g++)     //u
+                            for (int group = 0; group < dialog.Group.SelectedIndex + 1; group++)     //u
                             {
-                                int x = 0, truei = 0;    //x上次递归个数，每次加x，直到大于nnn。truei为记录的次数
-                                for (int y = 0; y < TempCount; y++)   //y一共五次，
+                                int x = 0, used = 0;    //x上次递归个数，每次加x，直到大于stepCount。used为记录的次数
+                                for (int y = 0; y < groupSize; y++)   //y一共五次，
                                 {
-                                    for (int i = x; i < x + TempCount - y; i++)
+                                    for (int i = x; i < x + groupSize - y; i++)
                                     {
-                                        for (int f = 0; f < aaa.临时.Items.Count - FillStart; f++)
+                                        for (int ch = 0; ch < dialog.临时.Items.Count - FillStart; ch++)
                                         {
                                             // Cell (i - x) covers fixtures (i - x) * delay up to
                                             // the next cell's start.
                                             for (int j = (i - x) * delay; j < (i - x) * delay + delay; j++)
                                             {
-                                                int jj = j;
-                                                素材文件[1024 + (g * 组灯数 + jj) * 16 + i * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];
+                                                素材文件[1024 + (group * 组灯数 + j) * 16 + i * 16 * 64 + FillStart + ch] = dialog.临时通道数组值[ch + FillStart];
                                             }
                                         }
-                                        truei++;     //奇数
+                                        used++;     //奇数
                                     }
-                                    x = truei;
-                                    for (int i = x; i < nnn; i++)
+                                    x = used;
+                                    for (int i = x; i < stepCount; i++)
                                     {
-                                        for (int f = 0; f < aaa.临时.Items.Count - FillStart; f++)
+                                        for (int ch = 0; ch < dialog.临时.Items.Count - FillStart; ch++)
                                         {
                                             // After each diagonal, the last remaining cell stays
                                             // lit for all later steps, which builds the pyramid's
                                             // right edge.
-                                            for (int j = (TempCount - y) * delay - delay; j < (TempCount - y) * delay; j++)
+                                            for (int j = (groupSize - y) * delay - delay; j < (groupSize - y) * delay; j++)
                                             {
-                                                int jj = j;
-                                                素材文件[1024 + (g * 组灯数 + jj) * 16 + i * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];
+                                                素材文件[1024 + (group * 组灯数 + j) * 16 + i * 16 * 64 + FillStart + ch] = dialog.临时通道数组值[ch + FillStart];
                                             }
                                         }
                                     }
@@ -552,16 +549,16 @@ namespace WindowsFormsApplication1
                     }
 
                     //统一填充
-                    for (int h = 0; h < int.Parse(总步数.Text); h++)
+                    for (int step = 0; step < int.Parse(总步数.Text); step++)
                     {
-                        // Starting at f = 1 leaves the first filled slot to the pattern. All other
+                        // Starting at ch = 1 leaves the first filled slot to the pattern. All other
                         // slots of every selected fixture get the channel values in every
                         // generated step.
-                        for (int f = 1; f < aaa.临时.Items.Count - FillStart; f++)
+                        for (int ch = 1; ch < dialog.临时.Items.Count - FillStart; ch++)
                         {
                             for (int j = 0; j < 已选灯具列表.Items.Count; j++)
                             {
-                                素材文件[1024 + j * 16 + h * 16 * 64 + FillStart + f] = aaa.临时通道数组值[f + FillStart];  //不包括通信部分    
+                                素材文件[1024 + j * 16 + step * 16 * 64 + FillStart + ch] = dialog.临时通道数组值[ch + FillStart];  //不包括通信部分    
                             }
                         }
                     }
@@ -720,37 +717,37 @@ namespace WindowsFormsApplication1
             e.Effect = DragDropEffects.Move;
         }
 
-        private void 显示预埋步数(System.Windows.Forms.Label temp)
+        private void 显示预埋步数(System.Windows.Forms.Label block)
         {
             if (
-                temp.BackColor == 滑步颜色)
+                block.BackColor == 滑步颜色)
             {
                 OpenFileDialog ofd = new OpenFileDialog();
 
                 // The .SOS file is looked up by label text in the 素材 folder beside the project.
                 // A missing file, or one too short to hold byte 45, shows no marker, and no empty
                 // file is created.
-                ofd.FileName = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + temp.Text + ".SOS";  //素材只要名称
-                string bbb = ofd.FileName;     //bbb为素材.SOS
-                if (!File.Exists(bbb) || new FileInfo(bbb).Length < 46) return;
+                ofd.FileName = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + block.Text + ".SOS";  //素材只要名称
+                string clipFile = ofd.FileName;     //clipFile为素材.SOS
+                if (!File.Exists(clipFile) || new FileInfo(clipFile).Length < 46) return;
 
-                using (FileStream sssbbb = new FileStream(bbb, FileMode.OpenOrCreate, FileAccess.Read))
+                using (FileStream fs = new FileStream(clipFile, FileMode.OpenOrCreate, FileAccess.Read))
                 {
-                    byte[] bytes1 = new byte[sssbbb.Length];
-                    int r1 = sssbbb.Read(bytes1, 0, (int)sssbbb.Length);
-                    sssbbb.Close();
+                    byte[] data = new byte[fs.Length];
+                    int bytesRead = fs.Read(data, 0, (int)fs.Length);
+                    fs.Close();
 
-                    int yu = (int)bytes1[45];
-                    int delay = (int)bytes1[37];
-                    if (yu > 0)
+                    int presetSteps = (int)data[45];
+                    int delay = (int)data[37];
+                    if (presetSteps > 0)
                     {
                         Label label = new Label();
-                        // The marker width is yu × dwell × 2 px × zoom, minus a 2 px border. On
+                        // The marker width is presetSteps × dwell × 2 px × zoom, minus a 2 px border. On
                         // the effect layer 4 px per unit replaces the dwell factor.
-                        label.Width = yu * delay * 2 * 放大倍率 - 2;
-                        if (temp.Parent == 效果层背景)
-                            label.Width = yu * 4 * 放大倍率 - 2;
-                        label.Parent = temp;
+                        label.Width = presetSteps * delay * 2 * 放大倍率 - 2;
+                        if (block.Parent == 效果层背景)
+                            label.Width = presetSteps * 4 * 放大倍率 - 2;
+                        label.Parent = block;
                         label.Height = 动作刻度.Height - 3;
                         label.Left = 2;    //标签相对于背景位置，背景就是变蓝的那个张条
                         label.Top = 0;
@@ -788,18 +785,18 @@ namespace WindowsFormsApplication1
 
             // Snaps the drop to a row. For example, row height 30 and Y = 70 gives row 2 with Top
             // 62; the + 2 matches the offset of other blocks.
-            int temp = MousePoint.Y / 动作刻度.Height;
-            NewMBtn.Top = temp * 动作刻度.Height + 2;
+            int row = MousePoint.Y / 动作刻度.Height;
+            NewMBtn.Top = row * 动作刻度.Height + 2;
             NewMBtn.Visible = true;
             NewMBtn.BorderStyle = BorderStyle.FixedSingle;
 
-            object obj = e.Data.GetData(typeof(System.Windows.Forms.ListViewItem));   //新建的东西名字就是素材名字
-            if (obj != null)
+            object dragged = e.Data.GetData(typeof(System.Windows.Forms.ListViewItem));   //新建的东西名字就是素材名字
+            if (dragged != null)
             {
-                NewMBtn.Text = ((System.Windows.Forms.ListViewItem)obj).SubItems[1].Text;
+                NewMBtn.Text = ((System.Windows.Forms.ListViewItem)dragged).SubItems[1].Text;
                 // A blue list item marks a recorded file, which overrides the colour chosen from
                 // the active list.
-                if (((System.Windows.Forms.ListViewItem)obj).ForeColor == Color.Blue)   //蓝色为录制文件
+                if (((System.Windows.Forms.ListViewItem)dragged).ForeColor == Color.Blue)   //蓝色为录制文件
                 {
                     NewMBtn.BackColor = 录制颜色;
                 }
@@ -824,32 +821,32 @@ namespace WindowsFormsApplication1
             NewMBtn.Show();    //标签显示
 
 
-            List<Control> con = new List<Control>();
+            List<Control> rowBlocks = new List<Control>();
 
-            foreach (Control c in 动作层背景.Controls)      //找拉进来素材在动作层背景上的横坐标
+            foreach (Control control in 动作层背景.Controls)      //找拉进来素材在动作层背景上的横坐标
             {
                 // Only blocks whose Top equals the new one are on the same row, since drops are
                 // snapped to rows.
-                if (c is Label && (c.Top == NewMBtn.Top) && c != NewMBtn)
+                if (control is Label && (control.Top == NewMBtn.Top) && control != NewMBtn)
                 {                                           //新框的上等于原来哪个控件的上，则把这个控件加到表里面
-                    con.Add(c);            //con为一个表，里面装着在这一行上的标签
+                    rowBlocks.Add(control);            //rowBlocks为一个表，里面装着在这一行上的标签
                 }
             }
-            con = con.OrderBy(n => n.Left).ToList();   //把con表的顺序换为按照左边排序(按时间排序)
+            rowBlocks = rowBlocks.OrderBy(n => n.Left).ToList();   //把rowBlocks表的顺序换为按照左边排序(按时间排序)
             // The default placement appends after the last block in the row. The loop below may
             // move the block into a free gap where the mouse is.
-            if (con.Count == 0) NewMBtn.Left = MousePoint.X;    //拉进来的是这行上的第一个，坐标为鼠标坐标
-            else if (con.Count == 1)     //拉进来的是这行上第二个
+            if (rowBlocks.Count == 0) NewMBtn.Left = MousePoint.X;    //拉进来的是这行上的第一个，坐标为鼠标坐标
+            else if (rowBlocks.Count == 1)     //拉进来的是这行上第二个
             {
-                if ((MousePoint.X + NewMBtn.Width) > con[0].Left)
-                    NewMBtn.Left = con[con.Count - 1].Left + con[con.Count - 1].Width;
+                if ((MousePoint.X + NewMBtn.Width) > rowBlocks[0].Left)
+                    NewMBtn.Left = rowBlocks[rowBlocks.Count - 1].Left + rowBlocks[rowBlocks.Count - 1].Width;
                 else NewMBtn.Left = MousePoint.X;
             }
-            else NewMBtn.Left = con[con.Count - 1].Left + con[con.Count - 1].Width;   //拉进来的表大于两个之后，都靠到最后一个Con的右边
+            else NewMBtn.Left = rowBlocks[rowBlocks.Count - 1].Left + rowBlocks[rowBlocks.Count - 1].Width;   //拉进来的表大于两个之后，都靠到最后一个rowBlocks的右边
 
-            for (int j = 0; j < con.Count - 1; j++)
+            for (int j = 0; j < rowBlocks.Count - 1; j++)
             {
-                if (MousePoint.X + NewMBtn.Width <= con[0].Left)
+                if (MousePoint.X + NewMBtn.Width <= rowBlocks[0].Left)
                 {
                     // Before the first block, the mouse position is kept only if it is at least 75
                     // px from the left.
@@ -859,9 +856,9 @@ namespace WindowsFormsApplication1
                         break;
                     }
                 }
-                if (MousePoint.X + NewMBtn.Width <= con[j + 1].Left)
+                if (MousePoint.X + NewMBtn.Width <= rowBlocks[j + 1].Left)
                 {
-                    if (MousePoint.X >= (con[j].Left + con[j].Width))
+                    if (MousePoint.X >= (rowBlocks[j].Left + rowBlocks[j].Width))
                     {
                         NewMBtn.Left = MousePoint.X;
                         break;
@@ -869,19 +866,19 @@ namespace WindowsFormsApplication1
                 }
                 // If a gap between two blocks is wide enough, the new block snaps to the left edge
                 // of that gap.
-                if ((con[j].Left + con[j].Width + NewMBtn.Width) <= con[j + 1].Left)     //X和Y，开始左加宽
+                if ((rowBlocks[j].Left + rowBlocks[j].Width + NewMBtn.Width) <= rowBlocks[j + 1].Left)     //X和Y，开始左加宽
                 {
-                    if (MousePoint.X <= con[j + 1].Left)
+                    if (MousePoint.X <= rowBlocks[j + 1].Left)
                     {
-                        NewMBtn.Left = con[j].Left + con[j].Width;
+                        NewMBtn.Left = rowBlocks[j].Left + rowBlocks[j].Width;
                         break;
                     }
                 }
             }
-            if (con.Count != 0)    //拉入的素材行不为空
+            if (rowBlocks.Count != 0)    //拉入的素材行不为空
             {
                 // Dropping beyond the row's last block keeps the exact mouse position.
-                if (MousePoint.X >= (con[con.Count - 1].Left + con[con.Count - 1].Width))
+                if (MousePoint.X >= (rowBlocks[rowBlocks.Count - 1].Left + rowBlocks[rowBlocks.Count - 1].Width))
                 {
                     NewMBtn.Left = MousePoint.X;
                 }
@@ -898,83 +895,83 @@ namespace WindowsFormsApplication1
             yidong.Text = ((CheckBox)sender).Name.ToString();
             yidong.Visible = true;
 
-            Point temp = new Point(0, 0);
-            temp.X = System.Windows.Forms.Control.MousePosition.X - Location.X;
-            temp.Y = System.Windows.Forms.Control.MousePosition.Y - Location.Y;
-            yidong.Location = temp;
+            Point pos = new Point(0, 0);
+            pos.X = System.Windows.Forms.Control.MousePosition.X - Location.X;
+            pos.Y = System.Windows.Forms.Control.MousePosition.Y - Location.Y;
+            yidong.Location = pos;
         }
 
         private void yidongbiao(object sender, MouseEventArgs e)//光标在移动
         {
             if (((Label)sender).Parent == 动作层背景)    //动作层背景本机都有一个24宽度数列，如果待移动标签是在动作层背景上
             {
-                string c;
+                string ext;
                 if (((Label)sender).BackColor == 动作颜色)
                 {
-                    c = ".SOM";
+                    ext = ".SOM";
                 }
                 else if (((Label)sender).BackColor == 滑步颜色)
                 {
-                    c = ".SOS";
+                    ext = ".SOS";
                 }
                 else if (((Label)sender).BackColor == 效果颜色)
                 {
-                    c = ".SOE";
+                    ext = ".SOE";
                 }
                 else
                 {
-                    c = ".SOR";
+                    ext = ".SOR";
                 }
 
-                int b = 1;    //工程文件有一个遮挡时间窗能用
+                int dwell = 1;    //工程文件有一个遮挡时间窗能用
 
                 OpenFileDialog ofd = new OpenFileDialog();
 
-                ofd.FileName = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + ((Label)sender).Text + c;  //素材只要名称
-                byte[] bytes1 = new byte[1];
-                string a = ofd.FileName;     //a为素材文件
+                ofd.FileName = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + ((Label)sender).Text + ext;  //素材只要名称
+                byte[] data = new byte[1];
+                string clipFile = ofd.FileName;     //clipFile为素材文件
                 // A material that is missing or too short to hold byte 37 shows no read-out, and
                 // no empty file is created.
-                if (!File.Exists(a) || new FileInfo(a).Length < 38) return;
-                using (FileStream ssbbb = new FileStream(a, FileMode.OpenOrCreate, FileAccess.Read))
+                if (!File.Exists(clipFile) || new FileInfo(clipFile).Length < 38) return;
+                using (FileStream fs = new FileStream(clipFile, FileMode.OpenOrCreate, FileAccess.Read))
                 {
-                    bytes1 = new byte[ssbbb.Length];
-                    int r1 = ssbbb.Read(bytes1, 0, (int)ssbbb.Length);
-                    ssbbb.Close();
+                    data = new byte[fs.Length];
+                    int bytesRead = fs.Read(data, 0, (int)fs.Length);
+                    fs.Close();
 
                     // Byte 37 is the dwell per step in 100 ms units. It divides the width to get a
                     // step count. Looping materials (byte 36 > 1), and a dwell of 0, use 1.
-                    b = bytes1[37];                  //b为素材时间遮挡窗
+                    dwell = data[37];                  //dwell为素材时间遮挡窗
 
 
-                    if (bytes1[36] > 1 || b == 0)      //判断一个素材是不是循环素材
+                    if (data[36] > 1 || dwell == 0)      //判断一个素材是不是循环素材
                     {
-                        b = 1;     //不足一秒，单位是100ms
+                        dwell = 1;     //不足一秒，单位是100ms
                     }
                 }
 
                 // Step count shown is width / 2 / dwell / zoom. For example, width 120, dwell 2,
                 // zoom 3 gives 10 steps.
-                int c1 = ((Label)sender).Width / 2 / b / 放大倍率;
+                int steps = ((Label)sender).Width / 2 / dwell / 放大倍率;
 
-                yidong.Text = ((Label)sender).Text + " " + c1 + "步";   //Label.Text="素材名称"；yidong.Text=素材名称+步数
+                yidong.Text = ((Label)sender).Text + " " + steps + "步";   //Label.Text="素材名称"；yidong.Text=素材名称+步数
             }
             else       //不在动作层背景上，不需要根据读取的素材文件长度更新标签长度。
             {
                 // Off the action layer, 4 px per step at zoom 1 is assumed.
-                int c = ((Label)sender).Width / 4;
-                yidong.Text = ((Label)sender).Text + " " + (c / 放大倍率).ToString() + "步";
+                int steps = ((Label)sender).Width / 4;
+                yidong.Text = ((Label)sender).Text + " " + (steps / 放大倍率).ToString() + "步";
             }
 
 
             yidong.BackColor = System.Drawing.Color.White;
-            Size s = TextRenderer.MeasureText(yidong.Text, ((Label)sender).Font);
+            Size textSize = TextRenderer.MeasureText(yidong.Text, ((Label)sender).Font);
             yidong.Visible = true;
 
-            Point pp = new Point(0, 0);
-            pp.X = System.Windows.Forms.Control.MousePosition.X - Location.X;
-            pp.Y = System.Windows.Forms.Control.MousePosition.Y - Location.Y;
-            yidong.Location = pp;
+            Point pos = new Point(0, 0);
+            pos.X = System.Windows.Forms.Control.MousePosition.X - Location.X;
+            pos.Y = System.Windows.Forms.Control.MousePosition.Y - Location.Y;
+            yidong.Location = pos;
         }
 
 
