@@ -25,12 +25,12 @@ namespace WindowsFormsApplication1
             if (滑步跑马素材2.SelectedItems.Count > 0)
             {
                 素材修改保存 = false;
-                int tt = 滑步跑马素材2.SelectedItems.Count;
-                for (int jj = 0; jj < tt; jj++)
+                int count = 滑步跑马素材2.SelectedItems.Count;
+                for (int n = 0; n < count; n++)
                 {
-                    string stt;
+                    string clipFile;
                     string sname = 滑步跑马素材2.SelectedItems[0].SubItems[1].Text;
-                    stt = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + 滑步跑马素材2.SelectedItems[0].SubItems[1].Text + ".SOS";
+                    clipFile = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + 滑步跑马素材2.SelectedItems[0].SubItems[1].Text + ".SOS";
                     // Matching rows in the companion list are removed by name so both lists stay
                     // in step.
                     foreach (ListViewItem it in 滑步跑马素材1.Items)
@@ -44,21 +44,21 @@ namespace WindowsFormsApplication1
                     
                     // Matching controls are gathered first and removed afterwards, because a
                     // ControlCollection cannot be changed while it is being enumerated.
-                    List<Control> sss = new List<Control>();
-                    foreach (Control o in 动作层背景.Controls)
+                    List<Control> blocks = new List<Control>();
+                    foreach (Control control in 动作层背景.Controls)
                     {
-                        if (o.Text == sname) sss.Add(o);
+                        if (control.Text == sname) blocks.Add(control);
                     }
-                    foreach (Control o in 效果层背景.Controls)
+                    foreach (Control control in 效果层背景.Controls)
                     {
-                        if (o.Text == sname) sss.Add(o);
+                        if (control.Text == sname) blocks.Add(control);
                     }
                     // Each control is removed from both panels, since it may sit in either one.
                     // ControlCollection.Remove does nothing for a control the panel does not hold.
-                    foreach (Control o in sss)
+                    foreach (Control control in blocks)
                     {
-                        动作层背景.Controls.Remove(o);
-                        效果层背景.Controls.Remove(o);
+                        动作层背景.Controls.Remove(control);
+                        效果层背景.Controls.Remove(control);
                     }
 
                     // After a removal the numbering column is rebuilt from 1, so a later "count +
@@ -73,7 +73,7 @@ namespace WindowsFormsApplication1
                     }
                     // The file is deleted only after the list rows are gone, and only if it
                     // exists.
-                    if (File.Exists(stt)) File.Delete(stt);
+                    if (File.Exists(clipFile)) File.Delete(clipFile);
                 }
             }
         }
@@ -83,42 +83,42 @@ namespace WindowsFormsApplication1
             素材保存提示();
             // A new motion material is a fixed 256 KB image. Bytes 0..3 hold the "SORM" tag, bytes
             // 5..30 hold the name (cut to 26 bytes), and byte 37 holds the material kind.
-            Byte[] tt = new Byte[262144];
-            string eee = "SORM";
-            byte[] bbb = System.Text.Encoding.Default.GetBytes(eee);
-            ByteCopy(tt, 0, bbb, 0, 4);
+            Byte[] data = new Byte[262144];
+            string tag = "SORM";
+            byte[] tagBytes = System.Text.Encoding.Default.GetBytes(tag);
+            ByteCopy(data, 0, tagBytes, 0, 4);
             // The default name uses the next list number. For example, 3 existing motion items
             // give "动作素材4.SOM".
-            string aa = (动作层素材2.Items.Count + 1).ToString();
+            string number = (动作层素材2.Items.Count + 1).ToString();
              
-            string temp = "动作素材" + aa + ".SOM";
+            string clipName = "动作素材" + number + ".SOM";
              
-            string vvv = temp.Substring(0, temp.Length - 4);
-            byte[] ddd = System.Text.Encoding.Default.GetBytes(vvv);
-            int l = ddd.Length;
-            if (l > 26) l = 26;
-            ByteCopy(tt, 5, ddd, 0, l);
+            string name = clipName.Substring(0, clipName.Length - 4);
+            byte[] nameBytes = System.Text.Encoding.Default.GetBytes(name);
+            int nameLength = nameBytes.Length;
+            if (nameLength > 26) nameLength = 26;
+            ByteCopy(data, 5, nameBytes, 0, nameLength);
 
             SaveFileDialog savefiledialog1 = new SaveFileDialog();
-            savefiledialog1.FileName = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + temp;
+            savefiledialog1.FileName = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + clipName;
             // Nothing is created or written unless label27 shows more than three characters.
             if (label27.Text.Length > 3)
             {
-                ListViewItem temp1 = 动作层素材2.Items.Add(aa);
-                temp1.SubItems.Add(vvv);
-                temp1.SubItems.Add("1");
-                temp1 = 动作层素材1.Items.Add(aa);
-                temp1.SubItems.Add(vvv);
-                temp1.SubItems.Add("1");
-                素材总表.Items.Add(temp);
+                ListViewItem item = 动作层素材2.Items.Add(number);
+                item.SubItems.Add(name);
+                item.SubItems.Add("1");
+                item = 动作层素材1.Items.Add(number);
+                item.SubItems.Add(name);
+                item.SubItems.Add("1");
+                素材总表.Items.Add(clipName);
 
                 // Kind code 0x02 marks a motion material. The effect button writes 0x04 here
                 // instead.
-                tt[37] = 0x02; 
-                tt[4] = (byte)素材总表.Items.Count;
-                FileStream tempf = new FileStream(savefiledialog1.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
-                tempf.Write(tt, 0, tt.Length);
-                tempf.Close();
+                data[37] = 0x02; 
+                data[4] = (byte)素材总表.Items.Count;
+                FileStream fs = new FileStream(savefiledialog1.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
+                fs.Write(data, 0, data.Length);
+                fs.Close();
 
                                  
                 动作层素材2.SelectedItems.Clear();
@@ -129,7 +129,7 @@ namespace WindowsFormsApplication1
                 导入索引();
                 for (int i = 0; i < 动作层素材2.Items.Count; i++)
                 {
-                    if (动作层素材2.Items[i].SubItems[1].Text == temp.Substring(0, temp.Length - 4))
+                    if (动作层素材2.Items[i].SubItems[1].Text == clipName.Substring(0, clipName.Length - 4))
                     {
                         动作层素材2.Items[i].Selected = true;
                         动作层素材2.Items[i].EnsureVisible();
@@ -144,37 +144,37 @@ namespace WindowsFormsApplication1
         {
             素材保存提示();
             // This is the same layout as the motion material, with the "SORE" tag and kind 0x04.
-            Byte[] tt = new Byte[262144];
-            string eee = "SORE";
-            byte[] bbb = System.Text.Encoding.Default.GetBytes(eee);
-            ByteCopy(tt, 0, bbb, 0, 4);
-            string aa = (效果层素材2.Items.Count + 1).ToString();
-            string temp = "效果素材" + aa + ".SOE";
-            string vvv = temp.Substring(0, temp.Length - 4);
-            byte[] ddd = System.Text.Encoding.Default.GetBytes(vvv);
-            int l = ddd.Length;
-            if (l > 26) l = 26;
-            ByteCopy(tt, 5, ddd, 0, l);
+            Byte[] data = new Byte[262144];
+            string tag = "SORE";
+            byte[] tagBytes = System.Text.Encoding.Default.GetBytes(tag);
+            ByteCopy(data, 0, tagBytes, 0, 4);
+            string number = (效果层素材2.Items.Count + 1).ToString();
+            string clipName = "效果素材" + number + ".SOE";
+            string name = clipName.Substring(0, clipName.Length - 4);
+            byte[] nameBytes = System.Text.Encoding.Default.GetBytes(name);
+            int nameLength = nameBytes.Length;
+            if (nameLength > 26) nameLength = 26;
+            ByteCopy(data, 5, nameBytes, 0, nameLength);
 
             SaveFileDialog savefiledialog1 = new SaveFileDialog();
-            savefiledialog1.FileName = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + temp;
+            savefiledialog1.FileName = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + clipName;
             if (label27.Text.Length > 3)
             {
-                ListViewItem temp1 = 效果层素材2.Items.Add(aa);
-                temp1.SubItems.Add(vvv);
-                temp1.SubItems.Add("1");
-                temp1 = 效果层素材1.Items.Add(aa);
-                temp1.SubItems.Add(vvv);
-                temp1.SubItems.Add("1");
-                素材总表.Items.Add(temp);
+                ListViewItem item = 效果层素材2.Items.Add(number);
+                item.SubItems.Add(name);
+                item.SubItems.Add("1");
+                item = 效果层素材1.Items.Add(number);
+                item.SubItems.Add(name);
+                item.SubItems.Add("1");
+                素材总表.Items.Add(clipName);
 
-                tt[37] = 0x04;
+                data[37] = 0x04;
                 // Byte 4 holds the material's position in the overall list, and it is set here
                 // before the write.
-                tt[4] = (byte)素材总表.Items.Count;
-                FileStream tempf = new FileStream(savefiledialog1.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
-                tempf.Write(tt, 0, tt.Length);
-                tempf.Close();
+                data[4] = (byte)素材总表.Items.Count;
+                FileStream fs = new FileStream(savefiledialog1.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
+                fs.Write(data, 0, data.Length);
+                fs.Close();
 
 
                 效果层素材2.SelectedItems.Clear();
@@ -183,7 +183,7 @@ namespace WindowsFormsApplication1
                 素材修改保存 = false;
                 for (int i = 0; i < 效果层素材2.Items.Count; i++)
                 {
-                    if (效果层素材2.Items[i].SubItems[1].Text == temp.Substring(0, temp.Length - 4))
+                    if (效果层素材2.Items[i].SubItems[1].Text == clipName.Substring(0, clipName.Length - 4))
                     {
                         效果层素材2.Items[i].Selected = true;
                         效果层素材2.Items[i].EnsureVisible();
@@ -197,34 +197,34 @@ namespace WindowsFormsApplication1
         private void toolStripButton2_Click(object sender, EventArgs e)
         {
             // A new step starts as a copy of the last step. Steps are 16-byte records in 临时步数.
-            int move = ListStep.Items.Count;
-            Byte[] tmp = new Byte[16];
-            if (move != 0)
+            int count = ListStep.Items.Count;
+            Byte[] record = new Byte[16];
+            if (count != 0)
             {
                 //临时步数复制
-                ByteCopy(tmp, 0, 临时步数, (move - 1) * 16, 16);
-                ByteCopy(临时步数, (move) * 16, tmp, 0, 16);
+                ByteCopy(record, 0, 临时步数, (count - 1) * 16, 16);
+                ByteCopy(临时步数, (count) * 16, record, 0, 16);
                 //素材文件复制
                 if (选中素材列表 == 1 || 选中素材列表 == 3)
                 {
-                    Byte[] kk = new Byte[1024];
+                    Byte[] block = new Byte[1024];
                     // In material mode 1 or 3 each step also owns a 1024-byte (64×16) block
                     // starting at 0x400. With 3 steps, the block at 0x400+2048 is copied to
                     // 0x400+3072.
-                    ByteCopy(素材文件, 0x400 +(move) * 64 * 16, 素材文件, 0x400 + (move - 1) * 64 * 16, 1024);
+                    ByteCopy(素材文件, 0x400 +(count) * 64 * 16, 素材文件, 0x400 + (count - 1) * 64 * 16, 1024);
                 }
             }
 
-            string cc = (ListStep.Items.Count + 1).ToString();
-            ListViewItem aa = ListStep.Items.Add(cc);
+            string number = (ListStep.Items.Count + 1).ToString();
+            ListViewItem item = ListStep.Items.Add(number);
             // Byte 37 counts in units of 100 ms, so a value of 5 is shown as "停留500ms".
-            aa.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
+            item.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
             // Byte 32 is the step count. It is one byte, so it wraps after 255.
             素材文件[32] = (Byte)(素材文件[32] + 1);
             总步数.Text= 素材文件[32].ToString();
             ListStep.SelectedItems.Clear();
-            // The new row sits at index move, which is the old count.
-            ListStep.Items[move].Selected = true; 
+            // The new row sits at index count, which is the old count.
+            ListStep.Items[count].Selected = true; 
         }
 
         private void button6_Click(object sender, EventArgs e)
@@ -232,12 +232,12 @@ namespace WindowsFormsApplication1
             if (效果层素材2.SelectedItems.Count > 0)
             {
                 素材修改保存 = false;
-                int tt = 效果层素材2.SelectedItems.Count;
-                for (int jj = 0; jj < tt; jj++)
+                int count = 效果层素材2.SelectedItems.Count;
+                for (int n = 0; n < count; n++)
                 {
-                    string stt;
+                    string clipFile;
                     string sname = 效果层素材2.SelectedItems[0].SubItems[1].Text;
-                    stt = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + 效果层素材2.SelectedItems[0].SubItems[1].Text + ".SOE";
+                    clipFile = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + 效果层素材2.SelectedItems[0].SubItems[1].Text + ".SOE";
                     {
                         foreach (ListViewItem it in 效果层素材1.Items)
                         {
@@ -249,19 +249,19 @@ namespace WindowsFormsApplication1
                         效果层素材2.Items.Remove(效果层素材2.SelectedItems[0]);
                     }
 
-                    List<Control> sss = new List<Control>();
-                    foreach (Control o in 动作层背景.Controls)
+                    List<Control> blocks = new List<Control>();
+                    foreach (Control control in 动作层背景.Controls)
                     {
-                        if (o.Text == sname) sss.Add(o);
+                        if (control.Text == sname) blocks.Add(control);
                     }
-                    foreach (Control o in 效果层背景.Controls)
+                    foreach (Control control in 效果层背景.Controls)
                     {
-                        if (o.Text == sname) sss.Add(o);
+                        if (control.Text == sname) blocks.Add(control);
                     }
-                    foreach (Control o in sss)
+                    foreach (Control control in blocks)
                     {
-                        动作层背景.Controls.Remove(o);
-                        效果层背景.Controls.Remove(o);
+                        动作层背景.Controls.Remove(control);
+                        效果层背景.Controls.Remove(control);
                     }
                     for (int i = 0; i < 效果层素材1.Items.Count; i++)
                     {
@@ -271,7 +271,7 @@ namespace WindowsFormsApplication1
                     {
                         效果层素材2.Items[i].SubItems[0].Text = (i + 1).ToString();
                     }
-                    if (File.Exists(stt)) File.Delete(stt);
+                    if (File.Exists(clipFile)) File.Delete(clipFile);
                 }
             }
         }
@@ -281,12 +281,12 @@ namespace WindowsFormsApplication1
             if (动作层素材2.SelectedItems.Count > 0)
             {
                 素材修改保存 = false;
-                int tt = 动作层素材2.SelectedItems.Count;
-                for (int jj = 0; jj < tt; jj++)
+                int count = 动作层素材2.SelectedItems.Count;
+                for (int n = 0; n < count; n++)
                 {
-                    string stt;
+                    string clipFile;
                     string sname = 动作层素材2.SelectedItems[0].SubItems[1].Text;
-                    stt = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + 动作层素材2.SelectedItems[0].SubItems[1].Text + ".SOM";
+                    clipFile = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + 动作层素材2.SelectedItems[0].SubItems[1].Text + ".SOM";
                     {
                         foreach (ListViewItem it in 动作层素材1.Items)
                         {
@@ -297,19 +297,19 @@ namespace WindowsFormsApplication1
                         }
                         动作层素材2.Items.Remove(动作层素材2.SelectedItems[0]);
                     }
-                    List<Control> sss = new List<Control>();
-                    foreach (Control o in 动作层背景.Controls)
+                    List<Control> blocks = new List<Control>();
+                    foreach (Control control in 动作层背景.Controls)
                     {
-                        if (o.Text == sname) sss.Add(o);
+                        if (control.Text == sname) blocks.Add(control);
                     }
-                    foreach (Control o in 效果层背景.Controls)
+                    foreach (Control control in 效果层背景.Controls)
                     {
-                        if (o.Text == sname) sss.Add(o);
+                        if (control.Text == sname) blocks.Add(control);
                     }
-                    foreach (Control o in sss)
+                    foreach (Control control in blocks)
                     {
-                        动作层背景.Controls.Remove(o);
-                        效果层背景.Controls.Remove(o);
+                        动作层背景.Controls.Remove(control);
+                        效果层背景.Controls.Remove(control);
                     }
                     for (int i = 0; i < 动作层素材2.Items.Count; i++)
                     {
@@ -319,7 +319,7 @@ namespace WindowsFormsApplication1
                     {
                         动作层素材1.Items[i].SubItems[0].Text = (i + 1).ToString();
                     }
-                    if (File.Exists(stt)) File.Delete(stt);
+                    if (File.Exists(clipFile)) File.Delete(clipFile);
                 }
             }
         }
@@ -328,15 +328,15 @@ namespace WindowsFormsApplication1
         /// Removes one fixture by shifting every later fixture down one slot, in the labels, in 灯具组
         /// and in 配置.
         /// </summary>
-        private void 灯具删除(Control sss)
+        private void 灯具删除(Control fixture)
         {
             // The slot index is the digits of the control's Tag. Anything that is not a digit is
             // stripped before parsing.
-            int move = Convert.ToInt32(Regex.Replace(sss.Tag.ToString(), "[^\\d]*", ""));
+            int slot = Convert.ToInt32(Regex.Replace(fixture.Tag.ToString(), "[^\\d]*", ""));
             // 配置[3] is the fixture count, and the loops below treat at most 126 fixtures.
-            int i = 配置[0x3];
-            if (i > 126) i = 126;
-            for (int k = move; k < i - 1; k++)
+            int count = 配置[0x3];
+            if (count > 126) count = 126;
+            for (int k = slot; k < count - 1; k++)
             {
                 light[k].AutoSize = light[k + 1].AutoSize;
                 light[k].Font = light[k + 1].Font;
@@ -347,30 +347,30 @@ namespace WindowsFormsApplication1
                 灯具组[k, 1] = 灯具组[k + 1, 1];
                 灯具组[k, 2] = 灯具组[k + 1, 2];
 
-                Byte[] tmp = new Byte[64];
+                Byte[] record = new Byte[64];
                 // Fixture k's 64-byte record lies at (k+1)*64, because the first 64 bytes of 配置
                 // are a header. Record k+2 is copied over record k+1.
-                ByteCopy(tmp, 0, 配置, (k + 2) * 64, 64);
-                ByteCopy(配置, (k + 1) * 64, tmp, 0, 64);
-                for (int kk = 0; kk < 20; kk++)
+                ByteCopy(record, 0, 配置, (k + 2) * 64, 64);
+                ByteCopy(配置, (k + 1) * 64, record, 0, 64);
+                for (int group = 0; group < 20; group++)
                 {
                     // The group table at 0x2601 has 20 groups of 128 bytes, one byte per fixture.
                     // Each group's membership is shifted left the same way.
-                    配置[0x2601 + k + kk * 128] = 配置[0x2601 + k + kk * 128 + 1];
+                    配置[0x2601 + k + group * 128] = 配置[0x2601 + k + group * 128 + 1];
                 }
                 
             }
             
             // After the shift the last slot is a duplicate, so the count drops by one and that
             // label is taken off the panel.
-            move = 配置[0x3] - 1;
-            配置[0x3] = (Byte)move;
-            灯具组[move, 0] = 0;
-            配置移动区.Controls.Remove(light[move]);
+            slot = 配置[0x3] - 1;
+            配置[0x3] = (Byte)slot;
+            灯具组[slot, 0] = 0;
+            配置移动区.Controls.Remove(light[slot]);
 
             // Check marks are redrawn from the group selected in LightGroup. This needs a selected
             // group, or SelectedItems[0] throws.
-            for (int k = 0; k < i; k++)
+            for (int k = 0; k < count; k++)
             {
                 if (配置[0x2601 + k + LightGroup.SelectedItems[0].Index * 128] == 1)
                 {
@@ -390,10 +390,10 @@ namespace WindowsFormsApplication1
             // comes from the context menu's Tag.
             if (灯具选中表.Count > 1)
             {
-                foreach (Control sss in 灯具选中表.OrderByDescending(c => Convert.ToInt32(Regex.Replace(c.Tag.ToString(), "[^\\d]*", ""))))
+                foreach (Control fixture in 灯具选中表.OrderByDescending(c => Convert.ToInt32(Regex.Replace(c.Tag.ToString(), "[^\\d]*", ""))))
                 {
-                    素材取消选中(sss);
-                    灯具删除(sss);
+                    素材取消选中(fixture);
+                    灯具删除(fixture);
                 }
                 灯具选中表.Clear();
                 light1_CheckedChanged(sender, e);
@@ -403,11 +403,11 @@ namespace WindowsFormsApplication1
             else
             {
                 // This repeats the body of 灯具删除 for the fixture that was right-clicked.
-                int move = Convert.ToInt32(Regex.Replace(contextMenuStrip1.Tag.ToString(), "[^\\d]*", ""));
-                int i = 配置[3];
-                if (i > 126) i = 126;
+                int slot = Convert.ToInt32(Regex.Replace(contextMenuStrip1.Tag.ToString(), "[^\\d]*", ""));
+                int count = 配置[3];
+                if (count > 126) count = 126;
 
-                for (int k = move; k < i - 1; k++)
+                for (int k = slot; k < count - 1; k++)
                 {
                     light[k].AutoSize = light[k + 1].AutoSize;
                     light[k].Font = light[k + 1].Font;
@@ -418,19 +418,19 @@ namespace WindowsFormsApplication1
                     灯具组[k, 1] = 灯具组[k + 1, 1];
                     灯具组[k, 2] = 灯具组[k + 1, 2];
 
-                    Byte[] tmp = new Byte[64];
-                    ByteCopy(tmp, 0, 配置, (k + 2) * 64, 64);
-                    ByteCopy(配置, (k + 1) * 64, tmp, 0, 64);
-                    for (int kk = 0; kk < 20; kk++)
+                    Byte[] record = new Byte[64];
+                    ByteCopy(record, 0, 配置, (k + 2) * 64, 64);
+                    ByteCopy(配置, (k + 1) * 64, record, 0, 64);
+                    for (int group = 0; group < 20; group++)
                     {
-                        配置[0x2601 + k + kk * 128] = 配置[0x2601 + k + kk * 128 + 1];
+                        配置[0x2601 + k + group * 128] = 配置[0x2601 + k + group * 128 + 1];
                     }
                 }
-                move = 配置[0x3] - 1;
-                配置[0x3] = (Byte)move;
-                灯具组[move, 0] = 0;
-                配置移动区.Controls.Remove(light[move]);
-                for (int k = 0; k < i; k++)
+                slot = 配置[0x3] - 1;
+                配置[0x3] = (Byte)slot;
+                灯具组[slot, 0] = 0;
+                配置移动区.Controls.Remove(light[slot]);
+                for (int k = 0; k < count; k++)
                 {
                     if (配置[0x2601 + k + LightGroup.SelectedItems[0].Index * 128] == 1)
                     {
@@ -456,8 +456,8 @@ namespace WindowsFormsApplication1
         {
             if (占用通道.Text != "")
             {
-                Byte[] temp = new Byte[16];
-                ByteCopy(temp, 0, 素材文件, 0xB0, 16);
+                Byte[] map = new Byte[16];
+                ByteCopy(map, 0, 素材文件, 0xB0, 16);
                 lTrackBar1.修改大小(int.Parse(占用通道.Text));
                 for (int i = 0; i < int.Parse(占用通道.Text); i++)
                 {
@@ -467,11 +467,11 @@ namespace WindowsFormsApplication1
                 // types do not linger.
                 for (int i = int.Parse(占用通道.Text); i < 16; i++)
                 {
-                    temp[i] = 0;
+                    map[i] = 0;
                     单通道选择[i].Visible = false;
                     单通道选择[i].Image = null;
                 }
-                ByteCopy(素材文件, 0xB0, temp, 0, 16);
+                ByteCopy(素材文件, 0xB0, map, 0, 16);
                 // The track bar map is refreshed from the stored map after the stored map has been
                 // trimmed.
                 ByteCopy(lTrackBar1.通道图, 0, 素材文件, 0xB0, 16);
@@ -536,12 +536,12 @@ namespace WindowsFormsApplication1
                         if (临时通道数组[临时.Items.Count - 1] == 14) 临时通道数组值[临时.Items.Count - 1] = 127;
                         if (通道选择.SelectedItems[0].ImageIndex > n - 1)
                         {
-                            string s = 通道选择.SelectedItems[0].Text;
+                            string name = 通道选择.SelectedItems[0].Text;
                             for (int i = 0; i < 自定义素材.Length; i++)
                             {
-                                string s1 = "自定义" + i.ToString();
+                                string customName = "自定义" + i.ToString();
                                 
-                                if (自定义素材[i] == s)
+                                if (自定义素材[i] == name)
                                 {
                                     临时通道数组[临时.Items.Count - 1] = (Byte)(n + i + 1);
                                 }
@@ -552,35 +552,35 @@ namespace WindowsFormsApplication1
                 }
                 else
                 {
-                    Byte[] temp = new Byte[16];
+                    Byte[] map = new Byte[16];
                     if (通道选择.SelectedItems[0].ImageIndex < n)
                     {
                         // Otherwise the Tag holds the slot number 0..15 in the material's channel
                         // map.
                         单通道选择[int.Parse(通道选择.Tag.ToString())].Image = imageList1.Images[通道选择.SelectedItems[0].ImageIndex];
-                        ByteCopy(temp, 0, 素材文件, 0xB0, 16);
-                        int i = int.Parse(通道选择.Tag.ToString());
-                        temp[i] = (Byte)(通道选择.SelectedItems[0].ImageIndex + 1);
+                        ByteCopy(map, 0, 素材文件, 0xB0, 16);
+                        int slot = int.Parse(通道选择.Tag.ToString());
+                        map[slot] = (Byte)(通道选择.SelectedItems[0].ImageIndex + 1);
                     }
                     else
                     {
-                        string s = 通道选择.SelectedItems[0].Text;
+                        string name = 通道选择.SelectedItems[0].Text;
                         for (int i = 0; i < 自定义素材.Length; i++)
                         {
-                            string s1 = "自定义" + i.ToString();
+                            string customName = "自定义" + i.ToString();
                             
-                            if (自定义素材[i] == s)
+                            if (自定义素材[i] == name)
                             {
                                 单通道选择[int.Parse(通道选择.Tag.ToString())].Image = imageList1.Images[n + 1];
-                                ByteCopy(temp, 0, 素材文件, 0xB0, 16);
-                                int s2 = int.Parse(通道选择.Tag.ToString());
-                                temp[s2] = (Byte)(n + i + 1);
+                                ByteCopy(map, 0, 素材文件, 0xB0, 16);
+                                int slot = int.Parse(通道选择.Tag.ToString());
+                                map[slot] = (Byte)(n + i + 1);
                             }
                         }
 
                     }
                     
-                    ByteCopy(素材文件, 0xB0, temp, 0, 16);
+                    ByteCopy(素材文件, 0xB0, map, 0, 16);
                     ByteCopy(lTrackBar1.通道图, 0, 素材文件, 0xB0, 16);
                     lTrackBar1.重绘();
                     通道选择.Visible = false;
@@ -620,10 +620,10 @@ namespace WindowsFormsApplication1
             鼠标按住 = true;
             // The preview is a circle of radius 100 centered at (120,120) inside the square
             // 20..220. Clicks outside it are ignored.
-            int X = 120 - e.X;
-            int Y = 120 - e.Y;
-            double z = Math.Sqrt(X * X + Y * Y);
-            if (e.Location.X >= 20 && e.Location.X <= 220 && e.Location.Y >= 20 && e.Location.Y <= 220 && z <= 100 && 模拟区.BackgroundImage != null)
+            int offsetX = 120 - e.X;
+            int offsetY = 120 - e.Y;
+            double distance = Math.Sqrt(offsetX * offsetX + offsetY * offsetY);
+            if (e.Location.X >= 20 && e.Location.X <= 220 && e.Location.Y >= 20 && e.Location.Y <= 220 && distance <= 100 && 模拟区.BackgroundImage != null)
             {
                 // In mode 3, clicks alternate between setting the start point and the end point.
                 if (选中素材列表 == 3)
@@ -642,7 +642,7 @@ namespace WindowsFormsApplication1
                 else
                 {
                             按下坐标 = e.Location;
-                            double a = Math.Atan2(按下坐标.Y - 120, 按下坐标.X - 120) * 180 / Math.PI;
+                            double angle = Math.Atan2(按下坐标.Y - 120, 按下坐标.X - 120) * 180 / Math.PI;
                             // In other modes the end point is the start mirrored through the
                             // center. For example, (150,100) gives (90,140).
                             终点坐标.Y = 120 - (按下坐标.Y - 120);
@@ -666,11 +666,11 @@ namespace WindowsFormsApplication1
         private void 模拟区_MouseUp(object sender, MouseEventArgs e)
         {
             鼠标按住 = false;
-            int X = 120 - 按下坐标.X;
-            int Y = 120 - 按下坐标.Y;
-            double z = Math.Sqrt(X * X + Y * Y);
+            int offsetX = 120 - 按下坐标.X;
+            int offsetY = 120 - 按下坐标.Y;
+            double distance = Math.Sqrt(offsetX * offsetX + offsetY * offsetY);
             // The check uses the stored start point's distance but the release point's bounds.
-            if (e.Location.X >= 20 && e.Location.X <= 220 && e.Location.Y >= 20 && e.Location.Y <= 220 && z <= 100 && 模拟区.BackgroundImage != null)
+            if (e.Location.X >= 20 && e.Location.X <= 220 && e.Location.Y >= 20 && e.Location.Y <= 220 && distance <= 100 && 模拟区.BackgroundImage != null)
             {
                 模拟区.BackgroundImage = Draw模拟(按下坐标, 终点坐标);
                 if (已选灯具列表.Items.Count > 0)
@@ -708,24 +708,24 @@ namespace WindowsFormsApplication1
         private void 添加已选灯具()
         {
             已选灯具列表.Items.Clear();
-            byte[] temp = new byte[128];
-            ByteCopy(temp, 0, 素材文件, 48, 128);
-            List<Control> temp1 = new List<Control>();
-            // 灯具组 row d stands for label light[d], as 打开灯具配置 and light1_CheckedChanged fill it.
-            for (int d = 0; d < 100; d++)
+            byte[] addrs = new byte[128];
+            ByteCopy(addrs, 0, 素材文件, 48, 128);
+            List<Control> fixtures = new List<Control>();
+            // 灯具组 row slot stands for label light[slot], as 打开灯具配置 and light1_CheckedChanged fill it.
+            for (int slot = 0; slot < 100; slot++)
             {
-                if (灯具组[d, 0] == 1)
+                if (灯具组[slot, 0] == 1)
                 {
-                    temp1.Add((Control)light[d]);
+                    fixtures.Add((Control)light[slot]);
                 }
             }
             // The list is ordered by each fixture's vertical position on screen, not by slot.
-            temp1 = temp1.OrderBy(o => o.Bounds.Y).ToList();//灯具列表
+            fixtures = fixtures.OrderBy(o => o.Bounds.Y).ToList();//灯具列表
             // Each fixture is listed by its whole name (group letter, address, '-', model), which the
             // list's handlers parse; the compact layout view shows only the part before the '-'.
-            foreach (Control sss in temp1)
+            foreach (Control fixture in fixtures)
             {
-                已选灯具列表.Items.Add(sss.Name);
+                已选灯具列表.Items.Add(fixture.Name);
             }
             // With no fixtures, the first step is selected instead, so something stays selected.
             if (已选灯具列表.Items.Count > 0)
@@ -745,86 +745,86 @@ namespace WindowsFormsApplication1
         /// </summary>
         private void 移除已选灯具()
         {
-            int i = 0;
+            int count = 0;
             for (int k = 0; k < 已选灯具列表.Items.Count; k++)
             {
-                string j = 已选灯具列表.Items[k].Text.Replace(" ", "");
+                string label = 已选灯具列表.Items[k].Text.Replace(" ", "");
                 // A label starts with a universe letter and a number before '-'. For example,
                 // "B12-..." gives 11+512=523, and letters A..D map to offsets 0, 512, 1024 and
                 // 1536.
-                string p = j.Substring(0, 1);
-                j = j.Substring(0, j.IndexOf('-'));
-                j = Regex.Replace(j, "[^\\d]*", "");
-                int move = int.Parse(j) - 1;
-                if (p == "B") move += 512;
-                if (p == "C") move += 1024;
-                if (p == "D") move += 1536;
+                string group = label.Substring(0, 1);
+                label = label.Substring(0, label.IndexOf('-'));
+                label = Regex.Replace(label, "[^\\d]*", "");
+                int address = int.Parse(label) - 1;
+                if (group == "B") address += 512;
+                if (group == "C") address += 1024;
+                if (group == "D") address += 1536;
                 // Addresses are stored as 2-byte values from byte 48, and the count is stored in
                 // byte 33.
-                ByteCopy(素材文件, 48 + i * 2, move, 2);
+                ByteCopy(素材文件, 48 + count * 2, address, 2);
 
-                i++;
+                count++;
             }
-            素材文件[33] = (byte)i;
+            素材文件[33] = (byte)count;
 
             // Files are rewritten only when some list has more than one item selected.
             if (!(动作层素材2.SelectedItems.Count <= 1 &&
                      效果层素材2.SelectedItems.Count <= 1 &&
                      滑步跑马素材2.SelectedItems.Count <= 1) ||
                      宏素材.SelectedItems.Count > 1)
-            { ListView a = new ListView(); if (选中素材列表 == 1) { a = 动作层素材2; } if (选中素材列表 == 2) { a = 效果层素材2; }if (选中素材列表 == 3) { a = 滑步跑马素材2; } if (选中素材列表 == 4) { a = 宏素材; }
-                int u = a.SelectedItems.Count;
+            { ListView list = new ListView(); if (选中素材列表 == 1) { list = 动作层素材2; } if (选中素材列表 == 2) { list = 效果层素材2; }if (选中素材列表 == 3) { list = 滑步跑马素材2; } if (选中素材列表 == 4) { list = 宏素材; }
+                int selCount = list.SelectedItems.Count;
 
-                for (int iii = 0; iii < u; iii++)
+                for (int index = 0; index < selCount; index++)
                 {
 
-                    string stt = "";
-                    if (选中素材列表 == 1) { stt = 动作层素材2.SelectedItems[iii].SubItems[1].Text; stt += ".SOM"; }
-                    if (选中素材列表 == 2) { stt = 效果层素材2.SelectedItems[iii].SubItems[1].Text; stt += ".SOE"; }
-                    if (选中素材列表 == 3) { stt = 滑步跑马素材2.SelectedItems[iii].SubItems[1].Text; stt += ".SOS"; }
-                    if (选中素材列表 == 4) { stt = 宏素材.SelectedItems[iii].SubItems[1].Text; stt += ".SOB"; }
+                    string clipFile = "";
+                    if (选中素材列表 == 1) { clipFile = 动作层素材2.SelectedItems[index].SubItems[1].Text; clipFile += ".SOM"; }
+                    if (选中素材列表 == 2) { clipFile = 效果层素材2.SelectedItems[index].SubItems[1].Text; clipFile += ".SOE"; }
+                    if (选中素材列表 == 3) { clipFile = 滑步跑马素材2.SelectedItems[index].SubItems[1].Text; clipFile += ".SOS"; }
+                    if (选中素材列表 == 4) { clipFile = 宏素材.SelectedItems[index].SubItems[1].Text; clipFile += ".SOB"; }
 
                     OpenFileDialog opendialog1 = new OpenFileDialog();
-                    opendialog1.FileName = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + stt;
+                    opendialog1.FileName = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + clipFile;
 
                     {
-                        Byte[] aa = new Byte[1];
+                        Byte[] data = new Byte[1];
                        
-                        string temp = opendialog1.FileName;
-                        using (System.IO.FileStream bb = new FileStream(temp, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Read))
+                        string path = opendialog1.FileName;
+                        using (System.IO.FileStream fs = new FileStream(path, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Read))
                         {
-                            aa = new Byte[bb.Length];
-                            int tt = bb.Read(aa, 0, (int)bb.Length);
-                            bb.Close();
-                            if (aa.Length == 0)
+                            data = new Byte[fs.Length];
+                            int bytesRead = fs.Read(data, 0, (int)fs.Length);
+                            fs.Close();
+                            if (data.Length == 0)
                             {
                                 // An empty file ends the whole method, so later selected files are
                                 // left unchanged.
                                 return;
                             }
-                            i = 0;
+                            count = 0;
                             for (int k = 0; k < 已选灯具列表.Items.Count; k++)
                             {
-                                string j = 已选灯具列表.Items[k].Text.Replace(" ", "");
-                                string p = j.Substring(0, 1);
-                                j = j.Substring(0, j.IndexOf('-'));
-                                j = Regex.Replace(j, "[^\\d]*", "");
-                                int move = int.Parse(j) - 1;
-                                if (p == "B") move += 512;
-                                if (p == "C") move += 1024;
-                                if (p == "D") move += 1536;
-                                ByteCopy(aa, 48 + i * 2, move, 2);
-                                i++;
+                                string label = 已选灯具列表.Items[k].Text.Replace(" ", "");
+                                string group = label.Substring(0, 1);
+                                label = label.Substring(0, label.IndexOf('-'));
+                                label = Regex.Replace(label, "[^\\d]*", "");
+                                int address = int.Parse(label) - 1;
+                                if (group == "B") address += 512;
+                                if (group == "C") address += 1024;
+                                if (group == "D") address += 1536;
+                                ByteCopy(data, 48 + count * 2, address, 2);
+                                count++;
                             }
-                            aa[33] = (byte)i;
+                            data[33] = (byte)count;
                         }
 
 
-                        DirectoryInfo tempd = new DirectoryInfo(temp);
+                        DirectoryInfo dir = new DirectoryInfo(path);
 
                         SaveFileDialog savefiledialog2 = new SaveFileDialog();
-                        savefiledialog2.FileName = temp;
-                        Byte[] tmp = new Byte[savefiledialog2.FileName.Length];
+                        savefiledialog2.FileName = path;
+                        Byte[] pathBytes = new Byte[savefiledialog2.FileName.Length];
                         // FileMode.Create truncates the file, and the whole buffer read above is
                         // written back with the new fixture list and channel count.
                         FileStream fileStream = new FileStream(savefiledialog2.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
@@ -832,8 +832,8 @@ namespace WindowsFormsApplication1
                         // An empty or non-numeric channel count stores 0, so the truncated file is
                         // still written whole.
                         int 占用;
-                        if (int.TryParse(占用通道.Text, out 占用)) aa[0x22] = (byte)占用; else aa[0x22] = 0;
-                        fileStream.Write(aa, 0, aa.Length);
+                        if (int.TryParse(占用通道.Text, out 占用)) data[0x22] = (byte)占用; else data[0x22] = 0;
+                        fileStream.Write(data, 0, data.Length);
                         fileStream.Close();
                     }
                 }
@@ -843,27 +843,27 @@ namespace WindowsFormsApplication1
         private void 加载已选灯具()
         {
             已选灯具列表.Items.Clear();
-            byte[] temp = new byte[128];
-            ByteCopy(temp, 0, 素材文件, 48, 128);
+            byte[] addrs = new byte[128];
+            ByteCopy(addrs, 0, 素材文件, 48, 128);
             // Each stored 2-byte address is matched against byte 16 of each fixture record in 配置.
             // Addresses with no match are skipped.
-            for (int t = 0; t < 素材文件[33]; t++)
+            for (int slot = 0; slot < 素材文件[33]; slot++)
             {
-                int temp1 = 0;
-                temp1 = ByteCopy(temp1, temp, t * 2, 2);
+                int address = 0;
+                address = ByteCopy(address, addrs, slot * 2, 2);
                 for (int i = 0; i < 配置[3]; i++)
                 {
-                    int temp2 = 0;
-                    temp2 = ByteCopy(temp2, 配置, 64 + 64 * i + 16, 2);
-                    if (temp1 == temp2)
+                    int fixtureAddress = 0;
+                    fixtureAddress = ByteCopy(fixtureAddress, 配置, 64 + 64 * i + 16, 2);
+                    if (address == fixtureAddress)
                     {
-                        Byte[] temp3 = new Byte[14];
-                        ByteCopy(temp3, 0, 配置, 64 + 64 * i, 13);
-                        Byte[] temp4 = new Byte[1];
-                        temp4[0] = 配置[64 + 64 * i + 13];
+                        Byte[] nameBytes = new Byte[14];
+                        ByteCopy(nameBytes, 0, 配置, 64 + 64 * i, 13);
+                        Byte[] prefix = new Byte[1];
+                        prefix[0] = 配置[64 + 64 * i + 13];
                         // The shown name is record byte 13 followed by bytes 0..12.
-                        string sss = System.Text.Encoding.Default.GetString(temp4) + System.Text.Encoding.Default.GetString(temp3);
-                        已选灯具列表.Items.Add(sss);
+                        string name = System.Text.Encoding.Default.GetString(prefix) + System.Text.Encoding.Default.GetString(nameBytes);
+                        已选灯具列表.Items.Add(name);
                         break;
                     }
                 }
@@ -881,80 +881,80 @@ namespace WindowsFormsApplication1
         }
 
         /// <summary>
-        /// Returns a length for the material named temp, found by its name without the 3-letter
+        /// Returns a length for the given material, found by its name without the 3-letter
         /// extension. The rule depends on the extension.
         /// </summary>
-        private int 加载素材长度(string temp, int p)
+        private int 加载素材长度(string material, int layer)
         {
-            string c = "";
+            string ext = "";
             long size = 0;
-            DirectoryInfo tempd = new DirectoryInfo(System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\");
-            foreach (FileInfo d in tempd.GetFiles())
+            DirectoryInfo dir = new DirectoryInfo(System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\");
+            foreach (FileInfo file in dir.GetFiles())
             {
-                string s = d.Name.Substring(0, d.Name.Length - 4);
+                string baseName = file.Name.Substring(0, file.Name.Length - 4);
 
-                if (s == temp)
+                if (baseName == material)
                 {
-                    if (d.Name.Length > 3)
+                    if (file.Name.Length > 3)
                     {
-                        c = d.Name.Substring(d.Name.Length - 3, 3).ToUpper(); temp = d.Name; size = d.Length;
+                        ext = file.Name.Substring(file.Name.Length - 3, 3).ToUpper(); material = file.Name; size = file.Length;
                     }
                     break;
                 }
             }
             // A material whose file is gone, or too short to hold the bytes read below, has no
             // length, and no file is made for it.
-            if (c == "" || size < (c == "SOR" ? 38 : 46)) return 0;
+            if (ext == "" || size < (ext == "SOR" ? 38 : 46)) return 0;
             // For SOR files the result is the 2-byte value at 32 multiplied by byte 37. For
             // example, 10 and 5 give 50.
-            if (c == "SOR")
+            if (ext == "SOR")
             {
                 OpenFileDialog opendialog1 = new OpenFileDialog();
-                opendialog1.FileName = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + temp;
+                opendialog1.FileName = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + material;
 
-                string temp1 = opendialog1.FileName;
-                using (System.IO.FileStream fs = new FileStream(temp1, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Read))
+                string path = opendialog1.FileName;
+                using (System.IO.FileStream fs = new FileStream(path, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Read))
                 {
-                    Byte[] temp2 = new Byte[fs.Length];
-                    int k = fs.Read(temp2, 0, (int)fs.Length);
+                    Byte[] data = new Byte[fs.Length];
+                    int bytesRead = fs.Read(data, 0, (int)fs.Length);
                     fs.Close();
-                    int b = 0;
-                    b = ByteCopy(b, temp2, 32, 2);
-                    b = b * temp2[37];
-                    return b;
+                    int length = 0;
+                    length = ByteCopy(length, data, 32, 2);
+                    length = length * data[37];
+                    return length;
                 }
             }
             else
             {
                 OpenFileDialog opendialog1 = new OpenFileDialog();
-                opendialog1.FileName = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + temp;
+                opendialog1.FileName = System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\" + material;
 
-                Byte[] temp2 = new Byte[1];
+                Byte[] data = new Byte[1];
 
-                string temp1 = opendialog1.FileName;
-                using (System.IO.FileStream fs = new FileStream(temp1, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Read))
+                string path = opendialog1.FileName;
+                using (System.IO.FileStream fs = new FileStream(path, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Read))
                 {
-                    temp2 = new Byte[fs.Length];
-                    int k = fs.Read(temp2, 0, (int)fs.Length);
+                    data = new Byte[fs.Length];
+                    int bytesRead = fs.Read(data, 0, (int)fs.Length);
                     fs.Close();
-                    int b;
-                    if (p == 0)
+                    int length;
+                    if (layer == 0)
                     {
-                        // For p==0 the result is (byte 32 + byte 45) × 2. For example, 8 and 2
+                        // For layer==0 the result is (byte 32 + byte 45) × 2. For example, 8 and 2
                         // give 20.
-                        b = (temp2[0x20] + temp2[0x2D]) * 2;
+                        length = (data[0x20] + data[0x2D]) * 2;
                     }
                     else
                     {
                         // Otherwise the result is (byte 32 + byte 45) × (byte 37 + byte 36). For
                         // SOS files with byte 36 above 0, it is (byte 33 + byte 45) × byte 37.
-                        b = (temp2[0x20] + temp2[0x2D]) * (temp2[0x25] + temp2[0x24]);
-                        if (c == "SOS" && temp2[0x24] > 0) //滑步跑马
+                        length = (data[0x20] + data[0x2D]) * (data[0x25] + data[0x24]);
+                        if (ext == "SOS" && data[0x24] > 0) //滑步跑马
                         {
-                            b = (temp2[0x21] + temp2[0x2D]) * temp2[0x25];
+                            length = (data[0x21] + data[0x2D]) * data[0x25];
                         }
                     }
-                    return b;
+                    return length;
                 }
             }
         }
