@@ -48,43 +48,43 @@ namespace WindowsFormsApplication1
                 临时位置[2] = 临时X + ((Label)微调.Tag).Width;
 
                 List<Control> 同级素材列表 = new List<Control>();
-                foreach (Control c in 动作层背景.Controls)
-                { if (c is Label) { 同级素材列表.Add(c); } }
+                foreach (Control clip in 动作层背景.Controls)
+                { if (clip is Label) { 同级素材列表.Add(clip); } }
 
                 bool 能移动 = true;
 
-                foreach (Control c in 同级素材列表)
+                foreach (Control clip in 同级素材列表)
                 {
                     // Only clips on the same row are checked, and the moved clip is recognised by
                     // its Text. Two clips with the same Text on one row never block each other.
-                    if (c.Top == 临时位置[1] && ((Label)微调.Tag).Text != c.Text)
+                    if (clip.Top == 临时位置[1] && ((Label)微调.Tag).Text != clip.Text)
                     {
                         // A neighbour whose left edge falls inside the proposed span pushes the
                         // clip back so that it ends at that edge. The loop stops at the first such
                         // hit, so later neighbours are not checked against the adjusted position.
-                        if (c.Left > 临时位置[0] && c.Left < 临时位置[2])
+                        if (clip.Left > 临时位置[0] && clip.Left < 临时位置[2])
                         {
-                            临时位置[0] = c.Left - ((Label)微调.Tag).Width;
+                            临时位置[0] = clip.Left - ((Label)微调.Tag).Width;
                             break;
                         }
 
 
                         // A neighbour whose right edge falls inside the span pushes the clip so
                         // that it starts just after it.
-                        if (c.Left + c.Width > 临时位置[0] && c.Left + c.Width < 临时位置[2])
+                        if (clip.Left + clip.Width > 临时位置[0] && clip.Left + clip.Width < 临时位置[2])
                         {
-                            临时位置[0] = c.Left + c.Width;
+                            临时位置[0] = clip.Left + clip.Width;
                             break;
                         }
                         // A neighbour that fully covers the span, or lies fully inside it, cancels
                         // the move. Equal edges are not caught by any of the strict comparisons
                         // here.
-                        if (c.Left < 临时位置[0] && c.Left + c.Width > 临时位置[2])
+                        if (clip.Left < 临时位置[0] && clip.Left + clip.Width > 临时位置[2])
                         {
                             能移动 = false;
                             break;
                         }
-                        if (c.Left > 临时位置[0] && c.Left + c.Width < 临时位置[2])
+                        if (clip.Left > 临时位置[0] && clip.Left + clip.Width < 临时位置[2])
                         {
                             能移动 = false;
                             break;
@@ -173,33 +173,33 @@ namespace WindowsFormsApplication1
                 临时位置[2] = 临时X + ((Label)微调效果层.Tag).Width;
 
                 List<Control> 同级素材列表 = new List<Control>();
-                foreach (Control c in 效果层背景.Controls)
-                { if (c is Label) { 同级素材列表.Add(c); } }
+                foreach (Control clip in 效果层背景.Controls)
+                { if (clip is Label) { 同级素材列表.Add(clip); } }
 
                 bool 能移动 = true;
 
-                foreach (Control c in 同级素材列表)
+                foreach (Control clip in 同级素材列表)
                 {
-                    if (c.Top == 临时位置[1] && ((Label)微调效果层.Tag).Text != c.Text)
+                    if (clip.Top == 临时位置[1] && ((Label)微调效果层.Tag).Text != clip.Text)
                     {
-                        if (c.Left > 临时位置[0] && c.Left < 临时位置[2])
+                        if (clip.Left > 临时位置[0] && clip.Left < 临时位置[2])
                         {
-                            临时位置[0] = c.Left - ((Label)微调效果层.Tag).Width;
+                            临时位置[0] = clip.Left - ((Label)微调效果层.Tag).Width;
                             break;
                         }
 
 
-                        if (c.Left + c.Width > 临时位置[0] && c.Left + c.Width < 临时位置[2])
+                        if (clip.Left + clip.Width > 临时位置[0] && clip.Left + clip.Width < 临时位置[2])
                         {
-                            临时位置[0] = c.Left + c.Width;
+                            临时位置[0] = clip.Left + clip.Width;
                             break;
                         }
-                        if (c.Left < 临时位置[0] && c.Left + c.Width > 临时位置[2])
+                        if (clip.Left < 临时位置[0] && clip.Left + clip.Width > 临时位置[2])
                         {
                             能移动 = false;
                             break;
                         }
-                        if (c.Left > 临时位置[0] && c.Left + c.Width < 临时位置[2])
+                        if (clip.Left > 临时位置[0] && clip.Left + clip.Width < 临时位置[2])
                         {
                             能移动 = false;
                             break;
@@ -252,11 +252,11 @@ namespace WindowsFormsApplication1
 
                 List<Control> tmplight = new List<Control>();
                 // Collects the fixtures flagged in column 0 of 灯具组. 配置[3] holds the fixture count.
-                for (int a = 0; a < 配置[3]; a++)
+                for (int i = 0; i < 配置[3]; i++)
                 {
-                    if (灯具组[a, 0] == 1)
+                    if (灯具组[i, 0] == 1)
                     {
-                        tmplight.Add((Control)light[a]);
+                        tmplight.Add((Control)light[i]);
                     }
                 }
 
@@ -265,17 +265,17 @@ namespace WindowsFormsApplication1
                 tmplight = tmplight.OrderBy(o => o.Bounds.Y).ToList();
                 tmplight = tmplight.OrderBy(o => o.Bounds.X).ToList();
 
-                int tmpzshu = 素材文件[33];
-                for (int a = 0; a < tmplight.Count; a++)
+                int tmpcount = 素材文件[33];
+                for (int i = 0; i < tmplight.Count; i++)
                 {
-                    string tmpzu = tmplight[a].Name.Replace(" ", "");
-                    string tmpgroupid = tmpzu.Substring(0, 1);
+                    string tmplabel = tmplight[i].Name.Replace(" ", "");
+                    string tmpgroupid = tmplabel.Substring(0, 1);
                     // Fixture names begin with a group letter followed by the address before the
                     // first '-'. Groups B, C and D add 512, 1024 and 1536, and the address becomes
                     // zero-based. For example, "B005-..." gives 4+512 = 516.
-                    tmpzu = tmpzu.Substring(0, tmpzu.IndexOf('-'));
-                    tmpzu = System.Text.RegularExpressions.Regex.Replace(tmpzu, @"[^\d]*", "");
-                    int tmpaddr = int.Parse(tmpzu) - 1;
+                    tmplabel = tmplabel.Substring(0, tmplabel.IndexOf('-'));
+                    tmplabel = System.Text.RegularExpressions.Regex.Replace(tmplabel, @"[^\d]*", "");
+                    int tmpaddr = int.Parse(tmplabel) - 1;
                     if (tmpgroupid == "B") tmpaddr += 512;
                     if (tmpgroupid == "C") tmpaddr += 1024;
                     if (tmpgroupid == "D") tmpaddr += 1536;
@@ -283,12 +283,12 @@ namespace WindowsFormsApplication1
                     bool tmprepeat = false;
                     // Byte 33 holds the fixture count, and addresses are 2-byte entries starting
                     // at offset 48. The count is written back as a single byte.
-                    for (int s = 0; s < tmpzshu; s++)
+                    for (int k = 0; k < tmpcount; k++)
                     {
-                        int tmpaddr2 = 0;
-                        tmpaddr2 = ByteCopy(tmpaddr2, 素材文件, 48 + s * 2, 2);
+                        int tmpstored = 0;
+                        tmpstored = ByteCopy(tmpstored, 素材文件, 48 + k * 2, 2);
 
-                        if (tmpaddr2 == tmpaddr)
+                        if (tmpstored == tmpaddr)
                         {
                             tmprepeat = true;
                             break;
@@ -296,14 +296,14 @@ namespace WindowsFormsApplication1
                     }
                     // The address table (48..175) holds 64 fixtures; more would overwrite the
                     // channel types at 176.
-                    if (!tmprepeat && tmpzshu < 64)
+                    if (!tmprepeat && tmpcount < 64)
                     {
-                        ByteCopy(素材文件, 48 + tmpzshu * 2, tmpaddr, 2);
-                        tmpzshu++;
+                        ByteCopy(素材文件, 48 + tmpcount * 2, tmpaddr, 2);
+                        tmpcount++;
                     }
 
                 }
-                素材文件[33] = (byte)tmpzshu;
+                素材文件[33] = (byte)tmpcount;
 
                 // The per-file pass runs only when more than one material is selected in some
                 // list.
@@ -316,66 +316,66 @@ namespace WindowsFormsApplication1
                     if (选中素材列表 == 4) { tmpsucai = 宏素材; }
 
                     int num = tmpsucai.SelectedItems.Count;
-                    for (int a = 0; a < num; a++)
+                    for (int i = 0; i < num; i++)
                     {
                         string tmpname = "";
-                        if (选中素材列表 == 1) { tmpname = 动作层素材2.SelectedItems[a].SubItems[1].Text; tmpname += ".SOM"; }
-                        if (选中素材列表 == 2) { tmpname = 效果层素材2.SelectedItems[a].SubItems[1].Text; tmpname += ".SOE"; }
-                        if (选中素材列表 == 3) { tmpname = 滑步跑马素材2.SelectedItems[a].SubItems[1].Text; tmpname += ".SOS"; }
-                        if (选中素材列表 == 4) { tmpname = 宏素材.SelectedItems[a].SubItems[1].Text; tmpname += ".SOB"; }
+                        if (选中素材列表 == 1) { tmpname = 动作层素材2.SelectedItems[i].SubItems[1].Text; tmpname += ".SOM"; }
+                        if (选中素材列表 == 2) { tmpname = 效果层素材2.SelectedItems[i].SubItems[1].Text; tmpname += ".SOE"; }
+                        if (选中素材列表 == 3) { tmpname = 滑步跑马素材2.SelectedItems[i].SubItems[1].Text; tmpname += ".SOS"; }
+                        if (选中素材列表 == 4) { tmpname = 宏素材.SelectedItems[i].SubItems[1].Text; tmpname += ".SOB"; }
 
                         OpenFileDialog TmpfilDlg = new OpenFileDialog();
                         TmpfilDlg.FileName = (选中素材列表 == 4 ? 根目录 + "\\宏素材\\" : System.IO.Path.GetDirectoryName(文件路径) + "\\素材\\") + tmpname;
 
 
-                        byte[] tmpsc = new byte[1];
+                        byte[] tmpdata = new byte[1];
 
                         // path of the file
                         string filename = TmpfilDlg.FileName;
                         using (System.IO.FileStream fs = new System.IO.FileStream(filename, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Read))
                         {
-                            tmpsc = new byte[fs.Length];
-                            int pos = fs.Read(tmpsc, 0, (int)fs.Length);
+                            tmpdata = new byte[fs.Length];
+                            int pos = fs.Read(tmpdata, 0, (int)fs.Length);
                             fs.Close();
 
                             // An empty or newly created file ends the whole handler, so 加载已选灯具 is
                             // not reached.
-                            if (tmpsc.Length == 0) return;
+                            if (tmpdata.Length == 0) return;
 
                             // The existing count in this file is its own byte 33.
-                            tmpzshu = tmpsc[33];
-                            for (int b = 0; b < tmplight.Count; b++)
+                            tmpcount = tmpdata[33];
+                            for (int j = 0; j < tmplight.Count; j++)
                             {
 
-                                string tmpzu = tmplight[b].Name.Replace(" ", "");
-                                string tmpgroupid = tmpzu.Substring(0, 1);
-                                tmpzu = tmpzu.Substring(0, tmpzu.IndexOf('-'));
-                                tmpzu = System.Text.RegularExpressions.Regex.Replace(tmpzu, @"[^\d]*", "");
-                                int tmpaddr = int.Parse(tmpzu) - 1;
+                                string tmplabel = tmplight[j].Name.Replace(" ", "");
+                                string tmpgroupid = tmplabel.Substring(0, 1);
+                                tmplabel = tmplabel.Substring(0, tmplabel.IndexOf('-'));
+                                tmplabel = System.Text.RegularExpressions.Regex.Replace(tmplabel, @"[^\d]*", "");
+                                int tmpaddr = int.Parse(tmplabel) - 1;
                                 if (tmpgroupid == "B") tmpaddr += 512;
                                 if (tmpgroupid == "C") tmpaddr += 1024;
                                 if (tmpgroupid == "D") tmpaddr += 1536;
                                 //检测已选列表
                                 bool tmprepeat = false;
-                                for (int s = 0; s < tmpzshu; s++)
+                                for (int k = 0; k < tmpcount; k++)
                                 {
-                                    int tmpaddr2 = 0;
-                                    tmpaddr2 = ByteCopy(tmpaddr2, tmpsc, 48 + s * 2, 2);
+                                    int tmpstored = 0;
+                                    tmpstored = ByteCopy(tmpstored, tmpdata, 48 + k * 2, 2);
 
-                                    if (tmpaddr2 == tmpaddr)
+                                    if (tmpstored == tmpaddr)
                                     {
                                         tmprepeat = true;
                                         break;
                                     }
                                 }
-                                if (!tmprepeat && tmpzshu < 64)
+                                if (!tmprepeat && tmpcount < 64)
                                 {
-                                    ByteCopy(tmpsc, 48 + tmpzshu * 2, tmpaddr, 2);
-                                    tmpzshu++;
+                                    ByteCopy(tmpdata, 48 + tmpcount * 2, tmpaddr, 2);
+                                    tmpcount++;
                                 }
 
                             }
-                            tmpsc[33] = (byte)tmpzshu;
+                            tmpdata[33] = (byte)tmpcount;
 
                         }
                         System.IO.DirectoryInfo dir = new System.IO.DirectoryInfo(filename);
@@ -388,9 +388,9 @@ namespace WindowsFormsApplication1
                         System.IO.FileStream fsw = new System.IO.FileStream(saveFileDialog.FileName, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None);
                         // 步骤一：获取输入内容
                         int 占用;
-                        if (int.TryParse(占用通道.Text, out 占用)) tmpsc[34] = (byte)占用; else tmpsc[34] = 0;
+                        if (int.TryParse(占用通道.Text, out 占用)) tmpdata[34] = (byte)占用; else tmpdata[34] = 0;
 
-                        fsw.Write(tmpsc, 0, tmpsc.Length);
+                        fsw.Write(tmpdata, 0, tmpdata.Length);
                         // 步骤三：关闭流
                         fsw.Close();
                     }
@@ -415,16 +415,16 @@ namespace WindowsFormsApplication1
 
             // Copies the 12 dimmer slider values into every scene flagged in column 0, then sends
             // the relay data.
-            for (int a = 0; a < 24; a++)
+            for (int scene = 0; scene < 24; scene++)
             {
-                if (场景参数[a, 0] == 1)
+                if (场景参数[scene, 0] == 1)
                 {
-                    int c = 0;
-                    while (c < 12)
+                    int ch = 0;
+                    while (ch < 12)
                     {
-                        场景调光参数[a, c] = (byte)调光T[c].Value;
+                        场景调光参数[scene, ch] = (byte)调光T[ch].Value;
 
-                        c++;
+                        ch++;
                     }
                 }
 
@@ -434,9 +434,9 @@ namespace WindowsFormsApplication1
 
         private void trackBar1_ValueChanged(object sender, EventArgs e)
         {
-            for (int a = 0; a < 12; a++)
+            for (int i = 0; i < 12; i++)
             {
-                调光value[a].Text = 调光T[a].Value.ToString();
+                调光value[i].Text = 调光T[i].Value.ToString();
             }
 
         }
@@ -464,9 +464,9 @@ namespace WindowsFormsApplication1
         {
             if (_suppressClick)
             {
-                foreach (Label _tmp in 素材选中表)
+                foreach (Label clip in 素材选中表)
                 {
-                    素材取消选中(_tmp);
+                    素材取消选中(clip);
                 }
                 素材选中表.Clear();
 
@@ -562,23 +562,23 @@ namespace WindowsFormsApplication1
 
             for (int n = 0; n < 配置[3]; n++)
             {
-                int tmpaddr2 = 0;
+                int tmpstored = 0;
                 // Each fixture record is 64 bytes long, starting at 64. Offset 16 holds the 2-byte
                 // address, offset 18 the channel count and offset 20 the channel types.
-                tmpaddr2 = ByteCopy(tmpaddr2, 配置, 64 + 64 * n + 16, 2);
+                tmpstored = ByteCopy(tmpstored, 配置, 64 + 64 * n + 16, 2);
 
-                if (tmpaddr == tmpaddr2 + 1)
+                if (tmpaddr == tmpstored + 1)
                 {
-                    byte[] tmplight = new byte[64];
-                    ByteCopy(tmplight, 0, 配置, 64 + 64 * n, 64);
+                    byte[] tmprecord = new byte[64];
+                    ByteCopy(tmprecord, 0, 配置, 64 + 64 * n, 64);
                     临时属性.Items.Clear();
                     临时灯库 = new byte[255];
-                    int tmpch = tmplight[18];
-                    临时灯库[3] = tmplight[18];
+                    int tmpch = tmprecord[18];
+                    临时灯库[3] = tmprecord[18];
                     comboBox4.Text = tmpch.ToString();
-                    for (int m = 0; m < tmpch; m++)
+                    for (int ch = 0; ch < tmpch; ch++)
                     {
-                        临时灯库[4 + m] = tmplight[m + 20];
+                        临时灯库[4 + ch] = tmprecord[ch + 20];
                     }
                     加载临时属性();
                     break;
@@ -608,25 +608,25 @@ namespace WindowsFormsApplication1
                 string tmpstr = System.Text.Encoding.Default.GetString(tmpbytes);
                 tmpstr = tmpstr.Substring(tmpstr.IndexOf('-'));
                 tmpstr = System.Text.RegularExpressions.Regex.Replace(tmpstr, "[\\W]", "");
-                int tmplen2 = tmpstr.Length;
+                int tmpstrlen = tmpstr.Length;
                 int tmplen = tmpname.Length;
-                tmplen = Math.Min(tmplen2, tmplen);
+                tmplen = Math.Min(tmpstrlen, tmplen);
                 if (tmpstr.Substring(0, tmplen) == tmpname.Substring(0, tmplen))
                 {
-                    byte[] tmplight = new byte[64];
-                    ByteCopy(tmplight, 0, 配置, 64 + 64 * n, 64);
+                    byte[] tmprecord = new byte[64];
+                    ByteCopy(tmprecord, 0, 配置, 64 + 64 * n, 64);
 
 
                     int tmpch = 0;
                     tmpch = 临时灯库[3];
-                    ByteCopy(tmplight, 18, tmpch, 2);
-                    for (int m = 0; m < tmpch; m++)
+                    ByteCopy(tmprecord, 18, tmpch, 2);
+                    for (int ch = 0; ch < tmpch; ch++)
                     {
-                        tmplight[20 + m] = 临时灯库[4 + m];
+                        tmprecord[20 + ch] = 临时灯库[4 + ch];
                     }
 
 
-                    ByteCopy(配置, 64 + 64 * n, tmplight, 0, 64);
+                    ByteCopy(配置, 64 + 64 * n, tmprecord, 0, 64);
                 }
 
             }
@@ -695,10 +695,10 @@ namespace WindowsFormsApplication1
                 int pos = fs.Read(tmp灯库, 0, tmp灯库.Length);
 
                 Point 位置 = Control.MousePosition;//获取当前鼠标指针位置
-                Point st = 配置移动区.PointToClient(位置);//将屏幕坐标转换成当前控件坐标
+                Point clientPos = 配置移动区.PointToClient(位置);//将屏幕坐标转换成当前控件坐标
 
-                int tmpCX = st.X / 配置移动区.DW;
-                int tmpCY = st.Y / 配置移动区.DH;
+                int tmpCX = clientPos.X / 配置移动区.DW;
+                int tmpCY = clientPos.Y / 配置移动区.DH;
 
                 Boolean tmpenable;
                 tmpenable = false;
@@ -706,8 +706,8 @@ namespace WindowsFormsApplication1
                 ByteCopy(临时灯具文件, 0, result, 0, result.Length);//写入名称
 
 
-                byte[] tmpa = System.Text.Encoding.Default.GetBytes(地址分组.Text);//写入地址
-                临时灯具文件[13] = (byte)tmpa[0];
+                byte[] tmpgroup = System.Text.Encoding.Default.GetBytes(地址分组.Text);//写入地址
+                临时灯具文件[13] = tmpgroup[0];
                 临时灯具文件[14] = 0;
 
                 临时灯具文件[15] = 0;
@@ -735,12 +735,12 @@ namespace WindowsFormsApplication1
 
             }
 
-            int tmpNUM = int.Parse(地址.Text);
+            int tmpstart = int.Parse(地址.Text);
             // Steps the address up until label4 is hidden. Label4 appears to signal an address
             // conflict, and the search stops at 511.
-            for (int a = tmpNUM; a < 512; a++)
+            for (int addr = tmpstart; addr < 512; addr++)
             {
-                地址.Text = a.ToString();
+                地址.Text = addr.ToString();
                 if (!label4.Visible)
                 {
                     break;
@@ -804,9 +804,9 @@ namespace WindowsFormsApplication1
         {
             if (_suppressClick)
             {
-                foreach (Control _tmp in 素材选中表)
+                foreach (Control clip in 素材选中表)
                 {
-                    素材取消选中(_tmp);
+                    素材取消选中(clip);
                 }
                 素材选中表.Clear();
 
@@ -833,24 +833,24 @@ namespace WindowsFormsApplication1
             int tmpleft = 0;
             if (tmptag.Parent == 动作层背景)
             {
-                List<Control> cs = new List<Control>();
+                List<Control> labels = new List<Control>();
                 foreach (Control ctrl in 动作层背景.Controls)
                 {
                     if (ctrl is Label)
                     {
-                        cs.Add(ctrl);
+                        labels.Add(ctrl);
                     }
                 }
-                foreach (Label ll in cs)
+                foreach (Label lbl in labels)
                 {
-                    if (ll.Text != "" && ll.Width > 0)
+                    if (lbl.Text != "" && lbl.Width > 0)
                     {
-                        foreach (int p in piantous)
+                        foreach (int top in piantous)
                         {
-                            if (ll.Top == p)
+                            if (lbl.Top == top)
                             {
 
-                                int tmplength = ll.Left + ll.Width;
+                                int tmplength = lbl.Left + lbl.Width;
                                 if (tmpleft < tmplength)
                                 {
                                     tmpleft = tmplength;
@@ -864,23 +864,23 @@ namespace WindowsFormsApplication1
 
             if (tmptag.Parent == 效果层背景)
             {
-                List<Control> cs = new List<Control>();
+                List<Control> labels = new List<Control>();
                 foreach (Control ctrl in 效果层背景.Controls)
                 {
                     if (ctrl is Label)
                     {
-                        cs.Add(ctrl);
+                        labels.Add(ctrl);
                     }
                 }
-                foreach (Label ll in cs)
+                foreach (Label lbl in labels)
                 {
-                    if (ll.Text != "" && ll.Width > 0)
+                    if (lbl.Text != "" && lbl.Width > 0)
                     {
-                        foreach (int p in piantous)
+                        foreach (int top in piantous)
                         {
-                            if (ll.Top == p)
+                            if (lbl.Top == top)
                             {
-                                int tmplength = ll.Left + ll.Width;
+                                int tmplength = lbl.Left + lbl.Width;
                                 if (tmpleft < tmplength)
                                 {
                                     tmpleft = tmplength;
@@ -892,24 +892,24 @@ namespace WindowsFormsApplication1
                 }
             }
             int tmpoffset = tmpleft - 素材选中表[0].Left;
-            List<Control> ls = new List<Control>();
+            List<Control> snapshot = new List<Control>();
             // Iterates over a copy because the selection list is changed inside the loop.
-            foreach (Label v in 素材选中表)
-                ls.Add(v);
-            foreach (Label v in ls)
+            foreach (Label clip in 素材选中表)
+                snapshot.Add(clip);
+            foreach (Label clip in snapshot)
             {
                 Label tmpcopy = new Label();
-                tmpcopy = 复制素材(v);
-                tmpcopy.Left = v.Left + tmpoffset;
+                tmpcopy = 复制素材(clip);
+                tmpcopy.Left = clip.Left + tmpoffset;
 
-                素材取消选中(v);
-                素材选中表.Remove(v);
+                素材取消选中(clip);
+                素材选中表.Remove(clip);
                 素材选中(tmpcopy);
                 素材选中表.Add(tmpcopy);
             }
 
 
-            ls = null;
+            snapshot = null;
         }
 
         private void 配置移动区_Paint_2(object sender, PaintEventArgs e)
@@ -919,9 +919,9 @@ namespace WindowsFormsApplication1
 
         private void 配置移动区_Click(object sender, EventArgs e)
         {
-            foreach (Control _tmp in 灯具选中表)
+            foreach (Control fixture in 灯具选中表)
             {
-                素材取消选中(_tmp);
+                素材取消选中(fixture);
             }
             灯具选中表.Clear();
         }
@@ -936,11 +936,11 @@ namespace WindowsFormsApplication1
                 string tmpname = contextMenuStrip2.Tag.ToString();
                 非音频列表.SelectedItems[0].SubItems[1].Text = tmpname;
 
-                byte[] tmpsc = System.Text.Encoding.Default.GetBytes(tmpname);
+                byte[] tmpdata = System.Text.Encoding.Default.GetBytes(tmpname);
                 // The name field is padded or cut to 26 bytes at offset 6 of 效果文件.
-                Array.Resize(ref tmpsc, 26);
+                Array.Resize(ref tmpdata, 26);
 
-                ByteCopy(效果文件, 6, tmpsc, 0, 26);
+                ByteCopy(效果文件, 6, tmpdata, 0, 26);
             }
 
 
@@ -951,31 +951,30 @@ namespace WindowsFormsApplication1
 
 
             // Popping a stack built from the items reverses the list order.
-            Stack<ListViewItem> s = new Stack<ListViewItem>(已选灯具列表.Items.Cast<ListViewItem>());
+            Stack<ListViewItem> stack = new Stack<ListViewItem>(已选灯具列表.Items.Cast<ListViewItem>());
             已选灯具列表.Items.Clear();
-            while (s.Count > 0)
+            while (stack.Count > 0)
             {
-                已选灯具列表.Items.Add(s.Pop());
+                已选灯具列表.Items.Add(stack.Pop());
             }
 
             // The reordered addresses are written as zero-based 2-byte entries at offset 48. There
             // are 128 bytes, so 64 fixtures at most.
-            byte[] sc2 = new byte[128];
-            for (int b = 0; b < 已选灯具列表.Items.Count; b++)
+            byte[] addrs = new byte[128];
+            for (int i = 0; i < 已选灯具列表.Items.Count; i++)
             {
-                string tmpzu = 已选灯具列表.Items[b].Text;
-                tmpzu = tmpzu.Replace(" ", "");
-                string tmpgroupid = tmpzu.Substring(0, 1);
-                tmpzu = tmpzu.Substring(0, tmpzu.IndexOf('-'));
-                tmpzu = System.Text.RegularExpressions.Regex.Replace(tmpzu, @"[^\d]*", "");
-                int tmpaddr = int.Parse(tmpzu);
+                string tmplabel = 已选灯具列表.Items[i].Text;
+                tmplabel = tmplabel.Replace(" ", "");
+                string tmpgroupid = tmplabel.Substring(0, 1);
+                tmplabel = tmplabel.Substring(0, tmplabel.IndexOf('-'));
+                tmplabel = System.Text.RegularExpressions.Regex.Replace(tmplabel, @"[^\d]*", "");
+                int tmpaddr = int.Parse(tmplabel);
                 if (tmpgroupid == "B") tmpaddr += 512;
                 if (tmpgroupid == "C") tmpaddr += 1024;
                 if (tmpgroupid == "D") tmpaddr += 1536;
-                int tmpplace = tmpaddr;
-                ByteCopy(sc2, b * 2, tmpplace - 1, 2);
+                ByteCopy(addrs, i * 2, tmpaddr - 1, 2);
             }
-            ByteCopy(素材文件, 48, sc2, 0, 128);
+            ByteCopy(素材文件, 48, addrs, 0, 128);
         }
 
         private void 获取最新版本ToolStripMenuItem_Click(object sender, EventArgs e)
@@ -1012,10 +1011,10 @@ namespace WindowsFormsApplication1
                 default: return;
             }
 
-            byte[] tmpsc = new byte[1024 * 6000];
-            ByteCopy(tmpsc, 0, 素材文件, 1024, 1024 * 素材文件[32]);
+            byte[] tmpsteps = new byte[1024 * 6000];
+            ByteCopy(tmpsteps, 0, 素材文件, 1024, 1024 * 素材文件[32]);
 
-            int tmpzshu = 素材文件[32];
+            int tmpcount = 素材文件[32];
 
             int 索引 = int.Parse(导入动作.Tag.ToString());
 
@@ -1033,58 +1032,58 @@ namespace WindowsFormsApplication1
             bool 颜色换道 = true;
             // Scans the 16 channel types for type 13. If none is found, 13 and 14 are appended at
             // the first empty slot.
-            for (int a = 0; a < 16; a++)
+            for (int i = 0; i < 16; i++)
             {
-                if (tmpch[a] == 13)
+                if (tmpch[i] == 13)
                 {
-                    最高通道数 = a;
+                    最高通道数 = i;
                     break;
                 }
-                if (tmpch[a] == 0)
+                if (tmpch[i] == 0)
                 {
-                    最高通道数 = a;
+                    最高通道数 = i;
                     颜色换道 = false;
                     break;
                 }
             }
             if (!颜色换道) { tmpch[最高通道数] = 13; tmpch[最高通道数 + 1] = 14; ByteCopy(素材文件, 176, tmpch, 0, 16); }
 
-            for (int a = 0; a < 16; a++)
+            for (int i = 0; i < 16; i++)
             {
-                if (tmpch[a] == 13)
+                if (tmpch[i] == 13)
                 {
                     for (int x = 0; x < 素材文件[32]; x++)
                     {
                         for (int y = 0; y < 素材文件[33]; y++)
                         {
                             // Copies the two channels for each step and fixture, cycling the
-                            // source steps with x % tmpzshu. Steps are 1024 bytes long starting at
+                            // source steps with x % tmpcount. Steps are 1024 bytes long starting at
                             // 1024, and each fixture takes 16 bytes.
-                            素材文件[1024 + y * 16 + x * 1024 + a] = tmpsc[y * 16 + x % tmpzshu * 1024 + a];
-                            素材文件[1024 + y * 16 + x * 1024 + a + 1] = tmpsc[y * 16 + x % tmpzshu * 1024 + a + 1];
+                            素材文件[1024 + y * 16 + x * 1024 + i] = tmpsteps[y * 16 + x % tmpcount * 1024 + i];
+                            素材文件[1024 + y * 16 + x * 1024 + i + 1] = tmpsteps[y * 16 + x % tmpcount * 1024 + i + 1];
                         }
                     }
                 }
 
             }
-            for (int a = 0; a < 素材文件[32]; a++) { ByteCopy(临时步数, a * 16, 素材文件, 1024 + a * 16 * 64, 16); }
+            for (int i = 0; i < 素材文件[32]; i++) { ByteCopy(临时步数, i * 16, 素材文件, 1024 + i * 16 * 64, 16); }
             ListSecondStep_点步数();
 
             ByteCopy(lTrackBar1.通道图, 0, 素材文件, 176, 16);
-            int tmpdq = lTrackBar1.通道名.Length - 1;
-            for (int a = 0; a < 16; a++)
+            int tmplastimage = lTrackBar1.通道名.Length - 1;
+            for (int i = 0; i < 16; i++)
             {
-                if ((素材文件[176 + a] - 1) >= 0)
+                if ((素材文件[176 + i] - 1) >= 0)
                 {
                     // Channel types above 71 use the last image.
-                    if (素材文件[176 + a] - 1 > 70)
-                        单通道选择[a].Image = imageList1.Images[tmpdq + 1];
+                    if (素材文件[176 + i] - 1 > 70)
+                        单通道选择[i].Image = imageList1.Images[tmplastimage + 1];
                     else
-                        单通道选择[a].Image = imageList1.Images[素材文件[176 + a] - 1];
+                        单通道选择[i].Image = imageList1.Images[素材文件[176 + i] - 1];
                 }
                 else
                 {
-                    单通道选择[a].Image = null;
+                    单通道选择[i].Image = null;
                 }
 
             }
