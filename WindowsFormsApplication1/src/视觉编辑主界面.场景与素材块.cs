@@ -107,12 +107,12 @@ namespace WindowsFormsApplication1
         private void 场景有内容字变红()
         {
             int i;
-            Byte[] i1 = new Byte[32];
+            Byte[] record = new Byte[32];
             for (i = 0; i < 24; i++)
             {
-                ByteCopy(i1, 0, 总工程, 0x5020 + i * 32, 32);
+                ByteCopy(record, 0, 总工程, 0x5020 + i * 32, 32);
                 // The bytes are summed, so the total is zero only when all of them are zero.
-                场景是否有数据[i] = i1[18] + i1[21] + i1[24] + i1[25] + i1[26] + i1[27] + i1[28];
+                场景是否有数据[i] = record[18] + record[21] + record[24] + record[25] + record[26] + record[27] + record[28];
                 if (场景是否有数据[i] > 0)
                 {
                     固定名[i].ForeColor = Color.Red;
@@ -132,8 +132,8 @@ namespace WindowsFormsApplication1
         {
             int i;
             int j;
-            int tr = this.继电器.Width - this.label5.Width - 50;
-            int ii = this.继电器.Height;
+            int gridWidth = this.继电器.Width - this.label5.Width - 50;
+            int gridHeight = this.继电器.Height;
             // Only 11 columns are captured here, but later only the first 10 are compared.
             for (i = 0; i < 11; i++)
             {
@@ -167,19 +167,19 @@ namespace WindowsFormsApplication1
             }
             for (j = 0; j < 8; j++)
             {
-                // The invalidated rectangles lie in the tr / 13 columns 继电器_Paint draws.
-                Rectangle rege = new Rectangle(this.label5.Width + j * tr / 13 + 3 * tr / 104, ii / 8, tr / 52, tr / 52);
+                // The invalidated rectangles lie in the gridWidth / 13 columns 继电器_Paint draws.
+                Rectangle cell = new Rectangle(this.label5.Width + j * gridWidth / 13 + 3 * gridWidth / 104, gridHeight / 8, gridWidth / 52, gridWidth / 52);
                 if (this.选中继电器[j] != this.场景参数[this.选中场景, j + 6])
                 {
-                    this.继电器.Invalidate(rege);
+                    this.继电器.Invalidate(cell);
                 }
             }
             for (j = 8; j < 10; j++)
             {
-                Rectangle rege = new Rectangle(this.label5.Width + j * tr / 13 + tr / 39, ii / 8, tr / 39, tr / 39);
+                Rectangle cell = new Rectangle(this.label5.Width + j * gridWidth / 13 + gridWidth / 39, gridHeight / 8, gridWidth / 39, gridWidth / 39);
                 if (this.选中继电器[j] != this.场景参数[this.选中场景, j + 6])
                 {
-                    this.继电器.Invalidate(rege);
+                    this.继电器.Invalidate(cell);
                 }
             }
             // Stores the new scene's states so the next selection change has a baseline to diff
@@ -201,57 +201,57 @@ namespace WindowsFormsApplication1
         /// hardware-acceleration flag, byte 16 is the speed stored as index + 1, and bytes 17, 18,
         /// 21 and 24..28 are combo indices.
         /// </summary>
-        private void 场景读取效果(int p)
+        private void 场景读取效果(int scene)
         {
-            Byte[] i = new Byte[32];
-            ByteCopy(i, 0, 总工程, 0x5020 + p * 32, 32);
-            if (i[15] == 1) 硬件加速.Checked = true;
+            Byte[] record = new Byte[32];
+            ByteCopy(record, 0, 总工程, 0x5020 + scene * 32, 32);
+            if (record[15] == 1) 硬件加速.Checked = true;
             else 硬件加速.Checked = false;
             // A stored speed of 0 would become SelectedIndex -1, so it is replaced with 12, which
             // selects index 11.
-            if (i[16] == 0) i[16] = 12;//做一个未知场景的兼容
-            速度.SelectedIndex = i[16] - 1;
+            if (record[16] == 0) record[16] = 12;//做一个未知场景的兼容
+            速度.SelectedIndex = record[16] - 1;
             // SelectedIndex throws if a stored byte exceeds the item count of that combo.
-            循环模式.SelectedIndex = i[17];
-            非音频效果选择.SelectedIndex = i[18];
-            高音效果选择.SelectedIndex = i[21];
-            低频效果选择1.SelectedIndex = i[24];
-            低频效果选择2.SelectedIndex = i[25];
-            低频效果选择3.SelectedIndex = i[26];
-            低频效果选择4.SelectedIndex = i[27];
-            低频效果选择5.SelectedIndex = i[28];
+            循环模式.SelectedIndex = record[17];
+            非音频效果选择.SelectedIndex = record[18];
+            高音效果选择.SelectedIndex = record[21];
+            低频效果选择1.SelectedIndex = record[24];
+            低频效果选择2.SelectedIndex = record[25];
+            低频效果选择3.SelectedIndex = record[26];
+            低频效果选择4.SelectedIndex = record[27];
+            低频效果选择5.SelectedIndex = record[28];
 
         }
         /// <summary>
         /// Writes the controls back into the scene's record. The record is rebuilt from zero, so
         /// bytes not listed here (0..14, 19, 20, 22, 23, 29..31) are overwritten with 0 in 总工程.
         /// </summary>
-        private void 效果保存到场景(int p)
+        private void 效果保存到场景(int scene)
         {
-            Byte[] i = new Byte[32];
-            if (硬件加速.Checked == true) i[15] = 1;
-            else i[15] = 0;
+            Byte[] record = new Byte[32];
+            if (硬件加速.Checked == true) record[15] = 1;
+            else record[15] = 0;
             // Saved as index + 1 so that 0 can mean "no speed stored", which matches the check on
             // load.
-            i[16] = (Byte)(速度.SelectedIndex + 1);
-            i[17] = (Byte)循环模式.SelectedIndex;
-            i[18] = (Byte)非音频效果选择.SelectedIndex;
-            i[21] = (Byte)高音效果选择.SelectedIndex;
-            i[24] = (Byte)低频效果选择1.SelectedIndex;
-            i[25] = (Byte)低频效果选择2.SelectedIndex;
-            i[26] = (Byte)低频效果选择3.SelectedIndex;
-            i[27] = (Byte)低频效果选择4.SelectedIndex;
-            i[28] = (Byte)低频效果选择5.SelectedIndex;
-            ByteCopy(总工程, 0x5020 + p * 32, i, 0, 32);
+            record[16] = (Byte)(速度.SelectedIndex + 1);
+            record[17] = (Byte)循环模式.SelectedIndex;
+            record[18] = (Byte)非音频效果选择.SelectedIndex;
+            record[21] = (Byte)高音效果选择.SelectedIndex;
+            record[24] = (Byte)低频效果选择1.SelectedIndex;
+            record[25] = (Byte)低频效果选择2.SelectedIndex;
+            record[26] = (Byte)低频效果选择3.SelectedIndex;
+            record[27] = (Byte)低频效果选择4.SelectedIndex;
+            record[28] = (Byte)低频效果选择5.SelectedIndex;
+            ByteCopy(总工程, 0x5020 + scene * 32, record, 0, 32);
             // Same content test as 场景有内容字变红, applied to one scene right after saving.
-            this.场景是否有数据[p] = i[18] + i[21] + i[24] + i[25] + i[26] + i[27] + i[28];
-            if (this.场景是否有数据[p] > 0)
+            this.场景是否有数据[scene] = record[18] + record[21] + record[24] + record[25] + record[26] + record[27] + record[28];
+            if (this.场景是否有数据[scene] > 0)
             {
-                固定名[p].ForeColor = Color.Red;
+                固定名[scene].ForeColor = Color.Red;
             }
             else
             {
-                固定名[p].ForeColor = SystemColors.ButtonShadow;
+                固定名[scene].ForeColor = SystemColors.ButtonShadow;
             }
         }
         //ai效果保存
@@ -323,12 +323,12 @@ namespace WindowsFormsApplication1
             graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;           
             Pen p; 
             p = new Pen(Color.Black, 1);
-            Brush b; 
-            b = new SolidBrush(Color.Black);
-            Brush RR; 
-            RR = new SolidBrush(Color.Red);
-            Brush R; 
-            R = b;
+            Brush blackBrush; 
+            blackBrush = new SolidBrush(Color.Black);
+            Brush redBrush; 
+            redBrush = new SolidBrush(Color.Red);
+            Brush brush; 
+            brush = blackBrush;
             graphics = this.继电器.CreateGraphics();
             graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
             graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
@@ -337,55 +337,55 @@ namespace WindowsFormsApplication1
             StringFormat strFormat;
             strFormat = new StringFormat();
             strFormat.Alignment = StringAlignment.Center;
-            int Width;
-            Width = this.继电器.Width - this.label5.Width - 50;
+            int gridWidth;
+            gridWidth = this.继电器.Width - this.label5.Width - 50;
             // The drawing area is split into 13 columns. Relays 0..7 get small circles and 8..9
             // get larger ones sized from the control height.
-            int onew = Width / 13;
+            int colWidth = gridWidth / 13;
             int height = this.继电器.Height;
             for (int i = 0; i < 14; i++)
             {
-                graphics.DrawLine(p, label5.Width + i * Width / 13, 0, label5.Width + i * Width / 13, height);
+                graphics.DrawLine(p, label5.Width + i * gridWidth / 13, 0, label5.Width + i * gridWidth / 13, height);
             }
             for (int i = 0; i < 8; i++)
             {
-                Rectangle stringr = new Rectangle(label5.Width + i * onew + onew * 3 / 8, height / 2, onew / 4, onew / 4);
+                Rectangle labelRect = new Rectangle(label5.Width + i * colWidth + colWidth * 3 / 8, height / 2, colWidth / 4, colWidth / 4);
                 if (场景参数[选中场景, 6 + i] == 1)
                 {
-                    R = RR;
+                    brush = redBrush;
                 }
                 else
                 {
-                    R = b;
+                    brush = blackBrush;
                 }
-                graphics.FillEllipse(R, label5.Width + i * onew + onew / 2 - height / 8, height / 8, height / 4, height / 4);
-                graphics.DrawString(继电器名[i], new Font("黑体", 10, FontStyle.Bold), b, stringr, strFormat);
+                graphics.FillEllipse(brush, label5.Width + i * colWidth + colWidth / 2 - height / 8, height / 8, height / 4, height / 4);
+                graphics.DrawString(继电器名[i], new Font("黑体", 10, FontStyle.Bold), blackBrush, labelRect, strFormat);
             }
             for (int i = 8; i < 10; i++)
             {
-                Rectangle stringr = new Rectangle(label5.Width + i * onew + onew / 6, height / 2, onew * 2 / 3, onew / 3);
+                Rectangle labelRect = new Rectangle(label5.Width + i * colWidth + colWidth / 6, height / 2, colWidth * 2 / 3, colWidth / 3);
                 if (场景参数[选中场景, 6 + i] == 1)
                 {
-                    R = RR;
+                    brush = redBrush;
                 }
                 else
                 {
-                    R = b;
+                    brush = blackBrush;
                 }
-                graphics.FillEllipse(R, label5.Width + i * onew + onew / 2 - height / 6, height / 8, height / 3, height / 3);
-                graphics.DrawString(继电器名[i], new Font("黑体", 10, FontStyle.Bold), b, stringr, strFormat);
+                graphics.FillEllipse(brush, label5.Width + i * colWidth + colWidth / 2 - height / 6, height / 8, height / 3, height / 3);
+                graphics.DrawString(继电器名[i], new Font("黑体", 10, FontStyle.Bold), blackBrush, labelRect, strFormat);
             }
         }
 
         /// <summary>
         /// Toggles the relay column under the cursor for the first scene flagged in column 0.
-        /// Columns are those 继电器_Paint draws, Width / 13 wide, of which the first 10 hold relays;
+        /// Columns are those 继电器_Paint draws, gridWidth / 13 wide, of which the first 10 hold relays;
         /// a click exactly on a boundary hits none of them.
         /// </summary>
         private void 继电器_MouseDown(object sender, MouseEventArgs e)
         {
-            int Width;
-            Width = 继电器.Width - label5.Width - 50;
+            int gridWidth;
+            gridWidth = 继电器.Width - label5.Width - 50;
             int i;
             for (i = 0; i < 24; i++)
             {
@@ -394,7 +394,7 @@ namespace WindowsFormsApplication1
                     int j;
                     for (j = 0; j < 10; j++)
                     {
-                        if (e.X > label5.Width + j * Width / 13 && e.X < label5.Width + (j + 1) * Width / 13)
+                        if (e.X > label5.Width + j * gridWidth / 13 && e.X < label5.Width + (j + 1) * gridWidth / 13)
                         {
                             if (场景参数[i, j + 6] == 1)
                             {
@@ -404,9 +404,9 @@ namespace WindowsFormsApplication1
                             {
                                 场景参数[i, j + 6] = 1;
                             }
-                            Rectangle re;
-                            re = new Rectangle(label5.Width + j * Width / 13 + 10, 0, Width / 13 - 20, 继电器.Height / 2);
-                            继电器.Invalidate(re);                           
+                            Rectangle cell;
+                            cell = new Rectangle(label5.Width + j * gridWidth / 13 + 10, 0, gridWidth / 13 - 20, 继电器.Height / 2);
+                            继电器.Invalidate(cell);                           
                             break;
                         }
 
@@ -447,10 +447,10 @@ namespace WindowsFormsApplication1
         /// </summary>
         private void 动作层2_Scroll(object sender, ScrollEventArgs e)
         {
-            Point subday ;
-            subday = 动作层2.AutoScrollPosition;
-            subday.X = -subday.X;
-            音乐区.AutoScrollPosition = subday;
+            Point pos ;
+            pos = 动作层2.AutoScrollPosition;
+            pos.X = -pos.X;
+            音乐区.AutoScrollPosition = pos;
             动作刻度.Left = 动作层2.AutoScrollPosition.X;
 
         }
@@ -466,14 +466,14 @@ namespace WindowsFormsApplication1
         private void 动作素材块_MouseMove(object sender, MouseEventArgs e)
         {
             yidongbiao(sender, e);
-            Point dxub;
-            dxub = new Point();
-            Point jj;
-            jj = new Point();
-            jj = 动作层背景.PointToClient(Control.MousePosition);
-            dxub.X = jj.X - ((Label)sender).Location.X;
-            dxub.Y = jj.Y - ((Label)sender).Location.Y;
-            if ((((dxub.X >= 0 && dxub.X <= 5) || (dxub.X >= ((Label)sender).Width - 5 && dxub.X <= ((Label)sender).Width))) && (dxub.Y >= 0 && dxub.Y <= ((Label)sender).Height))
+            Point offset;
+            offset = new Point();
+            Point mouse;
+            mouse = new Point();
+            mouse = 动作层背景.PointToClient(Control.MousePosition);
+            offset.X = mouse.X - ((Label)sender).Location.X;
+            offset.Y = mouse.Y - ((Label)sender).Location.Y;
+            if ((((offset.X >= 0 && offset.X <= 5) || (offset.X >= ((Label)sender).Width - 5 && offset.X <= ((Label)sender).Width))) && (offset.Y >= 0 && offset.Y <= ((Label)sender).Height))
             {
                 this.Cursor = Cursors.SizeWE;
             }
@@ -485,11 +485,11 @@ namespace WindowsFormsApplication1
             {
                 if (缩放边框 == 3)
                 {
-                    ((Label)sender).Left = (jj.X - 按下坐标.X) / 4 * 4;
+                    ((Label)sender).Left = (mouse.X - 按下坐标.X) / 4 * 4;
                 }
                 if (缩放边框 == 2)
                 {
-                    ((Label)sender).Width = jj.X - ((Label)sender).Left;
+                    ((Label)sender).Width = mouse.X - ((Label)sender).Left;
                     if (((Label)sender).Width < 12)
                     {
                         ((Label)sender).Width = 12;
@@ -497,7 +497,7 @@ namespace WindowsFormsApplication1
                 }
                 if (缩放边框 == 1)
                 {
-                    ((Label)sender).Left = jj.X;
+                    ((Label)sender).Left = mouse.X;
                     // Tag holds the right edge captured at mouse-down, so a left-edge resize keeps
                     // the right edge fixed and the block at least 12 pixels wide.
                     if (((Label)sender).Left > (int)((Label)sender).Tag - 12)
@@ -521,15 +521,15 @@ namespace WindowsFormsApplication1
             缩放边框 = 0;
             鼠标按住 = true;
             按下坐标 = 动作层背景.PointToClient(Control.MousePosition);
-            Point dxu;
-            dxu = new Point();
+            Point offset;
+            offset = new Point();
             ((Label)sender).Tag = ((Label)sender).Left + ((Label)sender).Width;
-            dxu.X = 按下坐标.X - ((Label)sender).Location.X;
-            dxu.Y = 按下坐标.Y - ((Label)sender).Location.Y;
-            if ((((dxu.X >= 0 && dxu.X <= 5) || (dxu.X >= ((Label)sender).Width - 5) && dxu.X <= ((Label)sender).Width)) && ((dxu.Y >= 0 && dxu.Y <= ((Label)sender).Height)))
+            offset.X = 按下坐标.X - ((Label)sender).Location.X;
+            offset.Y = 按下坐标.Y - ((Label)sender).Location.Y;
+            if ((((offset.X >= 0 && offset.X <= 5) || (offset.X >= ((Label)sender).Width - 5) && offset.X <= ((Label)sender).Width)) && ((offset.Y >= 0 && offset.Y <= ((Label)sender).Height)))
             {
-                if (dxu.X >= 0 && dxu.X <= 5) 缩放边框 = 1;
-                if (dxu.X >= ((Label)sender).Width - 5 && dxu.X <= ((Label)sender).Width) 缩放边框 = 2;
+                if (offset.X >= 0 && offset.X <= 5) 缩放边框 = 1;
+                if (offset.X >= ((Label)sender).Width - 5 && offset.X <= ((Label)sender).Width) 缩放边框 = 2;
                 this.Cursor = Cursors.SizeWE;
             }
             else
@@ -559,16 +559,16 @@ namespace WindowsFormsApplication1
         /// </summary>
         private void 效果素材块_MouseMove(object sender, MouseEventArgs e)
         {
-            int Width = 4*放大倍率;
+            int step = 4*放大倍率;
             yidongbiao(sender, e);
-            Point dx;
-            dx = new Point();
-            Point jj;
-            jj = new Point();
-            jj = 效果层背景.PointToClient(Control.MousePosition);
-            dx.X = jj.X - ((Label)sender).Location.X;
-            dx.Y = jj.Y - ((Label)sender).Location.Y;
-            if ((((dx.X >= 0 && dx.X <= 5) || (dx.X >= ((Label)sender).Width - 5 && dx.X <= ((Label)sender).Width))) && (dx.Y >= 0 && dx.Y <= ((Label)sender).Height))
+            Point offset;
+            offset = new Point();
+            Point mouse;
+            mouse = new Point();
+            mouse = 效果层背景.PointToClient(Control.MousePosition);
+            offset.X = mouse.X - ((Label)sender).Location.X;
+            offset.Y = mouse.Y - ((Label)sender).Location.Y;
+            if ((((offset.X >= 0 && offset.X <= 5) || (offset.X >= ((Label)sender).Width - 5 && offset.X <= ((Label)sender).Width))) && (offset.Y >= 0 && offset.Y <= ((Label)sender).Height))
             {
                 this.Cursor = Cursors.SizeWE;
             }
@@ -576,50 +576,50 @@ namespace WindowsFormsApplication1
             {
                 this.Cursor = Cursors.Default;
             }
-            int[] Btr = new int[3];
+            int[] span = new int[3];
             if (鼠标按住)
             {
-                List<Control> l;
-                l = new List<Control>();
+                List<Control> rowBlocks;
+                rowBlocks = new List<Control>();
                 List<Control> 背景素材;
                 背景素材 = new List<Control>();
-                foreach (Control c in 效果层背景.Controls)
+                foreach (Control control in 效果层背景.Controls)
                 {
-                    if (c is Label)
+                    if (control is Label)
                     {
-                        背景素材.Add(c);
-                        if (c.Top == ((Label)sender).Top) l.Add(c);
+                        背景素材.Add(control);
+                        if (control.Top == ((Label)sender).Top) rowBlocks.Add(control);
                     }
                 }
-                bool OclickVal, Huan;
-                OclickVal = true;
-                Huan = false;
-                int muscleval, lineval;
-                muscleval = 0;
-                lineval = 0;
-                Btr[0] = ((Label)sender).Left;
-                Btr[1] = ((Label)sender).Top;
-                Btr[2] = ((Label)sender).Left + ((Label)sender).Width;
-                Btr[0] = jj.X - 按下坐标.X - 1;
+                bool canMove, blocked;
+                canMove = true;
+                blocked = false;
+                int moveX, moveY;
+                moveX = 0;
+                moveY = 0;
+                span[0] = ((Label)sender).Left;
+                span[1] = ((Label)sender).Top;
+                span[2] = ((Label)sender).Left + ((Label)sender).Width;
+                span[0] = mouse.X - 按下坐标.X - 1;
                 // Integer division floors y to the row start, and the +2 is the in-row offset
                 // every block uses.
-                Btr[1] = jj.Y / this.动作刻度.Height * this.动作刻度.Height + 2;
-                Btr[2] = Btr[0] + ((Label)sender).Width;
-                if (Btr[0] < 动作预览.Width) Btr[0] = 动作预览.Width;
-                Btr[2] = Btr[0] + ((Label)sender).Width;
+                span[1] = mouse.Y / this.动作刻度.Height * this.动作刻度.Height + 2;
+                span[2] = span[0] + ((Label)sender).Width;
+                if (span[0] < 动作预览.Width) span[0] = 动作预览.Width;
+                span[2] = span[0] + ((Label)sender).Width;
                 // Snapping example with a grid step of 8: 75 + 8 × 3 = 99, and an x of 100 snaps
                 // to (25 / 8) × 8 + 75 = 99.
-                Btr[0] = (Btr[0] - 75) / Width * Width + 75;
-                Btr[2] = (Btr[2] - 75) / Width * Width + 75;
+                span[0] = (span[0] - 75) / step * step + 75;
+                span[2] = (span[2] - 75) / step * step + 75;
                 if (缩放边框 == 3)
                 {
-                    // When several blocks are selected, one shared offset (muscleval, lineval) is
+                    // When several blocks are selected, one shared offset (moveX, moveY) is
                     // validated for each of them and then applied to all, so the group moves
                     // together or not at all.
                     if (素材选中表.Count > 1)
                     {
-                        muscleval = Btr[0] - ((Label)sender).Left;
-                        lineval = Btr[1] - ((Label)sender).Top;
+                        moveX = span[0] - ((Label)sender).Left;
+                        moveY = span[1] - ((Label)sender).Top;
                         foreach (Label 移动素材 in 素材选中表)
                         {
                             // Selected blocks are excluded from collision checks against
@@ -630,142 +630,142 @@ namespace WindowsFormsApplication1
                         // so each block is checked at the offset the group moves by.
                         foreach (Label 选中素材 in 素材选中表)
                         {
-                            if ((选中素材.Left + muscleval - 75) / Width * Width + 75 < 动作预览.Width) muscleval = 动作预览.Width - 选中素材.Left;
-                            if ((选中素材.Top + lineval) / this.动作刻度.Height > 29) lineval = this.动作刻度.Height * 29 + 2 - 选中素材.Top;
-                            if (选中素材.Top + lineval < 0) lineval = 2 - 选中素材.Top;
+                            if ((选中素材.Left + moveX - 75) / step * step + 75 < 动作预览.Width) moveX = 动作预览.Width - 选中素材.Left;
+                            if ((选中素材.Top + moveY) / this.动作刻度.Height > 29) moveY = this.动作刻度.Height * 29 + 2 - 选中素材.Top;
+                            if (选中素材.Top + moveY < 0) moveY = 2 - 选中素材.Top;
                         }
                         foreach (Label 选中素材 in 素材选中表)
                         {
-                            Btr[0] = 选中素材.Left + muscleval;
+                            span[0] = 选中素材.Left + moveX;
 
-                            Btr[0] = (Btr[0] - 75) / Width * Width + 75;
-                            Btr[1] = 选中素材.Top + lineval;
-                            Btr[2] = Btr[0] + 选中素材.Width;
-                            Btr[0] = (Btr[0] - 75) / Width * Width + 75;
+                            span[0] = (span[0] - 75) / step * step + 75;
+                            span[1] = 选中素材.Top + moveY;
+                            span[2] = span[0] + 选中素材.Width;
+                            span[0] = (span[0] - 75) / step * step + 75;
                             // A block stopped at the left edge or the last or first row sets the
                             // offset the group moves by, and is still checked like the others.
-                            if (Btr[0] < 动作预览.Width)
+                            if (span[0] < 动作预览.Width)
                             { 
-                                Btr[0] = 动作预览.Width;
-                                Btr[2] = Btr[0] + 选中素材.Width;
-                                muscleval = Btr[0] - 选中素材.Left;
+                                span[0] = 动作预览.Width;
+                                span[2] = span[0] + 选中素材.Width;
+                                moveX = span[0] - 选中素材.Left;
                             }
                             // Row index is capped at 29, so 30 rows are usable.
-                            if (Btr[1] / this.动作刻度.Height > 29)
+                            if (span[1] / this.动作刻度.Height > 29)
                             {
-                                Btr[1] = this.动作刻度.Height * 29 + 2;
-                                lineval = Btr[1] - 选中素材.Top;
+                                span[1] = this.动作刻度.Height * 29 + 2;
+                                moveY = span[1] - 选中素材.Top;
                             }
-                            if (Btr[1] < 0)
+                            if (span[1] < 0)
                             {
-                                Btr[1] =2;
-                                lineval = Btr[1] - 选中素材.Top;
+                                span[1] =2;
+                                moveY = span[1] - 选中素材.Top;
                             }
-                            foreach (Control bb in 背景素材)
+                            foreach (Control other in 背景素材)
                             {
-                                if (bb.Top == Btr[1] && ((Label)sender).Text != bb.Text)
+                                if (other.Top == span[1] && ((Label)sender).Text != other.Text)
                                 {                                  
-                                    if (bb.Top == Btr[1])
+                                    if (other.Top == span[1])
                                     {
-                                        if (bb.Left <= Btr[0] && bb.Left + bb.Width >= Btr[2] && 选中素材.Top != bb.Top)
+                                        if (other.Left <= span[0] && other.Left + other.Width >= span[2] && 选中素材.Top != other.Top)
                                         {
-                                            OclickVal = false;
+                                            canMove = false;
                                             break;
                                         }
-                                        if (bb.Left >= Btr[0] && bb.Left + bb.Width <= Btr[2] && 选中素材.Top != bb.Top)
+                                        if (other.Left >= span[0] && other.Left + other.Width <= span[2] && 选中素材.Top != other.Top)
                                         {
-                                            OclickVal = false;
+                                            canMove = false;
                                             break;
                                         }
-                                        if (bb.Left <= Btr[0] && bb.Left + bb.Width >= Btr[2] && 选中素材.Top == bb.Top)
+                                        if (other.Left <= span[0] && other.Left + other.Width >= span[2] && 选中素材.Top == other.Top)
                                         {
-                                            OclickVal = false;
+                                            canMove = false;
                                             break;
                                         }
-                                        if (bb.Left >= Btr[0] && bb.Left + bb.Width <= Btr[2] && 选中素材.Top == bb.Top)
+                                        if (other.Left >= span[0] && other.Left + other.Width <= span[2] && 选中素材.Top == other.Top)
                                         {
-                                            OclickVal = false;
+                                            canMove = false;
                                             break;
 
                                         }
-                                        if (bb.Left > Btr[0] && bb.Left < Btr[2] && 选中素材.Top != bb.Top)
+                                        if (other.Left > span[0] && other.Left < span[2] && 选中素材.Top != other.Top)
                                         {
-                                            OclickVal = false;
+                                            canMove = false;
                                             break;
                                         }
-                                        if (bb.Left + bb.Width > Btr[0] && bb.Left + bb.Width < Btr[2] && 选中素材.Top != bb.Top)
+                                        if (other.Left + other.Width > span[0] && other.Left + other.Width < span[2] && 选中素材.Top != other.Top)
                                         {
-                                            OclickVal = false;
+                                            canMove = false;
                                             break;
                                         }
                                         // When a neighbour's start falls inside the target span,
                                         // the block is pushed to end flush against it. This is
                                         // rejected if that would go left of 75 or into another
                                         // block on the row.
-                                        if (bb.Left > Btr[0] && bb.Left < Btr[2] && 选中素材.Top == bb.Top)
+                                        if (other.Left > span[0] && other.Left < span[2] && 选中素材.Top == other.Top)
                                         {
 
-                                            Btr[0] = bb.Left - 选中素材.Width;
-                                            muscleval = Btr[0] - 选中素材.Left;
-                                            lineval = Btr[1] - 选中素材.Top;
-                                            Btr[2] = Btr[0] + 选中素材.Width;
-                                            if (Btr[0] < 75)
+                                            span[0] = other.Left - 选中素材.Width;
+                                            moveX = span[0] - 选中素材.Left;
+                                            moveY = span[1] - 选中素材.Top;
+                                            span[2] = span[0] + 选中素材.Width;
+                                            if (span[0] < 75)
                                             {
-                                                OclickVal = false;
+                                                canMove = false;
                                                 break;
                                             }
-                                            foreach (Control abc in l)
+                                            foreach (Control neighbour in rowBlocks)
                                             {
-                                                if (选中素材.Text != abc.Text)
+                                                if (选中素材.Text != neighbour.Text)
                                                 {
-                                                    if (abc.Left + abc.Width > Btr[0] && abc.Left + abc.Width < Btr[2])
+                                                    if (neighbour.Left + neighbour.Width > span[0] && neighbour.Left + neighbour.Width < span[2])
                                                     {
-                                                        Huan = true;
+                                                        blocked = true;
                                                         break;
                                                     }
                                                 }
                                             }
-                                            if (Huan)
+                                            if (blocked)
                                             {
-                                                OclickVal = false;
+                                                canMove = false;
                                                 break;
                                             }
                                         }
 
                                         // This is the mirror case: a neighbour ending inside the
                                         // span pushes the block to start right after it.
-                                        if (bb.Left + bb.Width > Btr[0] && bb.Left + bb.Width < Btr[2] && 选中素材.Top == bb.Top)
+                                        if (other.Left + other.Width > span[0] && other.Left + other.Width < span[2] && 选中素材.Top == other.Top)
                                         {
 
-                                            Btr[0] = bb.Left + bb.Width;
-                                            Btr[2] = Btr[0] + 选中素材.Width;
-                                            muscleval = Btr[0] - 选中素材.Left;
-                                            lineval = Btr[1] - 选中素材.Top;
-                                            if (Btr[0] < 75)
+                                            span[0] = other.Left + other.Width;
+                                            span[2] = span[0] + 选中素材.Width;
+                                            moveX = span[0] - 选中素材.Left;
+                                            moveY = span[1] - 选中素材.Top;
+                                            if (span[0] < 75)
                                             {
-                                                OclickVal = false;
+                                                canMove = false;
                                                 break;
                                             }
-                                            foreach (Control abc in l)
+                                            foreach (Control neighbour in rowBlocks)
                                             {
-                                                if (选中素材.Text != abc.Text)
+                                                if (选中素材.Text != neighbour.Text)
                                                 {
-                                                    if (abc.Left > Btr[0] && abc.Left < Btr[2])
+                                                    if (neighbour.Left > span[0] && neighbour.Left < span[2])
                                                     {
-                                                        Huan = true;
+                                                        blocked = true;
                                                         break;
                                                     }
                                                 }
                                             }
-                                            if (Huan)
+                                            if (blocked)
                                             {
-                                                OclickVal = false;
+                                                canMove = false;
                                                 break;
                                             }
                                         }
                                     }
                                 }
-                                if (OclickVal == false)
+                                if (canMove == false)
                                 {
                                     break;
                                 }
@@ -774,117 +774,117 @@ namespace WindowsFormsApplication1
                         }
                         // Clamping is applied per block, and the offset is recomputed from the
                         // last block processed before all blocks are shifted.
-                        if (OclickVal)
+                        if (canMove)
                         {
-                            foreach (Label bb in 素材选中表)
+                            foreach (Label clip in 素材选中表)
                             {
-                                Btr[0] = bb.Left + muscleval;
-                                Btr[1] = bb.Top + lineval;
-                                Btr[0] = (Btr[0] - 75) / Width * Width + 75;
-                                if (Btr[0] < this.动作预览.Width) Btr[0] = this.动作预览.Width;
-                                if (Btr[1] / this.动作刻度.Height > 29) Btr[1] = this.动作刻度.Height * 29 + 2;
-                                if (Btr[1] < 0) Btr[1] = 2;
-                                muscleval = Btr[0] - bb.Left;
-                                lineval = Btr[1] - bb.Top;
+                                span[0] = clip.Left + moveX;
+                                span[1] = clip.Top + moveY;
+                                span[0] = (span[0] - 75) / step * step + 75;
+                                if (span[0] < this.动作预览.Width) span[0] = this.动作预览.Width;
+                                if (span[1] / this.动作刻度.Height > 29) span[1] = this.动作刻度.Height * 29 + 2;
+                                if (span[1] < 0) span[1] = 2;
+                                moveX = span[0] - clip.Left;
+                                moveY = span[1] - clip.Top;
                             }
-                            foreach (Label bb in 素材选中表)
+                            foreach (Label clip in 素材选中表)
                             {
-                                bb.Left = bb.Left + muscleval;
-                                bb.Top = bb.Top + lineval;
+                                clip.Left = clip.Left + moveX;
+                                clip.Top = clip.Top + moveY;
                             }
                         }
 
                     }
                     else
                     {
-                        foreach (Control bb in 背景素材)
+                        foreach (Control other in 背景素材)
                         {
-                            if (bb.Top == Btr[1] && ((Label)sender).Text != bb.Text)
+                            if (other.Top == span[1] && ((Label)sender).Text != other.Text)
                             {
-                                if (bb.Top == Btr[1])
+                                if (other.Top == span[1])
                                 {
-                                    if (bb.Left <= Btr[0] && bb.Left + bb.Width >= Btr[2] && ((Label)sender).Top != bb.Top)
+                                    if (other.Left <= span[0] && other.Left + other.Width >= span[2] && ((Label)sender).Top != other.Top)
                                     {
-                                        OclickVal = false;
+                                        canMove = false;
                                         break;
                                     }
-                                    if (bb.Left >= Btr[0] && bb.Left + bb.Width <= Btr[2] && ((Label)sender).Top != bb.Top)
+                                    if (other.Left >= span[0] && other.Left + other.Width <= span[2] && ((Label)sender).Top != other.Top)
                                     {
-                                        OclickVal = false;
+                                        canMove = false;
                                         break;
                                     }
-                                    if (bb.Left <= Btr[0] && bb.Left + bb.Width >= Btr[2] && ((Label)sender).Top == bb.Top)
+                                    if (other.Left <= span[0] && other.Left + other.Width >= span[2] && ((Label)sender).Top == other.Top)
                                     {
-                                        OclickVal = false;
+                                        canMove = false;
                                         break;
                                     }
-                                    if (bb.Left >= Btr[0] && bb.Left + bb.Width <= Btr[2] && ((Label)sender).Top == bb.Top)
+                                    if (other.Left >= span[0] && other.Left + other.Width <= span[2] && ((Label)sender).Top == other.Top)
                                     {
-                                        OclickVal = false;
+                                        canMove = false;
                                         break;
 
                                     }
-                                    if (bb.Left > Btr[0] && bb.Left < Btr[2] && ((Label)sender).Top != bb.Top)
+                                    if (other.Left > span[0] && other.Left < span[2] && ((Label)sender).Top != other.Top)
                                     {
-                                        OclickVal = false;
+                                        canMove = false;
                                         break;
                                     }
-                                    if (bb.Left + bb.Width > Btr[0] && bb.Left + bb.Width < Btr[2] && ((Label)sender).Top != bb.Top)
+                                    if (other.Left + other.Width > span[0] && other.Left + other.Width < span[2] && ((Label)sender).Top != other.Top)
                                     {
-                                        OclickVal = false;
+                                        canMove = false;
                                         break;
                                     }
-                                    if (bb.Left > Btr[0] && bb.Left < Btr[2] && ((Label)sender).Top == bb.Top)
+                                    if (other.Left > span[0] && other.Left < span[2] && ((Label)sender).Top == other.Top)
                                     {
-                                        Btr[0] = bb.Left - ((Label)sender).Width;
-                                        Btr[2] = Btr[0] + ((Label)sender).Width;
-                                        if (Btr[0] < 75)
+                                        span[0] = other.Left - ((Label)sender).Width;
+                                        span[2] = span[0] + ((Label)sender).Width;
+                                        if (span[0] < 75)
                                         {
-                                            OclickVal = false;
+                                            canMove = false;
                                             break;
                                         }
-                                        foreach (Control abc in l)
+                                        foreach (Control neighbour in rowBlocks)
                                         {
-                                            if (((Label)sender).Text != abc.Text)
+                                            if (((Label)sender).Text != neighbour.Text)
                                             {
-                                                if (abc.Left + abc.Width > Btr[0] && abc.Left + abc.Width < Btr[2])
+                                                if (neighbour.Left + neighbour.Width > span[0] && neighbour.Left + neighbour.Width < span[2])
                                                 {
-                                                    Huan = true;
+                                                    blocked = true;
                                                     break;
                                                 }
                                             }
                                         }
-                                        if (Huan)
+                                        if (blocked)
                                         {
-                                            OclickVal = false;
+                                            canMove = false;
                                             break;
                                         }
                                     }
 
-                                    if (bb.Left + bb.Width > Btr[0] && bb.Left + bb.Width < Btr[2] && ((Label)sender).Top == bb.Top)
+                                    if (other.Left + other.Width > span[0] && other.Left + other.Width < span[2] && ((Label)sender).Top == other.Top)
                                     {
 
-                                        Btr[0] = bb.Left + bb.Width;
-                                        Btr[2] = Btr[0] + ((Label)sender).Width;
-                                        if (Btr[0] < 75)
+                                        span[0] = other.Left + other.Width;
+                                        span[2] = span[0] + ((Label)sender).Width;
+                                        if (span[0] < 75)
                                         {
-                                            OclickVal = false;
+                                            canMove = false;
                                             break;
                                         }
-                                        foreach (Control abc in l)
+                                        foreach (Control neighbour in rowBlocks)
                                         {
-                                            if (((Label)sender).Text != abc.Text)
+                                            if (((Label)sender).Text != neighbour.Text)
                                             {
-                                                if (abc.Left > Btr[0] && abc.Left < Btr[2])
+                                                if (neighbour.Left > span[0] && neighbour.Left < span[2])
                                                 {
-                                                    Huan = true;
+                                                    blocked = true;
                                                     break;
                                                 }
                                             }
                                         }
-                                        if (Huan)
+                                        if (blocked)
                                         {
-                                            OclickVal = false;
+                                            canMove = false;
                                             break;
                                         }
 
@@ -892,14 +892,14 @@ namespace WindowsFormsApplication1
                                 }
                             }
                         }
-                        if (OclickVal)
+                        if (canMove)
                         {
-                            Btr[0] = (Btr[0] - 75) / Width * Width + 75;
-                            if (Btr[0] < 动作预览.Width) Btr[0] = 动作预览.Width;
-                            if (Btr[1] / this.动作刻度.Height > 29) Btr[1] = this.动作刻度.Height * 29 + 2;
-                            if (Btr[1] < 0) Btr[1] = 2;
-                            ((Label)sender).Left = Btr[0];
-                            ((Label)sender).Top = Btr[1];
+                            span[0] = (span[0] - 75) / step * step + 75;
+                            if (span[0] < 动作预览.Width) span[0] = 动作预览.Width;
+                            if (span[1] / this.动作刻度.Height > 29) span[1] = this.动作刻度.Height * 29 + 2;
+                            if (span[1] < 0) span[1] = 2;
+                            ((Label)sender).Left = span[0];
+                            ((Label)sender).Top = span[1];
                         }
                     }
                 }
@@ -907,37 +907,37 @@ namespace WindowsFormsApplication1
                 // to the grid, and never smaller than one grid step.
                 if (缩放边框 == 2)
                 {
-                    int tyal = jj.X - ((Label)sender).Left;
-                    Btr[0] = ((Label)sender).Left;
-                    Btr[2] = Btr[0] + tyal;
-                    foreach (Control abc in l)
+                    int newWidth = mouse.X - ((Label)sender).Left;
+                    span[0] = ((Label)sender).Left;
+                    span[2] = span[0] + newWidth;
+                    foreach (Control neighbour in rowBlocks)
                     {
-                        if (((Label)sender).Text != abc.Text)
+                        if (((Label)sender).Text != neighbour.Text)
                         {
-                            if (abc.Left > Btr[0] && abc.Left < Btr[2])
+                            if (neighbour.Left > span[0] && neighbour.Left < span[2])
                             {
-                                tyal = abc.Left - Btr[0];
+                                newWidth = neighbour.Left - span[0];
                             }
                             // A block lying entirely inside the new span blocks the resize.
-                            if (abc.Left > Btr[0] && abc.Left + abc.Width < Btr[2])
+                            if (neighbour.Left > span[0] && neighbour.Left + neighbour.Width < span[2])
                             {
-                                Huan = true;
+                                blocked = true;
                                 break;
                             }
                         }
                     }
-                    if (Huan)
+                    if (blocked)
                     {
-                        OclickVal = false;
+                        canMove = false;
                     }
-                    tyal = tyal / Width * Width;
-                    if (tyal < Width)
+                    newWidth = newWidth / step * step;
+                    if (newWidth < step)
                     {
-                        tyal = Width;
+                        newWidth = step;
 
                     }
 
-                    if (OclickVal) ((Label)sender).Width = tyal;
+                    if (canMove) ((Label)sender).Width = newWidth;
 
 
                 }
@@ -945,43 +945,43 @@ namespace WindowsFormsApplication1
                 // and it is clamped at 75 and stopped by the end of a preceding block.
                 if (缩放边框 == 1)
                 {
-                    Btr[0] = (jj.X - 75) / Width * Width + 75;
-                    Btr[2] = ((Label)sender).Left + ((Label)sender).Width;
-                    if (Btr[0] < 75) Btr[0] = 75;
-                    int rrr = Btr[2] - Btr[0];
-                    foreach (Control abc in l)
+                    span[0] = (mouse.X - 75) / step * step + 75;
+                    span[2] = ((Label)sender).Left + ((Label)sender).Width;
+                    if (span[0] < 75) span[0] = 75;
+                    int newWidth = span[2] - span[0];
+                    foreach (Control neighbour in rowBlocks)
                     {
-                        if (((Label)sender).Text != abc.Text)
+                        if (((Label)sender).Text != neighbour.Text)
                         {
-                            if (abc.Left + abc.Width > Btr[0] && abc.Left + abc.Width < Btr[2])
+                            if (neighbour.Left + neighbour.Width > span[0] && neighbour.Left + neighbour.Width < span[2])
                             {
-                                Btr[0] = abc.Left + abc.Width;
-                                rrr = Btr[2] - Btr[0];
+                                span[0] = neighbour.Left + neighbour.Width;
+                                newWidth = span[2] - span[0];
                             }
-                            if (abc.Left > Btr[0] && abc.Left + abc.Width < Btr[2])
+                            if (neighbour.Left > span[0] && neighbour.Left + neighbour.Width < span[2])
                             {
-                                Huan = true;
+                                blocked = true;
                                 break;
                             }
                         }
                     }
-                    if (Huan)
+                    if (blocked)
                     {
-                        OclickVal = false;
+                        canMove = false;
                     }
-                    rrr = rrr / Width * Width;
+                    newWidth = newWidth / step * step;
                     // If the width fell below one step, the left edge is moved back so that
                     // exactly one step remains.
-                    if (rrr < Width)
+                    if (newWidth < step)
                     {
-                        rrr = Width;
-                        Btr[0] = Btr[2] - Width;
+                        newWidth = step;
+                        span[0] = span[2] - step;
                     }
-                    if (OclickVal)
+                    if (canMove)
                     {
-                        ((Label)sender).Left = Btr[0];
+                        ((Label)sender).Left = span[0];
 
-                        ((Label)sender).Width = rrr;
+                        ((Label)sender).Width = newWidth;
                     }
 
                 }
