@@ -137,17 +137,17 @@ namespace WindowsFormsApplication1
         /// </summary>
         private void 生成过渡素材ToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            List<Control> mlight = new List<Control>();
-            List<Control> alllight = new List<Control>();
+            List<Control> rowLabels = new List<Control>();
+            List<Control> allLabels = new List<Control>();
             // Only labels whose Top equals the selected label's Top belong to the same row. Those
             // are the ones shifted right at the end.
-            foreach (Control yy in 动作层背景.Controls)
+            foreach (Control control in 动作层背景.Controls)
             {
-                if (yy is Label)
+                if (control is Label)
                 {
-                    alllight.Add(yy);
-                    if ((yy.Top) == ((Label)素材删除.Tag).Top)
-                        mlight.Add(yy);
+                    allLabels.Add(control);
+                    if ((control.Top) == ((Label)素材删除.Tag).Top)
+                        rowLabels.Add(control);
                 }
             }
 
@@ -157,8 +157,8 @@ namespace WindowsFormsApplication1
             byte[] name = new byte[16];
             byte[] content = new byte[128];
 
-            string s = cofd.FileName;
-            byte[] newbyte = new byte[3 * 1024];
+            string path = cofd.FileName;
+            byte[] newClip = new byte[3 * 1024];
             // 使用 using 语法
             byte[] beishui = new byte[1024];
             byte[] fuzhu = new byte[1024];
@@ -166,10 +166,10 @@ namespace WindowsFormsApplication1
 
             // OpenOrCreate means a missing file yields an empty array, and the reads below then
             // throw on index 32.
-            using (FileStream fsRead = new FileStream(s, FileMode.OpenOrCreate, FileAccess.Read))
+            using (FileStream fsRead = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Read))
             {
                 filebyte = new byte[fsRead.Length];
-                int r = fsRead.Read(filebyte, 0, (int)fsRead.Length);
+                int bytesRead = fsRead.Read(filebyte, 0, (int)fsRead.Length);
                 fsRead.Close();
                 int 當前步數 = filebyte[32];
                 int 剩餘步數 = filebyte[33];
@@ -179,17 +179,17 @@ namespace WindowsFormsApplication1
                 // The source step is taken from step number 當前步數 (byte 32), which counts from 1.
                 // For example, step 3 starts at 1024 + 2*1024 = 3072.
                 ByteCopy(beishui, 0, filebyte, 1024 + (當前步數 - 1) * 1024, 1024);
-                ByteCopy(newbyte, 0, filebyte, 0, 1024);
+                ByteCopy(newClip, 0, filebyte, 0, 1024);
             }
 
             cofd.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + 过渡素材名 + ".SOM";
-            s = cofd.FileName;
+            path = cofd.FileName;
 
-            using (FileStream fsRead = new FileStream(s, FileMode.OpenOrCreate, FileAccess.Read))
+            using (FileStream fsRead = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Read))
             {
 
                 filebyte = new byte[fsRead.Length];
-                int r = fsRead.Read(filebyte, 0, (int)fsRead.Length);
+                int bytesRead = fsRead.Read(filebyte, 0, (int)fsRead.Length);
                 fsRead.Close();
                 // Only the first step, at offset 1024, of the transition source is used.
                 ByteCopy(fuzhu, 0, filebyte, 1024, 1024);
@@ -197,29 +197,29 @@ namespace WindowsFormsApplication1
             }
 
 
-            ByteCopy(newbyte, 1024, beishui, 0, 1024);
-            ByteCopy(newbyte, 2 * 1024, fuzhu, 0, 1024);
+            ByteCopy(newClip, 1024, beishui, 0, 1024);
+            ByteCopy(newClip, 2 * 1024, fuzhu, 0, 1024);
 
 
 
             DateTime dt = DateTime.Now;
             // 生成过渡文件名
             string 文件名 = string.Format("{0:00}{1:00}{2:00}{3:00}{4:00}", dt.Month, dt.Day, dt.Hour, dt.Minute, dt.Second);
-            string si = "过渡" + 文件名;
-            byte[] sa = System.Text.Encoding.Default.GetBytes(si);
+            string clipName = "过渡" + 文件名;
+            byte[] nameBytes = System.Text.Encoding.Default.GetBytes(clipName);
             // The encoded name is padded or truncated to 26 bytes and written at header offset 5.
-            Array.Resize(ref sa, 26);
-            ByteCopy(newbyte, 5, sa, 0, 26);
-            newbyte[46] = 0x3;
+            Array.Resize(ref nameBytes, 26);
+            ByteCopy(newClip, 5, nameBytes, 0, 26);
+            newClip[46] = 0x3;
             // Byte 32 is the step count. This clip always has 2 steps: blocks 1 and 2.
-            newbyte[32] = 0x02;
-            newbyte[36] = 9;
-            newbyte[37] = 1;
-            SaveFileDialog sfd1 = new SaveFileDialog();
-            sfd1.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + si + ".SOM";
+            newClip[32] = 0x02;
+            newClip[36] = 9;
+            newClip[37] = 1;
+            SaveFileDialog sfd = new SaveFileDialog();
+            sfd.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + clipName + ".SOM";
 
-            FileStream fswrite = new FileStream(sfd1.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
-            fswrite.Write(newbyte, 0, newbyte.Length);
+            FileStream fswrite = new FileStream(sfd.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
+            fswrite.Write(newClip, 0, newClip.Length);
             fswrite.Close();
             加载素材列表(Path.GetDirectoryName(文件路径) + "\\素材\\");
             全显切换(" ", 0);
@@ -228,35 +228,35 @@ namespace WindowsFormsApplication1
 
 
 
-            Label label27 = new Label();
-            label27.Parent = 动作层背景;
-            动作层背景.Controls.Add(label27);
-            label27.TextAlign = ContentAlignment.MiddleCenter;
-            label27.Height = 动作刻度.Height - 3;
+            Label newLabel = new Label();
+            newLabel.Parent = 动作层背景;
+            动作层背景.Controls.Add(newLabel);
+            newLabel.TextAlign = ContentAlignment.MiddleCenter;
+            newLabel.Height = 动作刻度.Height - 3;
             // The new label starts at the selected label's right edge. Its width is 2 px per unit of
             // the clip's length times the zoom factor 放大倍率, as a dropped action clip's.
-            label27.Left = ((Label)素材删除.Tag).Left + ((Label)素材删除.Tag).Width;
-            label27.BackColor = 动作颜色;
-            label27.Top = ((Label)素材删除.Tag).Top;
-            label27.Visible = true;
-            label27.BorderStyle = BorderStyle.FixedSingle;
-            label27.Text = si;
-            显示预埋步数(label27);
-            int z1 = 加载素材长度(label27.Text, 1);
-            label27.Width = z1 * 2 * 放大倍率;
-            label27.MouseMove += new MouseEventHandler(label27_MouseMove);
-            label27.MouseDown += new MouseEventHandler(label27_MouseDown);
-            label27.MouseUp += new MouseEventHandler(label27_MouseUp);
-            label27.MouseLeave += new EventHandler(label27_MouseLeave);
-            label27.Show();
-            foreach (Control yy in mlight)
+            newLabel.Left = ((Label)素材删除.Tag).Left + ((Label)素材删除.Tag).Width;
+            newLabel.BackColor = 动作颜色;
+            newLabel.Top = ((Label)素材删除.Tag).Top;
+            newLabel.Visible = true;
+            newLabel.BorderStyle = BorderStyle.FixedSingle;
+            newLabel.Text = clipName;
+            显示预埋步数(newLabel);
+            int length = 加载素材长度(newLabel.Text, 1);
+            newLabel.Width = length * 2 * 放大倍率;
+            newLabel.MouseMove += new MouseEventHandler(label27_MouseMove);
+            newLabel.MouseDown += new MouseEventHandler(label27_MouseDown);
+            newLabel.MouseUp += new MouseEventHandler(label27_MouseUp);
+            newLabel.MouseLeave += new EventHandler(label27_MouseLeave);
+            newLabel.Show();
+            foreach (Control control in rowLabels)
             {
-                if (yy is Label)
+                if (control is Label)
                 {
                     // Only labels at or right of the selected label's right edge move, by the new
                     // clip's width, so nothing overlaps.
-                    if (!(yy.Left < ((Label)素材删除.Tag).Left + ((Label)素材删除.Tag).Width))
-                        yy.Left = yy.Left + (z1 * 2 * 放大倍率);
+                    if (!(control.Left < ((Label)素材删除.Tag).Left + ((Label)素材删除.Tag).Width))
+                        control.Left = control.Left + (length * 2 * 放大倍率);
                 }
             }
 
@@ -443,10 +443,10 @@ namespace WindowsFormsApplication1
                         int 原效果数 = 非音频列表.Items.Count;
                         // Each pass deletes the item at index 1, so 原效果数 - 1 passes leave only
                         // item 0.
-                        for (int zz = 1; zz < 原效果数; zz++)
+                        for (int n = 1; n < 原效果数; n++)
                         {
                             删除状态 = true;
-                            int m = 0;
+                            int pageEnd = 0;
                             int count = 0;
                             int xianzhi = 0;
                             int dier = 0;
@@ -461,20 +461,20 @@ namespace WindowsFormsApplication1
                             // chazhi is the size of the removed effect in pages. For example,
                             // starts 10 and 14 give 4 pages, or 16384 bytes.
                             int chazhi = xianzhi - dier;
-                            byte[] temp1 = new byte[总工程.Length - xianzhi * 4096];
-                            this.ByteCopy(temp1, 0, 总工程, xianzhi * 4096, temp1.Length);
+                            byte[] tail = new byte[总工程.Length - xianzhi * 4096];
+                            this.ByteCopy(tail, 0, 总工程, xianzhi * 4096, tail.Length);
                             Array.Resize(ref 总工程, 总工程.Length - chazhi * 4096);
                             // The tail after the removed effect is moved down to where that effect
                             // started.
-                            this.ByteCopy(总工程, dier * 4096, temp1, 0, temp1.Length);
+                            this.ByteCopy(总工程, dier * 4096, tail, 0, tail.Length);
                             for (int i = gongceng; i < 非音频列表.Items.Count; i++)
                             {
-                                m = ByteCopy(m, 总工程, 24578 + (i + 1) * 2, 2);
-                                this.ByteCopy(总工程, 24578 + i * 2, m - chazhi, 2);
+                                pageEnd = ByteCopy(pageEnd, 总工程, 24578 + (i + 1) * 2, 2);
+                                this.ByteCopy(总工程, 24578 + i * 2, pageEnd - chazhi, 2);
                             }
-                            // The project is trimmed to the last end entry, and m carries it out
+                            // The project is trimmed to the last end entry, and pageEnd carries it out
                             // of the loop.
-                            Array.Resize(ref 总工程, (m - chazhi) * 4096);
+                            Array.Resize(ref 总工程, (pageEnd - chazhi) * 4096);
                             非音频列表.Items[1].Remove();
                             for (int i = gongceng; i < 非音频列表.Items.Count; i++)
                             {
@@ -490,7 +490,7 @@ namespace WindowsFormsApplication1
                     {
                         byte[] 导入工程 = new byte[fsRead.Length];
                         byte[] 添加效果 = new byte[0];
-                        int r = fsRead.Read(导入工程, 0, (int)fsRead.Length);
+                        int bytesRead = fsRead.Read(导入工程, 0, (int)fsRead.Length);
                         // The template's first 24576 bytes, the header and index area, overwrite
                         // the current header. The effect data is then appended per effect.
                         this.ByteCopy(总工程, 0, 导入工程, 0, 24576);
@@ -516,7 +516,7 @@ namespace WindowsFormsApplication1
                     if (非音频列表.Items.Count > 1)
                     {
                         删除状态 = true;
-                        int m = 0;
+                        int pageEnd = 0;
                         int xianzhi = 0;
                         int dier = 0;
                         int gongceng = 0;
@@ -526,32 +526,32 @@ namespace WindowsFormsApplication1
                         xianzhi = ByteCopy(xianzhi, 总工程, 24578 + (gongceng + 1) * 2, 2);
                         dier = ByteCopy(dier, 总工程, 24578 + gongceng * 2, 2);
                         int chazhi = xianzhi - dier;
-                        byte[] temp1 = new byte[总工程.Length - xianzhi * 4096];
-                        this.ByteCopy(temp1, 0, 总工程, xianzhi * 4096, temp1.Length);
+                        byte[] tail = new byte[总工程.Length - xianzhi * 4096];
+                        this.ByteCopy(tail, 0, 总工程, xianzhi * 4096, tail.Length);
                         Array.Resize(ref 总工程, 总工程.Length - chazhi * 4096);
-                        this.ByteCopy(总工程, dier * 4096, temp1, 0, temp1.Length);
+                        this.ByteCopy(总工程, dier * 4096, tail, 0, tail.Length);
                         for (int i = gongceng; i < 非音频列表.Items.Count; i++)
                         {
-                            m = ByteCopy(m, 总工程, 24578 + (i + 1) * 2, 2);
-                            this.ByteCopy(总工程, 24578 + i * 2, m - chazhi, 2);
+                            pageEnd = ByteCopy(pageEnd, 总工程, 24578 + (i + 1) * 2, 2);
+                            this.ByteCopy(总工程, 24578 + i * 2, pageEnd - chazhi, 2);
                         }
                         this.ByteCopy(总工程, 24576, 非音频列表.Items.Count - 1, 2);
-                        Array.Resize(ref 总工程, (m - chazhi) * 4096);
+                        Array.Resize(ref 总工程, (pageEnd - chazhi) * 4096);
                         非音频列表.Items[0].Remove();
                         非音频列表.SelectedItems.Clear();
                         非音频列表.Items[0].Selected = true;
-                        int x = 0;
-                        非音频列表.Tag = x;
-                        效果选中 = x;
-                        int x1 = 0;
-                        int x2 = 0;
-                        x1 = ByteCopy(x1, 总工程, 24578 + x * 2, 2);
-                        x2 = ByteCopy(x2, 总工程, 24578 + (x + 1) * 2, 2);
-                        int len = x2 - x1;
+                        int effect = 0;
+                        非音频列表.Tag = effect;
+                        效果选中 = effect;
+                        int startPage = 0;
+                        int endPage = 0;
+                        startPage = ByteCopy(startPage, 总工程, 24578 + effect * 2, 2);
+                        endPage = ByteCopy(endPage, 总工程, 24578 + (effect + 1) * 2, 2);
+                        int len = endPage - startPage;
                         // Effect 0 is loaded into 效果文件 as the current effect: its page range times
                         // 4096.
                         Array.Resize(ref 效果文件, len * 4096);
-                        this.ByteCopy(效果文件, 0, 总工程, x1 * 4096, len * 4096);
+                        this.ByteCopy(效果文件, 0, 总工程, startPage * 4096, len * 4096);
                         // The clips are read at zoom 1, as OpenProject reads them; 效果倍率 below scales them.
                         放大倍率 = 1;
                         读取效果文件();
@@ -572,12 +572,12 @@ namespace WindowsFormsApplication1
                 }
                 this.ByteCopy(配置, 8192, 预设窗.配置, 8192, 4096);
                 打开灯具配置();
-                byte[] ztemp = new byte[7];
-                this.ByteCopy(ztemp, 0, 总工程, 0, 7);
-                string stemp = System.Text.Encoding.Default.GetString(ztemp);
+                byte[] header = new byte[7];
+                this.ByteCopy(header, 0, 总工程, 0, 7);
+                string magic = System.Text.Encoding.Default.GetString(header);
                 // A header that does not start with "ISD2048" is read as the 5.0 format.
-                if (stemp != "ISD2048") 读取5_0效果文件();
-                if (stemp != "ISD2048") 读取5_0继电器数据();
+                if (magic != "ISD2048") 读取5_0效果文件();
+                if (magic != "ISD2048") 读取5_0继电器数据();
                 else 读取继电器数据();
                 加载效果到选择框();
                 场景读取效果(选中场景);
@@ -673,8 +673,8 @@ namespace WindowsFormsApplication1
                     string text = light[i - 1].Text;
                     // This needs a '-' in the text set from Name in detailed mode. Without it,
                     // Substring throws.
-                    string str = text.Substring(0, text.IndexOf('-'));
-                    light[i - 1].Text = str;
+                    string compact = text.Substring(0, text.IndexOf('-'));
+                    light[i - 1].Text = compact;
                     FontFamily 字系 = new FontFamily("宋体");
                     System.Drawing.Font 设置字体 = new System.Drawing.Font(字系, 10.5f, System.Drawing.FontStyle.Bold);
                     light[i - 1].Font = 设置字体;
@@ -709,9 +709,9 @@ namespace WindowsFormsApplication1
                             // 1024-byte step.
                             for (int j = i + 1; j < 64; j++)
                             {
-                                for (int z = 0; z < 素材文件[ 32 ]; z++)
+                                for (int step = 0; step < 素材文件[ 32 ]; step++)
                                 {
-                                    ByteCopy(素材文件, 1024 + (j - 1) * 16 + z * 1024, 素材文件, 1024 + j * 16 + z * 1024, 16);
+                                    ByteCopy(素材文件, 1024 + (j - 1) * 16 + step * 1024, 素材文件, 1024 + j * 16 + step * 1024, 16);
                                 }
                             }
                         }
@@ -740,45 +740,45 @@ namespace WindowsFormsApplication1
             name = Regex.Replace(name, @"[^\d]*", "");
             // Addresses are 1-based per universe, A to D, with 512 channels each. For example,
             // B005 becomes 4 + 512 = 516 stored 0-based.
-            int ttt = int.Parse(name) - 1;
-            if (字元 == "B") ttt += 512;
-            if (字元 == "C") ttt += 1024;
-            if (字元 == "D") ttt += 1536;
+            int oldAddr = int.Parse(name) - 1;
+            if (字元 == "B") oldAddr += 512;
+            if (字元 == "C") oldAddr += 1024;
+            if (字元 == "D") oldAddr += 1536;
             修改地址 配置2 = new 修改地址(this);//地址修改
             配置2.地址分组.Text = 字元;
             配置2.地址.Text = name;
             配置2.ShowDialog();
             if (配置2.确认修改)
             {
-                int rrr = int.Parse(配置2.地址.Text);
-                if (配置2.地址分组.Text == "B") rrr += 512;
-                if (配置2.地址分组.Text == "C") rrr += 1024;
-                if (配置2.地址分组.Text == "D") rrr += 1536;
+                int newAddr = int.Parse(配置2.地址.Text);
+                if (配置2.地址分组.Text == "B") newAddr += 512;
+                if (配置2.地址分组.Text == "C") newAddr += 1024;
+                if (配置2.地址分组.Text == "D") newAddr += 1536;
                 for (int x = 0; x < 配置[ 3 ]; x++)
                 {
-                    int jjj = 0;
-                    jjj = ByteCopy(jjj, 配置, 64 + 64 * x + 16, 2);
-                    if (ttt == jjj)
+                    int stored = 0;
+                    stored = ByteCopy(stored, 配置, 64 + 64 * x + 16, 2);
+                    if (oldAddr == stored)
                     {
                         // Detailed mode is turned off during the edit so Text and Left use the
                         // compact form, then turned back on.
-                        bool mt = false;
+                        bool detailed = false;
                         if (checkBox2.Checked)
                         {
                             checkBox2.Checked = false;
-                            mt = true;
+                            detailed = true;
                         }
                         // The 2-byte address at record offset 16 is 0-based. Bytes 0 onward hold
                         // the 3-digit address plus suffix, and byte 13 holds the group letter.
-                        ByteCopy(配置, 64 + 64 * x + 16, rrr - 1, 2);
+                        ByteCopy(配置, 64 + 64 * x + 16, newAddr - 1, 2);
                         light[序].Name = 配置2.地址分组.Text + 配置2.地址.Text + 后面内容;
                         light[序].Text = 配置2.地址分组.Text + 配置2.地址.Text;
-                        byte[] test = System.Text.Encoding.Default.GetBytes(int.Parse(配置2.地址.Text).ToString("D3") + 后面内容);
-                        ByteCopy(配置, 64 + 64 * x, test, 0, test.Length);
+                        byte[] nameBytes = System.Text.Encoding.Default.GetBytes(int.Parse(配置2.地址.Text).ToString("D3") + 后面内容);
+                        ByteCopy(配置, 64 + 64 * x, nameBytes, 0, nameBytes.Length);
 
-                        byte[] test2 = System.Text.Encoding.Default.GetBytes(配置2.地址分组.Text);
-                        ByteCopy(配置, 64 + 64 * x + 13, test2, 0, test2.Length);
-                        if (mt)
+                        byte[] groupBytes = System.Text.Encoding.Default.GetBytes(配置2.地址分组.Text);
+                        ByteCopy(配置, 64 + 64 * x + 13, groupBytes, 0, groupBytes.Length);
+                        if (detailed)
                             checkBox2.Checked = true;
                         break;
                     }
@@ -794,13 +794,13 @@ namespace WindowsFormsApplication1
         private void button45_Click(object sender, EventArgs e)
         {
             已选灯具列表.SelectedItems.Clear();
-            for (int sjzc = 0; sjzc < 素材文件[ 32 ]; sjzc++)
+            for (int step = 0; step < 素材文件[ 32 ]; step++)
             {
                 for (int x = 0; x < 已选灯具列表.Items.Count / 2; x++)
                 {
                     // With an odd count, the middle fixture is skipped. For example, with 5
                     // fixtures, items 0 and 1 copy to items 3 and 4.
-                    ByteCopy(素材文件, 1024 + 1024 * sjzc + ((int)Math.Ceiling(已选灯具列表.Items.Count / 2.0) + x) * 16, 素材文件, 1024 + 1024 * sjzc + x * 16, 16);
+                    ByteCopy(素材文件, 1024 + 1024 * step + ((int)Math.Ceiling(已选灯具列表.Items.Count / 2.0) + x) * 16, 素材文件, 1024 + 1024 * step + x * 16, 16);
                     if (中心配置.SelectedIndex != 0)
                     {
                         byte[] 装 = new byte[fsize];
@@ -809,23 +809,23 @@ namespace WindowsFormsApplication1
                         string 字元 = name.Substring(0, 1);
                         name = name.Substring(0, name.IndexOf('-'));
                         name = Regex.Replace(name, @"[^\d]*", "");
-                        int ttt = int.Parse(name);
-                        if (字元 == "B") ttt += 512;
-                        if (字元 == "C") ttt += 1024;
-                        if (字元 == "D") ttt += 1536;
-                        int jianshao原 = (素材文件[1024 + 1024 * sjzc + x * 16]) - 装[ttt ];
-                        int jianshao原2 = (素材文件[ 1024 + 1024 * sjzc + x * 16 + 1 ]) - 装[ ttt + 1 ];
+                        int addr = int.Parse(name);
+                        if (字元 == "B") addr += 512;
+                        if (字元 == "C") addr += 1024;
+                        if (字元 == "D") addr += 1536;
+                        int jianshao原 = (素材文件[1024 + 1024 * step + x * 16]) - 装[addr ];
+                        int jianshao原2 = (素材文件[ 1024 + 1024 * step + x * 16 + 1 ]) - 装[ addr + 1 ];
 
                         name = 已选灯具列表.Items[x + (int)Math.Ceiling(已选灯具列表.Items.Count / 2.0)].Text;
                         字元 = name.Substring(0, 1);
                         name = name.Substring(0, name.IndexOf('-'));
                         name = Regex.Replace(name, @"[^\d]*", "");
-                        ttt = int.Parse(name);
-                        if (字元 == "B") ttt += 512;
-                        if (字元 == "C") ttt += 1024;
-                        if (字元 == "D") ttt += 1536;
-                        int jianshao原加 = 装[ ttt ];
-                        int jianshao原加2 = 装[ ttt + 1 ];
+                        addr = int.Parse(name);
+                        if (字元 == "B") addr += 512;
+                        if (字元 == "C") addr += 1024;
+                        if (字元 == "D") addr += 1536;
+                        int jianshao原加 = 装[ addr ];
+                        int jianshao原加2 = 装[ addr + 1 ];
 
                         // The results are clamped to 0..255. For example, a center of 200 plus an
                         // offset of 80 gives 255.
@@ -836,8 +836,8 @@ namespace WindowsFormsApplication1
                         else if (jianshao原加2 + jianshao原2 < 0) jianshao原加2 = 0;
                         else jianshao原加2 += jianshao原2;
 
-                        素材文件[ 1024 + 1024 * sjzc + ((int)Math.Ceiling(已选灯具列表.Items.Count / 2.0) + x) * 16 ] = (byte)jianshao原加;
-                        素材文件[ 1024 + 1024 * sjzc + ((int)Math.Ceiling(已选灯具列表.Items.Count / 2.0) + x) * 16 + 1 ] = (byte)jianshao原加2;
+                        素材文件[ 1024 + 1024 * step + ((int)Math.Ceiling(已选灯具列表.Items.Count / 2.0) + x) * 16 ] = (byte)jianshao原加;
+                        素材文件[ 1024 + 1024 * step + ((int)Math.Ceiling(已选灯具列表.Items.Count / 2.0) + x) * 16 + 1 ] = (byte)jianshao原加2;
                     }
                 }
             }
@@ -918,15 +918,15 @@ namespace WindowsFormsApplication1
         {
             if (返回1_12.Rows.Count > 0)
             {
-                string ss;
+                string cellText;
                 for (int i = 0; i < 12; i++)
                 {
                     // Cells 1..12 map to scenes 1..12. A null cell value throws here.
-                    ss = 返回1_12.Rows[0].Cells[i + 1].Value.ToString();
+                    cellText = 返回1_12.Rows[0].Cells[i + 1].Value.ToString();
                     int 残 = 0;
                     // The return-time code fills the high nibble. Bit 0, the dim-enable flag, is
                     // kept. For example, "1.5s" gives 3<<4 = 0x30.
-                    残 = 返回时间(ss) << 4;
+                    残 = 返回时间(cellText) << 4;
                     场景调光使能[i] = (byte)((场景调光使能[i] & 0x01) + 残);
                 }
             }
@@ -941,12 +941,12 @@ namespace WindowsFormsApplication1
         {
             if (返回13_24.Rows.Count > 0)
             {
-                string ss;
+                string cellText;
                 for (int i = 0; i < 12; i++)
                 {
-                    ss = 返回13_24.Rows[0].Cells[i + 1].Value.ToString();
+                    cellText = 返回13_24.Rows[0].Cells[i + 1].Value.ToString();
                     int 残 = 0;
-                    残 = 返回时间(ss) << 4;
+                    残 = 返回时间(cellText) << 4;
                     // The second grid writes scenes 13..24.
                     场景调光使能[i + 12] = (byte)((场景调光使能[i + 12] & 0x01) + 残);
                 }
