@@ -335,16 +335,16 @@ namespace WindowsFormsApplication1
         {
             get { return _Orientation; }
             set {
-                Orientation l_os = _Orientation;
+                Orientation oldOrientation = _Orientation;
                 
                 _Orientation = value;
                 // Turning between a horizontal and a vertical layout swaps width and height, so
                 // the long side follows the bar. A change inside the same family keeps the size.
-                if ((l_os == Orientation.Horizontal_LR || l_os == Orientation.Horizontal_RL) && (_Orientation == Orientation.Vertical_BT || _Orientation == Orientation.Vertical_TB))
+                if ((oldOrientation == Orientation.Horizontal_LR || oldOrientation == Orientation.Horizontal_RL) && (_Orientation == Orientation.Vertical_BT || _Orientation == Orientation.Vertical_TB))
                 {
                     this.Size = new System.Drawing.Size(this.Size.Height, this.Size.Width);
                 }
-                if ((_Orientation == Orientation.Horizontal_LR || _Orientation == Orientation.Horizontal_RL) && (l_os == Orientation.Vertical_BT || l_os == Orientation.Vertical_TB))
+                if ((_Orientation == Orientation.Horizontal_LR || _Orientation == Orientation.Horizontal_RL) && (oldOrientation == Orientation.Vertical_BT || oldOrientation == Orientation.Vertical_TB))
                 {
                     this.Size = new System.Drawing.Size(this.Size.Height, this.Size.Width);
                     
@@ -495,13 +495,13 @@ namespace WindowsFormsApplication1
             {
                 // The value the column held before this click. It limits a single click to within
                 // ±10 of that value.
-                int gvalue = DMX[(int)(mousePoint.X / 40)];
+                int oldValue = DMX[(int)(mousePoint.X / 40)];
                 float per = Convert.ToSingle(this.Height - mousePoint.Y - marginW - 15) / (this.Height - barSize - fMarginTop-15-40);
                 _Value = Convert.ToInt32((per * (_Maximum - _Minimum)) + _Minimum);
                 // A click on the track moves the fader at most 10 steps. Larger jumps need a drag,
                 // which pPointToValue拖动 does without this limit.
-                if (_Value < gvalue - 10) _Value = gvalue - 10;
-                if (_Value > gvalue + 10) _Value = gvalue + 10;
+                if (_Value < oldValue - 10) _Value = oldValue - 10;
+                if (_Value > oldValue + 10) _Value = oldValue + 10;
             }
             if (_Value < _Minimum) _Value = _Minimum;
             if (_Value > _Maximum) _Value = _Maximum;
@@ -540,7 +540,7 @@ namespace WindowsFormsApplication1
             }
             else
             {
-                int gvalue = DMX[(int)(mousePoint.X / 40)];
+                int oldValue = DMX[(int)(mousePoint.X / 40)];
                 float per = Convert.ToSingle(this.Height - mousePoint.Y - marginW-15) / (this.Height - barSize - fMarginTop - 15 - 40);
                 _Value = Convert.ToInt32((per * (_Maximum - _Minimum)) + _Minimum);
             }
@@ -562,14 +562,14 @@ namespace WindowsFormsApplication1
             // the designer or layout asks for, until 修改大小 sets the column count: Mono's layout calls
             // this again after 修改大小. An X11 window is at most 32767 px long (the 81921 px of BarSize
             // 20 made the first paint after a tab change throw), so under X11 the strip holds 819 columns.
-            int Height1 = Math.Min(2048 * _BarSize * 2 + 1, 32767);
+            int fullLength = Math.Min(2048 * _BarSize * 2 + 1, 32767);
             if (_Orientation == Orientation.Horizontal_LR || _Orientation == Orientation.Horizontal_RL)
             {
-                base.SetBoundsCore(x, y, width, Height1, specified);
+                base.SetBoundsCore(x, y, width, fullLength, specified);
             }
             else
             {
-                base.SetBoundsCore(x, y, 修改宽度 > 0 ? 修改宽度 : Height1, height, specified);
+                base.SetBoundsCore(x, y, 修改宽度 > 0 ? 修改宽度 : fullLength, height, specified);
             }
         }
         /// <summary>
@@ -634,8 +634,8 @@ namespace WindowsFormsApplication1
             Pen PenSlider = new Pen(_SliderColor, _BarSize);
             SolidBrush sb = new SolidBrush(Color.Black);
             Pen pen = new Pen(Color.Black);
-            Pen pen1 = new Pen(_BarColor);
-            SolidBrush sb1 = new SolidBrush(_BarColor);
+            Pen markPen = new Pen(_BarColor);
+            SolidBrush markBrush = new SolidBrush(_BarColor);
             float marginW = 0f, barSize = 0f;
             float x, y = 0f;
 
@@ -645,12 +645,12 @@ namespace WindowsFormsApplication1
             Size origin = new Size(this.AutoScrollPosition);
             // Only the columns in the visible window are painted. Example: lef 400, frwidth 800
             // gives columns 10 to 29, capped at 2048.
-            int ls = (lef + frwidth) /40;
-            if (ls > 2048)
+            int endColumn = (lef + frwidth) /40;
+            if (endColumn > 2048)
             {
-                ls = 2048;
+                endColumn = 2048;
             }
-            for (int i = lef / 40; i < ls; i++)
+            for (int i = lef / 40; i < endColumn; i++)
             {
                 // The column offset is 2*BarSize. It lines up with the 40 px hit-test grid only
                 // when BarSize is 20.
@@ -694,39 +694,39 @@ namespace WindowsFormsApplication1
                     e.Graphics.DrawLine(pen, (i + 1) * 40, 0,(i + 1) * 40, this.Height);
                     if(点红[i]!=0)
                     {
-                        pen1.Color = Color.Pink;
-                        sb1.Color = Color.Pink;
+                        markPen.Color = Color.Pink;
+                        markBrush.Color = Color.Pink;
 
-                        g.DrawRectangle(pen1, new Rectangle(步宽 + margin - 5, 0, 20, 10));
-                        g.FillRectangle(sb1, new Rectangle(步宽 + margin - 5, 0, 20, 10));
+                        g.DrawRectangle(markPen, new Rectangle(步宽 + margin - 5, 0, 20, 10));
+                        g.FillRectangle(markBrush, new Rectangle(步宽 + margin - 5, 0, 20, 10));
                     }
                     if(主副切换==3)
                     {
                         if (叠加[i] != 0)
                         {
-                            pen1.Color = _BarColor;
-                            sb1.Color = _BarColor;
+                            markPen.Color = _BarColor;
+                            markBrush.Color = _BarColor;
 
-                            g.DrawEllipse(pen1, new Rectangle(步宽 + margin - 5, 60, 30, 40));
-                            g.FillEllipse(sb1, new Rectangle(步宽 + margin - 5, 60, 30, 40));
+                            g.DrawEllipse(markPen, new Rectangle(步宽 + margin - 5, 60, 30, 40));
+                            g.FillEllipse(markBrush, new Rectangle(步宽 + margin - 5, 60, 30, 40));
                         }
                     }
                     if (主副切换 == 2)
                     {
                         if (叠加[i] != 0)
                         {
-                            pen1.Color = _BarColor;
-                            sb1.Color = _BarColor;
-                            g.DrawEllipse(pen1, new Rectangle(步宽 + margin - 5, 60, 30, 40));
-                            g.FillEllipse(sb1, new Rectangle(步宽 + margin - 5, 60, 30, 40));
+                            markPen.Color = _BarColor;
+                            markBrush.Color = _BarColor;
+                            g.DrawEllipse(markPen, new Rectangle(步宽 + margin - 5, 60, 30, 40));
+                            g.FillEllipse(markBrush, new Rectangle(步宽 + margin - 5, 60, 30, 40));
                         }
                         else
                         {
-                            pen1.Color = Color.LightGray;
-                            sb1.Color = Color.LightGray;
+                            markPen.Color = Color.LightGray;
+                            markBrush.Color = Color.LightGray;
 
-                            g.DrawEllipse(pen1, new Rectangle(步宽 + margin - 5, 60, 30, 40));
-                            g.FillEllipse(sb1, new Rectangle(步宽 + margin - 5, 60, 30, 40));
+                            g.DrawEllipse(markPen, new Rectangle(步宽 + margin - 5, 60, 30, 40));
+                            g.FillEllipse(markBrush, new Rectangle(步宽 + margin - 5, 60, 30, 40));
                         }
                     }
                     int k = 通道名.Length - 1;
@@ -737,30 +737,30 @@ namespace WindowsFormsApplication1
                         if (通道图[i]>k)
                         {
                             string picname3 = "自定义";
-                            Object obj3 = Resources.Resource1.ResourceManager.GetObject(picname3);
-                            Bitmap btm3 = (Bitmap)obj3;
+                            Object customIcon = Resources.Resource1.ResourceManager.GetObject(picname3);
+                            Bitmap btm3 = (Bitmap)customIcon;
                             Bitmap wallpaper3 = new Bitmap((Image)btm3);
-                            TextureBrush msiam3 = new TextureBrush((Image)wallpaper3, new Rectangle(0, 0, 20, 20));
+                            TextureBrush customBrush = new TextureBrush((Image)wallpaper3, new Rectangle(0, 0, 20, 20));
 
-                            msiam3.TranslateTransform(步宽 + margin, 40);//改变笔刷绘制起始位置
-                            e.Graphics.FillRectangle(msiam3, new Rectangle(步宽 + margin, 40, _BarSize, 20));
+                            customBrush.TranslateTransform(步宽 + margin, 40);//改变笔刷绘制起始位置
+                            e.Graphics.FillRectangle(customBrush, new Rectangle(步宽 + margin, 40, _BarSize, 20));
                            
-                            string l_text3 = "自定义" + (通道图[i]-k-1).ToString();
+                            string customText = "自定义" + (通道图[i]-k-1).ToString();
                             StringFormat stringFormat3 = new StringFormat();
                             Rectangle rectangle3 = new Rectangle(步宽 + margin - 5, 75, 30, 25);
                             stringFormat3.Alignment = StringAlignment.Center;
                             using (Font f = new Font("黑体", 9, FontStyle.Bold)) g.DrawString(自定义[通道图[i] - k-1], f, sb, rectangle3, stringFormat3);
-                            msiam3.Dispose(); wallpaper3.Dispose(); btm3.Dispose(); stringFormat3.Dispose();
+                            customBrush.Dispose(); wallpaper3.Dispose(); btm3.Dispose(); stringFormat3.Dispose();
                         }
                         else
                         {
                             string picname = "_" + 通道图[i].ToString();
-                            Object obj = Resources.Resource1.ResourceManager.GetObject(picname);
-                            Bitmap btm = (Bitmap)obj;
+                            Object icon = Resources.Resource1.ResourceManager.GetObject(picname);
+                            Bitmap btm = (Bitmap)icon;
                             Bitmap wallpaper = new Bitmap((Image)btm);
-                            TextureBrush msiam = new TextureBrush((Image)wallpaper, new Rectangle(0, 0, 20,20));
-                            msiam.TranslateTransform(步宽+margin, 40);//改变笔刷绘制起始位置
-                            e.Graphics.FillRectangle(msiam, new Rectangle(步宽+margin, 40, _BarSize, 20));
+                            TextureBrush iconBrush = new TextureBrush((Image)wallpaper, new Rectangle(0, 0, 20,20));
+                            iconBrush.TranslateTransform(步宽+margin, 40);//改变笔刷绘制起始位置
+                            e.Graphics.FillRectangle(iconBrush, new Rectangle(步宽+margin, 40, _BarSize, 20));
                             StringFormat stringFormat = new StringFormat();
                             Rectangle rectangle = new Rectangle(步宽 + margin-2, 60, _BarSize+5, 20);
                             stringFormat.Alignment = StringAlignment.Center;
@@ -768,7 +768,7 @@ namespace WindowsFormsApplication1
                             rectangle = new Rectangle(步宽 + margin - 5, 75, 30, 25);
                             stringFormat.Alignment = StringAlignment.Center;
                             using (Font f = new Font("黑体", 9, FontStyle.Bold)) g.DrawString(通道名[通道图[i] - 1], f, sb, rectangle, stringFormat);
-                            msiam.Dispose(); wallpaper.Dispose(); btm.Dispose(); stringFormat.Dispose();
+                            iconBrush.Dispose(); wallpaper.Dispose(); btm.Dispose(); stringFormat.Dispose();
                         }
                     }
 
@@ -808,22 +808,22 @@ namespace WindowsFormsApplication1
                     rectangle1 = new Rectangle(步宽 + margin, 20, _BarSize + 5, 20);
                     stringFormat1.Alignment = StringAlignment.Center;
                     using (Font f = new Font("楷体", 9)) g.DrawString(_Value.ToString(), f, sb, rectangle1, stringFormat1);
-                    var pen9 = new Pen(Color.DarkGreen);
+                    var valueBoxPen = new Pen(Color.DarkGreen);
 
                     rectangle1 = new Rectangle(步宽 + margin - 2, 15, _BarSize+5, 20);
-                    g.DrawRectangle(pen9, rectangle1);
+                    g.DrawRectangle(valueBoxPen, rectangle1);
                     e.Graphics.DrawLine(PenSlider, 步宽 + margin + marginW, y + fMarginTop - 15, 步宽 + margin + marginW, this.Height - marginW - 15);
 
-                    Object obj2 = Resources.Resource1.ResourceManager.GetObject("小推子绿色");
-                    Bitmap btm2 = (Bitmap)obj2;
+                    Object knob = Resources.Resource1.ResourceManager.GetObject("小推子绿色");
+                    Bitmap btm2 = (Bitmap)knob;
                     Bitmap wallpaper2 = new Bitmap((Image)btm2);
-                    TextureBrush msiam2 = new TextureBrush(wallpaper2, new Rectangle(0, 0, 29, 20));
-                    msiam2.TranslateTransform(步宽 + margin - 4, (int)(y + fMarginTop + 15));//改变笔刷绘制起始位置
-                    e.Graphics.FillRectangle(msiam2, new Rectangle(步宽 + margin-5, (int)(y + fMarginTop - 25), 30, 20));
-                    msiam2.Dispose(); wallpaper2.Dispose(); btm2.Dispose(); stringFormat1.Dispose(); pen9.Dispose();
+                    TextureBrush knobBrush = new TextureBrush(wallpaper2, new Rectangle(0, 0, 29, 20));
+                    knobBrush.TranslateTransform(步宽 + margin - 4, (int)(y + fMarginTop + 15));//改变笔刷绘制起始位置
+                    e.Graphics.FillRectangle(knobBrush, new Rectangle(步宽 + margin-5, (int)(y + fMarginTop - 25), 30, 20));
+                    knobBrush.Dispose(); wallpaper2.Dispose(); btm2.Dispose(); stringFormat1.Dispose(); valueBoxPen.Dispose();
                 }
             }
-            PenBar.Dispose(); PenSlider.Dispose(); sb.Dispose(); pen.Dispose(); pen1.Dispose(); sb1.Dispose();
+            PenBar.Dispose(); PenSlider.Dispose(); sb.Dispose(); pen.Dispose(); markPen.Dispose(); markBrush.Dispose();
         }
 
         protected override void OnMouseDown(MouseEventArgs e)

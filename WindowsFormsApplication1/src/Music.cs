@@ -40,7 +40,7 @@ namespace WindowsFormsApplication1
         {
             device?.Dispose();
             reader?.Dispose();
-            reader = new Mp3FileReader(FileName, wf => new NLayerMp3FrameDecompressor(wf));
+            reader = new Mp3FileReader(FileName, waveFormat => new NLayerMp3FrameDecompressor(waveFormat));
             reader.Position = (long)(schedule * reader.Length);
             // There is no Windows sound device under Mono: the stand-in takes the samples there.
             device = Type.GetType("Mono.Runtime") == null ? new WaveOutEvent() : (IWavePlayer)new NullWaveOut();

@@ -25,9 +25,9 @@ namespace WindowsFormsApplication1
                 void* pdest = &dest;
 
                 //复制到固定块提升效率
-                fixed (byte* bp = &(source[SourceStart]))
+                fixed (byte* pinnedSource = &(source[SourceStart]))
                 {
-                    void* psource = bp;
+                    void* psource = pinnedSource;
 
                     //两个指针转换为IntPtr类型
                     dst = (IntPtr)pdest;
@@ -53,9 +53,9 @@ namespace WindowsFormsApplication1
                 void* pdest = &dest;
 
                 //复制到固定块提升效率
-                fixed (byte* bp = &(source[SourceStart]))
+                fixed (byte* pinnedSource = &(source[SourceStart]))
                 {
-                    void* psource = bp;
+                    void* psource = pinnedSource;
 
                     //两个指针转换为IntPtr类型
                     dst = (IntPtr)pdest;
@@ -90,11 +90,11 @@ namespace WindowsFormsApplication1
             IntPtr dst, src;
             unsafe
             {
-                fixed (byte* bp1 = &(dest[DestStart]))
-                fixed (byte* bp2 = &(source[SourceStart]))
+                fixed (byte* pinnedDest = &(dest[DestStart]))
+                fixed (byte* pinnedSource = &(source[SourceStart]))
                 {
-                    void* psource = bp2;
-                    void* pdest = bp1;
+                    void* psource = pinnedSource;
+                    void* pdest = pinnedDest;
 
                     //两个指针转换为IntPtr类型
                     dst = (IntPtr)pdest;

@@ -161,9 +161,9 @@ namespace WindowsFormsApplication1
                 }
                 else if (!素材选中表.Contains(块))
                 {
-                    foreach (Label ns in 素材选中表)
+                    foreach (Label 选中块 in 素材选中表)
                     {
-                        素材取消选中(ns);
+                        素材取消选中(选中块);
                     }
                     素材选中表.Clear();
                 }
@@ -180,9 +180,9 @@ namespace WindowsFormsApplication1
             调光1值.Text = 调光1.Value.ToString();
             调光2.Value = 场景参数[i, 17];
             调光2值.Text = 调光2.Value.ToString();
-            for (int a = 0; a < 12; a++)
+            for (int j = 0; j < 12; j++)
             {
-                调光T[a].Value = 场景调光参数[i, a];
+                调光T[j].Value = 场景调光参数[i, j];
             }
         }
 
@@ -191,42 +191,42 @@ namespace WindowsFormsApplication1
         /// project's 素材 folder for each of the preset's 20 light groups, with the fixture table (count at
         /// 33, addresses at 48) replaced by the group's addresses, as 灯光导出 does. Runs on a worker thread.
         /// </summary>
-        private void 准备模板素材(string folderPath, 预设 f)
+        private void 准备模板素材(string folderPath, 预设 预设窗)
         {
-            foreach (FileInfo fi in new DirectoryInfo(folderPath + f.文件夹.Text + "\\素材\\").GetFiles())
+            foreach (FileInfo fi in new DirectoryInfo(folderPath + 预设窗.文件夹.Text + "\\素材\\").GetFiles())
             {
                 int index = fi.Name.IndexOf('_');
                 for (int i = 0; i < 20 && index > 0; i++)
                 {
-                    if (f.LightGroup.Items[i].Text != fi.Name.Substring(0, index) || f.自动地址分组[i, 0] == 0) continue;
-                    byte[] oneByte = File.ReadAllBytes(fi.FullName);
-                    if (oneByte.Length == 0) continue;
-                    for (int n = 0; n < f.自动地址分组[i, 0]; n++)
+                    if (预设窗.LightGroup.Items[i].Text != fi.Name.Substring(0, index) || 预设窗.自动地址分组[i, 0] == 0) continue;
+                    byte[] 素材 = File.ReadAllBytes(fi.FullName);
+                    if (素材.Length == 0) continue;
+                    for (int n = 0; n < 预设窗.自动地址分组[i, 0]; n++)
                     {
-                        ByteCopy(oneByte, 48 + n * 2, f.自动地址分组[i, n + 1], 2);
+                        ByteCopy(素材, 48 + n * 2, 预设窗.自动地址分组[i, n + 1], 2);
                     }
-                    oneByte[33] = (byte)f.自动地址分组[i, 0];
-                    File.WriteAllBytes(Path.GetDirectoryName(文件路径) + "\\素材\\" + fi.Name, oneByte);
+                    素材[33] = (byte)预设窗.自动地址分组[i, 0];
+                    File.WriteAllBytes(Path.GetDirectoryName(文件路径) + "\\素材\\" + fi.Name, 素材);
                 }
             }
         }
 
         /// <summary>
-        /// Appends effect i of a template project (its pages x1..x2) to 总工程 right after effect tt, as
-        /// 导入自动地址 does; tt then counts it. The caller sets the effect count. Runs on a worker thread.
+        /// Appends effect i of a template project (its pages 起页..止页) to 总工程 right after effect 已导入数, as
+        /// 导入自动地址 does; 已导入数 then counts it. The caller sets the effect count. Runs on a worker thread.
         /// </summary>
-        private void 导入模板效果(byte[] 导入工程, ref byte[] 添加效果, ref int x1, ref int x2, ref int tt, int i)
+        private void 导入模板效果(byte[] 导入工程, ref byte[] 添加效果, ref int 起页, ref int 止页, ref int 已导入数, int i)
         {
-            x1 = ByteCopy(x1, 导入工程, 24578 + i * 2, 2);
-            x2 = ByteCopy(x2, 导入工程, 24578 + (i + 1) * 2, 2);
-            int len = x2 - x1;
-            Array.Resize(ref 添加效果, len * 4096);
-            ByteCopy(添加效果, 0, 导入工程, x1 * 4096, len * 4096);
-            x1 = ByteCopy(x1, 总工程, 24576 + (tt + 2) * 2, 2);
-            ByteCopy(总工程, 24576 + (tt + 3) * 2, x1 + len, 2);
-            Array.Resize(ref 总工程, (x1 + len) * 4096);
-            ByteCopy(总工程, x1 * 4096, 添加效果, 0, len * 4096);
-            tt++;
+            起页 = ByteCopy(起页, 导入工程, 24578 + i * 2, 2);
+            止页 = ByteCopy(止页, 导入工程, 24578 + (i + 1) * 2, 2);
+            int 页数 = 止页 - 起页;
+            Array.Resize(ref 添加效果, 页数 * 4096);
+            ByteCopy(添加效果, 0, 导入工程, 起页 * 4096, 页数 * 4096);
+            起页 = ByteCopy(起页, 总工程, 24576 + (已导入数 + 2) * 2, 2);
+            ByteCopy(总工程, 24576 + (已导入数 + 3) * 2, 起页 + 页数, 2);
+            Array.Resize(ref 总工程, (起页 + 页数) * 4096);
+            ByteCopy(总工程, 起页 * 4096, 添加效果, 0, 页数 * 4096);
+            已导入数++;
         }
 
         /// <summary>

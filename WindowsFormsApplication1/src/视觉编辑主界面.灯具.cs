@@ -186,9 +186,9 @@ namespace WindowsFormsApplication1
         /// <summary>
         /// label4 is the address-conflict flag: while it shows, a double-click on 配置移动区 places nothing.
         /// </summary>
-        private void 禁止添加(bool b)
+        private void 禁止添加(bool 冲突)
         {
-            label4.Visible = b;
+            label4.Visible = 冲突;
         }
 
         /// <summary>
