@@ -55,15 +55,15 @@ namespace WindowsFormsApplication1
                 // Schedule is the played fraction, 0..1, mapped onto the waveform width. The
                 // offset of 75 matches the left margin of the timeline, and the music line sits 73
                 // px left of the action line.
-                double timel = Music.Schedule *waveDisplay.Width + 75;
+                double lineX = Music.Schedule *waveDisplay.Width + 75;
 
                 
 
                 
 
-                  动作线1.Left = (int)timel;
-                动作背景线1.Left = (int)timel + 动作层2.AutoScrollPosition.X;
-                音乐线1.Left = (int)timel-73;
+                  动作线1.Left = (int)lineX;
+                动作背景线1.Left = (int)lineX + 动作层2.AutoScrollPosition.X;
+                音乐线1.Left = (int)lineX-73;
                 Point position = new Point();
 
                 position = 音乐区.AutoScrollPosition;
@@ -107,15 +107,15 @@ namespace WindowsFormsApplication1
           
             SendDate.Enabled = false;
 
-            墙板码导入 li = new 墙板码导入(this);  //创建窗体一个对象是li
+            墙板码导入 dialog = new 墙板码导入(this);  //创建窗体一个对象是dialog
             // The dialog edits a 512-byte copy taken from two blocks of 总工程 (1024-1535 and
             // 2048-2559), and the edits are copied back after it closes. SendDate stays off during
             // the dialog so nothing is sent meanwhile.
-            ByteCopy(li.墙板码值, 0, 总工程, 1024, 512);//将总工程的1024-1536数组值 赋给 li
-            ByteCopy(li.串口码值, 0, 总工程, 2048, 512);//将总工程的2048-2560数组值 赋给 li
-            li.ShowDialog();
-            ByteCopy(总工程, 1024, li.墙板码值, 0, 512);//将li的
-            ByteCopy(总工程, 2048, li.串口码值, 0, 512);
+            ByteCopy(dialog.墙板码值, 0, 总工程, 1024, 512);//将总工程的1024-1536数组值 赋给 dialog
+            ByteCopy(dialog.串口码值, 0, 总工程, 2048, 512);//将总工程的2048-2560数组值 赋给 dialog
+            dialog.ShowDialog();
+            ByteCopy(总工程, 1024, dialog.墙板码值, 0, 512);//将dialog的
+            ByteCopy(总工程, 2048, dialog.串口码值, 0, 512);
 
             SendDate.Enabled = true;
         }
@@ -129,8 +129,8 @@ namespace WindowsFormsApplication1
             // Keeps the end address at or after the start address, and no more than 255 past it.
             // Setting Text here fires these handlers again. Text that is not a number is left as
             // it is until it is one.
-            int q, z;
-            if (!int.TryParse(Qadd.Text, out q) || !int.TryParse(Zadd.Text, out z)) return;
+            int start, end;
+            if (!int.TryParse(Qadd.Text, out start) || !int.TryParse(Zadd.Text, out end)) return;
             if (int.Parse(Qadd.Text) > int.Parse(Zadd.Text))
                 Zadd.Text = Qadd.Text;
             if (int.Parse(Qadd.Text) < (int.Parse(Zadd.Text) - 255))
@@ -145,8 +145,8 @@ namespace WindowsFormsApplication1
                 Qadd.Text = "1";
             if (Zadd.Text == "")
                 Zadd.Text = "1";
-            int q, z;
-            if (!int.TryParse(Qadd.Text, out q) || !int.TryParse(Zadd.Text, out z)) return;
+            int start, end;
+            if (!int.TryParse(Qadd.Text, out start) || !int.TryParse(Zadd.Text, out end)) return;
             if (int.Parse(Qadd.Text) > int.Parse(Zadd.Text))
                 Zadd.Text = Qadd.Text;
             if (int.Parse(Qadd.Text) < (int.Parse(Zadd.Text) - 255))
@@ -160,18 +160,18 @@ namespace WindowsFormsApplication1
 
         }
 
-        private byte[] 字符转数组(string t)
+        private byte[] 字符转数组(string 字符)
         {
-            t = t.Replace("-", "");
-            byte[] abc = new byte[t.Length / 2];
-            for (int i = 0; i < abc.Length; i++)
+            字符 = 字符.Replace("-", "");
+            byte[] 数组 = new byte[字符.Length / 2];
+            for (int i = 0; i < 数组.Length; i++)
             {
                 // Each pair of hex digits becomes one byte, so "ffffffffffff" gives six bytes.
                 // With an odd length the last digit is dropped, and any non-hex character throws a
                 // FormatException.
-                abc[i] = Convert.ToByte(t.Substring(i * 2, 2), 16);
+                数组[i] = Convert.ToByte(字符.Substring(i * 2, 2), 16);
             }
-            return abc;
+            return 数组;
         }
         /// <summary>
         /// Builds one serial frame: 0xAF 0xCC header, mode byte, length byte, then destination and
@@ -203,19 +203,19 @@ namespace WindowsFormsApplication1
             // canshu "0200xx" copies three bytes. An empty canshu string gives an empty array, and
             // reading index 0 then throws.
             ByteCopy(shuzi, 16 + 8, canshuzifuji, 0, canshuzifuji[0] + 1);
-            int num = 0;
+            int 校验和 = 0;
             // The checksum is the plain sum of bytes 1..length, which skips the 0xAF at index 0
             // and includes 0xCC. For example, a sum of 0x0A3C is stored as 0x0A then 0x3C.
             for (int i = 1; i <= shuzi[3]; i++)
             {
-                num = num + shuzi[i];
+                校验和 = 校验和 + shuzi[i];
             }
             // ByteCopy writes the int in the order it chooses. The swap below puts the high byte
             // first, which is the order the receive parser reads back as high*256+low.
-            ByteCopy(shuzi, shuzi[3] + 1, num, 2);
-            byte dd = shuzi[shuzi[3] + 1];
+            ByteCopy(shuzi, shuzi[3] + 1, 校验和, 2);
+            byte 暂存 = shuzi[shuzi[3] + 1];
             shuzi[shuzi[3] + 1] = shuzi[shuzi[3] + 2];
-            shuzi[shuzi[3] + 2] = dd;
+            shuzi[shuzi[3] + 2] = 暂存;
             串口发送(shuzi);
         }
         private void 开始搜索_Click(object sender, EventArgs e)
@@ -267,10 +267,10 @@ namespace WindowsFormsApplication1
                             {
                                 byte[] shuzixx = new byte[1 + 搜索长度 + 2];
                                 ByteCopy(shuzixx, 0, 串口录制, 录制计数, shuzixx.Length);
-                                int num = 0;
+                                int 校验和 = 0;
                                 for (int i = 0; i < 搜索长度; i++)
                                 {
-                                    num += shuzixx[i + 1];
+                                    校验和 += shuzixx[i + 1];
                                 }
                                 int 校验 = 0;
 
@@ -279,7 +279,7 @@ namespace WindowsFormsApplication1
                                 校验 = shuzixx[shuzixx.Length - 2] * 256 + shuzixx[shuzixx.Length - 1];
 
 
-                                if (校验 == num)
+                                if (校验 == 校验和)
                                 {
                                     // Reply layout as read here: bytes 10-15 hold the device ID,
                                     // byte 21 the command class, byte 23 the parameter ID, byte 24
@@ -306,13 +306,13 @@ namespace WindowsFormsApplication1
                                             // "1234h".
                                             string 厂商 = shuzixx[10].ToString("X2") + shuzixx[11].ToString("X2") + "h";
                                             厂商 = 代入公司表格(厂商);
-                                            string HJ = "厂商:" + 厂商;
-                                            string VV = "软件版本:" + 修改通长[6].ToString() + "." + 修改通长[7].ToString() + "." + 修改通长[8].ToString() + "."+ 修改通长[9].ToString();
+                                            string 厂商行 = "厂商:" + 厂商;
+                                            string 版本行 = "软件版本:" + 修改通长[6].ToString() + "." + 修改通长[7].ToString() + "." + 修改通长[8].ToString() + "."+ 修改通长[9].ToString();
                                             dangqianTd = 修改通长[11];
-                                            string aa = "通道数:" + 修改通长[11].ToString();
+                                            string 通道数行 = "通道数:" + 修改通长[11].ToString();
                                             // The DMX start address is sent high byte first in
                                             // data bytes 14-15, for example 0x01,0x2C gives 300.
-                                            string bb = "DMX地址:" + (修改通长[14] * 256 + 修改通长[15]).ToString();
+                                            string 地址行 = "DMX地址:" + (修改通长[14] * 256 + 修改通长[15]).ToString();
                                             修改地址.Text = (修改通长[14] * 256 + 修改通长[15]).ToString();
 
                                             修改通道.Items.Clear();
@@ -325,19 +325,19 @@ namespace WindowsFormsApplication1
                                             if(修改通道.Items.Count!=0)
                                                 修改通道.SelectedIndex= 修改通长[12]-1;
 
-                                            textBox3.Text = HJ + "\r\n\r\n" + xinghao + "\r\n\r\n" + VV + "\r\n\r\n" + aa + "\r\n\r\n" + bb;
+                                            textBox3.Text = 厂商行 + "\r\n\r\n" + xinghao + "\r\n\r\n" + 版本行 + "\r\n\r\n" + 通道数行 + "\r\n\r\n" + 地址行;
                                         }
                                         if (shuzixx[23] == 0x21)
                                         {
                                             textBox4.Text = "";
-                                            string aa = "通道数:" + 修改通长[1].ToString();
+                                            string 通道数行 = "通道数:" + 修改通长[1].ToString();
                                             byte[] 通道属性 = new byte[修改通长.Length - 2];
                                             ByteCopy(通道属性, 0, 修改通长, 2, 通道属性.Length);
                                             string 名称 = System.Text.Encoding.Default.GetString(通道属性);
                                             名称 = 名称.Replace("\0", "");
                                             xiangxi = xiangxi + "\r\n" + biaohao.ToString() + "." + 名称;
                                             biaohao++;
-                                            textBox4.Text = aa + "\r\n\r\n" + xiangxi;
+                                            textBox4.Text = 通道数行 + "\r\n\r\n" + xiangxi;
                                         }
                                     }
                                     // Skips the whole frame: the 0xAF byte, then length bytes,
@@ -356,8 +356,8 @@ namespace WindowsFormsApplication1
                 }
                 else
                 {
-                    int g = 录制计数;
-                    for (int j = g; j < 串口录制.Length; j++)
+                    int 起始位置 = 录制计数;
+                    for (int j = 起始位置; j < 串口录制.Length; j++)
                     {
                         // This tests the byte at 录制计数, not at j. The cursor moves forward together
                         // with j, so both walk to the next 0xAF or to the end.
@@ -406,16 +406,16 @@ namespace WindowsFormsApplication1
                             {
                                 byte[] shuzixx = new byte[1 + 搜索长度 + 2];
                                 ByteCopy(shuzixx, 0, 串口录制, 录制计数, shuzixx.Length);
-                                int num = 0;
+                                int 校验和 = 0;
                                 for (int i = 0; i < 搜索长度; i++)
                                 {
-                                    num += shuzixx[i + 1];
+                                    校验和 += shuzixx[i + 1];
                                 }
                                 int 校验 = 0;
                                 校验 = shuzixx[shuzixx.Length - 2] * 256 + shuzixx[shuzixx.Length - 1];
 
 
-                                if (校验 == num)
+                                if (校验 == 校验和)
                                 {
                                     // A command class of 0x11 with parameter 0x01 marks a
                                     // discovered device. Its six ID bytes are joined as
@@ -423,14 +423,14 @@ namespace WindowsFormsApplication1
                                     // sent back.
                                     if (shuzixx[21] == 0x11 && shuzixx[23] == 0x01)
                                     {
-                                        string gg = "";
+                                        string 设备ID = "";
                                         for (int i = 0; i < 6; i++)
                                         {
-                                            gg = gg + shuzixx[10 + i].ToString("X2") + "-";
+                                            设备ID = 设备ID + shuzixx[10 + i].ToString("X2") + "-";
                                         }
-                                        gg = gg.Substring(0, gg.Length - 1);
-                                        ListViewItem mm = 灯具搜索列表.Items.Add((灯具搜索列表.Items.Count + 1).ToString());                //在listview里面增加新的一行
-                                        mm.SubItems.Add(gg);
+                                        设备ID = 设备ID.Substring(0, 设备ID.Length - 1);
+                                        ListViewItem 行 = 灯具搜索列表.Items.Add((灯具搜索列表.Items.Count + 1).ToString());                //在listview里面增加新的一行
+                                        行.SubItems.Add(设备ID);
                                     }
                                     if (shuzixx[21] == 0x21)
                                     {
@@ -442,12 +442,12 @@ namespace WindowsFormsApplication1
                                             textBox4.Text = "";
                                             string 厂商 = shuzixx[10].ToString("X2") + shuzixx[11].ToString("X2") + "h";
                                             厂商 = 代入公司表格(厂商);
-                                            string HJ = "厂家:" + 厂商;
-                                            string VV = "软件版本:" + 修改通长[6].ToString() + "." + 修改通长[7].ToString() + "." + 修改通长[8].ToString()+"."+ 修改通长[9].ToString();
+                                            string 厂商行 = "厂家:" + 厂商;
+                                            string 版本行 = "软件版本:" + 修改通长[6].ToString() + "." + 修改通长[7].ToString() + "." + 修改通长[8].ToString()+"."+ 修改通长[9].ToString();
                                             dangqianTd = 修改通长[11];
 
-                                            string aa = "通道数:" + 修改通长[11].ToString();
-                                            string bb = "DMX地址:" + (修改通长[14] * 256 + 修改通长[15]).ToString();
+                                            string 通道数行 = "通道数:" + 修改通长[11].ToString();
+                                            string 地址行 = "DMX地址:" + (修改通长[14] * 256 + 修改通长[15]).ToString();
                                             修改地址.Text = (修改通长[14] * 256 + 修改通长[15]).ToString();
                                             修改通道.Items.Clear();
                                             for (int i = 0; i < 修改通长[13]; i++)
@@ -457,19 +457,19 @@ namespace WindowsFormsApplication1
 
                                             if (修改通道.Items.Count != 0)
                                                 修改通道.SelectedIndex = 修改通长[12]-1 ;
-                                            textBox3.Text = HJ + "\r\n\r\n" + VV + "\r\n\r\n" + aa + "\r\n\r\n" + bb;
+                                            textBox3.Text = 厂商行 + "\r\n\r\n" + 版本行 + "\r\n\r\n" + 通道数行 + "\r\n\r\n" + 地址行;
                                         }
                                         if (shuzixx[23] == 0x21)
                                         {
                                             textBox4.Text = "";
-                                            string aa = "通道数:" + 修改通长[1].ToString();
+                                            string 通道数行 = "通道数:" + 修改通长[1].ToString();
                                             byte[] 通道属性 = new byte[修改通长.Length - 2];
                                             ByteCopy(通道属性, 0, 修改通长, 2, 通道属性.Length);
                                             string 名称 = System.Text.Encoding.Default.GetString(通道属性);
                                             名称 = 名称.Replace("\0", "");
                                             xiangxi = xiangxi + "\r\n"+ biaohao.ToString() + "." + 名称;
                                             biaohao++;
-                                            textBox4.Text = aa + "\r\n\r\n" + xiangxi;
+                                            textBox4.Text = 通道数行 + "\r\n\r\n" + xiangxi;
                                         }
                                     }
                                     录制计数 = 录制计数 + 1 + 搜索长度 + 2 ;
@@ -483,8 +483,8 @@ namespace WindowsFormsApplication1
                 }
                 else
                 {
-                    int g = 录制计数;
-                    for (int j = g; j < 串口录制.Length; j++)
+                    int 起始位置 = 录制计数;
+                    for (int j = 起始位置; j < 串口录制.Length; j++)
                     {
                         // Single status bytes between frames drive the search state. 0x0E means
                         // searching, 0x00 while searching means nothing was found, and 0x02 while
@@ -654,18 +654,18 @@ namespace WindowsFormsApplication1
         }
         /// <summary>
         /// Looks up a maker name from the first sheet of the spreadsheet file RDM.dll. A match
-        /// compares the first five characters of the Hex column with tt, for example "1234h". No
+        /// compares the first five characters of the Hex column with 厂商码, for example "1234h". No
         /// match, or any error such as a missing file or OleDb provider, returns an empty string.
         /// </summary>
-        private string 代入公司表格(string tt)
+        private string 代入公司表格(string 厂商码)
         {
 
             string result = "";
             try
             {
-                string path1 = 根目录 + @"\宏素材\RDM.dll";//写入原素材Excel地址
+                string path = 根目录 + @"\宏素材\RDM.dll";//写入原素材Excel地址
                 DataTable dt = null;
-                OleDbConnection conn = new OleDbConnection(string.Format("Provider=Microsoft.Ace.OleDb.12.0;Data Source={0};Extended Properties='Excel 12.0; HDR=Yes; IMEX=1'", path1)); //连接字符串
+                OleDbConnection conn = new OleDbConnection(string.Format("Provider=Microsoft.Ace.OleDb.12.0;Data Source={0};Extended Properties='Excel 12.0; HDR=Yes; IMEX=1'", path)); //连接字符串
                 // A new connection is always Closed here, so it is always opened.
                 if (conn.State == ConnectionState.Broken || conn.State == ConnectionState.Closed)
                 {
@@ -684,10 +684,10 @@ namespace WindowsFormsApplication1
                 {
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {
-                        string stringLast = dt.Rows[i]["Hex"].ToString();
-                        if (stringLast.Length > 5)
-                            stringLast = stringLast.Substring(0, 5);//截取前5字符串
-                        if (tt == stringLast)
+                        string hex = dt.Rows[i]["Hex"].ToString();
+                        if (hex.Length > 5)
+                            hex = hex.Substring(0, 5);//截取前5字符串
+                        if (厂商码 == hex)
                         {
                             result = dt.Rows[i]["Company"].ToString();
                             break;
@@ -726,8 +726,8 @@ namespace WindowsFormsApplication1
                     //发送
                     for (int i = 0; i < dangqianTd; i++)
                     {
-                        string yy = "0200" + (i + 1).ToString("X2");
-                        RDM码(1, 26, 灯具搜索列表.SelectedItems[0].SubItems[1].Text, "fffffffffffe", 32, 0x01, 0x21, yy);
+                        string 参数 = "0200" + (i + 1).ToString("X2");
+                        RDM码(1, 26, 灯具搜索列表.SelectedItems[0].SubItems[1].Text, "fffffffffffe", 32, 0x01, 0x21, 参数);
                         Thread.Sleep(50);
                     }
                 }
@@ -741,8 +741,8 @@ namespace WindowsFormsApplication1
 
         private void button34_Click(object sender, EventArgs e)
         {
-            ListViewItem m = 灯具搜索列表A.Items.Add((灯具搜索列表A.Items.Count + 1).ToString());                //在listview里面增加新的一行
-            m.SubItems.Add("xxxxxx");
+            ListViewItem 行 = 灯具搜索列表A.Items.Add((灯具搜索列表A.Items.Count + 1).ToString());                //在listview里面增加新的一行
+            行.SubItems.Add("xxxxxx");
         }
 
         private void 灯具返回_Tick(object sender, EventArgs e)
@@ -769,12 +769,12 @@ namespace WindowsFormsApplication1
         {
             if (e.Button == MouseButtons.Left)
             {
-                int a = e.X;
-                if (a < 76) a = 76;
+                int x = e.X;
+                if (x < 76) x = 76;
                 // Keeps the effect start line at least at x=76 and no further than 4 px × zoom
                 // before the effect end. 4 px × zoom is one effect frame.
-                if (a > 效果播放最大值- 4*放大倍率) a = 效果播放最大值 - 4 * 放大倍率;
-                播放起始线2.Left = a;
+                if (x > 效果播放最大值- 4*放大倍率) x = 效果播放最大值 - 4 * 放大倍率;
+                播放起始线2.Left = x;
             }
 
         }
@@ -805,11 +805,11 @@ namespace WindowsFormsApplication1
         {
             if (e.Button == MouseButtons.Left)
             {
-                int a = e.X;
-                if (a < 76) a = 76;
-                if (a > 动作播放最大值) a = 动作播放最大值 ;
-                播放起始线1.Left = a;
-                音乐起始线1.Left = a+ 音乐区.AutoScrollPosition.X; 
+                int x = e.X;
+                if (x < 76) x = 76;
+                if (x > 动作播放最大值) x = 动作播放最大值 ;
+                播放起始线1.Left = x;
+                音乐起始线1.Left = x+ 音乐区.AutoScrollPosition.X; 
             }
         }
 
@@ -831,10 +831,10 @@ namespace WindowsFormsApplication1
         {
             if (e.Button == MouseButtons.Left)
             {
-                int a = e.X;
-                if (a < 76) a = 76;
-                if (a > 效果播放最大值 -4*放大倍率) a = 效果播放最大值 - 4*放大倍率;
-                播放起始线2.Left = a;
+                int x = e.X;
+                if (x < 76) x = 76;
+                if (x > 效果播放最大值 -4*放大倍率) x = 效果播放最大值 - 4*放大倍率;
+                播放起始线2.Left = x;
             }
 
             
@@ -908,23 +908,23 @@ namespace WindowsFormsApplication1
                     // Starts from the synced-channel list tongbufugai and removes the channels the
                     // action coverage claims. The remaining channels take their value from the
                     // effect frame.
-                    List<int> aaa = new List<int>();
+                    List<int> effectChannels = new List<int>();
                         foreach (int i in tongbufugai)
                         {
-                            aaa.Add(i);
+                            effectChannels.Add(i);
                         }
-                 ; byte[] ggg = new byte[fsize];
-                    ByteCopy(ggg, 0, fugai, timeL * fsize, fsize);//读帧
+                 ; byte[] overlay = new byte[fsize];
+                    ByteCopy(overlay, 0, fugai, timeL * fsize, fsize);//读帧
 
                     ByteCopy(effect_DATA, 0, 定点演示文件, timeE * fsize, fsize);
                  
                     for (int i = 0; i < fsize ; i++)
                     {
-                        if ( ggg[i]>0 )
-                            aaa.Remove(i);
+                        if ( overlay[i]>0 )
+                            effectChannels.Remove(i);
                     }
 
-                    foreach (int i in aaa)
+                    foreach (int i in effectChannels)
                     {
                         DMX512[i] = effect_DATA[i];
                     }
@@ -937,11 +937,11 @@ namespace WindowsFormsApplication1
         {
             if (e.Button == MouseButtons.Left)
             {
-                int a = e.X;
-                if (a < 76) a = 76;
-                if (a > 动作播放最大值 ) a = 动作播放最大值 ;
-                播放起始线1.Left = a;
-                音乐起始线1.Left = a + 音乐区.AutoScrollPosition.X; ;
+                int x = e.X;
+                if (x < 76) x = 76;
+                if (x > 动作播放最大值 ) x = 动作播放最大值 ;
+                播放起始线1.Left = x;
+                音乐起始线1.Left = x + 音乐区.AutoScrollPosition.X; ;
             }
 
 
@@ -956,24 +956,24 @@ namespace WindowsFormsApplication1
                 {
 
                         byte[] effect_DATA = new byte[fsize];
-                    byte[] ggg = new byte[fsize];
-                    List<int> aaa = new List<int>();
+                    byte[] overlay = new byte[fsize];
+                    List<int> effectChannels = new List<int>();
                         foreach (int i in tongbufugai)
                         {
-                            aaa.Add(i);
+                            effectChannels.Add(i);
                         }
 
-                    ByteCopy(ggg, 0, fugai, timeL * fsize, fsize);//读帧
+                    ByteCopy(overlay, 0, fugai, timeL * fsize, fsize);//读帧
 
                     ByteCopy(effect_DATA, 0, 定点演示文件, timeE * fsize, fsize);
                   
                     for (int i = 0; i < fsize ; i++)
                     {
-                        if ( ggg[i]>0 )
-                            aaa.Remove(i);
+                        if ( overlay[i]>0 )
+                            effectChannels.Remove(i);
                     }
 
-                    foreach (int i in aaa)
+                    foreach (int i in effectChannels)
                     {
                         DMX512[i] = effect_DATA[i];
                     }
@@ -1052,10 +1052,10 @@ namespace WindowsFormsApplication1
             {
                 // Dragging keeps the grab offset dx from MouseDown, so the line moves by the same
                 // distance as the mouse.
-                int a = e.X - dx + 播放起始线2.Left;
-                if (a < 76) a = 76;
-                if (a > 效果播放最大值 - 4*放大倍率) a = 效果播放最大值 - 4 * 放大倍率;
-                播放起始线2.Left = a;
+                int x = e.X - dx + 播放起始线2.Left;
+                if (x < 76) x = 76;
+                if (x > 效果播放最大值 - 4*放大倍率) x = 效果播放最大值 - 4 * 放大倍率;
+                播放起始线2.Left = x;
             }
         }
 
@@ -1074,27 +1074,27 @@ namespace WindowsFormsApplication1
                 {
                     if (timeE * fsize < 定点演示文件.Length & 定点演示文件.Length > 2048) //判断帧是否超出界限
                     {
-                            List<int> aaa = new List<int>();
+                            List<int> effectChannels = new List<int>();
                             foreach (int i in tongbufugai)
                             {
-                                aaa.Add(i);
+                                effectChannels.Add(i);
 
 
                             }
 
 
                             byte[] effect_DATA = new byte[fsize];
-                            byte[] ggg = new byte[fsize];
-                            ByteCopy(ggg, 0, fugai, (timeL - 1) * fsize, fsize);//读帧
+                            byte[] overlay = new byte[fsize];
+                            ByteCopy(overlay, 0, fugai, (timeL - 1) * fsize, fsize);//读帧
                             ByteCopy(effect_DATA, 0, 定点演示文件, timeE * fsize, fsize);
 
                             for (int i = 0; i < fsize ; i++)
                             {
-                            if (ggg[i]>0 )
-                                aaa.Remove(i);
+                            if (overlay[i]>0 )
+                                effectChannels.Remove(i);
                         }
 
-                        foreach (int i in aaa)
+                        foreach (int i in effectChannels)
                         {
                             DMX512[i] = effect_DATA[i];
                         }
@@ -1127,11 +1127,11 @@ namespace WindowsFormsApplication1
         {
             if (e.Button == MouseButtons.Left)
             {
-                int a = e.X - dx + 播放起始线1.Left;
-                if (a < 76) a = 76;
-                if (a > 动作播放最大值 ) a = 动作播放最大值 ;
-                播放起始线1.Left = a;
-                音乐起始线1.Left = a+ 音乐区.AutoScrollPosition.X; ;
+                int x = e.X - dx + 播放起始线1.Left;
+                if (x < 76) x = 76;
+                if (x > 动作播放最大值 ) x = 动作播放最大值 ;
+                播放起始线1.Left = x;
+                音乐起始线1.Left = x+ 音乐区.AutoScrollPosition.X; ;
             }
         }
         }

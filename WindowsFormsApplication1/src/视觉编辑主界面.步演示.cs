@@ -33,22 +33,22 @@ namespace WindowsFormsApplication1
                         渐变演示 = new byte[(素材文件[36] + 素材文件[37]) * ListStep.Items.Count * 16];
                         for (int j = 0; j < ListStep.Items.Count; j++)
                         {
-                            byte[] d = new byte[16], t = new byte[16];
-                            int[] f = new int[16];
-                            ByteCopy(d, 0, 临时步数, j * 16, 16);
+                            byte[] fromStep = new byte[16], toStep = new byte[16];
+                            int[] direction = new int[16];
+                            ByteCopy(fromStep, 0, 临时步数, j * 16, 16);
                             // The last step fades back into step 0, so the sequence loops without
                             // a jump.
                             if (j == ListStep.Items.Count - 1)
-                                ByteCopy(t, 0, 临时步数, 0, 16);
+                                ByteCopy(toStep, 0, 临时步数, 0, 16);
                             else
-                                ByteCopy(t, 0, 临时步数, (j + 1) * 16, 16);
-                            double[] dis = new double[16];
+                                ByteCopy(toStep, 0, 临时步数, (j + 1) * 16, 16);
+                            double[] stepDelta = new double[16];
                             for (int i = 0; i < 16; i++)
                             {
-                                // The per-frame increment can be negative. Its sign is stored in f
+                                // The per-frame increment can be negative. Its sign is stored in direction
                                 // so that the curve below can be mirrored for falling values.
-                                dis[i] = (double.Parse(t[i].ToString()) - double.Parse(d[i].ToString())) / 素材文件[36];
-                                if (dis[i] < 0) f[i] = -1; else f[i] = 1;
+                                stepDelta[i] = (double.Parse(toStep[i].ToString()) - double.Parse(fromStep[i].ToString())) / 素材文件[36];
+                                if (stepDelta[i] < 0) direction[i] = -1; else direction[i] = 1;
                             }
                             // The hold frames come first in each step's block, and the fade toward
                             // the next step follows them.
@@ -58,7 +58,7 @@ namespace WindowsFormsApplication1
                             }
                             for (int i = 0; i < 素材文件[36]; i++)
                             {
-                                byte[] c = new byte[16];
+                                byte[] frameBytes = new byte[16];
                                 for (int m = 0; m < 16; m++)
                                 {
                                     if (伽马校准.Checked)
@@ -68,18 +68,18 @@ namespace WindowsFormsApplication1
                                         // other channel types fade linearly.
                                         if (!(素材文件[176 + m] != 1 && 素材文件[176 + m] != 2 && 素材文件[176 + m] != 3 && 素材文件[176 + m] != 4 && 素材文件[176 + m] != 23 && 素材文件[176 + m] != 44) || 素材文件[176 + m] == 45)
                                         {
-                                            double a = 0;
-                                            if (f[m] > 0) a = dis[m] * i;
-                                            else a = dis[m] * (素材文件[36] - i);
+                                            double eased = 0;
+                                            if (direction[m] > 0) eased = stepDelta[m] * i;
+                                            else eased = stepDelta[m] * (素材文件[36] - i);
                                             // This squares the linear progress and divides by the
                                             // full span, which gives an ease-in curve. For
                                             // example, a span of 100 over 10 frames at frame 5
                                             // gives 50²/100 = 25 instead of 50. A falling channel
-                                            // measures from the target t, so the curve is
+                                            // measures from the target toStep, so the curve is
                                             // mirrored.
-                                            if (a != 0) a = Math.Pow(a, 2) / Math.Abs(dis[m] * 素材文件[36]);
-                                            if (f[m] > 0) c[m] = (byte)(a + d[m]);
-                                            else c[m] = (byte)(a + t[m]);
+                                            if (eased != 0) eased = Math.Pow(eased, 2) / Math.Abs(stepDelta[m] * 素材文件[36]);
+                                            if (direction[m] > 0) frameBytes[m] = (byte)(eased + fromStep[m]);
+                                            else frameBytes[m] = (byte)(eased + toStep[m]);
                                         }
                                         else
                                         {
@@ -87,14 +87,14 @@ namespace WindowsFormsApplication1
                                             // therefore stop one count short of the target and
                                             // reach it only when the next step's hold frames
                                             // begin.
-                                            c[m] = (byte)(dis[m] * i + d[m]);
+                                            frameBytes[m] = (byte)(stepDelta[m] * i + fromStep[m]);
                                         }
                                     }
-                                    else c[m] = (byte)(dis[m] * i + d[m]);
+                                    else frameBytes[m] = (byte)(stepDelta[m] * i + fromStep[m]);
                                 }
                                 // The destination offset skips this step's hold frames, which were
                                 // written above, so the fade frames land right after them.
-                                ByteCopy(渐变演示, j * (素材文件[36] + 素材文件[37]) * 16 + 素材文件[37] * 16 + i * 16, c, 0, 16);
+                                ByteCopy(渐变演示, j * (素材文件[36] + 素材文件[37]) * 16 + 素材文件[37] * 16 + i * 16, frameBytes, 0, 16);
                             }
                         }
                     }
@@ -102,59 +102,59 @@ namespace WindowsFormsApplication1
                     {
                         // The multi-strip layout gives each fixture 16 bytes inside a 1024-byte
                         // frame, so all fixtures of one frame are contiguous.
-                        int jb = 素材文件[33];
-                        int jc = 素材文件[32];
-                        int le = 素材文件[36];
-                        int jh = 素材文件[37];
-                        int ji = int.Parse(渐变偏移.Text);//渐变偏移
-                        渐变演示 = new byte[jb * jh * 1024];
-                        byte[] bq = new byte[临时步数.Length];
-                        ByteCopy(bq, 0, 临时步数, 0, 临时步数.Length);
-                        for (int jl = 0; jl < 已选灯具列表.Items.Count; jl++)
+                        int fixtureCount = 素材文件[33];
+                        int stripCount = 素材文件[32];
+                        int fadeFrames = 素材文件[36];
+                        int holdFrames = 素材文件[37];
+                        int fadeOffset = int.Parse(渐变偏移.Text);//渐变偏移
+                        渐变演示 = new byte[fixtureCount * holdFrames * 1024];
+                        byte[] firstSteps = new byte[临时步数.Length];
+                        ByteCopy(firstSteps, 0, 临时步数, 0, 临时步数.Length);
+                        for (int fixture = 0; fixture < 已选灯具列表.Items.Count; fixture++)
                         {
-                            byte[] jm = new byte[le * 2 * 16];
-                            byte[] dd;
-                            byte[] de;
-                            double[] jo;
+                            byte[] fixtureFrames = new byte[fadeFrames * 2 * 16];
+                            byte[] fromStep;
+                            byte[] toStep;
+                            double[] stepDelta;
 
-                            for (int N = 0; N < 素材文件[32]; N++)
+                            for (int strip = 0; strip < 素材文件[32]; strip++)
                             {
-                                // bq is overwritten with the first step of each strip for fixture
-                                // jl. Fades then run between strip starts and not between ListStep
+                                // firstSteps is overwritten with the first step of each strip for fixture
+                                // fixture. Fades then run between strip starts and not between ListStep
                                 // entries.
-                                ByteCopy(bq, N * 16, 素材文件, 1024 + jl * 16 + N * 1024, 16);//取多条素材每条的第一步
+                                ByteCopy(firstSteps, strip * 16, 素材文件, 1024 + fixture * 16 + strip * 1024, 16);//取多条素材每条的第一步
                             }
-                            dd = new byte[16];
-                            de = new byte[16];
-                            jo = new double[16];
-                            for (int jw = 0; jw < 素材文件[32]; jw++)
+                            fromStep = new byte[16];
+                            toStep = new byte[16];
+                            stepDelta = new double[16];
+                            for (int strip = 0; strip < 素材文件[32]; strip++)
                             {
-                                dd = new byte[16];
-                                de = new byte[16];
-                                int[] rd = new int[16];
-                                ByteCopy(dd, 0, bq, jw * 16, 16);
+                                fromStep = new byte[16];
+                                toStep = new byte[16];
+                                int[] direction = new int[16];
+                                ByteCopy(fromStep, 0, firstSteps, strip * 16, 16);
                                 // The wrap back to entry 0 is tested against ListStep.Items.Count,
                                 // not against the strip count 素材文件[32]. The two counts have to
                                 // agree for the last strip to fade back to the first.
-                                if (jw == ListStep.Items.Count - 1)
-                                    ByteCopy(de, 0, bq, 0, 16);
+                                if (strip == ListStep.Items.Count - 1)
+                                    ByteCopy(toStep, 0, firstSteps, 0, 16);
                                 else
-                                    ByteCopy(de, 0, bq, (jw + 1) * 16, 16);
-                                jo = new double[16];
-                                for (int Nw = 0; Nw < 16; Nw++)
+                                    ByteCopy(toStep, 0, firstSteps, (strip + 1) * 16, 16);
+                                stepDelta = new double[16];
+                                for (int ch = 0; ch < 16; ch++)
                                 {
-                                    jo[Nw] = (double.Parse(de[Nw].ToString()) - double.Parse(dd[Nw].ToString())) / 素材文件[36];
-                                    if (jo[Nw] < 0) rd[Nw] = -1; else rd[Nw] = 1;
+                                    stepDelta[ch] = (double.Parse(toStep[ch].ToString()) - double.Parse(fromStep[ch].ToString())) / 素材文件[36];
+                                    if (stepDelta[ch] < 0) direction[ch] = -1; else direction[ch] = 1;
                                 }
-                                for (int jx = 0; jx < 素材文件[36]; jx++)//进步单条的步数
+                                for (int fadeFrame = 0; fadeFrame < 素材文件[36]; fadeFrame++)//进步单条的步数
                                 {
-                                    byte[] dy = new byte[16];
+                                    byte[] frameBytes = new byte[16];
                                     for (int i = 0; i < 16; i++)
                                     {
-                                        double a = 0;
-                                        if (rd[i] > 0) a = jo[i] * jx;
-                                        else a = jo[i] * (素材文件[36] - jx);
-                                        if (a != 0) a = Math.Pow(a, 2) / Math.Abs(jo[i] * 素材文件[36]);
+                                        double eased = 0;
+                                        if (direction[i] > 0) eased = stepDelta[i] * fadeFrame;
+                                        else eased = stepDelta[i] * (素材文件[36] - fadeFrame);
+                                        if (eased != 0) eased = Math.Pow(eased, 2) / Math.Abs(stepDelta[i] * 素材文件[36]);
                                         // Only channels of type 23 get a fade in this mode. Every
                                         // other channel holds its start value for the whole step
                                         // and is handled separately below.
@@ -162,134 +162,134 @@ namespace WindowsFormsApplication1
                                         {
                                             if (伽马校准.Checked)
                                             {
-                                                if (rd[i] > 0) dy[i] = (byte)(a + dd[i]);
-                                                else dy[i] = (byte)(a + de[i]);
+                                                if (direction[i] > 0) frameBytes[i] = (byte)(eased + fromStep[i]);
+                                                else frameBytes[i] = (byte)(eased + toStep[i]);
                                             }
-                                            else dy[i] = (byte)(jo[i] * jx + dd[i]);
+                                            else frameBytes[i] = (byte)(stepDelta[i] * fadeFrame + fromStep[i]);
                                         }
-                                        else dy[i] = dd[i];
+                                        else frameBytes[i] = fromStep[i];
                                     }
-                                    ByteCopy(jm, jw * 素材文件[36] * 16 + jx * 16, dy, 0, 16);
+                                    ByteCopy(fixtureFrames, strip * 素材文件[36] * 16 + fadeFrame * 16, frameBytes, 0, 16);
                                 }
                             }
-                            int db = jb * jh;
-                            // This caps the copied range at the 2*le frames that jm holds. Without
-                            // the cap, reading past jm would throw.
-                            if (db > 2 * le) db = 2 * le;//db为偏移范围
-                            int dc = Math.Max(dd.Max(), de.Max());
-                            for (int a = 0; a < db; a++)
+                            int copyFrames = fixtureCount * holdFrames;
+                            // This caps the copied range at the 2*fadeFrames frames that fixtureFrames holds. Without
+                            // the cap, reading past fixtureFrames would throw.
+                            if (copyFrames > 2 * fadeFrames) copyFrames = 2 * fadeFrames;//copyFrames为偏移范围
+                            int maxValue = Math.Max(fromStep.Max(), toStep.Max());
+                            for (int frame = 0; frame < copyFrames; frame++)
                             {
-                                // Each fixture starts jh frames later than the previous one,
+                                // Each fixture starts holdFrames frames later than the previous one,
                                 // wrapping around the cycle, which staggers the fixtures. For
-                                // example, with jb=4 and jh=5, fixture 2 starts at frame 10 of 20.
-                                int jza = a + jl * jh;
-                                jza %= jb * jh;
-                                ByteCopy(渐变演示, jl * 16 + jza * 1024, jm, a * 16, 16);
+                                // example, with fixtureCount=4 and holdFrames=5, fixture 2 starts at frame 10 of 20.
+                                int staggered = frame + fixture * holdFrames;
+                                staggered %= fixtureCount * holdFrames;
+                                ByteCopy(渐变演示, fixture * 16 + staggered * 1024, fixtureFrames, frame * 16, 16);
                             }
                             // When channels 0 and 1 are types 13 and 14, both channels are filled
-                            // for the whole cycle from the last frame of jm. A single 13 or 14
+                            // for the whole cycle from the last frame of fixtureFrames. A single 13 or 14
                             // fills only channel 0.
                             if (素材文件[176] == 13 && 素材文件[177] == 14)
-                                for (int b = 0; b < jb * jh; b++)
+                                for (int frame = 0; frame < fixtureCount * holdFrames; frame++)
                                 {
-                                    int jzb = b + jl * jh;
-                                    jzb %= jb * jh;
-                                    ByteCopy(渐变演示, jl * 16 + jzb * 1024, jm, 素材文件[36] * 2 * 16 - 16, 2);
+                                    int staggered = frame + fixture * holdFrames;
+                                    staggered %= fixtureCount * holdFrames;
+                                    ByteCopy(渐变演示, fixture * 16 + staggered * 1024, fixtureFrames, 素材文件[36] * 2 * 16 - 16, 2);
                                 }
                             if ((素材文件[176] == 13 && 素材文件[177] != 14) || (素材文件[176] == 14 && 素材文件[177] != 13))
-                                for (int b = 0; b < jb * jh; b++)
+                                for (int frame = 0; frame < fixtureCount * holdFrames; frame++)
                                 {
-                                    int jzb = b + jl * jh;
-                                    jzb %= jb * jh;
-                                    ByteCopy(渐变演示, jl * 16 + jzb * 1024, jm, 素材文件[36] * 2 * 16 - 16, 1);
+                                    int staggered = frame + fixture * holdFrames;
+                                    staggered %= fixtureCount * holdFrames;
+                                    ByteCopy(渐变演示, fixture * 16 + staggered * 1024, fixtureFrames, 素材文件[36] * 2 * 16 - 16, 1);
                                 }
                             // Non-type-23 channels that change between strips get the total span
-                            // |jo*素材文件[36]| written as a constant for every frame. jo here is left
+                            // |stepDelta*素材文件[36]| written as a constant for every frame. stepDelta here is left
                             // over from the last strip of the loop.
-                            for (int b = 0; b < jb * jh; b++)
+                            for (int frame = 0; frame < fixtureCount * holdFrames; frame++)
                                 for (int i = 0; i < 16; i++)
                                 {
-                                    if (jo[i] != 0)
+                                    if (stepDelta[i] != 0)
                                     {
                                         if (素材文件[176 + i] != 23)
                                         {
-                                            渐变演示[jl * 16 + b * 1024 + i] = (byte)Math.Abs(jo[i] * 素材文件[36]);
+                                            渐变演示[fixture * 16 + frame * 1024 + i] = (byte)Math.Abs(stepDelta[i] * 素材文件[36]);
                                         }
                                     }
                                 }
                         }
-                        bq = null;
+                        firstSteps = null;
                     }
                     else
                     {
-                        int jr = int.Parse(渐变偏移.Text);//渐变偏移
-                        // This is like the single-strip case but with 1024-byte frames. Fixture
-                        // ju's 16 bytes are placed at offset ju*16 in each frame.
+                        int fadeOffset = int.Parse(渐变偏移.Text);//渐变偏移
+                        // This is like the single-strip case but with 1024-byte frames. Each
+                        // fixture's 16 bytes are placed at offset fixture*16 in each frame.
                         渐变演示 = new byte[(素材文件[36] + 素材文件[37]) * 素材文件[32] * 1024];
-                        byte[] bj = new byte[临时步数.Length];
-                        ByteCopy(bj, 0, 临时步数, 0, 临时步数.Length);
-                        for (int ju = 0; ju < 已选灯具列表.Items.Count; ju++)
+                        byte[] firstSteps = new byte[临时步数.Length];
+                        ByteCopy(firstSteps, 0, 临时步数, 0, 临时步数.Length);
+                        for (int fixture = 0; fixture < 已选灯具列表.Items.Count; fixture++)
                         {
-                            byte[] bm = new byte[(素材文件[36] + 素材文件[37]) * 素材文件[32] * 16];
-                            for (int jv = 0; jv < 素材文件[32]; jv++)
+                            byte[] fixtureFrames = new byte[(素材文件[36] + 素材文件[37]) * 素材文件[32] * 16];
+                            for (int strip = 0; strip < 素材文件[32]; strip++)
                             {
-                                ByteCopy(bj, jv * 16, 素材文件, 1024 + ju * 16 + jv * 1024, 16);//取多条素材每条的第一步
+                                ByteCopy(firstSteps, strip * 16, 素材文件, 1024 + fixture * 16 + strip * 1024, 16);//取多条素材每条的第一步
                             }
-                            for (int jw = 0; jw < 素材文件[32]; jw++)
+                            for (int strip = 0; strip < 素材文件[32]; strip++)
                             {
-                                byte[] dd = new byte[16], de = new byte[16];
-                                int[] rd = new int[16];
-                                ByteCopy(dd, 0, bj, jw * 16, 16);
-                                if (jw == ListStep.Items.Count - 1)
-                                    ByteCopy(de, 0, bj, 0, 16);
+                                byte[] fromStep = new byte[16], toStep = new byte[16];
+                                int[] direction = new int[16];
+                                ByteCopy(fromStep, 0, firstSteps, strip * 16, 16);
+                                if (strip == ListStep.Items.Count - 1)
+                                    ByteCopy(toStep, 0, firstSteps, 0, 16);
                                 else
-                                    ByteCopy(de, 0, bj, (jw + 1) * 16, 16);
-                                double[] jo = new double[16];
-                                for (int Nw = 0; Nw < 16; Nw++)
+                                    ByteCopy(toStep, 0, firstSteps, (strip + 1) * 16, 16);
+                                double[] stepDelta = new double[16];
+                                for (int ch = 0; ch < 16; ch++)
                                 {
-                                    jo[Nw] = (double.Parse(de[Nw].ToString()) - double.Parse(dd[Nw].ToString())) / 素材文件[36];
-                                    if (jo[Nw] < 0) rd[Nw] = -1; else rd[Nw] = 1;
+                                    stepDelta[ch] = (double.Parse(toStep[ch].ToString()) - double.Parse(fromStep[ch].ToString())) / 素材文件[36];
+                                    if (stepDelta[ch] < 0) direction[ch] = -1; else direction[ch] = 1;
                                 }
-                                for (int N = 0; N < 素材文件[37]; N++)
+                                for (int holdFrame = 0; holdFrame < 素材文件[37]; holdFrame++)
                                 {
-                                    ByteCopy(bm, jw * (素材文件[36] + 素材文件[37]) * 16 + N * 16, bj, jw * 16, 16);
+                                    ByteCopy(fixtureFrames, strip * (素材文件[36] + 素材文件[37]) * 16 + holdFrame * 16, firstSteps, strip * 16, 16);
                                 }
-                                for (int jx = 0; jx < 素材文件[36]; jx++)//进步单条的步数
+                                for (int fadeFrame = 0; fadeFrame < 素材文件[36]; fadeFrame++)//进步单条的步数
                                 {
-                                    byte[] dy = new byte[16];
+                                    byte[] frameBytes = new byte[16];
                                     for (int i = 0; i < 16; i++)
                                     {
                                         if (伽马校准.Checked)
                                         {
                                             if (!(素材文件[176 + i] != 1 && 素材文件[176 + i] != 2 && 素材文件[176 + i] != 3 && 素材文件[176 + i] != 4 && 素材文件[176 + i] != 23 && 素材文件[176 + i] != 44) || 素材文件[176 + i] == 45)
                                             {
-                                                double a = 0;
-                                                if (rd[i] > 0) a = jo[i] * jx;
-                                                else a = jo[i] * (素材文件[36] - jx);
-                                                if (a != 0) a = Math.Pow(a, 2) / Math.Abs(jo[i] * 素材文件[36]);
-                                                if (rd[i] > 0) dy[i] = (byte)(a + dd[i]);
-                                                else dy[i] = (byte)(a + de[i]);
+                                                double eased = 0;
+                                                if (direction[i] > 0) eased = stepDelta[i] * fadeFrame;
+                                                else eased = stepDelta[i] * (素材文件[36] - fadeFrame);
+                                                if (eased != 0) eased = Math.Pow(eased, 2) / Math.Abs(stepDelta[i] * 素材文件[36]);
+                                                if (direction[i] > 0) frameBytes[i] = (byte)(eased + fromStep[i]);
+                                                else frameBytes[i] = (byte)(eased + toStep[i]);
                                             }
                                             else
                                             {
-                                                dy[i] = (byte)(jo[i] * jx + dd[i]);
+                                                frameBytes[i] = (byte)(stepDelta[i] * fadeFrame + fromStep[i]);
                                             }
                                         }
                                         else
-                                            dy[i] = (byte)(jo[i] * jx + dd[i]);
+                                            frameBytes[i] = (byte)(stepDelta[i] * fadeFrame + fromStep[i]);
                                     }
-                                    ByteCopy(bm, jw * (素材文件[36] + 素材文件[37]) * 16 + 素材文件[37] * 16 + jx * 16, dy, 0, 16);
+                                    ByteCopy(fixtureFrames, strip * (素材文件[36] + 素材文件[37]) * 16 + 素材文件[37] * 16 + fadeFrame * 16, frameBytes, 0, 16);
                                 }
                             }
-                            // This interleaves the per-fixture buffer bm into the shared frames,
+                            // This interleaves the per-fixture buffer fixtureFrames into the shared frames,
                             // so that each frame holds every fixture's 16 channels.
-                            for (int jy = 0; jy < (素材文件[36] + 素材文件[37]) * 素材文件[32]; jy++)
+                            for (int frame = 0; frame < (素材文件[36] + 素材文件[37]) * 素材文件[32]; frame++)
                             {
-                                ByteCopy(渐变演示, ju * 16 + jy * 1024, bm, jy * 16, 16);//多条拼接
+                                ByteCopy(渐变演示, fixture * 16 + frame * 1024, fixtureFrames, frame * 16, 16);//多条拼接
                             }
 
                         }
-                        bj = null;
+                        firstSteps = null;
                     }
                 }
                 ListStep.SelectedItems.Clear();
@@ -434,24 +434,24 @@ namespace WindowsFormsApplication1
             }
             if (同步预览.Checked)
             {
-                int a = (动作线1.Left - 效果预览.Width) / 2 / 放大倍率;
+                int actionFrame = (动作线1.Left - 效果预览.Width) / 2 / 放大倍率;
                 // The overlay index wraps to 0 at the end of fugai, and the action and music lines
                 // are reset with it.
-                if (a >= fugai.Length / fsize) { a = 0; 动作线1.Left = 动作预览.Width; 音乐线1.Left = 0; }
-                List<int> c = new List<int>();
+                if (actionFrame >= fugai.Length / fsize) { actionFrame = 0; 动作线1.Left = 动作预览.Width; 音乐线1.Left = 0; }
+                List<int> syncChannels = new List<int>();
                 foreach (int item in this.tongbufugai)
                 {
-                    c.Add(item);
+                    syncChannels.Add(item);
                 }
                 playtemp = new byte[fsize];
-                byte[] d = new byte[fsize];
-                ByteCopy(d, 0, this.fugai, a * fsize, fsize);
+                byte[] overlay = new byte[fsize];
+                ByteCopy(overlay, 0, this.fugai, actionFrame * fsize, fsize);
                 ByteCopy(playtemp, 0, 演示文件, 播放步数 * fsize, fsize);
                 for (int i = 0; i < fsize; i++)
                 {
                     // In sync preview, a channel is written from the timeline only where the
                     // overlay byte is 0. Non-zero overlay channels keep their current value.
-                    if (d[i] == 0)
+                    if (overlay[i] == 0)
                         DMX512[i] = playtemp[i];
                 }
             }
@@ -459,16 +459,16 @@ namespace WindowsFormsApplication1
             if (this.预埋倒计时 > 0)
             {
                 this.预埋_播放步 = new byte[2048];
-                int nc = 0;
+                int channelCount = 0;
                 // 预埋信息 holds a 2-byte channel count at offset 12, followed by that many 2-byte
                 // channel numbers from offset 14.
-                nc = ByteCopy(nc, this.预埋信息, 12, 2);
-                for (int i = 0; i < nc; i++)
+                channelCount = ByteCopy(channelCount, this.预埋信息, 12, 2);
+                for (int i = 0; i < channelCount; i++)
                 {
-                    int rd = 0;
-                    rd = ByteCopy(rd, this.预埋信息, 14 + i * 2, 2);
-                    this.DMX512[rd] = this.预埋_第一步[rd];
-                    this.预埋_播放步[rd] = this.预埋_第一步[rd];
+                    int channel = 0;
+                    channel = ByteCopy(channel, this.预埋信息, 14 + i * 2, 2);
+                    this.DMX512[channel] = this.预埋_第一步[channel];
+                    this.预埋_播放步[channel] = this.预埋_第一步[channel];
                 }
                 this.预埋倒计时--;
                 // When the lead-in countdown reaches 0, the chase itself starts. Its length is
@@ -494,8 +494,8 @@ namespace WindowsFormsApplication1
             if (进入滑步 > 0)//滑步
             {
                 if (播放步数 >= 演示文件.Length / fsize) { 播放步数 = 0; 步数计数 = 0; 效果线1.Left = 效果预览.Width; }
-                int a = 滑步步数;
-                if (进入滑步 <= a)
+                int chaseSteps = 滑步步数;
+                if (进入滑步 <= chaseSteps)
                 {
                     // The chase block's colour is toggled once every 滑步间隔 ticks, so it flashes at
                     // the chase step rate.
@@ -508,19 +508,19 @@ namespace WindowsFormsApplication1
                     }
                     if (是否跟随动作 == 0 && 同步预览.Checked)
                     {
-                        byte[] e1 = new byte[fsize];
-                        int cg = 0;
-                        cg = (动作线1.Left - 效果预览.Width) / 2 / 放大倍率;
+                        byte[] overlay = new byte[fsize];
+                        int actionFrame = 0;
+                        actionFrame = (动作线1.Left - 效果预览.Width) / 2 / 放大倍率;
                         // The index is clamped to 1 so that reading the frame before it never uses
                         // a negative offset.
-                        if (cg == 0) cg = 1;
-                        ByteCopy(e1, 0, this.fugai, (cg - 1) * fsize, fsize);
+                        if (actionFrame == 0) actionFrame = 1;
+                        ByteCopy(overlay, 0, this.fugai, (actionFrame - 1) * fsize, fsize);
                         for (int i = 0; i < fsize; i++)//整套动作循环确认覆盖
                         {
-                            byte qaz = this.滑步演示文件[(进入滑步 - 1) * fsize + i];
+                            byte chaseValue = this.滑步演示文件[(进入滑步 - 1) * fsize + i];
                             // Channels the overlay marks 13 or 14 keep their current value. All
                             // other channels take the chase frame.
-                            if (e1[i] != 13 && e1[i] != 14) DMX512[i] = qaz;
+                            if (overlay[i] != 13 && overlay[i] != 14) DMX512[i] = chaseValue;
                         }
                     }
                     else ByteCopy(DMX512, 0, 滑步演示文件, (进入滑步 - 1) * fsize, fsize);
@@ -535,32 +535,32 @@ namespace WindowsFormsApplication1
             else if (BPM.SelectedIndex == 3)
             {
                 if (播放步数 >= 演示文件.Length / fsize) { 播放步数 = 0; 步数计数 = 0; 效果线1.Left = 效果预览.Width; }
-                for (int d = 0; d < fsize; d++)
+                for (int ch = 0; ch < fsize; ch++)
                 {
                     // The value 254 is cleared to 0 before each step, so it is never left on an
                     // output channel.
-                    if (DMX512[d] == 254)
-                        DMX512[d] = 0;
+                    if (DMX512[ch] == 254)
+                        DMX512[ch] = 0;
                 }
                 // A step is taken only when the received buffer starts with 10. The buffer is
                 // replaced afterwards, so each trigger is counted once.
                 if (received_buf[0] == 10)//声控计算
                 {
-                    byte[] temp = new byte[fsize];
+                    byte[] stepFrame = new byte[fsize];
                     // 播放计数 is used as a divisor here. It must be non-zero when this mode runs.
                     if (步数计数 % 播放计数 == 0)
                     {
                         步数计数 = 0;
-                        ByteCopy(temp, 0, 演示文件, 播放步数 * fsize, fsize);
-                        if (temp[511] == 253)//滑步
+                        ByteCopy(stepFrame, 0, 演示文件, 播放步数 * fsize, fsize);
+                        if (stepFrame[511] == 253)//滑步
                         {
                             Label 滑动 = (Label)滑步颜色块[滑步次数];
-                            OpenFileDialog saveFileDialog3 = new OpenFileDialog();
+                            OpenFileDialog pathDialog = new OpenFileDialog();
                             // The chase settings are read from the material file named after the
                             // block's label: byte 37 is the step interval, byte 42 is the
                             // follow-action flag, and byte 45 is the lead-in step count.
-                            saveFileDialog3.FileName = Path.GetDirectoryName(文件路径) + @"\素材\" + 滑动.Text + ".SOS";
-                            string path = saveFileDialog3.FileName;
+                            pathDialog.FileName = Path.GetDirectoryName(文件路径) + @"\素材\" + 滑动.Text + ".SOS";
+                            string path = pathDialog.FileName;
                             // A chase whose material is missing, or shorter than the 46 bytes read
                             // below, is passed over: its colour block is skipped and the timeline
                             // steps on.
@@ -574,14 +574,14 @@ namespace WindowsFormsApplication1
                                 using (FileStream filestream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Read))
                                 {
 
-                                    byte[] filetemp;
-                                    filetemp = new byte[filestream.Length];
-                                    int r = filestream.Read(filetemp, 0, (int)filestream.Length);
+                                    byte[] chaseMaterial;
+                                    chaseMaterial = new byte[filestream.Length];
+                                    int readCount = filestream.Read(chaseMaterial, 0, (int)filestream.Length);
                                     filestream.Close();
-                                    滑步间隔 = filetemp[37];
-                                    是否跟随动作 = filetemp[42];
-                                    预埋步数 = filetemp[45];
-                                    预埋倒计时 = filetemp[45];
+                                    滑步间隔 = chaseMaterial[37];
+                                    是否跟随动作 = chaseMaterial[42];
+                                    预埋步数 = chaseMaterial[45];
+                                    预埋倒计时 = chaseMaterial[45];
                                 }
                                 // With no lead-in steps, the chase starts at once and the next colour
                                 // block is queued. Otherwise the lead-in runs first through 演示下一步, and
@@ -597,7 +597,7 @@ namespace WindowsFormsApplication1
                                 }
                                 else
                                 {
-                                    ByteCopy(预埋信息, 0, temp, 0, fsize);
+                                    ByteCopy(预埋信息, 0, stepFrame, 0, fsize);
                                     生成滑步预览(滑动);
                                     ByteCopy(预埋_第一步, 0, 滑步演示文件, 0, fsize);
                                     预埋播放 = 滑动;
@@ -624,26 +624,26 @@ namespace WindowsFormsApplication1
             else if (BPM.SelectedIndex == 4)
             {
                 if (播放步数 >= 演示文件.Length / fsize) { 播放步数 = 0; 步数计数 = 0; 效果线1.Left = 效果预览.Width; }
-                for (int d = 0; d < fsize; d++)
+                for (int ch = 0; ch < fsize; ch++)
                 {
-                    if (DMX512[d] == 254)
-                        DMX512[d] = 0;
+                    if (DMX512[ch] == 254)
+                        DMX512[ch] = 0;
                 }
 
                 // Mode 4 advances one timeline step per beat flag. The flag is cleared after use,
                 // so a beat is consumed only once.
                 if (wbmusic)
                 {
-                    byte[] temp = new byte[fsize];
+                    byte[] stepFrame = new byte[fsize];
                     {
                         步数计数 = 0;
-                        ByteCopy(temp, 0, 演示文件, 播放步数 * fsize, fsize);
-                        if (temp[511] == 253)//滑步
+                        ByteCopy(stepFrame, 0, 演示文件, 播放步数 * fsize, fsize);
+                        if (stepFrame[511] == 253)//滑步
                         {
                             Label 滑动 = (Label)滑步颜色块[滑步次数];
-                            OpenFileDialog saveFileDialog3 = new OpenFileDialog();
-                            saveFileDialog3.FileName = Path.GetDirectoryName(文件路径) + @"\素材\" + 滑动.Text + ".SOS";
-                            string path = saveFileDialog3.FileName;
+                            OpenFileDialog pathDialog = new OpenFileDialog();
+                            pathDialog.FileName = Path.GetDirectoryName(文件路径) + @"\素材\" + 滑动.Text + ".SOS";
+                            string path = pathDialog.FileName;
                             // A chase whose material is missing, or shorter than the 46 bytes read
                             // below, is passed over: its colour block is skipped and the timeline
                             // steps on.
@@ -657,14 +657,14 @@ namespace WindowsFormsApplication1
                                 using (FileStream filestream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Read))
                                 {
 
-                                    byte[] filetemp;
-                                    filetemp = new byte[filestream.Length];
-                                    int r = filestream.Read(filetemp, 0, (int)filestream.Length);
+                                    byte[] chaseMaterial;
+                                    chaseMaterial = new byte[filestream.Length];
+                                    int readCount = filestream.Read(chaseMaterial, 0, (int)filestream.Length);
                                     filestream.Close();
-                                    滑步间隔 = filetemp[37];
-                                    是否跟随动作 = filetemp[42];
-                                    预埋步数 = filetemp[45];
-                                    预埋倒计时 = filetemp[45];
+                                    滑步间隔 = chaseMaterial[37];
+                                    是否跟随动作 = chaseMaterial[42];
+                                    预埋步数 = chaseMaterial[45];
+                                    预埋倒计时 = chaseMaterial[45];
                                 }
                                 if (预埋步数 == 0)
                                 {
@@ -677,7 +677,7 @@ namespace WindowsFormsApplication1
                                 }
                                 else
                                 {
-                                    ByteCopy(预埋信息, 0, temp, 0, fsize);
+                                    ByteCopy(预埋信息, 0, stepFrame, 0, fsize);
                                     生成滑步预览(滑动);
                                     ByteCopy(预埋_第一步, 0, 滑步演示文件, 0, fsize);
                                     预埋播放 = 滑动;
@@ -704,22 +704,22 @@ namespace WindowsFormsApplication1
             else
             {
                 if (播放步数 >= 演示文件.Length / fsize) { 播放步数 = 0; 步数计数 = 0; 效果线1.Left = 效果预览.Width; }
-                for (int d = 0; d < fsize; d++)
+                for (int ch = 0; ch < fsize; ch++)
                 {
-                    if (DMX512[d] == 254)
-                        DMX512[d] = 0;
+                    if (DMX512[ch] == 254)
+                        DMX512[ch] = 0;
                 }
-                byte[] temp = new byte[fsize];
+                byte[] stepFrame = new byte[fsize];
                 if (步数计数 % 播放计数 == 0)
                 {
                     步数计数 = 0;
-                    ByteCopy(temp, 0, 演示文件, 播放步数 * fsize, fsize);
-                    if (temp[511] == 253)//滑步
+                    ByteCopy(stepFrame, 0, 演示文件, 播放步数 * fsize, fsize);
+                    if (stepFrame[511] == 253)//滑步
                     {
                         Label 滑动 = (Label)滑步颜色块[滑步次数];
-                        OpenFileDialog saveFileDialog3 = new OpenFileDialog();
-                        saveFileDialog3.FileName = Path.GetDirectoryName(文件路径) + @"\素材\" + 滑动.Text + ".SOS";
-                        string path = saveFileDialog3.FileName;
+                        OpenFileDialog pathDialog = new OpenFileDialog();
+                        pathDialog.FileName = Path.GetDirectoryName(文件路径) + @"\素材\" + 滑动.Text + ".SOS";
+                        string path = pathDialog.FileName;
                         // A chase whose material is missing, or shorter than the 46 bytes read
                         // below, is passed over: its colour block is skipped and the timeline
                         // steps on.
@@ -732,14 +732,14 @@ namespace WindowsFormsApplication1
                         {
                             using (FileStream filestream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Read))
                             {
-                                byte[] filetemp;
-                                filetemp = new byte[filestream.Length];
-                                int r = filestream.Read(filetemp, 0, (int)filestream.Length);
+                                byte[] chaseMaterial;
+                                chaseMaterial = new byte[filestream.Length];
+                                int readCount = filestream.Read(chaseMaterial, 0, (int)filestream.Length);
                                 filestream.Close();
-                                滑步间隔 = filetemp[37];
-                                是否跟随动作 = filetemp[42];
-                                预埋步数 = filetemp[45];
-                                预埋倒计时 = filetemp[45];
+                                滑步间隔 = chaseMaterial[37];
+                                是否跟随动作 = chaseMaterial[42];
+                                预埋步数 = chaseMaterial[45];
+                                预埋倒计时 = chaseMaterial[45];
                             }
                             if (预埋步数 == 0)
                             {
@@ -752,7 +752,7 @@ namespace WindowsFormsApplication1
                             }
                             else
                             {
-                                ByteCopy(预埋信息, 0, temp, 0, fsize);
+                                ByteCopy(预埋信息, 0, stepFrame, 0, fsize);
                                 生成滑步预览(滑动);
                                 ByteCopy(预埋_第一步, 0, 滑步演示文件, 0, fsize);
                                 预埋播放 = 滑动;
