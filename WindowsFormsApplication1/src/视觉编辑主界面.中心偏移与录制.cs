@@ -25,8 +25,8 @@ namespace WindowsFormsApplication1
         private void 偏移X_TextChanged(Object sender, System.EventArgs e)
         {
             // An empty or non-numeric box is left as it is until it holds a number.
-            int tempint;
-            if (!Int32.TryParse(((TextBox)sender).Text, out tempint)) return;
+            int parsed;
+            if (!Int32.TryParse(((TextBox)sender).Text, out parsed)) return;
             if (Int32.Parse(((TextBox)sender).Text) > 255)
             {
                 ((TextBox)sender).Text = 255.ToString();
@@ -40,27 +40,27 @@ namespace WindowsFormsApplication1
 
             // The fixture text starts with its group letter and has its address before the first
             // '-'. Spaces are removed first so that the first character is the group letter.
-            string ccolor = 已选灯具列表.SelectedItems[0].Text;
-            ccolor = ccolor.Replace(" ", "");
-            string group = ccolor.Substring(0, 1);
-            ccolor = ccolor.Substring(0, ccolor.IndexOf('-'));
+            string address = 已选灯具列表.SelectedItems[0].Text;
+            address = address.Replace(" ", "");
+            string group = address.Substring(0, 1);
+            address = address.Substring(0, address.IndexOf('-'));
             // Keeps only the digits of the part before '-', so any prefix letters fall away.
             // Example: "B12-..." gives 12.
-            ccolor = Regex.Replace(ccolor, "[^\\d]*", "");
-            int ccolorx = Int32.Parse(ccolor);
+            address = Regex.Replace(address, "[^\\d]*", "");
+            int channel = Int32.Parse(address);
             // Groups B, C and D each take a further 512-byte universe. Example: B12 maps to index
             // 524 and D1 to 1537.
-            if (group == "B") ccolorx += 512;
-            if (group == "C") ccolorx += 1024;
-            if (group == "D") ccolorx += 1536;
+            if (group == "B") channel += 512;
+            if (group == "C") channel += 1024;
+            if (group == "D") channel += 1536;
             //------------------------------------
-            byte[] temp = new byte[fsize];
+            byte[] offsets = new byte[fsize];
             // Each configuration owns one fsize-byte slice of 中心偏移. The slice is copied out, one
             // byte is patched, and the slice is written back whole.
-            this.ByteCopy(temp, 0, this.中心偏移, this.中心配置.SelectedIndex * fsize, fsize);
+            this.ByteCopy(offsets, 0, this.中心偏移, this.中心配置.SelectedIndex * fsize, fsize);
             // X is stored at the fixture's own index, and Y at the next index.
-            temp[ccolorx] = byte.Parse(this.偏移X.Text);
-            this.ByteCopy(this.中心偏移, this.中心配置.SelectedIndex * fsize, temp, 0, fsize);
+            offsets[channel] = byte.Parse(this.偏移X.Text);
+            this.ByteCopy(this.中心偏移, this.中心配置.SelectedIndex * fsize, offsets, 0, fsize);
         }
 
         /// <summary>
@@ -69,8 +69,8 @@ namespace WindowsFormsApplication1
         /// </summary>
         private void 偏移Y_TextChanged(Object sender, System.EventArgs e)
         {
-            int tempint;
-            if (!Int32.TryParse(((TextBox)sender).Text, out tempint)) return;
+            int parsed;
+            if (!Int32.TryParse(((TextBox)sender).Text, out parsed)) return;
             if (Int32.Parse(((TextBox)sender).Text) > 255)
             {
                 ((TextBox)sender).Text = 255.ToString();
@@ -81,22 +81,22 @@ namespace WindowsFormsApplication1
             }
             if (已选灯具列表.SelectedItems.Count == 0) return;
 
-            string ccolor = 已选灯具列表.SelectedItems[0].Text;
-            ccolor = ccolor.Replace(" ", "");
-            string group = ccolor.Substring(0, 1);
-            ccolor = ccolor.Substring(0, ccolor.IndexOf('-'));
-            ccolor = Regex.Replace(ccolor, "[^\\d]*", "");
-            int ccolorx = Int32.Parse(ccolor);
-            if (group == "B") ccolorx += 512;
-            if (group == "C") ccolorx += 1024;
-            if (group == "D") ccolorx += 1536;
+            string address = 已选灯具列表.SelectedItems[0].Text;
+            address = address.Replace(" ", "");
+            string group = address.Substring(0, 1);
+            address = address.Substring(0, address.IndexOf('-'));
+            address = Regex.Replace(address, "[^\\d]*", "");
+            int channel = Int32.Parse(address);
+            if (group == "B") channel += 512;
+            if (group == "C") channel += 1024;
+            if (group == "D") channel += 1536;
             //------------------------------------
-            byte[] temp = new byte[fsize];
-            this.ByteCopy(temp, 0, this.中心偏移, this.中心配置.SelectedIndex * fsize, fsize);
+            byte[] offsets = new byte[fsize];
+            this.ByteCopy(offsets, 0, this.中心偏移, this.中心配置.SelectedIndex * fsize, fsize);
             // Index plus one is where the Y offset is stored, so X and Y form an adjacent pair for
             // each fixture.
-            temp[ccolorx + 1] = byte.Parse(this.偏移Y.Text);
-            this.ByteCopy(this.中心偏移, this.中心配置.SelectedIndex * fsize, temp, 0, fsize);
+            offsets[channel + 1] = byte.Parse(this.偏移Y.Text);
+            this.ByteCopy(this.中心偏移, this.中心配置.SelectedIndex * fsize, offsets, 0, fsize);
         }
 
         /// <summary>
@@ -219,8 +219,8 @@ namespace WindowsFormsApplication1
             {
                 this.坐标长度.Text = 1.ToString();
             }
-            int tempint;
-            if (!Int32.TryParse(this.坐标长度.Text, out tempint)) return;
+            int parsed;
+            if (!Int32.TryParse(this.坐标长度.Text, out parsed)) return;
             if (Int32.Parse(this.坐标长度.Text) < 0)
             {
                 this.坐标长度.Text = 1.ToString();
@@ -235,8 +235,8 @@ namespace WindowsFormsApplication1
         /// </summary>
         private void 坐标起点_TextChanged(object sender, System.EventArgs e)
         {
-            int tempint;
-            if (!Int32.TryParse(this.坐标起点.Text, out tempint)) return;
+            int parsed;
+            if (!Int32.TryParse(this.坐标起点.Text, out parsed)) return;
             if (Int32.Parse(this.坐标起点.Text) < 0)
             {
                 this.坐标起点.Text = 0.ToString();
@@ -253,80 +253,80 @@ namespace WindowsFormsApplication1
         {
             // Zooms in one step. The zoom is capped at 5, and its value minus 1 (0..4) is stored
             // in project byte 153.
-            int tempint = this.放大倍率 + 1;
-            if (tempint > 5)
+            int zoom = this.放大倍率 + 1;
+            if (zoom > 5)
             {
-                tempint = 5;
+                zoom = 5;
             }
-            this.效果倍率(tempint);
+            this.效果倍率(zoom);
             this.总工程[153] = (byte)(this.放大倍率 - 1);
             this.重绘频谱();
 
         }
         /// <summary>
-        /// Rescales every block on both timelines from the current zoom to zoom j. Widths and the
+        /// Rescales every block on both timelines from the current zoom to zoom newZoom. Widths and the
         /// offset to the right of the preview column are divided by the old zoom and then
         /// multiplied by the new one. Example: width 120 at zoom 2 becomes 120/2*3 = 180 at zoom 3.
         /// </summary>
-        private void 效果倍率(int j)
+        private void 效果倍率(int newZoom)
         {
-            List<Control> ff = new List<Control>();
+            List<Control> effectBlocks = new List<Control>();
             #region 效果层刻度线
-            foreach (Control control1 in 效果层背景.Controls)
+            foreach (Control control in 效果层背景.Controls)
             {
-                if (control1 is Label)
+                if (control is Label)
                 {
-                    ff.Add(control1);
+                    effectBlocks.Add(control);
                 }
             }
-            ff = ff.OrderBy(o => o.Left).ToList();
-            ff = ff.OrderBy(o => o.Top).ToList();
-            foreach (Label labeltemp in ff)
+            effectBlocks = effectBlocks.OrderBy(o => o.Left).ToList();
+            effectBlocks = effectBlocks.OrderBy(o => o.Top).ToList();
+            foreach (Label block in effectBlocks)
             {
                 // The division happens before the multiplication in integer arithmetic. Widths
                 // that are not multiples of the old zoom lose their remainder.
-                labeltemp.Width = labeltemp.Width / this.放大倍率 * j;
+                block.Width = block.Width / this.放大倍率 * newZoom;
                 // Positions are scaled relative to the right edge of 动作预览, because the timeline
                 // starts after that column.
-                labeltemp.Left = (labeltemp.Left - this.动作预览.Width) / this.放大倍率 * j + this.动作预览.Width;
-                foreach (Label Labeltemp in labeltemp.Controls)
+                block.Left = (block.Left - this.动作预览.Width) / this.放大倍率 * newZoom + this.动作预览.Width;
+                foreach (Label child in block.Controls)
                 {
                     // The 2 pixels are added before scaling and removed after it, so the child's
                     // 2-pixel difference from its scaled size stays fixed.
-                    Labeltemp.Width = ((Labeltemp.Width + 2) / this.放大倍率 * j) - 2;
+                    child.Width = ((child.Width + 2) / this.放大倍率 * newZoom) - 2;
                 }
             }
             #endregion
-            List<Control> gg = new List<Control>();
+            List<Control> actionBlocks = new List<Control>();
             #region 动作层刻度线
-            foreach (Control control1 in 动作层背景.Controls)
+            foreach (Control control in 动作层背景.Controls)
             {
-                if (control1 is Label)
+                if (control is Label)
                 {
-                    gg.Add(control1);
+                    actionBlocks.Add(control);
                 }
             }
-            gg = gg.OrderBy(o => o.Left).ToList();
-            gg = gg.OrderBy(o => o.Top).ToList();
-            foreach (Label labeltemp in gg)
+            actionBlocks = actionBlocks.OrderBy(o => o.Left).ToList();
+            actionBlocks = actionBlocks.OrderBy(o => o.Top).ToList();
+            foreach (Label block in actionBlocks)
             {
-                labeltemp.Width = labeltemp.Width / this.放大倍率 * j;
-                labeltemp.Left = (labeltemp.Left - this.动作预览.Width) / this.放大倍率 * j + this.动作预览.Width;
-                foreach (Label Labeltemp in labeltemp.Controls)
+                block.Width = block.Width / this.放大倍率 * newZoom;
+                block.Left = (block.Left - this.动作预览.Width) / this.放大倍率 * newZoom + this.动作预览.Width;
+                foreach (Label child in block.Controls)
                 {
-                    Labeltemp.Width = ((Labeltemp.Width + 2) / this.放大倍率 * j) - 2;
+                    child.Width = ((child.Width + 2) / this.放大倍率 * newZoom) - 2;
                 }
             }
             #endregion
             // The playback start markers are scaled with the same formula so they stay aligned
             // with the blocks.
-            播放起始线1.Left = (播放起始线1.Left - this.动作预览.Width) / this.放大倍率 * j + this.动作预览.Width;
-            播放起始线2.Left = (播放起始线2.Left - this.动作预览.Width) / this.放大倍率 * j + this.动作预览.Width;
-            int strint = 放大倍率;
+            播放起始线1.Left = (播放起始线1.Left - this.动作预览.Width) / this.放大倍率 * newZoom + this.动作预览.Width;
+            播放起始线2.Left = (播放起始线2.Left - this.动作预览.Width) / this.放大倍率 * newZoom + this.动作预览.Width;
+            int oldZoom = 放大倍率;
             // The old zoom has to remain in 放大倍率 until all the scaling above is done. It is
             // replaced only at this point.
-            this.放大倍率 = j;
-            this.倍率.Text = "当前缩放倍率:" + j.ToString();
+            this.放大倍率 = newZoom;
+            this.倍率.Text = "当前缩放倍率:" + newZoom.ToString();
             this.效果刻度.BackgroundImage = this.Draw效果刻度();
             this.动作刻度.BackgroundImage = this.Draw刻度();
 
@@ -340,90 +340,90 @@ namespace WindowsFormsApplication1
         /// </summary>
         private void button29_Click(object sender, System.EventArgs e)
         {
-            int tempint = this.放大倍率 - 1;
-            if (tempint < 1)
+            int zoom = this.放大倍率 - 1;
+            if (zoom < 1)
             {
-                tempint = 1;
+                zoom = 1;
             }
-            this.效果倍率(tempint);
+            this.效果倍率(zoom);
             this.总工程[153] = (byte)(this.放大倍率 - 1);
             this.重绘频谱();
         }
 
         /// <summary>
-        /// Creates a copy of the block cc on the same row and layer, with the same size, colour and
+        /// Creates a copy of the block on the same row and layer, with the same size, colour and
         /// mouse handlers. The copy goes into the first gap that fits, searching from the end of
-        /// cc. Otherwise it is placed after the last block on that row.
+        /// block. Otherwise it is placed after the last block on that row.
         /// </summary>
-        private Label 复制素材(Label cc)
+        private Label 复制素材(Label block)
         {
-            List<Control> ff = new List<Control>();
+            List<Control> rowBlocks = new List<Control>();
             int csLeft = 0;
-            Label newlabel = new Label();
-            newlabel = cc;
-            this.label53.Text = newlabel.Text;
-            Label eee = new Label();
-            if (newlabel.Parent == 动作层背景)
+            Label original = new Label();
+            original = block;
+            this.label53.Text = original.Text;
+            Label copy = new Label();
+            if (original.Parent == 动作层背景)
             {
-                eee.Parent = this.动作层背景;
-                this.动作层背景.Controls.Add(eee);
-                eee.TextAlign = newlabel.TextAlign;
-                eee.Height = newlabel.Height;
-                eee.Left = csLeft;
-                eee.BackColor = newlabel.BackColor;
-                eee.Top = newlabel.Top;
-                eee.Visible = true;
-                eee.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
-                eee.Text = newlabel.Text;
-                eee.Width = newlabel.Width;
-                eee.MouseMove += new MouseEventHandler(label27_MouseMove);
-                eee.MouseDown += new MouseEventHandler(label27_MouseDown);
-                eee.MouseUp += new MouseEventHandler(label27_MouseUp);
-                eee.MouseLeave += new EventHandler(label27_MouseLeave);
-                eee.Show();
-                ff.Clear();
-                foreach (Control control1 in 动作层背景.Controls)
+                copy.Parent = this.动作层背景;
+                this.动作层背景.Controls.Add(copy);
+                copy.TextAlign = original.TextAlign;
+                copy.Height = original.Height;
+                copy.Left = csLeft;
+                copy.BackColor = original.BackColor;
+                copy.Top = original.Top;
+                copy.Visible = true;
+                copy.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+                copy.Text = original.Text;
+                copy.Width = original.Width;
+                copy.MouseMove += new MouseEventHandler(label27_MouseMove);
+                copy.MouseDown += new MouseEventHandler(label27_MouseDown);
+                copy.MouseUp += new MouseEventHandler(label27_MouseUp);
+                copy.MouseLeave += new EventHandler(label27_MouseLeave);
+                copy.Show();
+                rowBlocks.Clear();
+                foreach (Control control in 动作层背景.Controls)
                 {
-                    if ((control1 is Label) && (control1.Top == eee.Top) && (control1 != eee))
+                    if ((control is Label) && (control.Top == copy.Top) && (control != copy))
                     {
-                        ff.Add(control1);
+                        rowBlocks.Add(control);
                     }
                 }
-                ff = ff.OrderBy(o => o.Left).ToList();
+                rowBlocks = rowBlocks.OrderBy(o => o.Left).ToList();
                 // If there are no other blocks on the row, the copy simply follows the source.
-                if (ff.Count == 0)
+                if (rowBlocks.Count == 0)
                 {
-                    eee.Left = cc.Left + cc.Width;
+                    copy.Left = block.Left + block.Width;
                 }
-                else if (ff.Count == 1)
+                else if (rowBlocks.Count == 1)
                 {
-                    if ((cc.Left + cc.Width + eee.Width) <= ff[0].Left)
+                    if ((block.Left + block.Width + copy.Width) <= rowBlocks[0].Left)
                     {
-                        eee.Left = cc.Left + cc.Width;
+                        copy.Left = block.Left + block.Width;
                     }
                     else
                     {
-                        eee.Left = ff[ff.Count - 1].Left + ff[ff.Count - 1].Width;
+                        copy.Left = rowBlocks[rowBlocks.Count - 1].Left + rowBlocks[rowBlocks.Count - 1].Width;
                     }
                 }
                 else
                 {
-                    eee.Left = ff[ff.Count - 1].Left + ff[ff.Count - 1].Width;
+                    copy.Left = rowBlocks[rowBlocks.Count - 1].Left + rowBlocks[rowBlocks.Count - 1].Width;
                 }
-                // The copy is placed right after cc when cc ends inside a gap wide enough for it.
+                // The copy is placed right after block when block ends inside a gap wide enough for it.
                 // Otherwise it goes into the first later gap that fits, which overrides the
                 // end-of-row default.
-                for (int i = 0; i < ff.Count - 1; i++)
+                for (int i = 0; i < rowBlocks.Count - 1; i++)
                 {
 
-                    if ((cc.Left + cc.Width + eee.Width) <= ff[i + 1].Left && (cc.Left + cc.Width) >= (ff[i].Left + ff[i].Width))
+                    if ((block.Left + block.Width + copy.Width) <= rowBlocks[i + 1].Left && (block.Left + block.Width) >= (rowBlocks[i].Left + rowBlocks[i].Width))
                     {
-                        eee.Left = cc.Left + cc.Width;
+                        copy.Left = block.Left + block.Width;
                         break;
                     }
-                    else if (((ff[i].Left + ff[i].Width + eee.Width) <= ff[i + 1].Left) && (cc.Left + cc.Width) <= ff[i + 1].Left)
+                    else if (((rowBlocks[i].Left + rowBlocks[i].Width + copy.Width) <= rowBlocks[i + 1].Left) && (block.Left + block.Width) <= rowBlocks[i + 1].Left)
                     {
-                        eee.Left = ff[i].Left + ff[i].Width;
+                        copy.Left = rowBlocks[i].Left + rowBlocks[i].Width;
                         break;
                     }
                 }
@@ -431,66 +431,66 @@ namespace WindowsFormsApplication1
             else
             {
 
-                eee.Parent = this.效果层背景;
-                this.效果层背景.Controls.Add(eee);
-                eee.TextAlign = newlabel.TextAlign;
-                eee.Height = newlabel.Height;
-                eee.Left = csLeft;
-                eee.BackColor = newlabel.BackColor;
-                eee.Top = newlabel.Top;
-                eee.Visible = true;
-                eee.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
-                eee.Text = newlabel.Text;
-                eee.Width = newlabel.Width;
-                eee.MouseMove += new MouseEventHandler(效果素材块_MouseMove);
-                eee.MouseDown += new MouseEventHandler(效果素材块_MouseDown);
-                eee.MouseUp += new MouseEventHandler(效果素材块_MouseUp);
-                eee.MouseLeave += new EventHandler(效果素材块_MouseLeave);
-                eee.Show();
-                ff.Clear();
-                foreach (Control control1 in this.效果层背景.Controls)
+                copy.Parent = this.效果层背景;
+                this.效果层背景.Controls.Add(copy);
+                copy.TextAlign = original.TextAlign;
+                copy.Height = original.Height;
+                copy.Left = csLeft;
+                copy.BackColor = original.BackColor;
+                copy.Top = original.Top;
+                copy.Visible = true;
+                copy.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+                copy.Text = original.Text;
+                copy.Width = original.Width;
+                copy.MouseMove += new MouseEventHandler(效果素材块_MouseMove);
+                copy.MouseDown += new MouseEventHandler(效果素材块_MouseDown);
+                copy.MouseUp += new MouseEventHandler(效果素材块_MouseUp);
+                copy.MouseLeave += new EventHandler(效果素材块_MouseLeave);
+                copy.Show();
+                rowBlocks.Clear();
+                foreach (Control control in this.效果层背景.Controls)
                 {
-                    if ((control1 is Label) && (control1.Top == eee.Top) && (control1 != eee))
+                    if ((control is Label) && (control.Top == copy.Top) && (control != copy))
                     {
-                        ff.Add(control1);
+                        rowBlocks.Add(control);
                     }
                 }
-                ff = ff.OrderBy(o => o.Left).ToList();
-                if (ff.Count == 0)
+                rowBlocks = rowBlocks.OrderBy(o => o.Left).ToList();
+                if (rowBlocks.Count == 0)
                 {
-                    eee.Left = cc.Left + cc.Width;
+                    copy.Left = block.Left + block.Width;
                 }
-                else if (ff.Count == 1)
+                else if (rowBlocks.Count == 1)
                 {
-                    if ((cc.Left + cc.Width + eee.Width) <= ff[0].Left)
+                    if ((block.Left + block.Width + copy.Width) <= rowBlocks[0].Left)
                     {
-                        eee.Left = cc.Left + cc.Width;
+                        copy.Left = block.Left + block.Width;
                     }
                     else
                     {
-                        eee.Left = ff[ff.Count - 1].Left + ff[ff.Count - 1].Width;
+                        copy.Left = rowBlocks[rowBlocks.Count - 1].Left + rowBlocks[rowBlocks.Count - 1].Width;
                     }
                 }
                 else
                 {
-                    eee.Left = ff[ff.Count - 1].Left + ff[ff.Count - 1].Width;
+                    copy.Left = rowBlocks[rowBlocks.Count - 1].Left + rowBlocks[rowBlocks.Count - 1].Width;
                 }
-                for (int i = 0; i < ff.Count - 1; i++)
+                for (int i = 0; i < rowBlocks.Count - 1; i++)
                 {
 
-                    if ((cc.Left + cc.Width + eee.Width) <= ff[i + 1].Left && (cc.Left + cc.Width) >= (ff[i].Left + ff[i].Width))
+                    if ((block.Left + block.Width + copy.Width) <= rowBlocks[i + 1].Left && (block.Left + block.Width) >= (rowBlocks[i].Left + rowBlocks[i].Width))
                     {
-                        eee.Left = cc.Left + cc.Width;
+                        copy.Left = block.Left + block.Width;
                         break;
                     }
-                    else if (((ff[i].Left + ff[i].Width + eee.Width) <= ff[i + 1].Left) && (cc.Left + cc.Width) <= ff[i + 1].Left)
+                    else if (((rowBlocks[i].Left + rowBlocks[i].Width + copy.Width) <= rowBlocks[i + 1].Left) && (block.Left + block.Width) <= rowBlocks[i + 1].Left)
                     {
-                        eee.Left = ff[i].Left + ff[i].Width;
+                        copy.Left = rowBlocks[i].Left + rowBlocks[i].Width;
                         break;
                     }
                 }
             }
-            return eee;
+            return copy;
         }
         /// <summary>
         /// With several blocks selected, each one is copied and the selection moves from the
@@ -500,21 +500,21 @@ namespace WindowsFormsApplication1
         {
             if (素材选中表.Count > 1)
             {
-                List<Control> bb = new List<Control>();
-                foreach (Label LB_CONT in 素材选中表)
+                List<Control> selected = new List<Control>();
+                foreach (Label block in 素材选中表)
                 {
-                    bb.Add(LB_CONT);
+                    selected.Add(block);
                 }
-                foreach (Label LB_CONT in bb)
+                foreach (Label block in selected)
                 {
                     Label 复制素材2 = new Label();
-                    复制素材2 = 复制素材(LB_CONT);
-                    素材取消选中(LB_CONT);
-                    素材选中表.Remove(LB_CONT);
+                    复制素材2 = 复制素材(block);
+                    素材取消选中(block);
+                    素材选中表.Remove(block);
                     素材选中(复制素材2);
                     素材选中表.Add(复制素材2);
                 }
-                bb = null;
+                selected = null;
             }
             else
                 复制素材((Label)素材删除.Tag);
@@ -553,45 +553,45 @@ namespace WindowsFormsApplication1
         /// </summary>
         private void 录制加_Click(object sender, EventArgs e)
         {
-            byte[] temp3 = new byte[262144];
-            string tempstr = "SORR";
-            byte[] tempbyte = Encoding.Default.GetBytes(tempstr);
-            ByteCopy(temp3, 0, tempbyte, 0, 4);
-            string tempstr1 = (录制列表.Items.Count + 1).ToString();
+            byte[] material = new byte[262144];
+            string magic = "SORR";
+            byte[] magicBytes = Encoding.Default.GetBytes(magic);
+            ByteCopy(material, 0, magicBytes, 0, 4);
+            string number = (录制列表.Items.Count + 1).ToString();
             // The name's number starts at the count + 1 and skips numbers whose file exists, so a
             // recording kept after deleting an earlier one is not overwritten.
-            int tempnum = 录制列表.Items.Count + 1;
-            while (File.Exists(Path.GetDirectoryName(文件路径) + "\\素材\\录制素材" + tempnum + ".SOR")) tempnum++;
-            string tempstr2 = "录制素材" + tempnum + ".SOR";
-            string tempstrjj = tempstr2.Substring(0, tempstr2.Length - 4);
-            byte[] tempbytejj = Encoding.Default.GetBytes(tempstrjj);
-            int tempbytejjlog = tempbytejj.Length;
-            if (tempbytejjlog > 26)
+            int fileNumber = 录制列表.Items.Count + 1;
+            while (File.Exists(Path.GetDirectoryName(文件路径) + "\\素材\\录制素材" + fileNumber + ".SOR")) fileNumber++;
+            string materialName = "录制素材" + fileNumber + ".SOR";
+            string name = materialName.Substring(0, materialName.Length - 4);
+            byte[] nameBytes = Encoding.Default.GetBytes(name);
+            int nameLength = nameBytes.Length;
+            if (nameLength > 26)
             {
-                tempbytejjlog = 26;
+                nameLength = 26;
             }
 
-            ByteCopy(temp3, 5, tempbytejj, 0, tempbytejjlog);
+            ByteCopy(material, 5, nameBytes, 0, nameLength);
 
-            SaveFileDialog sa = new SaveFileDialog();
-            sa.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + tempstr2;
+            SaveFileDialog pathDialog = new SaveFileDialog();
+            pathDialog.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + materialName;
             // The file and list entries are created only when label27 holds more than 3
             // characters.
             if (this.label27.Text.Length > 3)
             {
-                ListViewItem tempLvItem = 录制列表.Items.Add(tempstr1);
-                tempLvItem.SubItems.Add(tempstrjj);
-                tempLvItem.SubItems.Add("1");
-                ListViewItem tempLvjjItem = 动作层素材1.Items.Add(tempstr1);
-                tempLvjjItem.SubItems.Add(tempstrjj);
-                tempLvjjItem.SubItems.Add("1");
-                tempLvjjItem.ForeColor = Color.Blue;
-                this.素材总表.Items.Add(tempstr2);
-                temp3[37] = 1;
-                this.ByteCopy(temp3, 34, 512, 2);
-                temp3[4] = (byte)素材总表.Items.Count;
-                FileStream myfs = new FileStream(sa.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
-                myfs.Write(temp3, 0, temp3.Length);
+                ListViewItem recordingItem = 录制列表.Items.Add(number);
+                recordingItem.SubItems.Add(name);
+                recordingItem.SubItems.Add("1");
+                ListViewItem actionItem = 动作层素材1.Items.Add(number);
+                actionItem.SubItems.Add(name);
+                actionItem.SubItems.Add("1");
+                actionItem.ForeColor = Color.Blue;
+                this.素材总表.Items.Add(materialName);
+                material[37] = 1;
+                this.ByteCopy(material, 34, 512, 2);
+                material[4] = (byte)素材总表.Items.Count;
+                FileStream myfs = new FileStream(pathDialog.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
+                myfs.Write(material, 0, material.Length);
                 myfs.Close();
                 录制列表.SelectedItems.Clear();
                 录制列表.Items[录制列表.Items.Count - 1].Selected = true;
@@ -608,18 +608,18 @@ namespace WindowsFormsApplication1
         {
             if (录制列表.SelectedItems.Count > 0)
             {
-                string ss = Path.GetDirectoryName(文件路径) + "\\素材\\" + 录制列表.SelectedItems[0].SubItems[1].Text + ".SOR";
-                foreach (ListViewItem lsLVitem in 动作层素材1.Items)
+                string path = Path.GetDirectoryName(文件路径) + "\\素材\\" + 录制列表.SelectedItems[0].SubItems[1].Text + ".SOR";
+                foreach (ListViewItem item in 动作层素材1.Items)
                 {
-                    if (lsLVitem.SubItems[1].Text == 录制列表.SelectedItems[0].SubItems[1].Text)
+                    if (item.SubItems[1].Text == 录制列表.SelectedItems[0].SubItems[1].Text)
                     {
-                        动作层素材1.Items.Remove(lsLVitem);
+                        动作层素材1.Items.Remove(item);
                     }
                 }
                 录制列表.Items.Remove(录制列表.SelectedItems[0]);
                 录制列表.Tag = null;
-                if (File.Exists(ss))
-                    File.Delete(ss);
+                if (File.Exists(path))
+                    File.Delete(path);
             }
         }
 
@@ -642,16 +642,16 @@ namespace WindowsFormsApplication1
                         Array.Resize(ref this.录制素材文件, 1024 + this.录制步数.Items.Count * 512);
                     }
                     ByteCopy(录制素材文件, 1024, 录制临时步数, 0, 录制步数.Items.Count * 512);
-                    int aa = 0;
-                    foreach (byte temp1 in 录制素材文件)
+                    int sum = 0;
+                    foreach (byte value in 录制素材文件)
                     {
-                        aa += temp1;
+                        sum += value;
                     }
 
-                    if (aa != 录制素材校验 && this.录制素材修改保存 == true)
+                    if (sum != 录制素材校验 && this.录制素材修改保存 == true)
                     {
-                        DialogResult result1 = MessageBox.Show("尚有修改未保存,确认保存?", "保存", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
-                        if (result1 == DialogResult.Yes)
+                        DialogResult result = MessageBox.Show("尚有修改未保存,确认保存?", "保存", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+                        if (result == DialogResult.Yes)
                         {
                             button30_Click(sender, e);
                         }
@@ -659,74 +659,74 @@ namespace WindowsFormsApplication1
                 }
 
                 录制素材修改保存 = true;
-                string tempstr = 录制列表.SelectedItems[0].SubItems[1].Text + ".SOR";
-                OpenFileDialog sa = new OpenFileDialog();
-                sa.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + tempstr;
+                string materialName = 录制列表.SelectedItems[0].SubItems[1].Text + ".SOR";
+                OpenFileDialog pathDialog = new OpenFileDialog();
+                pathDialog.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + materialName;
                 录制列表.Tag = (录制列表.SelectedItems[0].Index);
-                byte[] tempxx = new byte[1];
-                string tempstrx = sa.FileName;
+                byte[] fileBytes = new byte[1];
+                string path = pathDialog.FileName;
                 // OpenOrCreate makes a missing file come back empty. An empty file stops loading
                 // here without changing the lists.
-                using (FileStream reader = new FileStream(tempstrx, FileMode.OpenOrCreate,
+                using (FileStream reader = new FileStream(path, FileMode.OpenOrCreate,
                     FileAccess.Read))
                 {
-                    tempxx = new Byte[reader.Length];
+                    fileBytes = new Byte[reader.Length];
                     //读取文件数据到字节数组内
-                    Int32 iLen = reader.Read(tempxx, 0, (int)reader.Length);
+                    Int32 iLen = reader.Read(fileBytes, 0, (int)reader.Length);
                     reader.Close();
-                    if (tempxx.Length == 0)
+                    if (fileBytes.Length == 0)
                     {
                         return;
                     }
 
-                    this.录制素材文件 = new byte[tempxx.Length];
+                    this.录制素材文件 = new byte[fileBytes.Length];
 
-                    ByteCopy(录制素材文件, 0, tempxx, 0, tempxx.Length);
+                    ByteCopy(录制素材文件, 0, fileBytes, 0, fileBytes.Length);
                     this.录制素材校验 = 0;
-                    foreach (byte temp in 录制素材文件)
+                    foreach (byte value in 录制素材文件)
                     {
-                        this.录制素材校验 += temp;
+                        this.录制素材校验 += value;
                     }
-                    int tempint = 0;
-                    int tempintz = 0;
+                    int channelCount = 0;
+                    int firstChannel = 0;
                     // Bytes 34..35 hold the channel count, where 512 means all channels. Otherwise
                     // 48..49 holds the first channel, with the group's 512 × (0..3) added. The UI
                     // shows the group and the channel 1-based within it: start 9 (or 521 in group
                     // B) with count 4 shows Qadd 10 and Zadd 13.
-                    tempint = ByteCopy(tempint, 录制素材文件, 34, 2);
-                    if (tempint != 512)
+                    channelCount = ByteCopy(channelCount, 录制素材文件, 34, 2);
+                    if (channelCount != 512)
                     {
-                        tempint = ByteCopy(tempint, 录制素材文件, 34, 2);
-                        tempintz = ByteCopy(tempintz, 录制素材文件, 48, 2);
+                        channelCount = ByteCopy(channelCount, 录制素材文件, 34, 2);
+                        firstChannel = ByteCopy(firstChannel, 录制素材文件, 48, 2);
                         this.范围录制.Checked = true;
-                        this.录制分组.SelectedIndex = tempintz / 512;
-                        this.Qadd.Text = (tempintz % 512 + 1).ToString();
-                        this.Zadd.Text = (tempintz % 512 + tempint).ToString();
+                        this.录制分组.SelectedIndex = firstChannel / 512;
+                        this.Qadd.Text = (firstChannel % 512 + 1).ToString();
+                        this.Zadd.Text = (firstChannel % 512 + channelCount).ToString();
                     }
                     else
                     {
                         this.全通道.Checked = true;
                     }
                     this.录制步数.Items.Clear();
-                    this.录制时间间隔.Text = tempxx[37].ToString();
+                    this.录制时间间隔.Text = fileBytes[37].ToString();
 
                     // 6144000 bytes holds 12000 steps of 512 bytes.
                     this.录制临时步数 = new byte[6144000];
-                    int hh = 0;
+                    int stepCount = 0;
 
                     // Bytes 32..33 hold the step count. Steps are 512 bytes each, starting at
                     // offset 1024.
-                    hh = this.ByteCopy(hh, tempxx, 32, 2);
-                    this.ByteCopy(录制临时步数, 0, tempxx, 1024, 512 * hh);
-                    录制列表.SelectedItems[0].SubItems[2].Text = hh.ToString();
+                    stepCount = this.ByteCopy(stepCount, fileBytes, 32, 2);
+                    this.ByteCopy(录制临时步数, 0, fileBytes, 1024, 512 * stepCount);
+                    录制列表.SelectedItems[0].SubItems[2].Text = stepCount.ToString();
                     this.lTrackBar1.重绘();
-                    for (int i = 0; i < hh; i++)
+                    for (int i = 0; i < stepCount; i++)
                     {
-                        string tempstr3 = (this.录制步数.Items.Count + 1).ToString();
-                        ListViewItem LsView1 = this.录制步数.Items.Add(tempstr3);
+                        string number = (this.录制步数.Items.Count + 1).ToString();
+                        ListViewItem item = this.录制步数.Items.Add(number);
                         // Byte 37 is the step hold time in units of 100 ms. Example: 3 shows as
                         // 300 ms.
-                        LsView1.SubItems.Add("停留" + (tempxx[37] * 100).ToString() + "ms");
+                        item.SubItems.Add("停留" + (fileBytes[37] * 100).ToString() + "ms");
                     }
                     if (this.录制步数.Items.Count > 0)
                         this.录制步数.Items[0].Selected = true;
@@ -750,29 +750,29 @@ namespace WindowsFormsApplication1
         /// </summary>
         public void 发送录制()
         {
-            int last = 0;
-            byte[] temp = new byte[6];
+            int maxSteps = 0;
+            byte[] command = new byte[6];
             //命令数据准备：
-            temp[0] = 0xf5;
-            temp[1] = 0xbb;
-            temp[2] = 录制素材文件[37];
+            command[0] = 0xf5;
+            command[1] = 0xbb;
+            command[2] = 录制素材文件[37];
             // Example: an interval of 5 allows 720 steps, and 720 steps at 500 ms each make 360 s.
             // Every interval gives the same 360 s total.
-            last = 3600 / temp[2];
-            ByteCopy(temp, 3, last, 2);
-            temp[5] = 0x00;
-            int l = 0;
+            maxSteps = 3600 / command[2];
+            ByteCopy(command, 3, maxSteps, 2);
+            command[5] = 0x00;
+            int sum = 0;
             // The checksum is the low byte of the sum of bytes 2..4, which are the interval and
             // the count.
             for (int i = 2; i < 5; i++)
             {
-                l += temp[i];
+                sum += command[i];
             }
-            temp[5] = (byte)(l & 0XFF);
+            command[5] = (byte)(sum & 0XFF);
             录制步数.Items.Clear();
-            byte[] st1 = new byte[512];
-            ByteCopy(received_buf, 0, st1, 0, 512);
-            串口发送(temp);
+            byte[] blank = new byte[512];
+            ByteCopy(received_buf, 0, blank, 0, 512);
+            串口发送(command);
             录制素材文件[20] = 0;
             串口接收数 = 0;
             串口录制 = new byte[0];
@@ -795,29 +795,29 @@ namespace WindowsFormsApplication1
                     Array.Resize(ref 录制临时步数, 录制步数.Items.Count * 512);
                 }
                 int i = 录制步数.Items.Count;//记录已经录制的步数
-                byte[] tempyy = new byte[512 + 3];
+                byte[] frame = new byte[512 + 3];
                 if (录制计数 < (串口录制.Length + 1 - (512 + 3)))
                 {
 
                     if (串口录制[录制计数] == 0xf8)
                     {
-                        this.ByteCopy(tempyy, 0, 串口录制, 录制计数, 515);
+                        this.ByteCopy(frame, 0, 串口录制, 录制计数, 515);
                         // Type 00 is a data frame. It is accepted only when the last byte equals
                         // the low byte of the sum of the 512 DMX bytes.
-                        if (tempyy[1] == 0x00)
+                        if (frame[1] == 0x00)
                         {
-                            int a = 0;
+                            int sum = 0;
                             for (int j = 0; j < 512; j++)
                             {
-                                a += tempyy[j + 2];
+                                sum += frame[j + 2];
                             }
-                            if (tempyy[514] == (byte)(a & 0XFF))
+                            if (frame[514] == (byte)(sum & 0XFF))
                             {
                                 录制素材文件[32] = (byte)limit;
-                                this.ByteCopy(录制临时步数, i * 512, tempyy, 2, 512);
-                                string tempstr4 = (this.录制步数.Items.Count + 1).ToString();
-                                ListViewItem LsView4 = this.录制步数.Items.Add(tempstr4);
-                                LsView4.SubItems.Add("停留" + (100 * 录制素材文件[37]).ToString() + "ms");
+                                this.ByteCopy(录制临时步数, i * 512, frame, 2, 512);
+                                string number = (this.录制步数.Items.Count + 1).ToString();
+                                ListViewItem item = this.录制步数.Items.Add(number);
+                                item.SubItems.Add("停留" + (100 * 录制素材文件[37]).ToString() + "ms");
                                 录制计数 = 录制计数 + 3 + 512;
                             }
                             else
@@ -827,7 +827,7 @@ namespace WindowsFormsApplication1
                                 录制计数++;
                             }
                         }
-                        else if (tempyy[1] == 0xBB)
+                        else if (frame[1] == 0xBB)
                         {
                             this.录制接收.Enabled = false;
                             录制计数 = 0;
@@ -843,7 +843,7 @@ namespace WindowsFormsApplication1
                     {
                         // When the byte is not F8, bytes are skipped until the next F8 or until
                         // fewer than a frame's bytes remain.
-                        for (int g = 0; g < 512 + 3; g++)
+                        for (int n = 0; n < 512 + 3; n++)
                         {
                             录制计数++;
                             if (录制计数 > 串口录制.Length - 512 - 4 || 串口录制[录制计数] == 0xf8)
@@ -892,54 +892,54 @@ namespace WindowsFormsApplication1
             byte 间隔;
             int 起始, 结束;
             if (!byte.TryParse(录制时间间隔.Text, out 间隔) || !全通道.Checked && (!int.TryParse(Qadd.Text, out 起始) || !int.TryParse(Zadd.Text, out 结束))) return;
-            string tempstr = 录制列表.Items[int.Parse(录制列表.Tag.ToString())].SubItems[1].Text + ".SOR";
-            tempstr = Path.GetDirectoryName(文件路径) + "\\素材\\" + tempstr;
+            string path = 录制列表.Items[int.Parse(录制列表.Tag.ToString())].SubItems[1].Text + ".SOR";
+            path = Path.GetDirectoryName(文件路径) + "\\素材\\" + path;
             Array.Resize(ref 录制素材文件, 1024 + 录制步数.Items.Count * 512);
             ByteCopy(录制素材文件, 1024, 录制临时步数, 0, 录制步数.Items.Count * 512);
-            foreach (ListViewItem tempLS in 动作层素材1.Items)
+            foreach (ListViewItem item in 动作层素材1.Items)
             {
-                if (录制列表.Items[int.Parse(录制列表.Tag.ToString())].SubItems[1].Text == tempLS.SubItems[1].Text)
+                if (录制列表.Items[int.Parse(录制列表.Tag.ToString())].SubItems[1].Text == item.SubItems[1].Text)
                 {
-                    tempLS.SubItems[2].Text = 录制步数.Items.Count.ToString();
+                    item.SubItems[2].Text = 录制步数.Items.Count.ToString();
                     break;
                 }
             }
-            SaveFileDialog sa = new SaveFileDialog();
-            sa.FileName = tempstr;
-            byte[] buttembyte = new byte[sa.FileName.Length];
-            FileStream fs = new FileStream(sa.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
+            SaveFileDialog pathDialog = new SaveFileDialog();
+            pathDialog.FileName = path;
+            byte[] nameBuffer = new byte[pathDialog.FileName.Length];
+            FileStream fs = new FileStream(pathDialog.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
             录制素材文件[37] = byte.Parse(this.录制时间间隔.Text);
-            int b = 0;
+            int group = 0;
             // Groups B, C and D offset the stored channel numbers by 512, 1024 and 1536.
             if (this.录制分组.Text == "B")
             {
-                b = 1;
+                group = 1;
             }
             if (this.录制分组.Text == "C")
             {
-                b = 2;
+                group = 2;
             }
             if (this.录制分组.Text == "D")
             {
-                b = 3;
+                group = 3;
             }
             录制列表.Items[int.Parse(录制列表.Tag.ToString())].SubItems[2].Text = 录制步数.Items.Count.ToString();
             if (this.全通道.Checked == true)
             {
                 ByteCopy(录制素材文件, 34, 512, 2);
-                ByteCopy(录制素材文件, 48, b, 2);
+                ByteCopy(录制素材文件, 48, group, 2);
             }
             else
             {
                 // In range mode the count is Zadd−Qadd+1, and each 0-based channel is listed at
                 // 48+2i. Example: Qadd 10, Zadd 12 in group B stores 3 channels: 521, 522 and 523.
-                int ff = Int32.Parse(this.Zadd.Text) - Int32.Parse(this.Qadd.Text);
-                ByteCopy(录制素材文件, 34, ff + 1, 2);
-                ff++;
-                int f = Int32.Parse(this.Qadd.Text) - 1;
-                for (int i = 0; i < ff; i++)
+                int channelCount = Int32.Parse(this.Zadd.Text) - Int32.Parse(this.Qadd.Text);
+                ByteCopy(录制素材文件, 34, channelCount + 1, 2);
+                channelCount++;
+                int firstChannel = Int32.Parse(this.Qadd.Text) - 1;
+                for (int i = 0; i < channelCount; i++)
                 {
-                    ByteCopy(录制素材文件, 48 + i * 2, f + i + b * 512, 2);
+                    ByteCopy(录制素材文件, 48 + i * 2, firstChannel + i + group * 512, 2);
                 }
             }
             ByteCopy(录制素材文件, 32, 录制步数.Items.Count, 2);
@@ -987,14 +987,14 @@ namespace WindowsFormsApplication1
                 录制预览.Enabled = false;
                 return;
             }
-            int tempcc = 录制步数.SelectedItems[0].Index;
-            if (tempcc == 录制步数.Items.Count - 1)
+            int step = 录制步数.SelectedItems[0].Index;
+            if (step == 录制步数.Items.Count - 1)
             {
-                tempcc = -1;
+                step = -1;
             }
             录制步数.SelectedItems.Clear();
-            录制步数.Items[tempcc + 1].Selected = true;
-            录制步数.Items[tempcc + 1].EnsureVisible();
+            录制步数.Items[step + 1].Selected = true;
+            录制步数.Items[step + 1].EnsureVisible();
         }
 
         private void button32_Click(object sender, EventArgs e)
@@ -1069,9 +1069,9 @@ namespace WindowsFormsApplication1
                 int index = this.录制步数.SelectedItems[0].Index;
                 int limit = this.录制步数.Items.Count;
                 int last = limit - index + 1;
-                byte[] tempn = new byte[512 * last];
-                ByteCopy(tempn, 0, 录制临时步数, (index + 1) * 512, tempn.Length);
-                ByteCopy(录制临时步数, index * 512, tempn, 0, tempn.Length);
+                byte[] tail = new byte[512 * last];
+                ByteCopy(tail, 0, 录制临时步数, (index + 1) * 512, tail.Length);
+                ByteCopy(录制临时步数, index * 512, tail, 0, tail.Length);
                 this.录制步数.SelectedItems[0].Remove();
 
                 if (index < this.录制步数.Items.Count)
