@@ -109,10 +109,10 @@ namespace WindowsFormsApplication1
             }
             // Works on a copy so that removing masked channels leaves tongbufugai itself
             // unchanged.
-            List<int> tongbufugai2 = new List<int>();
-            foreach (int tmp in tongbufugai)
+            List<int> 剩余通道 = new List<int>();
+            foreach (int 通道 in tongbufugai)
             {
-                tongbufugai2.Add(tmp);
+                剩余通道.Add(通道);
             }
             新增值 = new byte[fsize];
             动作归零 = new byte[fsize];
@@ -123,11 +123,11 @@ namespace WindowsFormsApplication1
             {
                 // Remove only drops the first match, so a channel listed twice in tongbufugai
                 // stays in once.
-                if (动作归零[偏移] > 0) tongbufugai2.Remove(偏移);
+                if (动作归零[偏移] > 0) 剩余通道.Remove(偏移);
             }
-            foreach (int tmp in tongbufugai2)
+            foreach (int 通道 in 剩余通道)
             {
-                DMX512[tmp] = 新增值[tmp];
+                DMX512[通道] = 新增值[通道];
             }
         }
         /// <summary>
@@ -310,15 +310,15 @@ namespace WindowsFormsApplication1
         {
             if (mp3File != null)
             {
-                string 歌曲时间2 = mp3File.Duration.ToString();
+                string durationText = mp3File.Duration.ToString();
                 // Reads minutes and seconds out of the TimeSpan text "hh:mm:ss". Hours are
                 // ignored. For example, "00:03:25" gives 3 and 205.
-                int midtime = int.Parse(歌曲时间2.Substring(3, 2));
-                int time = int.Parse(歌曲时间2.Substring(6, 2)) + midtime * 60;
+                int minutes = int.Parse(durationText.Substring(3, 2));
+                int seconds = int.Parse(durationText.Substring(6, 2)) + minutes * 60;
                 // Twenty pixels per second, times the zoom. At zoom 1 a 205 s track is 4100 pixels
                 // wide.
-                waveDisplay.Width = time * 20 * 放大倍率;
-                歌曲时间.Text = "/" + midtime.ToString() + ":" + (time % 60).ToString("00");
+                waveDisplay.Width = seconds * 20 * 放大倍率;
+                歌曲时间.Text = "/" + minutes.ToString() + ":" + (seconds % 60).ToString("00");
                 var worker = new BackgroundWorker();
                 worker.DoWork += new DoWorkEventHandler(Worker_DoWork);
                 worker.RunWorkerAsync();
@@ -352,17 +352,17 @@ namespace WindowsFormsApplication1
                     // Samples per pixel column. Only the first sample of each column is drawn. If
                     // there are fewer samples than pixels, this becomes 0 and every column draws
                     // the first sample.
-                    int num = readersamples.Length / width;
+                    int samplesPerColumn = readersamples.Length / width;
                     for (int i = 0; i < width; i++)
                     {
-                        int top = (int)((0.5f + 0.5f * readersamples[i * num]) * height);
+                        int top = (int)((0.5f + 0.5f * readersamples[i * samplesPerColumn]) * height);
                         points[i] = top;
                         if (top > height / 2)
                             top = height - top;
 
                         if (i != 0)
                         {
-                            int rawTop = (int)((0.5f + 0.5f * readersamples[(i - 1) * num]) * height);
+                            int rawTop = (int)((0.5f + 0.5f * readersamples[(i - 1) * samplesPerColumn]) * height);
                             if (rawTop > height / 2)
                                 rawTop = height - rawTop;
 
@@ -397,17 +397,17 @@ namespace WindowsFormsApplication1
             g.Clear(Color.Black);
 
             Pen pen = new Pen(Color.Green, 1);
-            int num = readersamples.Length / width;
+            int samplesPerColumn = readersamples.Length / width;
             for (int i = 0; i < width; i++)
             {
-                int top = (int)((0.5f + 0.5f * readersamples[i * num]) * height);
+                int top = (int)((0.5f + 0.5f * readersamples[i * samplesPerColumn]) * height);
                 points[i] = top;
                 if (top > height / 2)
                     top = height - top;
 
                 if (i != 0)
                 {
-                    int rawTop = (int)((0.5f + 0.5f * readersamples[(i - 1) * num]) * height);
+                    int rawTop = (int)((0.5f + 0.5f * readersamples[(i - 1) * samplesPerColumn]) * height);
                     if (rawTop > height / 2)
                         rawTop = height - rawTop;
 
@@ -487,9 +487,9 @@ namespace WindowsFormsApplication1
                 var cancellationToken = _currentAnalysisCts.Token;
 
                 歌名.Text = "正在加载音频，请稍候...";
-                string fname = "";
+                string songName = "";
                 // Tag holds the index of the selected item as text. Subitem 1 holds the song name.
-                if (非音频列表.Items.Count > 0) fname = 非音频列表.Items[int.Parse(非音频列表.Tag.ToString())].SubItems[1].Text;
+                if (非音频列表.Items.Count > 0) songName = 非音频列表.Items[int.Parse(非音频列表.Tag.ToString())].SubItems[1].Text;
                 // 1. 设置你要寻找文件的文件夹路径
                 string folderPath = 根目录 + "\\音乐\\";
 
@@ -500,10 +500,10 @@ namespace WindowsFormsApplication1
                 {
                     FileInfo fileInfo = new FileInfo(file);
                     Console.WriteLine(fileInfo.Name);
-                    // The names are compared only up to the shorter length. With an empty fname
+                    // The names are compared only up to the shorter length. With an empty songName
                     // every file matches, and the first one is picked.
-                    int mined = Math.Min(fileInfo.Name.Length, fname.Length);
-                    if (fileInfo.Name.Substring(0, mined) == fname.Substring(0, mined))
+                    int prefixLength = Math.Min(fileInfo.Name.Length, songName.Length);
+                    if (fileInfo.Name.Substring(0, prefixLength) == songName.Substring(0, prefixLength))
                     {
                         OpenFileDialog ofd = new OpenFileDialog();
                         音乐区.Visible = true;
@@ -665,52 +665,52 @@ namespace WindowsFormsApplication1
             {
                 using (FileStream fsRead = new FileStream(ofd.FileName, FileMode.OpenOrCreate, FileAccess.Read))
                 {
-                    byte[] writeData1 = { };
-                    byte[] writeData2 = { };
-                    Array.Resize(ref writeData1, (int)(fsRead.Length));
-                    int ScrcIndex = fsRead.Read(writeData1, 0, (int)fsRead.Length);
+                    byte[] imported = { };
+                    byte[] effectData = { };
+                    Array.Resize(ref imported, (int)(fsRead.Length));
+                    int readCount = fsRead.Read(imported, 0, (int)fsRead.Length);
                     int count = 0;
-                    int oldIndex = 0;
-                    int newIndex = 0;
+                    int startBlock = 0;
+                    int endBlock = 0;
                     // The effect count is two bytes at offset 24576 (1024 * 24).
-                    count = ByteCopy(count, writeData1, 1024 * 24, 2);
-                    for (int kk = 0; kk < count; kk++)
+                    count = ByteCopy(count, imported, 1024 * 24, 2);
+                    for (int effect = 0; effect < count; effect++)
                     {
-                        string tmp = (非音频列表.Items.Count + 1).ToString();
-                        string tmp2 = "效果" + tmp;
-                        ListViewItem item1 = 非音频列表.Items.Add(tmp);//一级菜单
-                        item1.SubItems.Add(tmp2);//二级菜单
-                        // The index table follows the count. Entries kk and kk+1 are the start and
-                        // end block numbers of effect kk, and each block is 4096 bytes.
-                        oldIndex = ByteCopy(oldIndex, writeData1, 1024 * 24 + 2 + kk * 2, 2);
-                        newIndex = ByteCopy(newIndex, writeData1, 1024 * 24 + 2 + (kk + 1) * 2, 2);
-                        int length = newIndex - oldIndex;
-                        Array.Resize(ref writeData2, length * 4096);
-                        ByteCopy(writeData2, 0, writeData1, oldIndex * 4096, length * 4096);
+                        string number = (非音频列表.Items.Count + 1).ToString();
+                        string title = "效果" + number;
+                        ListViewItem item = 非音频列表.Items.Add(number);//一级菜单
+                        item.SubItems.Add(title);//二级菜单
+                        // The index table follows the count. Entries effect and effect+1 are the start and
+                        // end block numbers of that effect, and each block is 4096 bytes.
+                        startBlock = ByteCopy(startBlock, imported, 1024 * 24 + 2 + effect * 2, 2);
+                        endBlock = ByteCopy(endBlock, imported, 1024 * 24 + 2 + (effect + 1) * 2, 2);
+                        int length = endBlock - startBlock;
+                        Array.Resize(ref effectData, length * 4096);
+                        ByteCopy(effectData, 0, imported, startBlock * 4096, length * 4096);
                         byte[] nameByte = new byte[28];
                         // The effect name is taken from bytes 6 to 31 of the first block, and its
                         // padding zeros are removed.
-                        ByteCopy(nameByte, 0, writeData2, 6, 26);
+                        ByteCopy(nameByte, 0, effectData, 6, 26);
                         string name = Encoding.Default.GetString(nameByte).Replace("\0", "");
                         非音频列表.Items[非音频列表.Items.Count - 1].SubItems[1].Text = name + "(导入)";
                         nameByte = Encoding.Default.GetBytes(name + "(导入)");
                         // Writes the renamed name back into the block's 26-byte title field, cut
                         // to that length.
                         Array.Resize(ref nameByte, 26);
-                        ByteCopy(writeData2, 6, nameByte, 0, 26);
+                        ByteCopy(effectData, 6, nameByte, 0, 26);
 
 
                         // Reads the current end block of the project from its own index table,
                         // then adds a new end entry length blocks further on.
-                        oldIndex = ByteCopy(oldIndex, 总工程, 1024 * 24 + 非音频列表.Items.Count * 2, 2);
+                        startBlock = ByteCopy(startBlock, 总工程, 1024 * 24 + 非音频列表.Items.Count * 2, 2);
 
-                        ByteCopy(总工程, 1024 * 24 + (非音频列表.Items.Count + 1) * 2, oldIndex + length, 2);
+                        ByteCopy(总工程, 1024 * 24 + (非音频列表.Items.Count + 1) * 2, startBlock + length, 2);
                         ByteCopy(总工程, 1024 * 24, 非音频列表.Items.Count, 2);
                         // The project grows by the imported size before the copy, so the target
                         // range exists.
                         Array.Resize(ref 总工程, 总工程.Length + length * 4096);
 
-                        ByteCopy(总工程, oldIndex * 4096, writeData2, 0, length * 4096);
+                        ByteCopy(总工程, startBlock * 4096, effectData, 0, length * 4096);
 
                     }
                 }
@@ -871,8 +871,8 @@ namespace WindowsFormsApplication1
                 if (c is Label && c.BackColor != 滑步颜色)
                 {
                     
-                    int a = (c.Left + c.Width);
-                    if (a > 动作播放最大值) 动作播放最大值 = a;
+                    int rightEdge = (c.Left + c.Width);
+                    if (rightEdge > 动作播放最大值) 动作播放最大值 = rightEdge;
                 }
             }
             生成点击同步文件();
@@ -899,16 +899,16 @@ namespace WindowsFormsApplication1
         private void LoadAudio(string filename)
         {
 
-            reader = new Mp3FileReader(filename, wf => new NLayerMp3FrameDecompressor(wf));
+            reader = new Mp3FileReader(filename, waveFormat => new NLayerMp3FrameDecompressor(waveFormat));
 
 
             mp3File = new Mp3File(filename);
-            string 歌曲时间2 = mp3File.Duration.ToString();
-            int midtime = int.Parse(歌曲时间2.Substring(3, 2));
-            int time = int.Parse(歌曲时间2.Substring(6, 2)) + midtime * 60;
-            waveDisplay.Width = time * 20 * 放大倍率;
+            string durationText = mp3File.Duration.ToString();
+            int minutes = int.Parse(durationText.Substring(3, 2));
+            int seconds = int.Parse(durationText.Substring(6, 2)) + minutes * 60;
+            waveDisplay.Width = seconds * 20 * 放大倍率;
 
-            歌曲时间.Text = "/" + midtime.ToString() + ":" + (time % 60).ToString("00");
+            歌曲时间.Text = "/" + minutes.ToString() + ":" + (seconds % 60).ToString("00");
 
 
             var worker = new BackgroundWorker();
