@@ -37,8 +37,8 @@ namespace WindowsFormsApplication1
 				
 				// Only the first combo-box entry with the same name is removed; the break also
 				// keeps the index loop from running on after the list has shifted.
-				for (int i2 = 0; i2 < comboBox2.Items.Count; i2++) {
-					if(删除名称==comboBox2.Items[i2].ToString())
+				for (int j = 0; j < comboBox2.Items.Count; j++) {
+					if(删除名称==comboBox2.Items[j].ToString())
 					{
 						comboBox2.Items.Remove(删除名称);
 						break;
@@ -48,8 +48,8 @@ namespace WindowsFormsApplication1
 				
 				// Column 0 holds a 1-based running number, so every row is renumbered after each
 				// removal to keep the sequence without gaps.
-				for (int i2 = 0; i2 < 宏素材.Items.Count; i2++) {
-					宏素材.Items[i2].SubItems[0].Text=(i2+1).ToString();	
+				for (int j = 0; j < 宏素材.Items.Count; j++) {
+					宏素材.Items[j].SubItems[0].Text=(j+1).ToString();	
 				}
 
 			}
@@ -110,9 +110,9 @@ namespace WindowsFormsApplication1
 			{	
 				
 				string 步数名 = (ListStep.Items.Count+1).ToString();
-				System.Windows.Forms.ListViewItem a= ListStep.Items.Add(步数名);
+				System.Windows.Forms.ListViewItem 行= ListStep.Items.Add(步数名);
 				// The dwell byte counts in 100 ms units; a stored 5 is shown as 500ms.
-				a.SubItems.Add("停留"+(素材文件[37]*100).ToString()+"ms");
+				行.SubItems.Add("停留"+(素材文件[37]*100).ToString()+"ms");
 
 				// The line keeps pan fixed at the start X; only tilt is interpolated.
 				临时步数[0+i*16]= (byte) (float)qi.X;
@@ -127,8 +127,8 @@ namespace WindowsFormsApplication1
 			for (int i = 0; i < 节拍数; i++)
 			{
 				string 步数名 = (ListStep.Items.Count+1).ToString();
-				System.Windows.Forms.ListViewItem a= ListStep.Items.Add(步数名);
-				a.SubItems.Add("停留"+(素材文件[37]*100).ToString()+"ms");
+				System.Windows.Forms.ListViewItem 行= ListStep.Items.Add(步数名);
+				行.SubItems.Add("停留"+(素材文件[37]*100).ToString()+"ms");
 				
 				临时步数[(i+节拍数)*16]= (byte) (float)qi.X;
 				// The second half walks the same points backwards, from the end point to the start
@@ -143,9 +143,9 @@ namespace WindowsFormsApplication1
 			// The material is laid out as one 1024-byte block per step starting at offset 1024.
 			// Each fixture occupies 16 bytes inside a block. Byte 32 holds the step count and byte
 			// 33 the fixture count.
-			for (int l = 0; l < 素材文件[32]; l++)
+			for (int 步号 = 0; 步号 < 素材文件[32]; 步号++)
 				{
-				for (int lj = 0; lj < 素材文件[33]; lj++) 
+				for (int 灯号 = 0; 灯号 < 素材文件[33]; 灯号++) 
 				{
 					
 					// A fresh copy is made for each fixture, so one fixture's offset never carries
@@ -155,7 +155,7 @@ namespace WindowsFormsApplication1
 					if (中心配置.SelectedIndex!=0) {
 						byte[] 偏移值=new byte[fsize];
 						ByteCopy(偏移值,0,中心偏移,中心配置.SelectedIndex*fsize,fsize);
-						String 名称 = 已选灯具列表.Items[lj].Text;
+						String 名称 = 已选灯具列表.Items[灯号].Text;
 						
 						// The first character of the fixture name picks a 512-channel bank: B adds
 						// 0x200, C 0x400 and D 0x600. The digits before '-' give the channel
@@ -176,26 +176,26 @@ namespace WindowsFormsApplication1
 						
 						// Stored offsets are relative to a centre of 92 for pan and 127 for tilt.
 						// A stored pan of 100 therefore shifts the point by +8.
-						int fsx = 偏移值[偏移通道]-92;
-						int fsx2 = 偏移值[偏移通道+1]-127;
+						int X偏移 = 偏移值[偏移通道]-92;
+						int Y偏移 = 偏移值[偏移通道+1]-127;
 						// The sum is clamped to the byte range instead of wrapping.
-						if((坐标[l*16]+fsx)>0xff) {
-							坐标[l*16]=0xFF;
-						} else if((坐标[l*16]+fsx)<0x00) {
-							坐标[l*16]=0x00;
+						if((坐标[步号*16]+X偏移)>0xff) {
+							坐标[步号*16]=0xFF;
+						} else if((坐标[步号*16]+X偏移)<0x00) {
+							坐标[步号*16]=0x00;
 						} else {
-							坐标[l*16]=(byte)(坐标[l*16]+fsx);
+							坐标[步号*16]=(byte)(坐标[步号*16]+X偏移);
 						}
 
-						if((坐标[1+l*16]+fsx2)<0x00) {
-							坐标[1+l*16]=0x00;
-						} else if((坐标[1+l*16]+fsx2)>0xff) {
-							坐标[1+l*16]=0xff;
+						if((坐标[1+步号*16]+Y偏移)<0x00) {
+							坐标[1+步号*16]=0x00;
+						} else if((坐标[1+步号*16]+Y偏移)>0xff) {
+							坐标[1+步号*16]=0xff;
 						} else {
-							坐标[1+l*16]=(byte)(坐标[1+l*16]+fsx2);
+							坐标[1+步号*16]=(byte)(坐标[1+步号*16]+Y偏移);
 						}
 					}
-				   ByteCopy(素材文件, 1024 + lj * 16+l*1024, 坐标, l * 16, 16);
+				   ByteCopy(素材文件, 1024 + 灯号 * 16+步号*1024, 坐标, 步号 * 16, 16);
 					
 				}
 				}
@@ -216,8 +216,8 @@ namespace WindowsFormsApplication1
 			for (int i = 0; i < p; i++)
 			{	
 				string 步数名 = (ListStep.Items.Count+1).ToString();
-				System.Windows.Forms.ListViewItem a= ListStep.Items.Add(步数名);
-				a.SubItems.Add("停留"+(素材文件[37]*100).ToString()+"ms");
+				System.Windows.Forms.ListViewItem 行= ListStep.Items.Add(步数名);
+				行.SubItems.Add("停留"+(素材文件[37]*100).ToString()+"ms");
 				临时步数[0+i*16]= (byte) (qi.X+X距离*((float)i/(float)(p-1)));
 				临时步数[1+i*16]= (byte) (qi.Y+Y距离*((float)i/(float)(p-1)));
 
@@ -226,16 +226,16 @@ namespace WindowsFormsApplication1
 			
 			
 			back.Checked = true;  //节拍完成转入原点
-			for (int l = 0; l < 素材文件[32]; l++)
+			for (int 步号 = 0; 步号 < 素材文件[32]; 步号++)
 				{
-				for (int lj = 0; lj < 素材文件[33]; lj++) 
+				for (int 灯号 = 0; 灯号 < 素材文件[33]; 灯号++) 
 				{
 					byte[] 坐标 = new byte[临时步数.Length];
 					ByteCopy(坐标,0,临时步数,0,临时步数.Length);
 					if (中心配置.SelectedIndex!=0) {
 						byte[] 偏移值=new byte[fsize];
 						ByteCopy(偏移值,0,中心偏移,中心配置.SelectedIndex*fsize,fsize);
-						String 名称 = 已选灯具列表.Items[lj].Text;
+						String 名称 = 已选灯具列表.Items[灯号].Text;
 						
 						String 通道 = 名称.Substring(0, 1);
 						名称=名称.Substring(0, 名称.IndexOf('-')); ;//取R1-C列
@@ -251,28 +251,28 @@ namespace WindowsFormsApplication1
 							偏移通道+=0x600;
 						}
 						
-						int fsx = 偏移值[偏移通道]-92;
-						int fsx2 = 偏移值[偏移通道+1]-127;
-						if((坐标[l*16]+fsx)>0xff) {
-							坐标[l*16]=0xFF;
-						} else if((坐标[l*16]+fsx)<0x00) {
-							坐标[l*16]=0x00;
+						int X偏移 = 偏移值[偏移通道]-92;
+						int Y偏移 = 偏移值[偏移通道+1]-127;
+						if((坐标[步号*16]+X偏移)>0xff) {
+							坐标[步号*16]=0xFF;
+						} else if((坐标[步号*16]+X偏移)<0x00) {
+							坐标[步号*16]=0x00;
 						} else {
-							坐标[l*16]=(byte)(坐标[l*16]+fsx);
+							坐标[步号*16]=(byte)(坐标[步号*16]+X偏移);
 						}
 
-						if((坐标[1+l*16]+fsx2)<0x00) {
-							坐标[1+l*16]=0x00;
-						} else if((坐标[1+l*16]+fsx2)>0xff) {
-							坐标[1+l*16]=0xff;
+						if((坐标[1+步号*16]+Y偏移)<0x00) {
+							坐标[1+步号*16]=0x00;
+						} else if((坐标[1+步号*16]+Y偏移)>0xff) {
+							坐标[1+步号*16]=0xff;
 						} else {
-							坐标[1+l*16]=(byte)(坐标[1+l*16]+fsx2);
+							坐标[1+步号*16]=(byte)(坐标[1+步号*16]+Y偏移);
 						}
 					}
 					
 					// Only the first two bytes, pan and tilt, are written per fixture and step
 					// here; the rest of the slot is left as it was.
-					ByteCopy(素材文件, 1024 + lj * 16+l*1024, 坐标, l * 16, 2);
+					ByteCopy(素材文件, 1024 + 灯号 * 16+步号*1024, 坐标, 步号 * 16, 2);
 					
 				}
 				}
@@ -281,13 +281,13 @@ namespace WindowsFormsApplication1
 		/// Returns the fixture's offset-adjusted point. Without a centre configuration it returns
 		/// the default centre 0x5C,0x80.
 		/// </summary>
-		Point 各点坐标输出(int j,Point p) //j=灯具序号
+		Point 各点坐标输出(int 灯号,Point p) //灯号=灯具序号
 		{
 			Point 各点坐标 = new Point(0x5C,0x80);
 			if (中心配置.SelectedIndex!=0) {
 				byte[] 偏移值=new byte[fsize];
 				ByteCopy(偏移值,0,中心偏移,中心配置.SelectedIndex*fsize,fsize);
-				String 名称 = 已选灯具列表.Items[j].Text;
+				String 名称 = 已选灯具列表.Items[灯号].Text;
 				
 				String 通道 = 名称.Substring(0, 1);
 				名称=名称.Substring(0, 名称.IndexOf('-')); ;//取R1-C列
@@ -303,33 +303,33 @@ namespace WindowsFormsApplication1
 					偏移通道+=0x600;
 				}
 				
-				int fsx = 偏移值[偏移通道];
-				int fsx2 = 偏移值[偏移通道+1];
-				double Y加上 = fsx2-127;
-				double X加上 = fsx-92;
-				double X2 = (double)p.X + X加上;
-				double Y2 = (double)p.Y + Y加上;
+				int X偏移 = 偏移值[偏移通道];
+				int Y偏移 = 偏移值[偏移通道+1];
+				double Y加上 = Y偏移-127;
+				double X加上 = X偏移-92;
+				double X坐标 = (double)p.X + X加上;
+				double Y坐标 = (double)p.Y + Y加上;
 				// Pan is capped at 190 here, not 255, which matches the 190-wide pan sweep used by
 				// the offset circle.
-				if (X2>190) {
-					X2=190;
+				if (X坐标>190) {
+					X坐标=190;
 				}
-				if (X2<0) {
-					X2=0;
+				if (X坐标<0) {
+					X坐标=0;
 				}
-				if (Y2>0xff) {
-					Y2=0xff;
+				if (Y坐标>0xff) {
+					Y坐标=0xff;
 				}
-				if (Y2<0) {
-					Y2=0;
+				if (Y坐标<0) {
+					Y坐标=0;
 				}
-				各点坐标.X=(int)X2;
-				各点坐标.Y=(int)Y2;
+				各点坐标.X=(int)X坐标;
+				各点坐标.Y=(int)Y坐标;
 			}
 			return 各点坐标;
 		}
 		
-		Point 原坐标输出(int j)
+		Point 原坐标输出(int 灯号)
 		{
 			Point MyPoint = new Point(0x5C,0x80);
 			byte[] 坐标 = new byte[临时步数.Length];
@@ -337,7 +337,7 @@ namespace WindowsFormsApplication1
 			if (中心配置.SelectedIndex!=0) {
 				byte[] 偏移值=new byte[fsize];
 				ByteCopy(偏移值,0,中心偏移,中心配置.SelectedIndex*fsize,fsize);
-				String 名称 = 已选灯具列表.Items[j].Text;
+				String 名称 = 已选灯具列表.Items[灯号].Text;
 				
 				String 通道 = 名称.Substring(0, 1);
 				名称=名称.Substring(0, 名称.IndexOf('-')); ;//取R1-C列
@@ -353,22 +353,22 @@ namespace WindowsFormsApplication1
 					偏移通道+=0x600;
 				}
 				
-				int fsx = 偏移值[偏移通道];
-				int fsx2 = 偏移值[偏移通道+1];
+				int X偏移 = 偏移值[偏移通道];
+				int Y偏移 = 偏移值[偏移通道+1];
 				
 				// The stored offset is converted to polar form on a 240-wide view centred at 120.
 				// Tilt 127 gives radius 0, and each unit away from 127 adds 100/128 of a pixel.
-				double R = (127-fsx2)*100.0/128;
+				double R = (127-Y偏移)*100.0/128;
 				// Pan spans 184 units per full turn. The angle is mirrored about 90 so that pan 46
 				// (90 degrees) maps to 0 degrees. Negative angles are wrapped into 0..360.
-				double a = fsx*360.0/184;
-				a=-a+90;
-				if(a<0)
+				double 角度 = X偏移*360.0/184;
+				角度=-角度+90;
+				if(角度<0)
 				{
-					a=360+a;	
+					角度=360+角度;	
 				}
-				double x = 120+R*Math.Cos(a*Math.PI/180);
-				double y = 120+R*Math.Sin(a*Math.PI/180);
+				double x = 120+R*Math.Cos(角度*Math.PI/180);
+				double y = 120+R*Math.Sin(角度*Math.PI/180);
 				MyPoint.X=(int)x;
 				MyPoint.Y=(int)y;
 				
@@ -381,42 +381,42 @@ namespace WindowsFormsApplication1
 		{
 			ListStep.Items.Clear();  //清空列表
 			// The radius is the distance from the view centre 0x78 (120).
-			double R1 = Math.Sqrt((qi.X-0x78)*(qi.X-0x78)+(qi.Y-0x78)*(qi.Y-0x78)) ;
-			double R = R1;
+			double 圆心距 = Math.Sqrt((qi.X-0x78)*(qi.X-0x78)+(qi.Y-0x78)*(qi.Y-0x78)) ;
+			double R = 圆心距;
 			// The displayed radius is scaled so that 100 pixels reads as 90.
 			半径.Text = (R /100*90).ToString();
-			int 节拍步数deI = (int)(360/(int.Parse(Speed.Text)+1)/2);  //节拍完成一半
-			总步数.Text = (节拍步数deI*2).ToString();  
+			int 半程步数 = (int)(360/(int.Parse(Speed.Text)+1)/2);  //节拍完成一半
+			总步数.Text = (半程步数*2).ToString();  
 			back.Checked = true;  //节拍完成转入原点
 
 			已选灯具列表.SelectedItems.Clear();
 			// The last fixture in the list is selected after the existing selection is cleared.
 			if(已选灯具列表.Items.Count>0)已选灯具列表.Items[已选灯具列表.Items.Count-1].Selected = true;
 			
-			Point[] 坐标 = new Point[节拍步数deI];
+			Point[] 坐标 = new Point[半程步数];
 			
-			for (int i = 0; i < 节拍步数deI*2; i++)
+			for (int i = 0; i < 半程步数*2; i++)
 			{
 				string 步数名 = (ListStep.Items.Count+1).ToString();
-				System.Windows.Forms.ListViewItem a= ListStep.Items.Add(步数名);
-				a.SubItems.Add("停留"+(素材文件[37]*100).ToString()+"ms");
+				System.Windows.Forms.ListViewItem 行= ListStep.Items.Add(步数名);
+				行.SubItems.Add("停留"+(素材文件[37]*100).ToString()+"ms");
 			}
 
 
-			for (int l = 0; l < 素材文件[33]; l++)
+			for (int 灯号 = 0; 灯号 < 素材文件[33]; 灯号++)
 			{
-				for (int i = 0; i < 节拍步数deI; i++)
+				for (int i = 0; i < 半程步数; i++)
 				{
-					// Integer degrees per step. For example, 18 beats gives 20 degrees, so j runs
+					// Integer degrees per step. For example, 18 beats gives 20 degrees, so 角度 runs
 					// 90, 70, 50 and so on.
-					int j = 90-360/节拍步数deI*i;
+					int 角度 = 90-360/半程步数*i;
 					Point MyPoint = new Point(0,0);
 					int X加上 = 0;
 					int Y加上 = 0;
 					if (中心配置.SelectedIndex!=0) {
 						byte[] 偏移值=new byte[fsize];
 						ByteCopy(偏移值,0,中心偏移,中心配置.SelectedIndex*fsize,fsize);
-						String 名称 = 已选灯具列表.Items[l].Text;
+						String 名称 = 已选灯具列表.Items[灯号].Text;
 						
 						String 通道 = 名称.Substring(0, 1);
 						名称=名称.Substring(0, 名称.IndexOf('-')); ;//取R1-C列
@@ -436,11 +436,11 @@ namespace WindowsFormsApplication1
 						Y加上 = 偏移值[偏移通道+1];
 					}
 					
-					MyPoint.Y=(int)(127-R+(127-Y加上)*Math.Sin((j)*Math.PI/180));
+					MyPoint.Y=(int)(127-R+(127-Y加上)*Math.Sin((角度)*Math.PI/180));
 					// Pan sweeps linearly across 0..190 over the half cycle and is shifted by the
 					// fixture's offset relative to 92. Tilt follows the sine, scaled by the
 					// fixture's tilt offset.
-					MyPoint.X=(int)(190*i/节拍步数deI+X加上-92);
+					MyPoint.X=(int)(190*i/半程步数+X加上-92);
 					if(MyPoint.X<0) MyPoint.X=0;
 					if(MyPoint.X>0xff) MyPoint.X=0xFF;
 					if(MyPoint.Y<0) MyPoint.Y=0;
@@ -458,28 +458,28 @@ namespace WindowsFormsApplication1
 				
 				ByteCopy(lTrackBar1.通道图,0,素材文件,176,16);
 				lTrackBar1.重绘();
-				List<Point> 坐标2 = new List<Point>();
-				坐标2.AddRange(坐标);
-				int ai = 0;
+				List<Point> 坐标表 = new List<Point>();
+				坐标表.AddRange(坐标);
+				int 序号 = 0;
 				
-				foreach (Point po in 坐标2) {
-					临时步数[0+ai * 16]= (byte)po.X;
-					临时步数[1+ai * 16]= (byte)po.Y;
-					ai++;
+				foreach (Point 点 in 坐标表) {
+					临时步数[0+序号 * 16]= (byte)点.X;
+					临时步数[1+序号 * 16]= (byte)点.Y;
+					序号++;
 				}
 				
 				// The return half is the first half reversed, so the pattern ends where it began.
-				坐标2.Reverse();
-				for (int k = 0; k < 节拍步数deI; k++)
+				坐标表.Reverse();
+				for (int k = 0; k < 半程步数; k++)
 				{
-					临时步数[0+ai * 16]= (byte)坐标2[k].X;
-					临时步数[1+ai * 16]= (byte)坐标2[k].Y;
-					ai++;
+					临时步数[0+序号 * 16]= (byte)坐标表[k].X;
+					临时步数[1+序号 * 16]= (byte)坐标表[k].Y;
+					序号++;
 				}
 				
-				for (int ij = 0; ij < 素材文件[32]; ij++)
+				for (int 步号 = 0; 步号 < 素材文件[32]; 步号++)
 				{
-					ByteCopy(素材文件, 1024 + l * 16+ij*1024, 临时步数, ij * 16, 16);
+					ByteCopy(素材文件, 1024 + 灯号 * 16+步号*1024, 临时步数, 步号 * 16, 16);
 				}
 				
 			}
@@ -499,8 +499,8 @@ namespace WindowsFormsApplication1
 			for (int i = 0; i < 1; i++)
 			{
 				string 步数名 = (ListStep.Items.Count+1).ToString();
-				System.Windows.Forms.ListViewItem a2= ListStep.Items.Add(步数名);
-				a2.SubItems.Add("停留"+(素材文件[37]*100).ToString()+"ms");
+				System.Windows.Forms.ListViewItem 行= ListStep.Items.Add(步数名);
+				行.SubItems.Add("停留"+(素材文件[37]*100).ToString()+"ms");
 			}
 			
 			int x;int y;
@@ -511,8 +511,8 @@ namespace WindowsFormsApplication1
 			if (中心配置.SelectedIndex!=0) {
 				byte[] 偏移值=new byte[fsize];
 				ByteCopy(偏移值,0,中心偏移,中心配置.SelectedIndex*fsize,fsize);
-				for (int l = 0; l < 已选灯具列表.Items.Count; l++) {
-					String 名称 = 已选灯具列表.Items[l].Text;
+				for (int 灯号 = 0; 灯号 < 已选灯具列表.Items.Count; 灯号++) {
+					String 名称 = 已选灯具列表.Items[灯号].Text;
 					
 					String 通道 = 名称.Substring(0, 1);
 					名称=名称.Substring(0, 名称.IndexOf('-')); ;//取R1-C列
@@ -530,17 +530,17 @@ namespace WindowsFormsApplication1
 					
 					x = 偏移值[偏移通道];
 					y = 偏移值[偏移通道+1];
-					坐标[l*16]=(byte)x;
-					坐标[1+l*16]=(byte)y;
+					坐标[灯号*16]=(byte)x;
+					坐标[1+灯号*16]=(byte)y;
 					
 					// Only pan and tilt are copied, and only into the first step block.
-					ByteCopy(素材文件, 1024 + l * 16, 坐标, l * 16, 2);//复制数据到素材
+					ByteCopy(素材文件, 1024 + 灯号 * 16, 坐标, 灯号 * 16, 2);//复制数据到素材
 				}
 			} else {
-				for (int l = 0; l < 已选灯具列表.Items.Count; l++) {
-					坐标[l*16]=(byte)x;
-					坐标[1+l*16]=(byte)y;
-					ByteCopy(素材文件, 1024 + l * 16, 坐标, l * 16, 2);//复制数据到素材
+				for (int 灯号 = 0; 灯号 < 已选灯具列表.Items.Count; 灯号++) {
+					坐标[灯号*16]=(byte)x;
+					坐标[1+灯号*16]=(byte)y;
+					ByteCopy(素材文件, 1024 + 灯号 * 16, 坐标, 灯号 * 16, 2);//复制数据到素材
 				}
 			}
 
@@ -550,24 +550,24 @@ namespace WindowsFormsApplication1
 		private void 生成八字步数(Point qi)  //八字步数计算
 		{
 			ListStep.Items.Clear();  //清空列表
-			double R1 = Math.Sqrt((qi.X-0x78)*(qi.X-0x78)+(qi.Y-0x78)*(qi.Y-0x78)) ;
-			半径.Text = (R1 /100*90).ToString();   //赋于半径
-			Point ss= 坐标输出(qi);//取校正坐标
+			double 圆心距 = Math.Sqrt((qi.X-0x78)*(qi.X-0x78)+(qi.Y-0x78)*(qi.Y-0x78)) ;
+			半径.Text = (圆心距 /100*90).ToString();   //赋于半径
+			Point 校正点= 坐标输出(qi);//取校正坐标
 			// The figure-eight uses the full 360/(speed+1) steps with no halving or return leg.
 			// Speed 9 gives 36 steps.
-			int 节拍步数deI = (int)(360/(int.Parse(Speed.Text)+1));//计算字模
-			Point[] 坐标 = new Point[节拍步数deI];
+			int 节拍步数 = (int)(360/(int.Parse(Speed.Text)+1));//计算字模
+			Point[] 坐标 = new Point[节拍步数];
 			double R=Math.Sqrt((qi.X-120.0)*(qi.X-120.0)+(qi.Y-0x78)*(qi.Y-0x78));//降到0-1范围
-			double R2=R/0x64;
-			for (int i = 0; i < 节拍步数deI; i++)//计算运行 坐标
+			double 比例=R/0x64;
+			for (int i = 0; i < 节拍步数; i++)//计算运行 坐标
 			{
-				// X= H +R+R*R2*COS 大圆程序的一部分
-				//Y= V +R*R2*SIN
-				int j = 90-370/节拍步数deI*i;//按士型转换成360度位移
+				// X= H +R+R*比例*COS 大圆程序的一部分
+				//Y= V +R*比例*SIN
+				int 角度 = 90-370/节拍步数*i;//按士型转换成360度位移
 				// Pan amplitude is 95 and tilt amplitude is 0x7F, both scaled by the radius as a
 				// fraction of 100.
-				double X=ss.X+95*R2*Math.Cos((j)*Math.PI/180);
-				double Y=0x7F+0x7f*R2*Math.Sin((j)*Math.PI/180);
+				double X=校正点.X+95*比例*Math.Cos((角度)*Math.PI/180);
+				double Y=0x7F+0x7f*比例*Math.Sin((角度)*Math.PI/180);
 				Point MyPoint = new Point(0,0);
 				MyPoint.X=(int)X;
 				MyPoint.Y=(int)Y;
@@ -581,73 +581,73 @@ namespace WindowsFormsApplication1
 				
 			}
 
-			int ai = 0;
+			int 序号 = 0;
 			素材文件[176]=0x0D;
 			素材文件[177]=0x0E;//背景通道
 
 			ByteCopy(lTrackBar1.通道图,0,素材文件,176,16);
 			lTrackBar1.重绘();
 			
-			List<Point> 坐标2 = new List<Point>();
-			坐标2.AddRange(坐标);
+			List<Point> 坐标表 = new List<Point>();
+			坐标表.AddRange(坐标);
 			
-			foreach (Point po in 坐标2) {
+			foreach (Point 点 in 坐标表) {
 				
 				string 步数名 = (ListStep.Items.Count+1).ToString();
-				System.Windows.Forms.ListViewItem a= ListStep.Items.Add(步数名);
-				a.SubItems.Add("停留"+(素材文件[37]*100).ToString()+"ms");
+				System.Windows.Forms.ListViewItem 行= ListStep.Items.Add(步数名);
+				行.SubItems.Add("停留"+(素材文件[37]*100).ToString()+"ms");
 				
-				临时步数[0+ai * 16]= (byte)po.X;
-				临时步数[1+ai * 16]= (byte)po.Y;
-				ai++;
+				临时步数[0+序号 * 16]= (byte)点.X;
+				临时步数[1+序号 * 16]= (byte)点.Y;
+				序号++;
 			}
 			
-			坐标2.Reverse();
+			坐标表.Reverse();
 			
 			// The return to origin is turned off, and the step total is not doubled, unlike the
 			// circle and line.
 			back.Checked = false;  //节拍完成转入原点
-			总步数.Text = 节拍步数deI.ToString();  //赋于步数表
-			Array.Resize(ref 临时步数, (2*节拍步数deI)*1024);//改变大小
-			for (int l = 0; l < 素材文件[32]; l++)
+			总步数.Text = 节拍步数.ToString();  //赋于步数表
+			Array.Resize(ref 临时步数, (2*节拍步数)*1024);//改变大小
+			for (int 步号 = 0; 步号 < 素材文件[32]; 步号++)
 			{
-				ai=0;
-				for (int lj = 0; lj < 素材文件[33]; lj++)
+				序号=0;
+				for (int 灯号 = 0; 灯号 < 素材文件[33]; 灯号++)
 				{
-				ByteCopy(素材文件, 1024 + lj * 16 + l * 1024, 临时步数, l * 16, 16);
+				ByteCopy(素材文件, 1024 + 灯号 * 16 + 步号 * 1024, 临时步数, 步号 * 16, 16);
 				}
 			}
 		}
 		private void 生成偏移八字步数(Point qi)  //偏移八字步数计算
 		{
 			ListStep.Items.Clear();  //清空列表
-			double R1 = Math.Sqrt((qi.X-0x78)*(qi.X-0x78)+(qi.Y-0x78)*(qi.Y-0x78)) ;
+			double 圆心距 = Math.Sqrt((qi.X-0x78)*(qi.X-0x78)+(qi.Y-0x78)*(qi.Y-0x78)) ;
 			
-			半径.Text = (R1 /100*90).ToString();   //赋于半径
+			半径.Text = (圆心距 /100*90).ToString();   //赋于半径
 			
-			Point ss= 坐标输出(qi);//取校正坐标
-			int 节拍步数deI = (int)(360/(int.Parse(Speed.Text)+1));//计算字模
+			Point 校正点= 坐标输出(qi);//取校正坐标
+			int 节拍步数 = (int)(360/(int.Parse(Speed.Text)+1));//计算字模
 			
-			Point[] 坐标 = new Point[节拍步数deI];
+			Point[] 坐标 = new Point[节拍步数];
 			double R=Math.Sqrt((qi.X-120.0)*(qi.X-120.0)+(qi.Y-0x78)*(qi.Y-0x78));//降到0-1范围
-			double R2=R/0x64;
-			for (int i = 0; i < 节拍步数deI; i++)
+			double 比例=R/0x64;
+			for (int i = 0; i < 节拍步数; i++)
 			{
 				string 步数名 = (ListStep.Items.Count+1).ToString();
-				System.Windows.Forms.ListViewItem a= ListStep.Items.Add(步数名);
-				a.SubItems.Add("停留"+(素材文件[37]*100).ToString()+"ms");
+				System.Windows.Forms.ListViewItem 行= ListStep.Items.Add(步数名);
+				行.SubItems.Add("停留"+(素材文件[37]*100).ToString()+"ms");
 			}
 			
-			for (int lj = 0; lj < 素材文件[33]; lj++)
+			for (int 灯号 = 0; 灯号 < 素材文件[33]; 灯号++)
 			{	
-				for (int i = 0; i < 节拍步数deI; i++)//计算运行 坐标
+				for (int i = 0; i < 节拍步数; i++)//计算运行 坐标
 				{
 					int X加上 = 0;
 					int Y加上 = 0;
 					if (中心配置.SelectedIndex!=0) {
 						byte[] 偏移值=new byte[fsize];
 						ByteCopy(偏移值,0,中心偏移,中心配置.SelectedIndex*fsize,fsize);
-						String 名称 = 已选灯具列表.Items[lj].Text;
+						String 名称 = 已选灯具列表.Items[灯号].Text;
 						String 通道 = 名称.Substring(0, 1);
 						名称=名称.Substring(0, 名称.IndexOf('-')); ;//取R1-C列
 						名称 = System.Text.RegularExpressions.Regex.Replace(名称,@"[^\d]*", "");
@@ -665,12 +665,12 @@ namespace WindowsFormsApplication1
 						Y加上 = 偏移值[偏移通道+1];
 					}
 					
-					int j = 90-370/节拍步数deI*i;//按士型转换成360度位移
+					int 角度 = 90-370/节拍步数*i;//按士型转换成360度位移
 					// Each fixture's stored offset is added relative to the 92/127 centre before
 					// clamping.
-					double X=ss.X+95*R2*Math.Cos((j)*Math.PI/180)+X加上-92;
+					double X=校正点.X+95*比例*Math.Cos((角度)*Math.PI/180)+X加上-92;
 					
-					double Y=0x7F+0x7f*R2*Math.Sin((j)*Math.PI/180)+Y加上-127;
+					double Y=0x7F+0x7f*比例*Math.Sin((角度)*Math.PI/180)+Y加上-127;
 					
 					Point MyPoint = new Point(0,0);
 					MyPoint.X=(int)X;
@@ -683,28 +683,28 @@ namespace WindowsFormsApplication1
 					
 				}
 				
-				int ai = 0;
+				int 序号 = 0;
 				素材文件[176]=0x0D;
 				素材文件[177]=0x0E;//背景通道
 
 				ByteCopy(lTrackBar1.通道图,0,素材文件,176,16);
 				lTrackBar1.重绘();
-				List<Point> 坐标2 = new List<Point>();
-				坐标2.AddRange(坐标);
+				List<Point> 坐标表 = new List<Point>();
+				坐标表.AddRange(坐标);
 				
-				foreach (Point po in 坐标2) {
-					临时步数[0+ai * 16]= (byte)po.X;
-					临时步数[1+ai * 16]= (byte)po.Y;
-					ai++;
+				foreach (Point 点 in 坐标表) {
+					临时步数[0+序号 * 16]= (byte)点.X;
+					临时步数[1+序号 * 16]= (byte)点.Y;
+					序号++;
 				}
 				
-				坐标2.Reverse();
+				坐标表.Reverse();
 				back.Checked = false;  //节拍完成转入原点
-				总步数.Text = (节拍步数deI).ToString();  //赋于步数表
-				Array.Resize(ref 临时步数, (节拍步数deI*2)*1024);//改变大小
-				for (int ij = 0; ij < 素材文件[32]; ij++)
+				总步数.Text = (节拍步数).ToString();  //赋于步数表
+				Array.Resize(ref 临时步数, (节拍步数*2)*1024);//改变大小
+				for (int 步号 = 0; 步号 < 素材文件[32]; 步号++)
 				{
-					ByteCopy(素材文件, lj * 16 +1024+ ij * 1024, 临时步数, ij * 16, 16);
+					ByteCopy(素材文件, 灯号 * 16 +1024+ 步号 * 1024, 临时步数, 步号 * 16, 16);
 
 				}
 			}
@@ -714,9 +714,9 @@ namespace WindowsFormsApplication1
 		private void 生成圆步数(Point qi)  //圆步数计算
 		{
 			ListStep.Items.Clear();  //清空列表
-			double R1 = Math.Sqrt((qi.X-0x78)*(qi.X-0x78)+(qi.Y-0x78)*(qi.Y-0x78)) ;
+			double 圆心距 = Math.Sqrt((qi.X-0x78)*(qi.X-0x78)+(qi.Y-0x78)*(qi.Y-0x78)) ;
 			
-			半径.Text = (R1 /100*90).ToString();   //赋于半径
+			半径.Text = (圆心距 /100*90).ToString();   //赋于半径
 			
 			int 节拍数 = (int)(360/(int.Parse(Speed.Text)+1)/2);//计算字模
 			
@@ -724,60 +724,60 @@ namespace WindowsFormsApplication1
 			
 			for (int i = 0; i < 节拍数; i++)//计算运行 坐标
 			{
-				int j = 90-370/节拍数*i;//按士型转换成360度位移
-				double X=120+R1*Math.Cos(j*Math.PI/180);
-				double Y=120+R1*Math.Sin(j*Math.PI/180);
+				int 角度 = 90-370/节拍数*i;//按士型转换成360度位移
+				double X=120+圆心距*Math.Cos(角度*Math.PI/180);
+				double Y=120+圆心距*Math.Sin(角度*Math.PI/180);
 				Point MyPoint = new Point(0,0);
 				MyPoint.X=(int)X;
 				MyPoint.Y=(int)Y;
 				坐标[i]=坐标输出(MyPoint);//取校正坐标
 			}
-			int ai = 0;
+			int 序号 = 0;
 			素材文件[176]=0x0D;
 			素材文件[177]=0x0E;//背景通道
 
 			ByteCopy(lTrackBar1.通道图,0,素材文件,176,16);
 			lTrackBar1.重绘();
 			
-			List<Point> 坐标2 = new List<Point>();
-			坐标2.AddRange(坐标);
+			List<Point> 坐标表 = new List<Point>();
+			坐标表.AddRange(坐标);
 			// Points are sorted by pan, so the first half runs left to right and the reversed copy
 			// runs back.
-			坐标2 = 坐标2.OrderBy(p => p.X).ToList();
+			坐标表 = 坐标表.OrderBy(p => p.X).ToList();
 			
-			foreach (Point po in 坐标2) {
+			foreach (Point 点 in 坐标表) {
 				string 步数名 = (ListStep.Items.Count+1).ToString();
-				System.Windows.Forms.ListViewItem a= ListStep.Items.Add(步数名);
-				a.SubItems.Add("停留"+(素材文件[37]*100).ToString()+"ms");
+				System.Windows.Forms.ListViewItem 行= ListStep.Items.Add(步数名);
+				行.SubItems.Add("停留"+(素材文件[37]*100).ToString()+"ms");
 				
-				临时步数[0+ai * 16]= (byte)po.X;
-				临时步数[1+ai * 16]= (byte)po.Y;
-				ai++;
+				临时步数[0+序号 * 16]= (byte)点.X;
+				临时步数[1+序号 * 16]= (byte)点.Y;
+				序号++;
 			}
 
-			坐标2.Reverse();
+			坐标表.Reverse();
 			
 			for (int i = 0; i < 节拍数; i++)
 			{
 				string 步数名 = (ListStep.Items.Count+1).ToString();
-				System.Windows.Forms.ListViewItem a= ListStep.Items.Add(步数名);
-				a.SubItems.Add("停留"+(素材文件[37]*100).ToString()+"ms");
+				System.Windows.Forms.ListViewItem 行= ListStep.Items.Add(步数名);
+				行.SubItems.Add("停留"+(素材文件[37]*100).ToString()+"ms");
 				
-				临时步数[0+ai * 16]= (byte)坐标2[i].X;
-				临时步数[1+ai * 16]= (byte)坐标2[i].Y;
-				ai++;
+				临时步数[0+序号 * 16]= (byte)坐标表[i].X;
+				临时步数[1+序号 * 16]= (byte)坐标表[i].Y;
+				序号++;
 			}
 			back.Checked = true;  //转入原点
 			总步数.Text = (节拍数*2).ToString();  //赋于步数表
 			Array.Resize(ref 临时步数, (节拍数*2)*1024);//改变大小
 
 			
-			for (int l = 0; l < 素材文件[32]; l++)
+			for (int 步号 = 0; 步号 < 素材文件[32]; 步号++)
 			{
-				ai=0;
-				for (int lj = 0; lj < 素材文件[33]; lj++)
+				序号=0;
+				for (int 灯号 = 0; 灯号 < 素材文件[33]; 灯号++)
 				{
-				ByteCopy(素材文件, 1024 + lj * 16 + l * 1024, 临时步数, l * 16, 16);
+				ByteCopy(素材文件, 1024 + 灯号 * 16 + 步号 * 1024, 临时步数, 步号 * 16, 16);
 				}
 			}
 		}
