@@ -27,14 +27,14 @@ namespace WindowsFormsApplication1
         private void 新建子灯库ToolStripMenuItem_Click(object sender, EventArgs e)
         {
             子灯库 子灯库 = new 子灯库(this);
-            string tdkname = "";
+            string 前缀 = "";
             if (textBox2.Text != "")
             {
-                int s = textBox2.Text.IndexOf("--");
-                if (s < 0) s = 0; else s += 2;
-                tdkname = textBox2.Text.Substring(s, Math.Min(4, textBox2.Text.Length - s));
+                int 位置 = textBox2.Text.IndexOf("--");
+                if (位置 < 0) 位置 = 0; else 位置 += 2;
+                前缀 = textBox2.Text.Substring(位置, Math.Min(4, textBox2.Text.Length - 位置));
             }
-            子灯库.灯库名.Text = tdkname + "_" + listView1.Items[临时灯库[4 + int.Parse(自定义删除.Tag.ToString())] - 1].Text;
+            子灯库.灯库名.Text = 前缀 + "_" + listView1.Items[临时灯库[4 + int.Parse(自定义删除.Tag.ToString())] - 1].Text;
             子灯库.ShowDialog();
             
         }
@@ -52,8 +52,8 @@ namespace WindowsFormsApplication1
             {
                 加载自动素材列表(自动生成素材.动作.Checked, 自动生成素材.染色.Checked, 自动生成素材.调光.Checked,自动生成素材.zhenjia, 自动生成素材.颜色.Checked, 自动生成素材.图案.Checked, 自动生成素材.跑马类.Checked);
                 素材修改保存 = false;
-                string dddd = label27.Text;
-                加载素材列表(Path.GetDirectoryName(dddd) + "\\素材\\");
+                string 工程路径 = label27.Text;
+                加载素材列表(Path.GetDirectoryName(工程路径) + "\\素材\\");
             }
 
         }
@@ -82,9 +82,9 @@ namespace WindowsFormsApplication1
             if (ListStep.SelectedItems.Count > 0)
             {
                 // This is integer division before the double conversion, so an odd count drops the
-                // centre fixture. For example, 5 fixtures gives zz = 2.
-                double zz = 已选灯具列表.Items.Count / 2;
-                double x = 扇形X轴.Value;
+                // centre fixture. For example, 5 fixtures gives halfCount = 2.
+                double halfCount = 已选灯具列表.Items.Count / 2;
+                double amount = 扇形X轴.Value;
                 // When locked, every fixture moves by the slider value unchanged, so the whole
                 // group pans together.
                 if (锁X.Checked)
@@ -93,37 +93,37 @@ namespace WindowsFormsApplication1
                     {
                         // 扇形 holds two bytes per fixture, pan then tilt, so pan is at i*2. The
                         // result is clamped because the record stores a single byte.
-                        int ss = (int)(扇形[i * 2] + x * 1);
-                        if (ss > 255) ss = 255;
-                        if (ss < 0) ss = 0;
+                        int value = (int)(扇形[i * 2] + amount * 1);
+                        if (value > 255) value = 255;
+                        if (value < 0) value = 0;
                         // Each fixture owns a 16-byte slot starting at offset 1024. Byte 0 of the
                         // slot is pan.
-                        素材文件[1024 + i * 16] = (byte)ss;
+                        素材文件[1024 + i * 16] = (byte)value;
                     }
                 }
                 else {
                     // Pairs fixture i from the left with its mirror from the right. Both move by
                     // the same amount in opposite directions.
-                    for (int i = 0; i < zz; i++)
+                    for (int i = 0; i < halfCount; i++)
                         {
-                            double yy = 0;
+                            double parity = 0;
                             // With an even count there is no centre fixture, so the spread is
-                            // offset by half a step. For 4 fixtures xx is 1.5 then 0.5, so the
+                            // offset by half a step. For 4 fixtures factor is 1.5 then 0.5, so the
                             // outer pair moves three times as far as the inner pair.
-                            if (已选灯具列表.Items.Count % 2 == 0) yy = 0.5;
-                            double xx = zz - i - yy;
-                            // The left-hand fixture is pushed by +x*xx.
-                            int ss = (int)(扇形[i * 2] + x * xx);
-                            if (ss > 255) ss = 255;
-                            if (ss < 0) ss = 0;
-                            素材文件[1024 + i * 16] = (byte)ss;
-                            // The mirrored right-hand fixture takes -x*xx from its own baseline,
+                            if (已选灯具列表.Items.Count % 2 == 0) parity = 0.5;
+                            double factor = halfCount - i - parity;
+                            // The left-hand fixture is pushed by +amount*factor.
+                            int value = (int)(扇形[i * 2] + amount * factor);
+                            if (value > 255) value = 255;
+                            if (value < 0) value = 0;
+                            素材文件[1024 + i * 16] = (byte)value;
+                            // The mirrored right-hand fixture takes -amount*factor from its own baseline,
                             // which produces the symmetric fan.
-                            ss = (int)(扇形[(已选灯具列表.Items.Count - i - 1) * 2] - x * xx);
-                            if (ss > 255) ss = 255;
-                            if (ss < 0) ss = 0;
-                            if (已选灯具列表.Items.Count % 2 != 0) yy = 1; else yy = 0;
-                            素材文件[1024 + (int)(已选灯具列表.Items.Count - i - 1 + (已选灯具列表.Items.Count - yy) % 2) * 16] = (byte)ss;
+                            value = (int)(扇形[(已选灯具列表.Items.Count - i - 1) * 2] - amount * factor);
+                            if (value > 255) value = 255;
+                            if (value < 0) value = 0;
+                            if (已选灯具列表.Items.Count % 2 != 0) parity = 1; else parity = 0;
+                            素材文件[1024 + (int)(已选灯具列表.Items.Count - i - 1 + (已选灯具列表.Items.Count - parity) % 2) * 16] = (byte)value;
                         }
                     
                 }
@@ -131,16 +131,16 @@ namespace WindowsFormsApplication1
                 // the editor shows the new values.
                 if (已选灯具列表.Items.Count > 0)
                 {
-                    int ss = 0;
-                    if (已选灯具列表.SelectedItems.Count > 0) ss = 已选灯具列表.SelectedItems[0].Index;
+                    int selected = 0;
+                    if (已选灯具列表.SelectedItems.Count > 0) selected = 已选灯具列表.SelectedItems[0].Index;
                     // The handlers are detached while the selection is changed in code, so the
                     // click and selection logic does not run and overwrite the record. They are
                     // reattached afterwards.
                     已选灯具列表.Click -= 已选灯具列表_Click;
                     已选灯具列表.SelectedIndexChanged -= 已选灯具列表_SelectedIndexChanged;
                     已选灯具列表.SelectedItems.Clear();
-                    已选灯具列表.Items[ss].Selected = true;
-                    ByteCopy(临时步数, 0, 素材文件, 1024 + ss * 16, 16);
+                    已选灯具列表.Items[selected].Selected = true;
+                    ByteCopy(临时步数, 0, 素材文件, 1024 + selected * 16, 16);
                     已选灯具列表.Click += 已选灯具列表_Click;
                     已选灯具列表.SelectedIndexChanged += 已选灯具列表_SelectedIndexChanged;
                 }
@@ -205,47 +205,47 @@ namespace WindowsFormsApplication1
         {
             if (ListStep.SelectedItems.Count > 0)
             {
-                double zz = 已选灯具列表.Items.Count / 2;
-                double x = 扇形Y轴.Value;
+                double halfCount = 已选灯具列表.Items.Count / 2;
+                double amount = 扇形Y轴.Value;
                 if (锁Y.Checked)
                 {
                     for (int i = 0; i < 已选灯具列表.Items.Count; i++)
                     {
                         // Tilt baselines sit at the odd indices of 扇形.
-                        int ss = (int)(扇形[1 + i * 2] + x * 1);
-                        if (ss > 255) ss = 255;
-                        if (ss < 0) ss = 0;
-                        素材文件[1024 + i * 16 + 1] = (byte)ss;
+                        int value = (int)(扇形[1 + i * 2] + amount * 1);
+                        if (value > 255) value = 255;
+                        if (value < 0) value = 0;
+                        素材文件[1024 + i * 16 + 1] = (byte)value;
                     }
                 }
                 else
                 {
-                    for (int i = 0; i < zz; i++)
+                    for (int i = 0; i < halfCount; i++)
                     {
-                        double yy = 0;
-                        if (已选灯具列表.Items.Count % 2 == 0) yy = 0.5;
-                        double xx = zz - i - yy;
-                        int ss = (int)(扇形[1 + i * 2] + x * xx);
-                        if (ss > 255) ss = 255;
-                        if (ss < 0) ss = 0;
-                        素材文件[1024 + i * 16 + 1] = (byte)ss;
-                        ss = (int)(扇形[1 + (已选灯具列表.Items.Count - i - 1) * 2] - x * xx);
-                        if (ss > 255) ss = 255;
-                        if (ss < 0) ss = 0;
-                        if (已选灯具列表.Items.Count % 2 != 0) yy = 1; else yy = 0;
-                        素材文件[1024 + (int)(已选灯具列表.Items.Count - i - 1 + (已选灯具列表.Items.Count + yy) % 2) * 16 +1] = (byte)ss;
+                        double parity = 0;
+                        if (已选灯具列表.Items.Count % 2 == 0) parity = 0.5;
+                        double factor = halfCount - i - parity;
+                        int value = (int)(扇形[1 + i * 2] + amount * factor);
+                        if (value > 255) value = 255;
+                        if (value < 0) value = 0;
+                        素材文件[1024 + i * 16 + 1] = (byte)value;
+                        value = (int)(扇形[1 + (已选灯具列表.Items.Count - i - 1) * 2] - amount * factor);
+                        if (value > 255) value = 255;
+                        if (value < 0) value = 0;
+                        if (已选灯具列表.Items.Count % 2 != 0) parity = 1; else parity = 0;
+                        素材文件[1024 + (int)(已选灯具列表.Items.Count - i - 1 + (已选灯具列表.Items.Count + parity) % 2) * 16 +1] = (byte)value;
                     }
                     
                 }
                 if (已选灯具列表.Items.Count > 0)
                 {
-                    int ss = 0;
-                    if (已选灯具列表.SelectedItems.Count > 0) ss = 已选灯具列表.SelectedItems[0].Index;
+                    int selected = 0;
+                    if (已选灯具列表.SelectedItems.Count > 0) selected = 已选灯具列表.SelectedItems[0].Index;
                     已选灯具列表.Click -= 已选灯具列表_Click;
                     已选灯具列表.SelectedIndexChanged -= 已选灯具列表_SelectedIndexChanged;                    
                     已选灯具列表.SelectedItems.Clear();
-                    已选灯具列表.Items[ss].Selected = true;
-                    ByteCopy(临时步数, 0, 素材文件, 1024 + ss * 16, 16);
+                    已选灯具列表.Items[selected].Selected = true;
+                    ByteCopy(临时步数, 0, 素材文件, 1024 + selected * 16, 16);
                     已选灯具列表.Click += 已选灯具列表_Click;
                     已选灯具列表.SelectedIndexChanged += 已选灯具列表_SelectedIndexChanged;
                 }
@@ -262,25 +262,25 @@ namespace WindowsFormsApplication1
         {
             if (动作层素材1.SelectedItems.Count > 0)
             {
-                List<Control> ss = new List<Control>();
-                foreach (Control z in 动作层背景.Controls)
+                List<Control> rowBlocks = new List<Control>();
+                foreach (Control control in 动作层背景.Controls)
                 {
                     //判断对应层
-                    if (z is Label)
+                    if (control is Label)
                     {
                         // Layer rows are 30 pixels tall, so Top/30 gives the layer index of a
                         // block.
-                        if (z.Top / 30 == 添加选中层数)
+                        if (control.Top / 30 == 添加选中层数)
                         {
-                            ss.Add(z);
+                            rowBlocks.Add(control);
                         }
 
                     }
                 }
                 // The second sort is stable, so blocks on the same row keep their left-to-right
                 // order.
-                ss = ss.OrderBy(o => o.Left).ToList();
-                ss = ss.OrderBy(o => o.Top).ToList();
+                rowBlocks = rowBlocks.OrderBy(o => o.Left).ToList();
+                rowBlocks = rowBlocks.OrderBy(o => o.Top).ToList();
                 Label labelNew = new Label();
                 labelNew.Parent = 动作层背景;
                 动作层背景.Controls.Add(labelNew);
@@ -297,8 +297,8 @@ namespace WindowsFormsApplication1
                     labelNew.BackColor = 效果颜色;
                 }
                 else labelNew.BackColor = 滑步颜色;
-                int yy = 添加选中层数;
-                labelNew.Top = yy * 动作刻度.Height + 2;
+                int layer = 添加选中层数;
+                labelNew.Top = layer * 动作刻度.Height + 2;
                 labelNew.Visible = true;
                 labelNew.BorderStyle = BorderStyle.FixedSingle;
 
@@ -310,24 +310,24 @@ namespace WindowsFormsApplication1
                     labelNew.BackColor = 录制颜色;
                 }
                 显示预埋步数(labelNew);
-                int xx = 加载素材长度(labelNew.Text, 1);
+                int length = 加载素材长度(labelNew.Text, 1);
                 // The width is two pixels per length unit times the zoom, as a drop makes it.
-                labelNew.Width = xx * 2 * 放大倍率;
+                labelNew.Width = length * 2 * 放大倍率;
                 labelNew.MouseMove += label27_MouseMove;
                 labelNew.MouseDown += label27_MouseDown;
                 labelNew.MouseUp += label27_MouseUp;
                 labelNew.MouseLeave += label27_MouseLeave;
                 labelNew.Show();
                 // On an empty layer the block starts at x = 75, right of the layer header area.
-                if (ss.Count == 0) labelNew.Left = 75;
-                else labelNew.Left = ss[ss.Count - 1].Left + ss[ss.Count - 1].Width;
-                for (int i = 0; i < ss.Count - 1; i++)
+                if (rowBlocks.Count == 0) labelNew.Left = 75;
+                else labelNew.Left = rowBlocks[rowBlocks.Count - 1].Left + rowBlocks[rowBlocks.Count - 1].Width;
+                for (int i = 0; i < rowBlocks.Count - 1; i++)
                 {
                     // Takes the first gap between neighbours that fits the new block. Otherwise
                     // the block stays after the last one.
-                    if (ss[i].Left + ss[i].Width + labelNew.Width < ss[i + 1].Left)
+                    if (rowBlocks[i].Left + rowBlocks[i].Width + labelNew.Width < rowBlocks[i + 1].Left)
                     {
-                        labelNew.Left = (ss[i].Left + ss[i].Width);
+                        labelNew.Left = (rowBlocks[i].Left + rowBlocks[i].Width);
                         break;
                     }
 
@@ -350,20 +350,20 @@ namespace WindowsFormsApplication1
                     素材取消选中(标签);
                 }
                 素材选中表.Clear();
-                List<Control> ss = new List<Control>();
-                foreach (Control z in 动作层背景.Controls)
+                List<Control> rowBlocks = new List<Control>();
+                foreach (Control control in 动作层背景.Controls)
                 {
                     //判断对应层
-                    if (z is Label)
+                    if (control is Label)
                     {
-                        if (z.Top / 30 == 添加选中层数)
+                        if (control.Top / 30 == 添加选中层数)
                         {
-                            ss.Add(z);
+                            rowBlocks.Add(control);
                         }
 
                     }
                 }
-                ss = ss.OrderBy(o => o.Left).ToList();
+                rowBlocks = rowBlocks.OrderBy(o => o.Left).ToList();
                 Label labelNew = new Label();
                 labelNew.Parent = 动作层背景;
                 动作层背景.Controls.Add(labelNew);
@@ -383,8 +383,8 @@ namespace WindowsFormsApplication1
                     labelNew.BackColor = 效果颜色;
                 }
                 else labelNew.BackColor = 滑步颜色;
-                int yy = 添加选中层数;
-                labelNew.Top = yy * 动作刻度.Height + 2;
+                int layer = 添加选中层数;
+                labelNew.Top = layer * 动作刻度.Height + 2;
                 labelNew.Visible = true;
                 labelNew.BorderStyle = BorderStyle.FixedSingle;
                 object data = e.Data.GetData(typeof(ListViewItem));
@@ -393,42 +393,42 @@ namespace WindowsFormsApplication1
                     labelNew.Text = ((ListViewItem)data).SubItems[1].Text;
                 }
                 显示预埋步数(labelNew);
-                int xx = 加载素材长度(labelNew.Text, 1);
+                int length = 加载素材长度(labelNew.Text, 1);
                 // The width scales with the zoom factor: 2 pixels per unit times 放大倍率.
-                labelNew.Width = xx * 2 * 放大倍率;
+                labelNew.Width = length * 2 * 放大倍率;
                 labelNew.MouseMove += label27_MouseMove;
                 labelNew.MouseDown += label27_MouseDown;
                 labelNew.MouseUp += label27_MouseUp;
                 labelNew.MouseLeave += label27_MouseLeave;
                 labelNew.Show();
-                if (ss.Count == 0) labelNew.Left = 75;
+                if (rowBlocks.Count == 0) labelNew.Left = 75;
                 else
-                    if (ss.Count == 1)
+                    if (rowBlocks.Count == 1)
                 {
                     // With a single existing block, the new one goes in front of it if it fits
                     // between x = 75 and that block.
-                    if (75 + labelNew.Width <= ss[0].Left) labelNew.Left = 75; else labelNew.Left = ss[ss.Count - 1].Left + ss[ss.Count - 1].Width;
+                    if (75 + labelNew.Width <= rowBlocks[0].Left) labelNew.Left = 75; else labelNew.Left = rowBlocks[rowBlocks.Count - 1].Left + rowBlocks[rowBlocks.Count - 1].Width;
                 }
-                else labelNew.Left = ss[ss.Count - 1].Left + ss[ss.Count - 1].Width;
-                for (int i = 0; i < ss.Count - 1; i++)
+                else labelNew.Left = rowBlocks[rowBlocks.Count - 1].Left + rowBlocks[rowBlocks.Count - 1].Width;
+                for (int i = 0; i < rowBlocks.Count - 1; i++)
                 {
                     if (i == 0)
                     {
                         // Before scanning gaps between blocks, the space in front of the first
                         // block is tried.
-                        if (75 + labelNew.Width <= ss[0].Left)
+                        if (75 + labelNew.Width <= rowBlocks[0].Left)
                         {
                             labelNew.Left = 75;
                             break;
                         }
                     }
-                    if ((ss[i].Left + ss[i].Width + labelNew.Width) > ss[i + 1].Left)
+                    if ((rowBlocks[i].Left + rowBlocks[i].Width + labelNew.Width) > rowBlocks[i + 1].Left)
                     {
                         ;
                     }
                     else
                     {
-                        labelNew.Left = (ss[i].Left + ss[i].Width);
+                        labelNew.Left = (rowBlocks[i].Left + rowBlocks[i].Width);
                         break;
                     }
 
@@ -445,22 +445,22 @@ namespace WindowsFormsApplication1
                         素材取消选中(标签);
                     }
                     素材选中表.Clear();
-                    List<Control> ss = new List<Control>();
-                    foreach (Control z in 效果层背景.Controls)
+                    List<Control> rowBlocks = new List<Control>();
+                    foreach (Control control in 效果层背景.Controls)
                     {
                         //判断对应层
-                        if (z is Label)
+                        if (control is Label)
                         {
                             // Effect layers are numbered from 30 in 添加选中层数, so 30 is subtracted to
                             // get the row on the effect panel.
-                            if (z.Top / 30 == 添加选中层数 - 30)
+                            if (control.Top / 30 == 添加选中层数 - 30)
                             {
-                                ss.Add(z);
+                                rowBlocks.Add(control);
                             }
 
                         }
                     }
-                    ss = ss.OrderBy(o => o.Left).ToList();
+                    rowBlocks = rowBlocks.OrderBy(o => o.Left).ToList();
                     Label labelNew = new Label();
 
                     labelNew.Parent = 效果层背景;
@@ -473,63 +473,63 @@ namespace WindowsFormsApplication1
                     if (拖拽素材列表 == 3)
                     {
                         labelNew.BackColor = 滑步颜色;
-                        string yuanhou = ".SOS";
-                        OpenFileDialog openFileDialog2 = new OpenFileDialog();
+                        string extension = ".SOS";
+                        OpenFileDialog pathDialog = new OpenFileDialog();
                         // The dialog object is only used to hold a path. The .SOS file next to the
                         // project is read to check the rhythm flag at byte 47.
-                        openFileDialog2.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + labelNew.Text + yuanhou;
-                        string filePath = openFileDialog2.FileName;
+                        pathDialog.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + labelNew.Text + extension;
+                        string filePath = pathDialog.FileName;
                         // A missing file, or one too short to hold byte 47, keeps the chase colour;
                         // no empty file is created.
                         if (File.Exists(filePath) && new FileInfo(filePath).Length >= 48)
                             using (FileStream fs = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Read))
                             {
                                 byte[] file = new byte[fs.Length];
-                                int r1 = fs.Read(file, 0, (int)fs.Length);
+                                int readCount = fs.Read(file, 0, (int)fs.Length);
                                 fs.Close();
                                 if (file[47] > 0) labelNew.BackColor = 节奏颜色;
                             }
                     }
                     else if (拖拽素材列表 == 2) labelNew.BackColor = 效果颜色; else labelNew.BackColor = 动作颜色;
-                    int yy = 添加选中层数 - 30;
-                    labelNew.Top = yy * 效果刻度.Height + 2;
+                    int layer = 添加选中层数 - 30;
+                    labelNew.Top = layer * 效果刻度.Height + 2;
                     labelNew.Visible = true;
                     labelNew.BorderStyle = BorderStyle.FixedSingle;
-                    int xx = 加载素材长度(labelNew.Text, 0);
+                    int length = 加载素材长度(labelNew.Text, 0);
                     显示预埋步数(labelNew);
                     // Integer arithmetic truncates at every step. For length 7: 7*50 = 350, /100 =
                     // 3, *4 = 12, then times the zoom.
-                    labelNew.Width = xx * 50 / 100 * 4 * 放大倍率;
+                    labelNew.Width = length * 50 / 100 * 4 * 放大倍率;
                     labelNew.MouseMove += 效果素材块_MouseMove;
                     labelNew.MouseDown += 效果素材块_MouseDown;
                     labelNew.MouseUp += 效果素材块_MouseUp;
                     labelNew.MouseLeave += 效果素材块_MouseLeave;
                     labelNew.Show();
 
-                    if (ss.Count == 0)
+                    if (rowBlocks.Count == 0)
                         labelNew.Left = 75;
                     else
-                        if (ss.Count == 1)
+                        if (rowBlocks.Count == 1)
                     {
-                        if (75 + labelNew.Width <= ss[0].Left) labelNew.Left = 75; else labelNew.Left = ss[ss.Count - 1].Left + ss[ss.Count - 1].Width;
+                        if (75 + labelNew.Width <= rowBlocks[0].Left) labelNew.Left = 75; else labelNew.Left = rowBlocks[rowBlocks.Count - 1].Left + rowBlocks[rowBlocks.Count - 1].Width;
                     }
-                    else labelNew.Left = ss[ss.Count - 1].Left + ss[ss.Count - 1].Width;
-                    for (int i = 0; i < ss.Count - 1; i++)
+                    else labelNew.Left = rowBlocks[rowBlocks.Count - 1].Left + rowBlocks[rowBlocks.Count - 1].Width;
+                    for (int i = 0; i < rowBlocks.Count - 1; i++)
                     {
                         if (i == 0)
                         {
-                            if (75 + labelNew.Width <= ss[0].Left)
+                            if (75 + labelNew.Width <= rowBlocks[0].Left)
                             {
                                 labelNew.Left = 75;
                                 break;
                             }
                         }
-                        if ((ss[i].Left + ss[i].Width + labelNew.Width) > ss[i + 1].Left)
+                        if ((rowBlocks[i].Left + rowBlocks[i].Width + labelNew.Width) > rowBlocks[i + 1].Left)
                         {
                         }
                         else
                         {
-                            labelNew.Left = (ss[i].Left + ss[i].Width);
+                            labelNew.Left = (rowBlocks[i].Left + rowBlocks[i].Width);
                             break;
                         }
 
@@ -553,10 +553,10 @@ namespace WindowsFormsApplication1
         }
         /// <summary>
         /// When not in show-all mode, fills the visible list with only the entries whose name
-        /// starts with the letter ss. The full list is kept in the second ListView. When zz is 0,
-        /// the first index button's letter is used instead of ss.
+        /// starts with letter. The full list is kept in the second ListView. When byButton is 0,
+        /// the first index button's letter is used instead of letter.
         /// </summary>
-        private void 全显切换(string ss, int zz)
+        private void 全显切换(string letter, int byButton)
         {
             if (全显.Checked)
             {
@@ -564,16 +564,16 @@ namespace WindowsFormsApplication1
             }
             else
             {
-                List<Control> aa = new List<Control>();
-                if (zz == 0)
+                List<Control> buttons = new List<Control>();
+                if (byButton == 0)
                 {
 
-                    foreach (Control g in 检索层.Controls)
+                    foreach (Control control in 检索层.Controls)
                     {
-                        if (g != 检索0 && g is Button) aa.Add(g);
+                        if (control != 检索0 && control is Button) buttons.Add(control);
                     }
-                    aa = aa.OrderBy(o => o.Top).ToList();
-                    if (aa.Count > 0) ss = aa[0].Text;
+                    buttons = buttons.OrderBy(o => o.Top).ToList();
+                    if (buttons.Count > 0) letter = buttons[0].Text;
 
                 }
                 ListView 列表 = new ListView();
@@ -598,7 +598,7 @@ namespace WindowsFormsApplication1
                 {
                     // Items are cloned because a ListViewItem can belong to only one ListView at a
                     // time.
-                    if (ss == 列表.Items[i].SubItems[1].Text.Substring(0, 1)) 主列表.Items.Add((ListViewItem)列表.Items[i].Clone());
+                    if (letter == 列表.Items[i].SubItems[1].Text.Substring(0, 1)) 主列表.Items.Add((ListViewItem)列表.Items[i].Clone());
 
 
                 }
@@ -610,14 +610,14 @@ namespace WindowsFormsApplication1
         /// </summary>
         private void 导入索引()
         {
-            List<Control> aa = new List<Control>();
-            foreach (Control g in 检索层.Controls)
+            List<Control> buttons = new List<Control>();
+            foreach (Control control in 检索层.Controls)
             {
-                if (g != 检索0 && g is Button) aa.Add(g);
+                if (control != 检索0 && control is Button) buttons.Add(control);
             }
-            foreach (Button gg in aa)
+            foreach (Button button in buttons)
             {
-                检索层.Controls.Remove(gg);
+                检索层.Controls.Remove(button);
             }
             ListView 列表 = new ListView();
             if (拖拽素材列表 == 1)
@@ -632,15 +632,15 @@ namespace WindowsFormsApplication1
             {
                 列表 = 滑步跑马素材2;
             }
-            string[] xx = new string[列表.Items.Count];
+            string[] letters = new string[列表.Items.Count];
             for (int i = 0; i < 列表.Items.Count; i++)
             {
-                xx[i] = 列表.Items[i].SubItems[1].Text.Substring(0, 1);
+                letters[i] = 列表.Items[i].SubItems[1].Text.Substring(0, 1);
             }
 
             // Distinct keeps first-seen order, so the buttons follow the order of the list.
-            string[] aaa = xx.Distinct().ToArray();
-            for (int tt = 0; tt < aaa.Length; tt++)
+            string[] distinctLetters = letters.Distinct().ToArray();
+            for (int n = 0; n < distinctLetters.Length; n++)
             {
 
                 Button btnNew = new Button();
@@ -648,8 +648,8 @@ namespace WindowsFormsApplication1
                 btnNew.Size = 检索0.Size;
                 btnNew.Left = 检索0.Left;
                 btnNew.Font = 检索0.Font;
-                btnNew.Top = (btnNew.Height + 2) * tt + 检索0.Top;
-                btnNew.Text = aaa[tt];
+                btnNew.Top = (btnNew.Height + 2) * n + 检索0.Top;
+                btnNew.Text = distinctLetters[n];
                 btnNew.Show();
                 btnNew.Visible = true;
                 btnNew.Click += button44_Click;
@@ -681,7 +681,7 @@ namespace WindowsFormsApplication1
         private void button44_Click(object sender, EventArgs e)
         {
             ListView 主列表 = new ListView();
-            string ss = ((Button)sender).Text;
+            string letter = ((Button)sender).Text;
             if (拖拽素材列表 == 1)
             {
                 主列表 = 动作层素材1;
@@ -700,7 +700,7 @@ namespace WindowsFormsApplication1
                 {
 
 
-                    if (ss == 主列表.Items[i].SubItems[1].Text.Substring(0, 1))
+                    if (letter == 主列表.Items[i].SubItems[1].Text.Substring(0, 1))
                     {
                         主列表.Focus();
                         主列表.SelectedItems.Clear();
@@ -712,7 +712,7 @@ namespace WindowsFormsApplication1
             }
             else
             {
-                全显切换(ss, 1);
+                全显切换(letter, 1);
             }
         }
         private void 硬件加速_CheckedChanged(object sender, EventArgs e)
@@ -745,34 +745,34 @@ namespace WindowsFormsApplication1
         {
                 for (int k = 0; k < 4; k++)
                 {
-                    byte[] bytes = new byte[530];
+                    byte[] packet = new byte[530];
                     // Art-Net header: the 7 ASCII characters of "Art-Net" plus a zero terminator,
                     // since the array starts zeroed.
-                    byte[] array = Encoding.ASCII.GetBytes("Art-Net");
-                    Array.Copy(array, 0, bytes, 0, 7);
+                    byte[] header = Encoding.ASCII.GetBytes("Art-Net");
+                    Array.Copy(header, 0, packet, 0, 7);
                     // The opcode is 0x5000 (ArtDmx), stored low byte first.
-                    bytes[8] = 0;
-                    bytes[9] = 80;
+                    packet[8] = 0;
+                    packet[9] = 80;
                     // Protocol version 14, stored high byte first.
-                    bytes[10] = 0;
-                    bytes[11] = 14;
+                    packet[10] = 0;
+                    packet[11] = 14;
                     // Sequence 0 turns off receiver reordering, and physical port 0 is
                     // informational.
-                    bytes[12] = 0;
-                    bytes[13] = 0;
+                    packet[12] = 0;
+                    packet[13] = 0;
                     // The universe number is little-endian, and only 0 to 3 occur here.
-                    bytes[14] = (byte)(k & 0xff);
-                    bytes[15] = (byte)((k >> 8) & 0xff);
+                    packet[14] = (byte)(k & 0xff);
+                    packet[15] = (byte)((k >> 8) & 0xff);
                     // The data length is big-endian: 0x0200 = 512 channels.
-                    bytes[16] = 2;
-                    bytes[17] = 0;
-                    Array.Copy(DMX512, 512 * k, bytes, 18, 512);
+                    packet[16] = 2;
+                    packet[17] = 0;
+                    Array.Copy(DMX512, 512 * k, packet, 18, 512);
                     using (UdpClient udpClient = new UdpClient())
                     {
                         // Port 6454 is the Art-Net UDP port. The packet goes on every tick to the
                         // address in the .config setting ArtNetAddress (255.255.255.255 by default).
                         IPEndPoint endPoint = new IPEndPoint(IPAddress.Parse(System.Configuration.ConfigurationManager.AppSettings["ArtNetAddress"]), 6454);
-                        udpClient.Send(bytes, bytes.Length, endPoint);
+                        udpClient.Send(packet, packet.Length, endPoint);
                     }
                 }
 
