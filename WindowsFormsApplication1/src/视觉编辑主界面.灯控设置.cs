@@ -80,16 +80,16 @@ namespace WindowsFormsApplication1
             {
                 dataGridView2.SelectedCells[0].Value = qiyong;
             }
-            int k = 0x00;
+            int mask = 0x00;
             for (int i = 0; i <= 7; i++)
             {
                 if (dataGridView2[i + 1, 1].Value.ToString() == qiyong)
                 {
-                    k = k + (0x1 << i);
+                    mask = mask + (0x1 << i);
                 }
             }
 
-            灯控参数[45] = (byte)k;
+            灯控参数[45] = (byte)mask;
         }
 
         private void 调光通道1_CellValueChanged(object sender, DataGridViewCellEventArgs e)
@@ -156,8 +156,8 @@ namespace WindowsFormsApplication1
             if (非音频列表.SelectedItems.Count > 0 && 非音频列表.Items.Count > 1)
             {
 
-                int newlen1, pos_old;
-                int newlen2 = 0, pos_new;
+                int removedPages, startPage;
+                int entry = 0, endPage;
                 int j, i,k;
 
                 删除状态 = true;
@@ -165,22 +165,22 @@ namespace WindowsFormsApplication1
                 i--;
                 ByteCopy(ref 总工程, 0x6000, i, 2);
                 i = 非音频列表.SelectedItems[0].Index;
-                pos_new = ByteCopy(0, 总工程, 0x6002 + ((i + 1) << 1), 2);
-                pos_old = ByteCopy(0, 总工程, 0x6002 + (i << 1), 2);
-                newlen1 = pos_new - pos_old;
-                byte[] data_buff;
-                data_buff = new byte[总工程.Length - (pos_new * 4096)];
-                ByteCopy(ref data_buff, 0, 总工程, pos_new * 4096, data_buff.Length);
+                endPage = ByteCopy(0, 总工程, 0x6002 + ((i + 1) << 1), 2);
+                startPage = ByteCopy(0, 总工程, 0x6002 + (i << 1), 2);
+                removedPages = endPage - startPage;
+                byte[] tail;
+                tail = new byte[总工程.Length - (endPage * 4096)];
+                ByteCopy(ref tail, 0, 总工程, endPage * 4096, tail.Length);
 
-                Array.Resize(ref 总工程, 总工程.Length - (newlen1 * 4096));
+                Array.Resize(ref 总工程, 总工程.Length - (removedPages * 4096));
 
-                ByteCopy(ref 总工程, pos_old * 4096, data_buff, 0, data_buff.Length);
+                ByteCopy(ref 总工程, startPage * 4096, tail, 0, tail.Length);
                 for (j = i; j < 非音频列表.Items.Count; j++)
                 {
-                    newlen2 = ByteCopy(newlen2, 总工程, 0x6002 + ((j + 1) << 1), 2);
-                    ByteCopy(ref 总工程, 0x6002 + (j << 1), newlen2 - newlen1, 2);
+                    entry = ByteCopy(entry, 总工程, 0x6002 + ((j + 1) << 1), 2);
+                    ByteCopy(ref 总工程, 0x6002 + (j << 1), entry - removedPages, 2);
                 }
-                Array.Resize(ref 总工程, (newlen2 - newlen1) * 4096);
+                Array.Resize(ref 总工程, (entry - removedPages) * 4096);
                 非音频列表.SelectedItems[0].Remove();
                 非音频列表.SelectedItems.Clear();
                 非音频列表.Items[0].Selected = true;
@@ -206,22 +206,22 @@ namespace WindowsFormsApplication1
 
                 for (j = 0; j < 24; j++)
                 {
-                    byte[] one_tmp_data = new byte[32];
-                    ByteCopy(ref one_tmp_data, 0, 总工程, 20512 + 32 * j, 32);
-                    if (one_tmp_data[16] == 0)
+                    byte[] scene = new byte[32];
+                    ByteCopy(ref scene, 0, 总工程, 20512 + 32 * j, 32);
+                    if (scene[16] == 0)
                     {
-                        one_tmp_data[16] = 12;
+                        scene[16] = 12;
                     }
-                    if (one_tmp_data[18] == i + 1) one_tmp_data[18] = 0;
-                    else if (one_tmp_data[18] > i + 1) one_tmp_data[18]--;
-                    if (one_tmp_data[21] == i + 1) one_tmp_data[21] = 0;
-                    else if (one_tmp_data[21] > i + 1) one_tmp_data[21]--;
+                    if (scene[18] == i + 1) scene[18] = 0;
+                    else if (scene[18] > i + 1) scene[18]--;
+                    if (scene[21] == i + 1) scene[21] = 0;
+                    else if (scene[21] > i + 1) scene[21]--;
                     for(k = 24; k < 29; k++)
                     {
-                        if (one_tmp_data[k] == i + 1) one_tmp_data[k] = 0;
-                        else if (one_tmp_data[k] > i + 1) one_tmp_data[k]--;
+                        if (scene[k] == i + 1) scene[k] = 0;
+                        else if (scene[k] > i + 1) scene[k]--;
                     }
-                 ByteCopy(ref 总工程, 20512 + 32 * j, ref one_tmp_data, 0, 32);
+                 ByteCopy(ref 总工程, 20512 + 32 * j, ref scene, 0, 32);
                 }
 
             }
@@ -302,11 +302,11 @@ namespace WindowsFormsApplication1
         {
             tabControl1.SelectedIndex = 0;
             素材区.SelectedIndex = 拖拽素材列表 - 1;
-            ListView temp;
+            ListView source;
             ListView target;
             if (拖拽素材列表 == 1)
             {
-                temp = 动作层素材1;
+                source = 动作层素材1;
                 target = 动作层素材2;
                 if (动作层素材1.SelectedItems[0].ForeColor == Color.Blue)
                 {
@@ -316,15 +316,15 @@ namespace WindowsFormsApplication1
             }
             else if(拖拽素材列表 == 2)
             {
-                temp = 效果层素材1;
+                source = 效果层素材1;
                 target = 效果层素材2;
             }
             else 
             {
-                temp = 滑步跑马素材1;
+                source = 滑步跑马素材1;
                 target = 滑步跑马素材2;
             }
-            素材修改.Tag = temp.SelectedItems[0].Text;
+            素材修改.Tag = source.SelectedItems[0].Text;
             foreach (ListViewItem item in target.Items)
             {
 
@@ -348,24 +348,24 @@ namespace WindowsFormsApplication1
 
         private void button18_Click(object sender, EventArgs e)
         {
-            OpenFileDialog F = new OpenFileDialog();
+            OpenFileDialog dialog = new OpenFileDialog();
 
-            F.Title = "请选择要打开的文件";//文件打开框的标题
-            F.Multiselect = false;//设为不可以多选
-            F.Filter = "红外码文件|*.ird";//文件后缀名
-            F.FilterIndex = 2;
-            F.RestoreDirectory = true;
+            dialog.Title = "请选择要打开的文件";//文件打开框的标题
+            dialog.Multiselect = false;//设为不可以多选
+            dialog.Filter = "红外码文件|*.ird";//文件后缀名
+            dialog.FilterIndex = 2;
+            dialog.RestoreDirectory = true;
 
-            if (F.ShowDialog() == DialogResult.OK)
+            if (dialog.ShowDialog() == DialogResult.OK)
             {
-                filePath = F.FileName;//生成文件全路径名字符串
+                filePath = dialog.FileName;//生成文件全路径名字符串
                 using (FileStream fs = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Read))
                 {
                  
-                    Byte[] infbyte = new Byte[0];
-                    Array.Resize(ref infbyte, (int)fs.Length);
-                    int r = fs.Read(infbyte, 0, (int)fs.Length);                           
-                    ByteCopy(ref 总工程, 0x4000, infbyte, 0, infbyte.Length);
+                    Byte[] irCodes = new Byte[0];
+                    Array.Resize(ref irCodes, (int)fs.Length);
+                    int readCount = fs.Read(irCodes, 0, (int)fs.Length);                           
+                    ByteCopy(ref 总工程, 0x4000, irCodes, 0, irCodes.Length);
                     加载红外码();
                 }
             }
@@ -374,47 +374,47 @@ namespace WindowsFormsApplication1
 
         private void 加载墙板码()
         {
-            Byte[] inf=new Byte[512];
-            ByteCopy(ref inf, 0, 总工程, 0x400, inf.Length);
-            Byte[] temp = new Byte[3];
-            ByteCopy(ref temp, 0, inf, 0, 3);
-            String Encode = System.Text.Encoding.Default.GetString(temp);
-            int sum = 0;
-            sum = ByteCopy(sum,inf, 0x05, 2);
-            qmb.Text = Encode + " " + (sum * 100).ToString();
+            Byte[] codes=new Byte[512];
+            ByteCopy(ref codes, 0, 总工程, 0x400, codes.Length);
+            Byte[] header = new Byte[3];
+            ByteCopy(ref header, 0, codes, 0, 3);
+            String name = System.Text.Encoding.Default.GetString(header);
+            int value = 0;
+            value = ByteCopy(value,codes, 0x05, 2);
+            qmb.Text = name + " " + (value * 100).ToString();
         }
         private void 加载点歌码()
         {
-            Byte[] inf = new Byte[512];
-            ByteCopy(ref inf, 0, 总工程, 0x800, inf.Length);
-            Byte[] temp = new Byte[3];
-            ByteCopy(ref temp, 0, inf, 0, 3);
-            String Encode = System.Text.Encoding.Default.GetString(temp);
-            int sum = 0;
-            sum = ByteCopy(sum, inf, 7, 2);
-            cmb.Text = Encode + " " + (sum * 100).ToString();
+            Byte[] codes = new Byte[512];
+            ByteCopy(ref codes, 0, 总工程, 0x800, codes.Length);
+            Byte[] header = new Byte[3];
+            ByteCopy(ref header, 0, codes, 0, 3);
+            String name = System.Text.Encoding.Default.GetString(header);
+            int value = 0;
+            value = ByteCopy(value, codes, 7, 2);
+            cmb.Text = name + " " + (value * 100).ToString();
         }
         private void 加载红外码()
         {
 
-            Byte[] inf = new Byte[512];
-            ByteCopy(ref inf, 0, 总工程, 0x4000, inf.Length);
-            Byte[] temp = new Byte[3];
-            ByteCopy(ref temp, 0, inf, 0, 3);
-            String Encode = System.Text.Encoding.Default.GetString(temp);
-            int sum = inf[3];
-            ird.Text = Encode + " " + sum.ToString("X2");
+            Byte[] codes = new Byte[512];
+            ByteCopy(ref codes, 0, 总工程, 0x4000, codes.Length);
+            Byte[] header = new Byte[3];
+            ByteCopy(ref header, 0, codes, 0, 3);
+            String name = System.Text.Encoding.Default.GetString(header);
+            int value = codes[3];
+            ird.Text = name + " " + value.ToString("X2");
         }
         private void button19_Click(object sender, EventArgs e)
         {
             SendDate.Enabled = false;
-            墙板码导入 C = new 墙板码导入(this);
-            ByteCopy(ref C.墙板码值, 0, 总工程, 0x0400, 0x200);
-            ByteCopy(ref C.串口码值, 0, 总工程, 0x0800, 0x200);
-            C.tabControl1.SelectedIndex = 2;
-            C.ShowDialog();
-            ByteCopy(ref 总工程, 0x0400, C.墙板码值, 0, 0x200);
-            ByteCopy(ref 总工程, 0x0800, C.串口码值, 0, 0x200);
+            墙板码导入 dialog = new 墙板码导入(this);
+            ByteCopy(ref dialog.墙板码值, 0, 总工程, 0x0400, 0x200);
+            ByteCopy(ref dialog.串口码值, 0, 总工程, 0x0800, 0x200);
+            dialog.tabControl1.SelectedIndex = 2;
+            dialog.ShowDialog();
+            ByteCopy(ref 总工程, 0x0400, dialog.墙板码值, 0, 0x200);
+            ByteCopy(ref 总工程, 0x0800, dialog.串口码值, 0, 0x200);
             SendDate.Enabled = true;
             加载点歌码();
             加载墙板码();
@@ -423,13 +423,13 @@ namespace WindowsFormsApplication1
         private void button20_Click(object sender, EventArgs e)
         {
             SendDate.Enabled = false;
-            墙板码导入 C = new 墙板码导入(this);
-            ByteCopy(ref C.墙板码值, 0, 总工程, 0x0400, 0x200);
-            ByteCopy(ref C.串口码值, 0, 总工程, 0x0800, 0x200);
-            C.tabControl1.SelectedIndex = 0;
-            C.ShowDialog();
-            ByteCopy(ref 总工程, 0x0400, C.墙板码值, 0, 0x200);
-            ByteCopy(ref 总工程, 0x0800, C.串口码值, 0, 0x200);
+            墙板码导入 dialog = new 墙板码导入(this);
+            ByteCopy(ref dialog.墙板码值, 0, 总工程, 0x0400, 0x200);
+            ByteCopy(ref dialog.串口码值, 0, 总工程, 0x0800, 0x200);
+            dialog.tabControl1.SelectedIndex = 0;
+            dialog.ShowDialog();
+            ByteCopy(ref 总工程, 0x0400, dialog.墙板码值, 0, 0x200);
+            ByteCopy(ref 总工程, 0x0800, dialog.串口码值, 0, 0x200);
             SendDate.Enabled = true;
             加载墙板码();
             加载点歌码();
@@ -497,9 +497,9 @@ namespace WindowsFormsApplication1
         {
             if (已选灯具列表.SelectedItems.Count > 0)
             {
-                string Encode;
+                string address;
                 string 分组;
-                int i;
+                int channel;
                 int index =已选灯具列表.SelectedItems[0].Index;
                 byte[] 灯地址;
                 灯地址 = new Byte[128];
@@ -508,22 +508,22 @@ namespace WindowsFormsApplication1
                 动态参数 = new Byte[16];
                 ByteCopy(ref 动态参数, 0, 素材文件, 176, 16);
 
-                for (int i2 = 0; i2 < 已选灯具列表.SelectedItems.Count; i2++)
+                for (int n = 0; n < 已选灯具列表.SelectedItems.Count; n++)
                 {
-                    Encode = 已选灯具列表.SelectedItems[i2].Text;
-                    Encode = Encode.Replace(" ", null);
-                    分组 = Encode.Substring(0, 1);
-                    Encode = Encode.Substring(0, Encode.IndexOf('-'));
-                    Encode = Regex.Replace(Encode, @"[^\d]*", "");
-                    i = int.Parse(Encode);
-                    if (分组 == "B") i += 512;
-                    if (分组 == "C") i += 1024;
-                    if (分组 == "D") i += 1536;
-                    for (int i_ = 0; i_ < 64; i_++)
+                    address = 已选灯具列表.SelectedItems[n].Text;
+                    address = address.Replace(" ", null);
+                    分组 = address.Substring(0, 1);
+                    address = address.Substring(0, address.IndexOf('-'));
+                    address = Regex.Replace(address, @"[^\d]*", "");
+                    channel = int.Parse(address);
+                    if (分组 == "B") channel += 512;
+                    if (分组 == "C") channel += 1024;
+                    if (分组 == "D") channel += 1536;
+                    for (int slot = 0; slot < 64; slot++)
                     {
-                        int Buffer = 0;
-                        Buffer = ByteCopy(Buffer, 灯地址, i_ * 2, 2);
-                        if (Buffer + 1 == i)
+                        int slotAddress = 0;
+                        slotAddress = ByteCopy(slotAddress, 灯地址, slot * 2, 2);
+                        if (slotAddress + 1 == channel)
                         {
                             for (int j = 0; j < 16; j++)
                             {
@@ -531,14 +531,14 @@ namespace WindowsFormsApplication1
                                 {
                                     if (动态参数[j] == 13)//x
                                     {
-                                        for (int j_ = 0; j_ < ListStep.Items.Count; j_++)
+                                        for (int step = 0; step < ListStep.Items.Count; step++)
                                         {
-                                            int temp = 中心偏移[中心配置.SelectedIndex * 0x800 + i] * 2;
-                                            if (temp==0) temp = 185;//供过渡时
-                                            temp = temp - 素材文件[1024 + 16 * i_ + j + j_ * 1024];
-                                            if (temp > 255) temp = 255;
-                                            if (temp < 0) temp = 0;
-                                            素材文件[1024 + 16 * i_ + j + j_ * 1024] = (byte)temp;
+                                            int value = 中心偏移[中心配置.SelectedIndex * 0x800 + channel] * 2;
+                                            if (value==0) value = 185;//供过渡时
+                                            value = value - 素材文件[1024 + 16 * slot + j + step * 1024];
+                                            if (value > 255) value = 255;
+                                            if (value < 0) value = 0;
+                                            素材文件[1024 + 16 * slot + j + step * 1024] = (byte)value;
 
                                         }
                                     }
@@ -560,9 +560,9 @@ namespace WindowsFormsApplication1
         {
             if (已选灯具列表.SelectedItems.Count > 0)
             {
-                string Encode;
+                string address;
                 string 分组;
-                int i;
+                int channel;
                 int index = 已选灯具列表.SelectedItems[0].Index;
                 byte[] 灯地址;
                 灯地址 = new Byte[128];
@@ -571,22 +571,22 @@ namespace WindowsFormsApplication1
                 动态参数 = new Byte[16];
                 ByteCopy(ref 动态参数, 0, 素材文件, 176, 16);
 
-                for (int i2 = 0; i2 < 已选灯具列表.SelectedItems.Count; i2++)
+                for (int n = 0; n < 已选灯具列表.SelectedItems.Count; n++)
                 {
-                    Encode = 已选灯具列表.SelectedItems[i2].Text;
-                    Encode = Encode.Replace(" ", null);
-                    分组 = Encode.Substring(0, 1);
-                    Encode = Encode.Substring(0, Encode.IndexOf('-'));
-                    Encode = Regex.Replace(Encode, @"[^\d]*", "");
-                    i = int.Parse(Encode);
-                    if (分组 == "B") i += 512;
-                    if (分组 == "C") i += 1024;
-                    if (分组 == "D") i += 1536;
-                    for (int i_ = 0; i_ < 64; i_++)
+                    address = 已选灯具列表.SelectedItems[n].Text;
+                    address = address.Replace(" ", null);
+                    分组 = address.Substring(0, 1);
+                    address = address.Substring(0, address.IndexOf('-'));
+                    address = Regex.Replace(address, @"[^\d]*", "");
+                    channel = int.Parse(address);
+                    if (分组 == "B") channel += 512;
+                    if (分组 == "C") channel += 1024;
+                    if (分组 == "D") channel += 1536;
+                    for (int slot = 0; slot < 64; slot++)
                     {
-                        int Buffer = 0;
-                        Buffer = ByteCopy(Buffer, 灯地址, i_ * 2, 2);
-                        if (Buffer + 1 == i)
+                        int slotAddress = 0;
+                        slotAddress = ByteCopy(slotAddress, 灯地址, slot * 2, 2);
+                        if (slotAddress + 1 == channel)
                         {
                             for (int j = 0; j < 16; j++)
                             {
@@ -594,14 +594,14 @@ namespace WindowsFormsApplication1
                                 {
                                     if (动态参数[j] == 14)//y
                                     {
-                                        for (int j_ = 0; j_ < ListStep.Items.Count; j_++)
+                                        for (int step = 0; step < ListStep.Items.Count; step++)
                                         {
-                                            int temp = 中心偏移[中心配置.SelectedIndex * 0x800 + i + 1] * 2;
-                                            if (temp == 0) temp = 255;//供过渡时
-                                            temp = temp - 素材文件[1024 + 16 * i_ + j + j_ * 1024];
-                                            if (temp > 255) temp = 255;
-                                            if (temp < 0) temp = 0;
-                                            素材文件[1024 + 16 * i_ + j + j_ * 1024] = (byte)temp;
+                                            int value = 中心偏移[中心配置.SelectedIndex * 0x800 + channel + 1] * 2;
+                                            if (value == 0) value = 255;//供过渡时
+                                            value = value - 素材文件[1024 + 16 * slot + j + step * 1024];
+                                            if (value > 255) value = 255;
+                                            if (value < 0) value = 0;
+                                            素材文件[1024 + 16 * slot + j + step * 1024] = (byte)value;
 
                                         }
                                     }
@@ -675,26 +675,26 @@ namespace WindowsFormsApplication1
 
         private void button24_Click(object sender, EventArgs e)
         {
-            OpenFileDialog F = new OpenFileDialog();
-            F.Title = "请选择要打开的文件";//文件打开框的标题
-            F.Multiselect = false;//设为不可以多选
-            F.Filter = "灯库文件|*.dkf";//文件后缀名
-            F.FilterIndex = 2;
-            F.RestoreDirectory = true;
-            if (F.ShowDialog() == DialogResult.OK)
+            OpenFileDialog dialog = new OpenFileDialog();
+            dialog.Title = "请选择要打开的文件";//文件打开框的标题
+            dialog.Multiselect = false;//设为不可以多选
+            dialog.Filter = "灯库文件|*.dkf";//文件后缀名
+            dialog.FilterIndex = 2;
+            dialog.RestoreDirectory = true;
+            if (dialog.ShowDialog() == DialogResult.OK)
             {
-                filePath = F.FileName;//生成文件全路径名字符串
-                fileName = F.SafeFileName;
+                filePath = dialog.FileName;//生成文件全路径名字符串
+                fileName = dialog.SafeFileName;
                 type = Path.GetExtension(fileName);
                 textBox2.Text = fileName;
                 using (FileStream fs = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Read))
                 {
                     临时属性.Items.Clear();
-                    byte[] infbyte = new byte[fs.Length];
-                    int r = fs.Read(infbyte, 0, (int)fs.Length);//读入该文件  
+                    byte[] library = new byte[fs.Length];
+                    int readCount = fs.Read(library, 0, (int)fs.Length);//读入该文件  
                     fs.Close();
-                    int mptycode = infbyte[3];
-                    ByteCopy(ref 临时灯库, 0, infbyte, 0, infbyte.Length);
+                    int channelCount = library[3];
+                    ByteCopy(ref 临时灯库, 0, library, 0, library.Length);
                     comboBox4.Text = 临时灯库[3].ToString();
                     加载临时属性();         
                     
@@ -728,18 +728,18 @@ namespace WindowsFormsApplication1
             string path = Path.GetDirectoryName(文件路径) + "\\素材\\自定义.txt";
             if (File.Exists(path))
             {
-                Encoding ecod = Encoding.GetEncoding("GB2312");
+                Encoding encoding = Encoding.GetEncoding("GB2312");
                 int j = 0;
-                foreach (var sr in File.ReadLines(path, ecod))
+                foreach (var line in File.ReadLines(path, encoding))
                 {
                     if (j >= 自定义素材.Length)
                     {
                         break;
                     }
-                    Console.WriteLine(sr);
-                    自定义素材[j] = sr;
-                    lTrackBar1.自定义[j] = sr;
-                    lTrackBar2.自定义[j] = sr;
+                    Console.WriteLine(line);
+                    自定义素材[j] = line;
+                    lTrackBar1.自定义[j] = line;
+                    lTrackBar2.自定义[j] = line;
 
                     if(自定义素材[j] != "")listView1.Items.Add(自定义素材[j], VA_NAMES_COUNT + 1);
                     j++;
@@ -781,12 +781,12 @@ namespace WindowsFormsApplication1
 
 
             string strFilePath = Path.GetDirectoryName(文件路径) + "\\素材\\自定义.txt";
-            Encoding ecod = Encoding.GetEncoding("GB2312");
+            Encoding encoding = Encoding.GetEncoding("GB2312");
             string content = "";
             try
             {
                 // 写入文件
-                File.WriteAllText(strFilePath, content, ecod);
+                File.WriteAllText(strFilePath, content, encoding);
                 Console.WriteLine("文件写入成功！");
             }
             catch (Exception ex)
@@ -795,10 +795,10 @@ namespace WindowsFormsApplication1
             }
             try
             {
-                foreach (string sa in 自定义素材)
+                foreach (string customName in 自定义素材)
                 {
-                    if(sa != "")
-                    File.AppendAllText(strFilePath, sa + "\r\n", ecod);
+                    if(customName != "")
+                    File.AppendAllText(strFilePath, customName + "\r\n", encoding);
                 }
             }
             catch (Exception ex)
@@ -808,22 +808,22 @@ namespace WindowsFormsApplication1
         }
         private void 保存中心偏移配置()
         {
-            SaveFileDialog F = new SaveFileDialog();
-            F.FileName = Path.GetDirectoryName(label27.Text) + "\\中心偏移配置.txt";
-            FileStream fs = new FileStream(F.FileName, FileMode.Create, System.IO.FileAccess.Write, FileShare.None);
+            SaveFileDialog dialog = new SaveFileDialog();
+            dialog.FileName = Path.GetDirectoryName(label27.Text) + "\\中心偏移配置.txt";
+            FileStream fs = new FileStream(dialog.FileName, FileMode.Create, System.IO.FileAccess.Write, FileShare.None);
             fs.Write(中心偏移, 0, 中心偏移.Length);
             fs.Close();
         }
         private void 加载中心偏移配置()
         {
-            OpenFileDialog F = new OpenFileDialog();
-            F.FileName = label27.Text;
-            fileName = F.SafeFileName;
-            F.FileName = Path.GetDirectoryName(label27.Text) + "\\中心偏移配置.txt";
-            using (FileStream fs = new FileStream(F.FileName, FileMode.OpenOrCreate, FileAccess.Read))
+            OpenFileDialog dialog = new OpenFileDialog();
+            dialog.FileName = label27.Text;
+            fileName = dialog.SafeFileName;
+            dialog.FileName = Path.GetDirectoryName(label27.Text) + "\\中心偏移配置.txt";
+            using (FileStream fs = new FileStream(dialog.FileName, FileMode.OpenOrCreate, FileAccess.Read))
             {
                 中心偏移 = new byte[fsize * 10];
-                int g = fs.Read(中心偏移, 0, (int)fs.Length);
+                int readCount = fs.Read(中心偏移, 0, (int)fs.Length);
             }
         }
         private void 加载临时属性()
@@ -845,11 +845,11 @@ namespace WindowsFormsApplication1
                 {
                     if (listView1.SelectedItems[0].ImageIndex == VA_NAMES_COUNT && label27.Text.Length >5)
                     {
-                        添加 A = new 添加();
+                        添加 dialog = new 添加();
 
-                        A.ShowDialog();
+                        dialog.ShowDialog();
                         listView1.Items[listView1.Items.Count - 1].Remove();
-                        listView1.Items.Add(A.Tname.Text);
+                        listView1.Items.Add(dialog.Tname.Text);
                         listView1.Items.Add("添加新属性", VA_NAMES_COUNT);
                         保存自定义参数();
                     }
@@ -878,14 +878,14 @@ namespace WindowsFormsApplication1
 
         private void button25_Click(object sender, EventArgs e)
         {
-            SaveFileDialog F = new SaveFileDialog();
-            F.FileName = textBox2.Text;//另存为
-            F.Filter = "灯库文件|*.dkf";//文件后缀名
-            F.FilterIndex = 2;
-            F.RestoreDirectory = true;
-            if (F.ShowDialog() == DialogResult.OK)
+            SaveFileDialog dialog = new SaveFileDialog();
+            dialog.FileName = textBox2.Text;//另存为
+            dialog.Filter = "灯库文件|*.dkf";//文件后缀名
+            dialog.FilterIndex = 2;
+            dialog.RestoreDirectory = true;
+            if (dialog.ShowDialog() == DialogResult.OK)
             {
-                FileStream fs = new FileStream(F.FileName, FileMode.Create, System.IO.FileAccess.Write, FileShare.None);
+                FileStream fs = new FileStream(dialog.FileName, FileMode.Create, System.IO.FileAccess.Write, FileShare.None);
                 fs.Write(临时灯库, 0, 临时灯库.Length);
                 fs.Close();
             }
@@ -906,37 +906,37 @@ namespace WindowsFormsApplication1
 
         private void 修改ToolStripMenuItem_Click_1(object sender, EventArgs e)
         {
-            ListView temp;
+            ListView list;
             Label label = (Label)素材删除.Tag;
             tabControl1.SelectedIndex = 0;
 
             if (label.BackColor == 动作颜色)
             {
-                temp = 动作层素材2;
+                list = 动作层素材2;
                 素材区.SelectedIndex = 0;
             }
             else if (label.BackColor == 效果颜色)
             {
-                temp = 效果层素材2;
+                list = 效果层素材2;
                 素材区.SelectedIndex = 1;
             }
             else if (label.BackColor == 录制颜色)
             {
-                temp = 录制列表;
+                list = 录制列表;
                 tabControl1.SelectedIndex = 1;
             }
             else
             {
-                temp = 滑步跑马素材2;
+                list = 滑步跑马素材2;
                 素材区.SelectedIndex = 2;
             }
-            temp.Focus();
+            list.Focus();
             素材修改.Tag = label.Text;
-            foreach (ListViewItem item in temp.Items)
+            foreach (ListViewItem item in list.Items)
             {
                 if (item.SubItems[1].Text == 素材修改.Tag.ToString())
                 {
-                    temp.SelectedItems.Clear();
+                    list.SelectedItems.Clear();
                     item.Selected = true;
                     item.EnsureVisible();
                     break;
