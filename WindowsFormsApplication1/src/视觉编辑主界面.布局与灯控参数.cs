@@ -242,21 +242,21 @@ namespace WindowsFormsApplication1
             {
                     
                     Rectangle rect = tabControl1.GetTabRect(k);
-                    string temp;
+                    string resourceName;
                     if (tabControl1.SelectedIndex == k)
                     {
-                        temp = "按下凹" + tabControl1.TabPages[k].Text;
+                        resourceName = "按下凹" + tabControl1.TabPages[k].Text;
                     }
                     else
                     {
-                        temp = "弹起" + this.tabControl1.TabPages[k].Text;
+                        resourceName = "弹起" + this.tabControl1.TabPages[k].Text;
                     }
                 try
                 {
-                    Object obj = WindowsFormsApplication1.Resources.Resource1.ResourceManager.GetObject(temp);
-                    Bitmap myImage = (Bitmap)obj;
-                    Bitmap tempImage = new Bitmap(myImage);
-                    TextureBrush TxBrush = new TextureBrush(tempImage, new Rectangle(0, 0, 177, 62));
+                    Object resource = WindowsFormsApplication1.Resources.Resource1.ResourceManager.GetObject(resourceName);
+                    Bitmap myImage = (Bitmap)resource;
+                    Bitmap image = new Bitmap(myImage);
+                    TextureBrush TxBrush = new TextureBrush(image, new Rectangle(0, 0, 177, 62));
                     // The texture is shifted by the tab index times the item width, so the image
                     // origin lines up with that tab's rectangle.
                     TxBrush.TranslateTransform(2 + k * tabControl1.ItemSize.Width, 2);
@@ -303,9 +303,9 @@ namespace WindowsFormsApplication1
                 音频自动场景.Checked = false;
                 // Each of the 24 scene bytes at offset 192 packs the enable flag in bit 0 and the
                 // return-time index in the high nibble.
-                byte[] temp1 = new byte[24];
+                byte[] sceneFlags = new byte[24];
         ByteCopy(场景调光使能, 0, 总工程, 192, 24);
-            ByteCopy(temp1, 0, 总工程 , 192, 24);
+            ByteCopy(sceneFlags, 0, 总工程 , 192, 24);
 
 
             // The change handlers are detached while the grids are filled from code, so loading
@@ -317,22 +317,22 @@ namespace WindowsFormsApplication1
             for (int i = 1; i <= 24; i++)
             {
                 
-                int temp = temp1[i - 1] & 1;
-                if (temp == 1)
+                int enabled = sceneFlags[i - 1] & 1;
+                if (enabled == 1)
                 {
                     dataGridView1[i, 0].Value = qiyong;
                 }
                 else dataGridView1[i, 0].Value = jinyong;
-                int temp2 = temp1[i - 1];
+                int flags = sceneFlags[i - 1];
                 if (i <= 12)
                 {
 
-                    返回1_12[i, 0].Value = 返回时间索引(temp2 >> 4);
+                    返回1_12[i, 0].Value = 返回时间索引(flags >> 4);
 
                 }
                 else
                 {
-                    返回13_24.Rows[0].Cells[i - 12].Value = 返回时间索引(temp2 >> 4);
+                    返回13_24.Rows[0].Cells[i - 12].Value = 返回时间索引(flags >> 4);
                 }
             }
             ByteCopy(场景调光使能, 0, 总工程, 192, 24);
@@ -426,16 +426,16 @@ namespace WindowsFormsApplication1
                     // and stored 0-based, and B, C and D add 512, 1024 and 1536. For example,
                     // "B12-..." becomes 11 + 512 = 523.
                     String 灯具地址 = lightnames[i].Name.Replace(" ", "");
-                    string temp1 = 灯具地址.Substring(0, 1);
+                    string 分组 = 灯具地址.Substring(0, 1);
                     灯具地址 = 灯具地址.Substring(0, 灯具地址.IndexOf('-'));
                     灯具地址 = Regex.Replace(灯具地址, @"[^\d]*", "");
-                    int temp = int.Parse(灯具地址) - 1;
-                    if (temp1 == "B") temp += 512;
-                    if (temp1 == "C") temp += 1024;
-                    if (temp1 == "D") temp += 1536;
+                    int 地址值 = int.Parse(灯具地址) - 1;
+                    if (分组 == "B") 地址值 += 512;
+                    if (分组 == "C") 地址值 += 1024;
+                    if (分组 == "D") 地址值 += 1536;
                     // Addresses are stored as 2-byte entries from offset 48, and byte 33 holds
                     // their count.
-                    ByteCopy(素材文件, 48 + j * 2, temp, 2);
+                    ByteCopy(素材文件, 48 + j * 2, 地址值, 2);
                     j++;
                 }
                 素材文件[33] = (byte)j;
@@ -444,25 +444,25 @@ namespace WindowsFormsApplication1
                 // is active.
                 if (!(动作层素材2.SelectedItems.Count <= 1&&效果层素材2.SelectedItems.Count<=1&&滑步跑马素材2.SelectedItems.Count<=1)||宏素材.SelectedItems.Count>1)
                 {//如果只选中了一个素材，则只保存本素材，如果选中多个素材，则保存所有素材
-                    ListView temp2 = new ListView();
+                    ListView 列表 = new ListView();
 
                     if (选中素材列表 == 1)
                     {
-                        temp2 = 动作层素材2;
+                        列表 = 动作层素材2;
                     }
                     if (选中素材列表 == 2)
                     {
-                        temp2 = 效果层素材2;
+                        列表 = 效果层素材2;
                     }
                     if (选中素材列表 == 3)
                     {
-                        temp2 = 滑步跑马素材2;
+                        列表 = 滑步跑马素材2;
                     }
                     if (选中素材列表 == 4)
                     {
-                        temp2 = 宏素材;
+                        列表 = 宏素材;
                     }
-                    int count = temp2.SelectedItems.Count;      //保存多个素材
+                    int count = 列表.SelectedItems.Count;      //保存多个素材
                     for (int i = 0; i < count; i++)
                     {
                         string 素材名 = "";
@@ -486,18 +486,18 @@ namespace WindowsFormsApplication1
                             素材名 = 宏素材.SelectedItems[i].SubItems[1].Text;
                             素材名 = 素材名 + ".SOB";
                         }
-                        OpenFileDialog openFileDialog1 = new OpenFileDialog();//用于读取文件夹中素材的类
-                        openFileDialog1.FileName = (选中素材列表 == 4 ? 根目录 + "\\宏素材\\" : Path.GetDirectoryName(文件路径) + "\\素材\\") + 素材名;
+                        OpenFileDialog pathDialog = new OpenFileDialog();//用于读取文件夹中素材的类
+                        pathDialog.FileName = (选中素材列表 == 4 ? 根目录 + "\\宏素材\\" : Path.GetDirectoryName(文件路径) + "\\素材\\") + 素材名;
 
                         byte[] 素材文件 = new byte[1];
 
-                        string fileFullName = openFileDialog1.FileName;
+                        string fileFullName = pathDialog.FileName;
 
-                        using (FileStream fs3 = new FileStream(fileFullName, FileMode.OpenOrCreate, FileAccess.Read))
+                        using (FileStream stream = new FileStream(fileFullName, FileMode.OpenOrCreate, FileAccess.Read))
                         {
-                            素材文件 = new byte[fs3.Length];
-                            int data_length = fs3.Read(素材文件, 0, ((int)fs3.Length));
-                            fs3.Close();
+                            素材文件 = new byte[stream.Length];
+                            int data_length = stream.Read(素材文件, 0, ((int)stream.Length));
+                            stream.Close();
                             // An empty file stops the whole save, including any remaining selected
                             // files. Because of OpenOrCreate, a missing file is first created
                             // empty.
@@ -506,25 +506,25 @@ namespace WindowsFormsApplication1
                             for (int k = 0; k < lightnames.Count && j < 64; k++)
                             {
                                 String 灯具地址 = lightnames[k].Name.Replace(" ", "");
-                                string temp1 = 灯具地址.Substring(0, 1);
+                                string 分组 = 灯具地址.Substring(0, 1);
                                 灯具地址 = 灯具地址.Substring(0, 灯具地址.IndexOf('-'));
                                 灯具地址 = Regex.Replace(灯具地址, @"[^\d]*", "");
-                                int temp = int.Parse(灯具地址) - 1;
-                                if (temp1 == "B") temp += 512;
-                                if (temp1 == "C") temp += 1024;
-                                if (temp1 == "D") temp += 1536;
-                                ByteCopy(素材文件, 48 + j * 2, temp, 2);
+                                int 地址值 = int.Parse(灯具地址) - 1;
+                                if (分组 == "B") 地址值 += 512;
+                                if (分组 == "C") 地址值 += 1024;
+                                if (分组 == "D") 地址值 += 1536;
+                                ByteCopy(素材文件, 48 + j * 2, 地址值, 2);
                                 j++;
                             }
                             素材文件[33] = (byte)j;
                         }
-                        DirectoryInfo theFolder2 = new DirectoryInfo(fileFullName);
-                        SaveFileDialog saveFileDialog1 = new SaveFileDialog();
-                        saveFileDialog1.FileName = fileFullName;
-                        byte[] 写入的byte2 = new byte[saveFileDialog1.FileName.Length];
+                        DirectoryInfo folder = new DirectoryInfo(fileFullName);
+                        SaveFileDialog saveDialog = new SaveFileDialog();
+                        saveDialog.FileName = fileFullName;
+                        byte[] nameBuffer = new byte[saveDialog.FileName.Length];
                         // FileMode.Create truncates the file, so the entire buffer read above is
                         // rewritten.
-                        FileStream aFile = new FileStream(saveFileDialog1.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
+                        FileStream output = new FileStream(saveDialog.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
                         // Byte 34 holds the occupied channel count. An empty or non-numeric text box
                         // stores 0.
                         int 占用;
@@ -532,8 +532,8 @@ namespace WindowsFormsApplication1
                             素材文件[34] = (byte)占用;
                         else
                             素材文件[34] = 0;
-                        aFile.Write(素材文件, 0, 素材文件.Length);
-                        aFile.Close();
+                        output.Write(素材文件, 0, 素材文件.Length);
+                        output.Close();
 
                     }
                 }
@@ -558,19 +558,19 @@ namespace WindowsFormsApplication1
                     {
                         string 灯具地址 = 已选灯具列表.SelectedItems[0].Text;
                         灯具地址 = 灯具地址.Replace(" ", "");
-                        string temp3 = 灯具地址.Substring(0, 1);
+                        string 分组 = 灯具地址.Substring(0, 1);
                         灯具地址 = 灯具地址.Substring(0, 灯具地址.IndexOf('-'));
                         灯具地址 = Regex.Replace(灯具地址, @"[^\d]*", "");
                         // The fixture number is kept 1-based here and compared with stored address
                         // + 1 below.
-                        int 排序 = int.Parse(灯具地址);
-                        if (temp3 == "B") 排序 += 512;
-                        if (temp3 == "C") 排序 += 1024;
-                        if (temp3 == "D") 排序 += 1536;
-                        byte[] 临时 = new byte[128];
+                        int 灯号 = int.Parse(灯具地址);
+                        if (分组 == "B") 灯号 += 512;
+                        if (分组 == "C") 灯号 += 1024;
+                        if (分组 == "D") 灯号 += 1536;
+                        byte[] 地址表 = new byte[128];
                         // Only the first 128 bytes of the address table are read, which is 64
                         // entries.
-                        ByteCopy(临时, 0, 素材文件, 48, 128);
+                        ByteCopy(地址表, 0, 素材文件, 48, 128);
 
 
 
@@ -579,9 +579,9 @@ namespace WindowsFormsApplication1
                         // not found, j ends equal to the count in byte 33.
                         for (int i = 0; i < 素材文件[33]; i++)
                         {
-                            int temp = 0;
-                            temp = ByteCopy(temp, 临时, i * 2, 2);
-                            if (排序 == temp + 1)
+                            int 地址值 = 0;
+                            地址值 = ByteCopy(地址值, 地址表, i * 2, 2);
+                            if (灯号 == 地址值 + 1)
                             {
                                 break;
                             }
