@@ -89,14 +89,14 @@ namespace WindowsFormsApplication1 {
                 // gives (25 / 8) * 8 + 75 = 99.
                 pos[0] = (pos[0] - 75) / grid * grid + 75;
                 pos[2] = pos[0] + ((Label)sender).Width;
-                List<Control> listed = new List<Control>();
-                List<Control> listed1 = new List<Control>();
-                // listed holds every clip label on the layer. listed1 holds only those in the
+                List<Control> layerClips = new List<Control>();
+                List<Control> rowClips = new List<Control>();
+                // layerClips holds every clip label on the layer. rowClips holds only those in the
                 // sender's current row, which the trim and push checks use.
                 foreach (Control c in 动作层背景.Controls) {
                     if (c is Label) {
-                        listed.Add(c);
-                        if (c.Top == ((Label)sender).Top) listed1.Add(c);
+                        layerClips.Add(c);
+                        if (c.Top == ((Label)sender).Top) rowClips.Add(c);
                     }
                 }
                 bool 梁定位 = true;
@@ -107,41 +107,41 @@ namespace WindowsFormsApplication1 {
                     if (素材选中表.Count > 1) {
                         dx = pos[0] - ((Label)sender).Left;
                         dy = pos[1] - ((Label)sender).Top;
-                        foreach (Label ns in 素材选中表) {
+                        foreach (Label clip in 素材选中表) {
                             // Selected clips are taken out of the obstacle list so that members of
                             // the group never block one another.
-                            listed.Remove(ns);
+                            layerClips.Remove(clip);
                         }
                         // The stops at the left edge and the last or first row are found first,
                         // so each clip is checked at the dx/dy the group moves by.
-                        foreach (Label sc in 素材选中表) {
-                            if ((sc.Left + dx - 75) / grid * grid + 75 < 动作预览.Width) dx = 动作预览.Width - sc.Left;
-                            if ((sc.Top + dy) / 动作刻度.Height > 29) dy = 动作刻度.Height * 29 + 2 - sc.Top;
-                            if (sc.Top + dy < 0) dy = 2 - sc.Top;
+                        foreach (Label clip in 素材选中表) {
+                            if ((clip.Left + dx - 75) / grid * grid + 75 < 动作预览.Width) dx = 动作预览.Width - clip.Left;
+                            if ((clip.Top + dy) / 动作刻度.Height > 29) dy = 动作刻度.Height * 29 + 2 - clip.Top;
+                            if (clip.Top + dy < 0) dy = 2 - clip.Top;
                         }
-                        foreach (Label sc in 素材选中表) {
-                            pos[0] = sc.Left + dx;
+                        foreach (Label clip in 素材选中表) {
+                            pos[0] = clip.Left + dx;
                             pos[0] = (pos[0] - 75) / grid * grid + 75;
-                            pos[1] = sc.Top + dy;
-                            pos[2] = pos[0] + sc.Width;
+                            pos[1] = clip.Top + dy;
+                            pos[2] = pos[0] + clip.Width;
                             pos[0] = (pos[0] - 75) / grid * grid + 75;
                             // A clip stopped at the left edge or the last or first row sets the dx/dy
                             // the group moves by, and is still checked like the others.
                             if (pos[0] < 动作预览.Width) {
                                 pos[0] = 动作预览.Width;
-                                pos[2] = pos[0] + sc.Width;
-                                dx = pos[0] - sc.Left;
+                                pos[2] = pos[0] + clip.Width;
+                                dx = pos[0] - clip.Left;
                             }
                             // Rows are numbered 0 to 29, so 30 rows, and the lowest one is row 29.
                             if (pos[1] / 动作刻度.Height > 29) {
                                 pos[1] = 动作刻度.Height * 29 + 2;
-                                dy = pos[1] - sc.Top;
+                                dy = pos[1] - clip.Top;
                             }
                             if (pos[1] < 0) {
                                 pos[1] = 2;
-                                dy = pos[1] - sc.Top;
+                                dy = pos[1] - clip.Top;
                             }
-                            foreach (Control c in listed) {
+                            foreach (Control c in layerClips) {
                                 // Clips are told apart by their Text, so two labels with the same
                                 // text never collide with each other.
                                 if (c.Top == pos[1] && ((Label)sender).Text != c.Text) {
@@ -150,27 +150,27 @@ namespace WindowsFormsApplication1 {
                                         // partial overlap in another row also blocks it, while a
                                         // partial overlap in the same row pushes the clip to the
                                         // neighbour's edge instead.
-                                        if (c.Left <= pos[0] && c.Left + c.Width >= pos[2] && sc.Top != c.Top) {
+                                        if (c.Left <= pos[0] && c.Left + c.Width >= pos[2] && clip.Top != c.Top) {
                                             梁定位 = false;
                                             break;
                                         }
-                                        if (c.Left >= pos[0] && c.Left + c.Width <= pos[2] && sc.Top != c.Top) {
+                                        if (c.Left >= pos[0] && c.Left + c.Width <= pos[2] && clip.Top != c.Top) {
                                             梁定位 = false;
                                             break;
                                         }
-                                        if (c.Left <= pos[0] && c.Left + c.Width >= pos[2] && sc.Top == c.Top) {
+                                        if (c.Left <= pos[0] && c.Left + c.Width >= pos[2] && clip.Top == c.Top) {
                                             梁定位 = false;
                                             break;
                                         }
-                                        if (c.Left >= pos[0] && c.Left + c.Width <= pos[2] && sc.Top == c.Top) {
+                                        if (c.Left >= pos[0] && c.Left + c.Width <= pos[2] && clip.Top == c.Top) {
                                             梁定位 = false;
                                             break;
                                         }
-                                        if (c.Left > pos[0] && c.Left < pos[2] && sc.Top != c.Top) {
+                                        if (c.Left > pos[0] && c.Left < pos[2] && clip.Top != c.Top) {
                                             梁定位 = false;
                                             break;
                                         }
-                                        if (c.Left + c.Width > pos[0] && c.Left + c.Width < pos[2] && sc.Top != c.Top) {
+                                        if (c.Left + c.Width > pos[0] && c.Left + c.Width < pos[2] && clip.Top != c.Top) {
                                             梁定位 = false;
                                             break;
                                         }
@@ -178,18 +178,18 @@ namespace WindowsFormsApplication1 {
                                         // the clip is pushed so it ends where the neighbour
                                         // begins. This is rejected if the push moves it left of x
                                         // = 75 or into a third clip.
-                                        if (c.Left > pos[0] && c.Left < pos[2] && sc.Top == c.Top) {
-                                            pos[0] = c.Left - sc.Width;
-                                            dx = pos[0] - sc.Left;
-                                            dy = pos[1] - sc.Top;
-                                            pos[2] = pos[0] + sc.Width;
+                                        if (c.Left > pos[0] && c.Left < pos[2] && clip.Top == c.Top) {
+                                            pos[0] = c.Left - clip.Width;
+                                            dx = pos[0] - clip.Left;
+                                            dy = pos[1] - clip.Top;
+                                            pos[2] = pos[0] + clip.Width;
                                             if (pos[0] < 75) {
                                                 梁定位 = false;
                                                 break;
                                             }
-                                            foreach (Control c1 in listed1) {
-                                                if (sc.Text != c1.Text) {
-                                                    if (c1.Left + c1.Width > pos[0] && c1.Left + c1.Width < pos[2]) {
+                                            foreach (Control rowClip in rowClips) {
+                                                if (clip.Text != rowClip.Text) {
+                                                    if (rowClip.Left + rowClip.Width > pos[0] && rowClip.Left + rowClip.Width < pos[2]) {
                                                         层定位 = true;
                                                         break;
                                                     }
@@ -203,18 +203,18 @@ namespace WindowsFormsApplication1 {
                                         // Same row, and the neighbour ends inside the new span:
                                         // the clip is pushed to start at the neighbour's right
                                         // edge, with the same two rejections.
-                                        if (c.Left + c.Width > pos[0] && c.Left + c.Width < pos[2] && sc.Top == c.Top) {
+                                        if (c.Left + c.Width > pos[0] && c.Left + c.Width < pos[2] && clip.Top == c.Top) {
                                             pos[0] = c.Left + c.Width;
-                                            pos[2] = pos[0] + sc.Width;
-                                            dx = pos[0] - sc.Left;
-                                            dy = pos[1] - sc.Top;
+                                            pos[2] = pos[0] + clip.Width;
+                                            dx = pos[0] - clip.Left;
+                                            dy = pos[1] - clip.Top;
                                             if (pos[0] < 75) {
                                                 梁定位 = false;
                                                 break;
                                             }
-                                            foreach (Control c1 in listed1) {
-                                                if (sc.Text != c1.Text) {
-                                                    if (c1.Left > pos[0] && c1.Left < pos[2]) {
+                                            foreach (Control rowClip in rowClips) {
+                                                if (clip.Text != rowClip.Text) {
+                                                    if (rowClip.Left > pos[0] && rowClip.Left < pos[2]) {
                                                         层定位 = true;
                                                         break;
                                                     }
@@ -236,25 +236,25 @@ namespace WindowsFormsApplication1 {
                         // the values from the last clip in the list are applied to the whole
                         // group.
                         if (梁定位) {
-                            foreach (Label ns in 素材选中表) {
-                                pos[0] = ns.Left + dx;
-                                pos[1] = ns.Top + dy;
+                            foreach (Label clip in 素材选中表) {
+                                pos[0] = clip.Left + dx;
+                                pos[1] = clip.Top + dy;
                                 pos[0] = (pos[0] - 75) / grid * grid + 75;
                                 if (pos[0] < 动作预览.Width) pos[0] = 动作预览.Width;
                                 if (pos[1] / 动作刻度.Height > 29) pos[1] = 动作刻度.Height * 29 + 2;
                                 if (pos[1] < 0) pos[1] = 2;
-                                dx = pos[0] - ns.Left;
-                                dy = pos[1] - ns.Top;
+                                dx = pos[0] - clip.Left;
+                                dy = pos[1] - clip.Top;
                             }
-                            foreach (Label ns in 素材选中表) {
-                                ns.Left = ns.Left + dx;
-                                ns.Top = ns.Top + dy;
+                            foreach (Label clip in 素材选中表) {
+                                clip.Left = clip.Left + dx;
+                                clip.Top = clip.Top + dy;
                             }
                         }
                     }
                     else {
                         // Single-clip drag, using the same overlap rules as the group case.
-                        foreach (Control c in listed) {
+                        foreach (Control c in layerClips) {
                             if (c.Top == pos[1] && ((Label)sender).Text != c.Text) {
                                 if (c.Top == pos[1]) {
                                     if (c.Left <= pos[0] && c.Left + c.Width >= pos[2] && ((Label)sender).Top != c.Top) {
@@ -288,9 +288,9 @@ namespace WindowsFormsApplication1 {
                                             梁定位 = false;
                                             break;
                                         }
-                                        foreach (Control c1 in listed1) {
-                                            if (((Label)sender).Text != c1.Text) {
-                                                if (c1.Left + c1.Width > pos[0] && c1.Left + c1.Width < pos[2]) {
+                                        foreach (Control rowClip in rowClips) {
+                                            if (((Label)sender).Text != rowClip.Text) {
+                                                if (rowClip.Left + rowClip.Width > pos[0] && rowClip.Left + rowClip.Width < pos[2]) {
                                                     层定位 = true;
                                                     break;
                                                 }
@@ -308,9 +308,9 @@ namespace WindowsFormsApplication1 {
                                             梁定位 = false;
                                             break;
                                         }
-                                        foreach (Control c1 in listed1) {
-                                            if (((Label)sender).Text != c1.Text) {
-                                                if (c1.Left > pos[0] && c1.Left < pos[2]) {
+                                        foreach (Control rowClip in rowClips) {
+                                            if (((Label)sender).Text != rowClip.Text) {
+                                                if (rowClip.Left > pos[0] && rowClip.Left < pos[2]) {
                                                     层定位 = true;
                                                     break;
                                                 }
@@ -338,13 +338,13 @@ namespace WindowsFormsApplication1 {
                 // clip in the row. If another clip would be fully swallowed, the resize is
                 // refused.
                 if (缩放边框 == 2) {
-                    int wsize = p层.X - ((Label)sender).Left;
+                    int newWidth = p层.X - ((Label)sender).Left;
                     pos[0] = ((Label)sender).Left;
-                    pos[2] = pos[0] + wsize;
-                    foreach (Control c in listed1) {
+                    pos[2] = pos[0] + newWidth;
+                    foreach (Control c in rowClips) {
                         if (((Label)sender).Text != c.Text) {
                             if (c.Left > pos[0] && c.Left < pos[2]) {
-                                wsize = c.Left - pos[0];
+                                newWidth = c.Left - pos[0];
                             }
                             if (c.Left > pos[0] && c.Left + c.Width < pos[2]) {
                                 层定位 = true;
@@ -357,12 +357,12 @@ namespace WindowsFormsApplication1 {
                     }
                     // The width is rounded down to the grid, with one grid step as the minimum.
                     // For example, a 20-pixel width on an 8-pixel grid becomes 16.
-                    wsize = wsize / grid * grid;
-                    if (wsize < grid) {
-                        wsize = grid;
+                    newWidth = newWidth / grid * grid;
+                    if (newWidth < grid) {
+                        newWidth = grid;
                     }
                     if (梁定位) {
-                        ((Label)sender).Width = wsize;
+                        ((Label)sender).Width = newWidth;
                     }
                 }
                 // Left-edge resize: the right edge stays fixed and the left edge snaps to the
@@ -371,12 +371,12 @@ namespace WindowsFormsApplication1 {
                     pos[0] = (p层.X - 75) / grid * grid + 75;
                     if (pos[0] < 75) pos[0] = 75;
                     pos[2] = ((Label)sender).Left + ((Label)sender).Width;
-                    int wsize = pos[2] - pos[0];
-                    foreach (Control c in listed1) {
+                    int newWidth = pos[2] - pos[0];
+                    foreach (Control c in rowClips) {
                         if (((Label)sender).Text != c.Text) {
                             if (c.Left + c.Width > pos[0] && c.Left + c.Width < pos[2]) {
                                 pos[0] = c.Left + c.Width;
-                                wsize = pos[2] - pos[0];
+                                newWidth = pos[2] - pos[0];
                             }
                             if (c.Left > pos[0] && c.Left + c.Width < pos[2]) {
                                 层定位 = true;
@@ -387,16 +387,16 @@ namespace WindowsFormsApplication1 {
                     if (层定位) {
                         梁定位 = false;
                     }
-                    wsize = wsize / grid * grid;
+                    newWidth = newWidth / grid * grid;
                     // If the clip would become narrower than one grid step, it keeps one step and
                     // its left edge is placed one step before the fixed right edge.
-                    if (wsize < grid) {
-                        wsize = grid;
+                    if (newWidth < grid) {
+                        newWidth = grid;
                         pos[0] = pos[2] - grid;
                     }
                     if (梁定位) {
                         ((Label)sender).Left = pos[0];
-                        ((Label)sender).Width = wsize;
+                        ((Label)sender).Width = newWidth;
                     }
                 }
                 // The guide lines follow the clip's edges. The background copies add
@@ -418,20 +418,20 @@ namespace WindowsFormsApplication1 {
         private void label27_MouseUp(object sender, MouseEventArgs e) {
             鼠标按住 = false;
             if (e.Button == MouseButtons.Right) {
-                String lname = ((Label)sender).Name;
+                String labelName = ((Label)sender).Name;
                 坐标上限 = 1800;
                 素材删除.Tag = (Label)sender;
                 素材删除.Show((Label)sender, e.Location);
-                List<Control> listed = new List<Control>();
-                List<Control> listed1 = new List<Control>();
+                List<Control> rowClips = new List<Control>();
+                List<Control> layerClips = new List<Control>();
                 foreach (Control c in 动作层背景.Controls) {
                     if (c is Label) {
-                        listed1.Add(c);
-                        if (c.Top == ((Label)sender).Top) listed.Add(c);
+                        layerClips.Add(c);
+                        if (c.Top == ((Label)sender).Top) rowClips.Add(c);
                     }
                 }
                 生成过渡素材ToolStripMenuItem.Enabled = false;
-                foreach (Control c in listed) {
+                foreach (Control c in rowClips) {
                     if (c.Left == ((Label)sender).Left + ((Label)sender).Width && ((Label)sender).BackColor == 动作颜色 && c.BackColor == 动作颜色 && !c.Text.StartsWith("过渡")) {
                         生成过渡素材ToolStripMenuItem.Enabled = true;
                         过渡素材名 = c.Text;
@@ -502,8 +502,8 @@ namespace WindowsFormsApplication1 {
                 bool 判定 = false;
                 // Ctrl+click toggles this clip in or out of the selection.
                 if (Control.ModifierKeys == Keys.Control) {
-                    foreach (Label ns in 素材选中表) {
-                        if (ns == (Label)sender) {
+                    foreach (Label clip in 素材选中表) {
+                        if (clip == (Label)sender) {
                             判定 = true;
                             break;
                         }
@@ -523,16 +523,16 @@ namespace WindowsFormsApplication1 {
                     // together. A plain click elsewhere clears the selection without adding the
                     // clicked clip.
                     if (素材选中表.Count > 0) {
-                        foreach (Label ns in 素材选中表) {
-                            if (ns == (Label)sender) {
+                        foreach (Label clip in 素材选中表) {
+                            if (clip == (Label)sender) {
                                 判定 = true;
                                 break;
                             }
                         }
                     }
                     if (判定 == false) {
-                        foreach (Label ns in 素材选中表) {
-                            素材取消选中(ns);
+                        foreach (Label clip in 素材选中表) {
+                            素材取消选中(clip);
                         }
                         素材选中表.Clear();
                     }
@@ -552,28 +552,28 @@ namespace WindowsFormsApplication1 {
         /// </summary>
         private void back_Click(object sender, EventArgs e) {
             ListStep.SelectedIndexChanged -= new EventHandler(this.ListSecondStep_SelectedIndexChanged);
-            double fsize = int.Parse(总步数.Text);
+            double stepCount = int.Parse(总步数.Text);
             ListStep.Items.Clear();
-            if (back.Checked) fsize = fsize * 2;
-            else fsize = Math.Ceiling(fsize / 2.0);
+            if (back.Checked) stepCount = stepCount * 2;
+            else stepCount = Math.Ceiling(stepCount / 2.0);
             if (back.Checked) {
                 // Each step is a 1024-byte block starting at offset 1024. For n original steps,
                 // max equals n and step i is copied to block 2n-1-i, so with 3 steps, blocks 0, 1
                 // and 2 are mirrored into 5, 4 and 3.
                 byte[] procBuff = new byte[1024];
-                int max = (int)((fsize + 1) / 2.0);
+                int max = (int)((stepCount + 1) / 2.0);
                 for (int i = 0; i < max; i++) {
                     ByteCopy(procBuff, 0, 素材文件, 1024 + 1024 * i, 1024);
                     ByteCopy(素材文件, 1024 + 1024 * (max * 2 - 1 - i), procBuff, 0, 1024);
                 }
             }
-            for (int i = 0; i < fsize; i++) {
-                String tmp = (ListStep.Items.Count + 1).ToString();
-                ListViewItem lv = ListStep.Items.Add(tmp);
+            for (int i = 0; i < stepCount; i++) {
+                String number = (ListStep.Items.Count + 1).ToString();
+                ListViewItem item = ListStep.Items.Add(number);
                 // Byte 37 is the dwell time in units of 100 ms.
-                lv.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
+                item.SubItems.Add("停留" + (素材文件[37] * 100).ToString() + "ms");
             }
-            总步数.Text = fsize.ToString();
+            总步数.Text = stepCount.ToString();
             // Reselecting the first fixture reloads its step data and channel list for the new
             // step count.
             if (已选灯具列表.Items.Count > 0) {
@@ -595,26 +595,26 @@ namespace WindowsFormsApplication1 {
         /// </summary>
         private void 已选灯具列表_SelectedIndexChanged(object sender, EventArgs e) {
             if (已选灯具列表.SelectedItems.Count > 0) {
-                string s = 已选灯具列表.SelectedItems[0].Text;
+                string address = 已选灯具列表.SelectedItems[0].Text;
                 // The first letter picks a 512-address block (B, C and D add 512, 1024 and 1536).
                 // The digits before the '-' are the address inside that block. For example, a B
                 // prefix with 10 gives 522.
-                string s1 = s.Substring(0, 1);
-                s = s.Substring(0, s.IndexOf('-'));
-                s = Regex.Replace(s, @"[^\d]*", "");
-                int lnum = int.Parse(s);
-                if (s1 == "B") lnum += 512;
-                if (s1 == "C") lnum += 1024;
-                if (s1 == "D") lnum += 1536;
+                string universe = address.Substring(0, 1);
+                address = address.Substring(0, address.IndexOf('-'));
+                address = Regex.Replace(address, @"[^\d]*", "");
+                int channel = int.Parse(address);
+                if (universe == "B") channel += 512;
+                if (universe == "C") channel += 1024;
+                if (universe == "D") channel += 1536;
                 byte[] 灯具 = new byte[128];
                 // The fixture table is 64 two-byte entries at bytes 48 to 175. Each entry holds
                 // the address minus one.
                 ByteCopy(灯具, 0, 素材文件, 48, 128);
                 int index = 0;
                 for (int i = 0; i < 64; i++) {
-                    int usb = 0;
-                    usb = ByteCopy(usb, 灯具, i * 2, 2);
-                    if (lnum == usb + 1) {
+                    int entry = 0;
+                    entry = ByteCopy(entry, 灯具, i * 2, 2);
+                    if (channel == entry + 1) {
                         break;
                     }
                     // If no entry matches, index ends at 64.
@@ -633,29 +633,29 @@ namespace WindowsFormsApplication1 {
         }
         /// <summary>
         /// Shows the centre offset of the selected fixture for the chosen configuration. Each
-        /// configuration is an fsize-byte slot in 中心偏移, with X at lnum and Y at lnum + 1.
+        /// configuration is an fsize-byte slot in 中心偏移, with X at channel and Y at channel + 1.
         /// </summary>
         private void 加载中心偏移() {
             if (已选灯具列表.SelectedItems.Count > 0) {
-                string s = 已选灯具列表.SelectedItems[0].Text;
-                s = s.Replace(" ", "");
-                string s1 = s.Substring(0, 1);
-                s = s.Substring(0, s.IndexOf('-'));
-                s = Regex.Replace(s, @"[^\d]*", "");
-                int lnum = int.Parse(s);
-                if (s1 == "B") lnum += 512;
-                if (s1 == "C") lnum += 1024;
-                if (s1 == "D") lnum += 1536;
+                string address = 已选灯具列表.SelectedItems[0].Text;
+                address = address.Replace(" ", "");
+                string universe = address.Substring(0, 1);
+                address = address.Substring(0, address.IndexOf('-'));
+                address = Regex.Replace(address, @"[^\d]*", "");
+                int channel = int.Parse(address);
+                if (universe == "B") channel += 512;
+                if (universe == "C") channel += 1024;
+                if (universe == "D") channel += 1536;
                 byte[] procBuff = new byte[fsize];
                 // Configuration 0 is never read, so it always starts from zeros and is then filled
                 // with the defaults below.
                 if (中心配置.SelectedIndex != 0) ByteCopy(procBuff, 0, 中心偏移, 中心配置.SelectedIndex * fsize, fsize);
                 // Zero counts as unset, so it is replaced by the default X and Y values before
                 // they are shown.
-                if (procBuff[lnum] == 0) procBuff[lnum] = 0x5C;
-                if (procBuff[lnum + 1] == 0) procBuff[lnum + 1] = 0x7F;
-                偏移X.Text = procBuff[lnum].ToString();
-                偏移Y.Text = procBuff[lnum + 1].ToString();
+                if (procBuff[channel] == 0) procBuff[channel] = 0x5C;
+                if (procBuff[channel + 1] == 0) procBuff[channel + 1] = 0x7F;
+                偏移X.Text = procBuff[channel].ToString();
+                偏移Y.Text = procBuff[channel + 1].ToString();
                 // The slot is written back so that any defaults filled in above are stored.
                 ByteCopy(中心偏移, 中心配置.SelectedIndex * fsize, procBuff, 0, fsize);
             }
@@ -665,22 +665,22 @@ namespace WindowsFormsApplication1 {
         /// </summary>
         private void 点击灯具() {
             if (已选灯具列表.SelectedItems.Count > 0) {
-                string s = 已选灯具列表.SelectedItems[0].Text;
-                s = s.Replace(" ", "");
-                string s1 = s.Substring(0, 1);
-                s = s.Substring(0, s.IndexOf('-'));
-                s = Regex.Replace(s, @"[^\d]*", "");
-                int lnum = int.Parse(s);
-                if (s1 == "B") lnum += 512;
-                if (s1 == "C") lnum += 1024;
-                if (s1 == "D") lnum += 1536;
+                string address = 已选灯具列表.SelectedItems[0].Text;
+                address = address.Replace(" ", "");
+                string universe = address.Substring(0, 1);
+                address = address.Substring(0, address.IndexOf('-'));
+                address = Regex.Replace(address, @"[^\d]*", "");
+                int channel = int.Parse(address);
+                if (universe == "B") channel += 512;
+                if (universe == "C") channel += 1024;
+                if (universe == "D") channel += 1536;
                 byte[] 灯具 = new byte[128];
                 ByteCopy(灯具, 0, 素材文件, 48, 128);
                 int index = 0;
                 for (int i = 0; i < 64; i++) {
-                    int usb = 0;
-                    usb = ByteCopy(usb, 灯具, i * 2, 2);
-                    if (lnum == usb + 1) {
+                    int entry = 0;
+                    entry = ByteCopy(entry, 灯具, i * 2, 2);
+                    if (channel == entry + 1) {
                         break;
                     }
                     index++;
@@ -693,14 +693,14 @@ namespace WindowsFormsApplication1 {
 
                 byte[] 配置地址 = new byte[64];
                 int 配置SN = 0;
-                s = s.Replace(" ", "");
+                address = address.Replace(" ", "");
                 // Byte 3 of 配置 is the record count. The 64-byte records start at offset 64.
                 for (int i = 0; i < 配置[3]; i++) {
 
                     ByteCopy(配置地址, 0, 配置, (i + 1) * 64, 64);
                     // Bytes 16 and 17 hold the address minus one, low byte first.
                     配置SN = 配置地址[16] + 配置地址[17] * 256 + 1;
-                    if (lnum == 配置SN) {
+                    if (channel == 配置SN) {
                         通道选择.Clear();
                         // Byte 18 is the channel count, and channel codes begin at byte 20, one
                         // per channel.
@@ -729,22 +729,22 @@ namespace WindowsFormsApplication1 {
         /// </summary>
         private void 已选灯具列表_Click(object sender, EventArgs e) {
             if (已选灯具列表.SelectedItems.Count > 0) {
-                string s = 已选灯具列表.SelectedItems[0].Text;
-                s = s.Replace(" ", "");
-                string s1 = s.Substring(0, 1);
-                s = s.Substring(0, s.IndexOf('-'));
-                s = Regex.Replace(s, @"[^\d]*", "");
-                int lnum = int.Parse(s);
-                if (s1 == "B") lnum += 512;
-                if (s1 == "C") lnum += 1024;
-                if (s1 == "D") lnum += 1536;
+                string address = 已选灯具列表.SelectedItems[0].Text;
+                address = address.Replace(" ", "");
+                string universe = address.Substring(0, 1);
+                address = address.Substring(0, address.IndexOf('-'));
+                address = Regex.Replace(address, @"[^\d]*", "");
+                int channel = int.Parse(address);
+                if (universe == "B") channel += 512;
+                if (universe == "C") channel += 1024;
+                if (universe == "D") channel += 1536;
                 byte[] 灯具 = new byte[128];
                 ByteCopy(灯具, 0, 素材文件, 48, 128);
                 int index = 0;
                 for (int i = 0; i < 64; i++) {
-                    int usb = 0;
-                    usb = ByteCopy(usb, 灯具, i * 2, 2);
-                    if (lnum == usb + 1) {
+                    int entry = 0;
+                    entry = ByteCopy(entry, 灯具, i * 2, 2);
+                    if (channel == entry + 1) {
                         break;
                     }
                     index++;
@@ -756,11 +756,11 @@ namespace WindowsFormsApplication1 {
                 }
                 byte[] 配置地址 = new byte[64];
                 int 配置SN = 0;
-                s = s.Replace(" ", "");
+                address = address.Replace(" ", "");
                 for (int i = 0; i < 配置[3]; i++) {
                     ByteCopy(配置地址, 0, 配置, (i + 1) * 64, 64);
                     配置SN = 配置地址[16] + 配置地址[17] * 256 + 1;
-                    if (lnum == 配置SN) {
+                    if (channel == 配置SN) {
                         通道选择.Clear();
                         int 最大通道 = 配置地址[18];
                         int 素材数量 = lTrackBar1.通道名.Length - 1;
