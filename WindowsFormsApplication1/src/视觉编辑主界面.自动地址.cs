@@ -31,7 +31,7 @@ namespace WindowsFormsApplication1
             {
                 // The MP3 duration is read through NAudio. The file size comes from the file
                 // system, not from the decoder.
-                using (WaveStream mp3Reader = new Mp3FileReader(fileName, wf => new NLayerMp3FrameDecompressor(wf)))
+                using (WaveStream mp3Reader = new Mp3FileReader(fileName, waveFormat => new NLayerMp3FrameDecompressor(waveFormat)))
                 {
                     Duration = mp3Reader.TotalTime;
                     mp3Reader.Dispose();
@@ -74,12 +74,12 @@ namespace WindowsFormsApplication1
 
         private void 灯光导出_Click(object sender, EventArgs e)
         {
-            预设 f = 预设列表.Items[0].Tag as 预设;
+            预设 preset = 预设列表.Items[0].Tag as 预设;
             string folderPath = Path.GetDirectoryName(文件路径);
-            folderPath+= "\\" + f.文件夹.Text+"\\素材\\";
+            folderPath+= "\\" + preset.文件夹.Text+"\\素材\\";
             DirectoryInfo dir = new DirectoryInfo(folderPath);
             FileInfo[] fileinfo = dir.GetFiles();  //返回目录中所有文件
-            string s;
+            string groupName;
             int j=0;
             for(int k=0; k< fileinfo.Length; k++)
             {
@@ -87,28 +87,28 @@ namespace WindowsFormsApplication1
                 for (int i = 0; i < 20; i++)
                 {
 
-                    s= fileinfo[k].Name;
-                    int index = s.IndexOf('_');
+                    groupName= fileinfo[k].Name;
+                    int index = groupName.IndexOf('_');
                     if (index > 0)
                     {
-                        s=s.Substring(0,index);
+                        groupName=groupName.Substring(0,index);
                         // The name prefix before the first underscore must exactly match one of
                         // the first 20 group names. A file whose name starts with an underscore
                         // has index 0 and is never matched.
-                        if (f.LightGroup.Items[i].Text == s)
+                        if (preset.LightGroup.Items[i].Text == groupName)
                         {
-                            string xx = "";
+                            string mark = "";
                             // Every second file gets an extra mark on the status text. This makes
                             // consecutive lines look different while progress is shown.
                             if ((j % 2) == 0)
-                                xx = "。";
+                                mark = "。";
 
-                            string ts = "正在生成" + s + " 素材 。。。" + xx;
+                            string status = "正在生成" + groupName + " 素材 。。。" + mark;
                             正在生成.BeginInvoke(
                                 new Action(delegate
                                 {
-                                    正在生成.Text = ts;
-                                    报幕.Text = 报幕.Text + ts + "\r\n";
+                                    正在生成.Text = status;
+                                    报幕.Text = 报幕.Text + status + "\r\n";
                                     报幕.SelectionStart = 报幕.TextLength;
                                     报幕.ScrollToCaret();
                                 })); //非主线程委托界面线程的方法
@@ -117,44 +117,44 @@ namespace WindowsFormsApplication1
                             Thread.Sleep(100);
                             string ext = fileinfo[k].Name.Substring(fileinfo[k].Name.Length - 3, 3);
                             string file = Path.GetDirectoryName(文件路径) + "\\素材\\"+fileinfo[k].Name;
-                            string one = folderPath + fileinfo[k].Name;
+                            string sourcePath = folderPath + fileinfo[k].Name;
                             OpenFileDialog open = new OpenFileDialog();
-                            open.FileName = one;
-                            byte[] oneByte = new byte[1];
+                            open.FileName = sourcePath;
+                            byte[] material = new byte[1];
                             using (FileStream fs = new FileStream(open.FileName, FileMode.OpenOrCreate, System.IO.FileAccess.Read))
                             {
-                                oneByte = new byte[fs.Length];
-                                int r = fs.Read(oneByte, 0, (int)fs.Length);
+                                material = new byte[fs.Length];
+                                int readCount = fs.Read(material, 0, (int)fs.Length);
                                 fs.Close();
-                                if (oneByte.Length == 0)
+                                if (material.Length == 0)
                                     return;
-                                int ccc = 0;
-                                byte[] QQ = new byte[128];
+                                int addressCount = 0;
+                                byte[] blankTable = new byte[128];
                                 // Byte 33 of each material file stores how many 2-byte addresses
                                 // follow from offset 48. The table row 自动地址分组[i, 0] holds the
                                 // count, and the addresses come after it.
-                                ByteCopy(oneByte, 48, QQ, 0, 128);
-                                for (int ttt = 0; ttt < f.自动地址分组[i, 0]; ttt++)
+                                ByteCopy(material, 48, blankTable, 0, 128);
+                                for (int n = 0; n < preset.自动地址分组[i, 0]; n++)
                                 {
-                                    int tt = f.自动地址分组[i, ttt + 1];
+                                    int address = preset.自动地址分组[i, n + 1];
                                     // Each address is written as 2 bytes at offset 48 + 2n. With 3
                                     // addresses, bytes 48 to 53 are filled and byte 33 becomes 3.
-                                    ByteCopy(oneByte, 48 + ccc * 2, tt, 2);
-                                    ccc += 1;
+                                    ByteCopy(material, 48 + addressCount * 2, address, 2);
+                                    addressCount += 1;
                                 }
                                 // The cast keeps only the low byte of the count, so a count of 256
                                 // or more wraps around.
-                                oneByte[33] = (byte)ccc;
+                                material[33] = (byte)addressCount;
                             }
 
                             // A file is written only when at least one address was filled in.
                             // Material whose group has an empty address list is left untouched.
-                            if (oneByte[33] > 0)
+                            if (material[33] > 0)
                             { 
                                 SaveFileDialog save = new SaveFileDialog();
                                 save.FileName = file;
                                 FileStream saveFile = new FileStream(save.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
-                                saveFile.Write(oneByte, 0, oneByte.Length);
+                                saveFile.Write(material, 0, material.Length);
                                 saveFile.Close();
                             }
                         }
@@ -172,14 +172,14 @@ namespace WindowsFormsApplication1
 
 
 
-            预设 f = 预设列表.Items[0].Tag as 预设;
+            预设 preset = 预设列表.Items[0].Tag as 预设;
             // The folder name shown for the preset becomes the configuration file name with the
             // .bcd extension removed, and this path is used from here on.
-            f.文件夹.Text = 配置文件.Replace(".bcd", "");
-            folderPath = folderPath + "\\" + f.文件夹.Text + "\\素材\\";
+            preset.文件夹.Text = 配置文件.Replace(".bcd", "");
+            folderPath = folderPath + "\\" + preset.文件夹.Text + "\\素材\\";
             DirectoryInfo dir = new DirectoryInfo(folderPath);
             FileSystemInfo[] fileinfo = dir.GetFileSystemInfos();  //返回目录中所有文件和子目录
-            string s;
+            string groupName;
             int j = 0;
             for (int k = 0; k < fileinfo.Length; k++)
             {
@@ -187,58 +187,58 @@ namespace WindowsFormsApplication1
                 for (int i = 0; i < 20; i++)
                 {
 
-                    s = fileinfo[k].Name;
-                    int index = s.IndexOf('_');
+                    groupName = fileinfo[k].Name;
+                    int index = groupName.IndexOf('_');
                     if (index > 0)
                     {
-                        s = s.Substring(0, index);
-                        if (f.LightGroup.Items[i].Text == s)
+                        groupName = groupName.Substring(0, index);
+                        if (preset.LightGroup.Items[i].Text == groupName)
                         {
-                            string xx = "";
+                            string mark = "";
                             if ((j % 2) == 0)
-                                xx = "。";
+                                mark = "。";
 
-                            string ts = "正在生成" + s + " 素材 。。。" + xx;
+                            string status = "正在生成" + groupName + " 素材 。。。" + mark;
                             正在生成.BeginInvoke(
                                 new Action(delegate
                                 {
-                                    正在生成.Text = ts;
-                                    报幕.Text = 报幕.Text + ts + "\r\n";
+                                    正在生成.Text = status;
+                                    报幕.Text = 报幕.Text + status + "\r\n";
                                     报幕.SelectionStart = 报幕.TextLength;
                                     报幕.ScrollToCaret();
                                 })); //非主线程委托界面线程的方法
                             Thread.Sleep(100);
                             string ext = fileinfo[k].Name.Substring(fileinfo[k].Name.Length - 3, 3);
                             string file = Path.GetDirectoryName(文件路径) + "\\素材\\" + fileinfo[k].Name;
-                            string one = folderPath + fileinfo[k].Name;
+                            string sourcePath = folderPath + fileinfo[k].Name;
                             OpenFileDialog open = new OpenFileDialog();
-                            open.FileName = one;
-                            byte[] oneByte = new byte[1];
+                            open.FileName = sourcePath;
+                            byte[] material = new byte[1];
                             using (FileStream fs = new FileStream(open.FileName, FileMode.OpenOrCreate, System.IO.FileAccess.Read))
                             {
-                                oneByte = new byte[fs.Length];
-                                int r = fs.Read(oneByte, 0, (int)fs.Length);
+                                material = new byte[fs.Length];
+                                int readCount = fs.Read(material, 0, (int)fs.Length);
                                 fs.Close();
-                                if (oneByte.Length == 0)
+                                if (material.Length == 0)
                                     continue;
-                                int ccc = 0;
-                                byte[] QQ = new byte[128];
-                                ByteCopy(oneByte, 48, QQ, 0, 128);
-                                for (int ttt = 0; ttt < f.自动地址分组[i, 0]; ttt++)
+                                int addressCount = 0;
+                                byte[] blankTable = new byte[128];
+                                ByteCopy(material, 48, blankTable, 0, 128);
+                                for (int n = 0; n < preset.自动地址分组[i, 0]; n++)
                                 {
-                                    int tt = f.自动地址分组[i, ttt + 1];
-                                    ByteCopy(oneByte, 48 + ccc * 2, tt, 2);
-                                    ccc += 1;
+                                    int address = preset.自动地址分组[i, n + 1];
+                                    ByteCopy(material, 48 + addressCount * 2, address, 2);
+                                    addressCount += 1;
                                 }
-                                oneByte[33] = (byte)ccc;
+                                material[33] = (byte)addressCount;
                             }
 
-                            if (oneByte[33] > 0)
+                            if (material[33] > 0)
                             {
                                 SaveFileDialog save = new SaveFileDialog();
                                 save.FileName = file;
                                 FileStream saveFile = new FileStream(save.FileName, FileMode.Create, FileAccess.Write, FileShare.None);
-                                saveFile.Write(oneByte, 0, oneByte.Length);
+                                saveFile.Write(material, 0, material.Length);
                                 saveFile.Close();
                             }
                         }
@@ -258,8 +258,8 @@ namespace WindowsFormsApplication1
         {
             string folderPath = Path.GetDirectoryName(文件路径);
 
-            预设 f = 预设列表.Items[0].Tag as 预设;
-            folderPath = folderPath + "\\" + f.文件夹.Text + "\\素材\\";
+            预设 preset = 预设列表.Items[0].Tag as 预设;
+            folderPath = folderPath + "\\" + preset.文件夹.Text + "\\素材\\";
             DirectoryInfo dir = new DirectoryInfo(folderPath);
             FileSystemInfo[] fileinfo = dir.GetFileSystemInfos();  //返回目录中所有文件和子目录
             string s;
@@ -267,20 +267,20 @@ namespace WindowsFormsApplication1
 
             byte[] 导入工程 = new byte[1];
             byte[] 添加效果 = new byte[1];
-            int x1 = 0, x2 = 0, len = 0, tt = 0;
+            int startPage = 0, endPage = 0, pageCount = 0, imported = 0;
 
             #region 导入模板时的包头校验码检查
             工程改变 = true;
-            OpenFileDialog open1 = new OpenFileDialog();
-            open1.Filter = 文件筛选;
-            open1.CheckFileExists = true;
-            open1.Title = 视觉编辑主界面.SR.GetString("打开_位图文件");
-            open1.FileName = 文件路径;
-            open1.Multiselect = false;
+            OpenFileDialog dialog = new OpenFileDialog();
+            dialog.Filter = 文件筛选;
+            dialog.CheckFileExists = true;
+            dialog.Title = 视觉编辑主界面.SR.GetString("打开_位图文件");
+            dialog.FileName = 文件路径;
+            dialog.Multiselect = false;
             // OpenFile is used without showing the dialog, so it opens the current project path
             // directly. The checks below reject anything that is not a .bcd file inside the
             // preset's folder.
-            using (var file = (FileStream)open1.OpenFile())
+            using (var file = (FileStream)dialog.OpenFile())
             {
                 string check = file.Name.Substring(file.Name.LastIndexOf(".") + 1);
                 if (check != "bcd")
@@ -301,17 +301,17 @@ namespace WindowsFormsApplication1
             #region 灯的生成流程
             for (int i = 0; i < 20; i++)
             {
-                // Slots named emptyspot have no segment and are skipped. The counter tt only
+                // Slots named emptyspot have no segment and are skipped. The counter imported only
                 // advances for slots that are actually copied.
-                if (f.LightGroup.Items[i].Text == "emptyspot") continue;
+                if (preset.LightGroup.Items[i].Text == "emptyspot") continue;
                 j++;
 
-                string ts = "正在生成" + f.LightGroup.Items[i].Text + " 素材 。。。";
+                string status = "正在生成" + preset.LightGroup.Items[i].Text + " 素材 。。。";
                 正在生成.BeginInvoke(
                    new Action(delegate
                    {
-                       正在生成.Text = ts;
-                       报幕.Text = 报幕.Text + ts + "\r\n";
+                       正在生成.Text = status;
+                       报幕.Text = 报幕.Text + status + "\r\n";
                        报幕.SelectionStart = 报幕.TextLength;
                        报幕.ScrollToCaret();
                    })); //非主线程委托界面线程的方法
@@ -321,46 +321,46 @@ namespace WindowsFormsApplication1
                 using (FileStream fs = new FileStream(文件路径, FileMode.OpenOrCreate, System.IO.FileAccess.Read))
                 {
                     导入工程 = new byte[fs.Length];
-                    int r = fs.Read(导入工程, 0, (int)fs.Length);
+                    int readCount = fs.Read(导入工程, 0, (int)fs.Length);
                     fs.Close();
                     if (导入工程.Length == 0)
                         continue;
                 }
                 // Segment table entry i holds the starting block of segment i and entry i+1 holds
-                // where the next segment starts, so len is the count of 4096-byte blocks. For
+                // where the next segment starts, so pageCount is the count of 4096-byte blocks. For
                 // example, entries 10 and 14 give blocks 10 to 13, which is 16384 bytes starting
                 // at byte 40960.
-                x1 = ByteCopy(x1, 导入工程, 24578 + i * 2, 2);
-                x2 = ByteCopy(x2, 导入工程, 24578 + (i + 1) * 2, 2);
-                len = x2 - x1;
+                startPage = ByteCopy(startPage, 导入工程, 24578 + i * 2, 2);
+                endPage = ByteCopy(endPage, 导入工程, 24578 + (i + 1) * 2, 2);
+                pageCount = endPage - startPage;
 
-                Array.Resize(ref 添加效果, len * 4096);
-                // The segment is copied from the imported project at block offset x1 * 4096. A
-                // negative len, or an x2 past the end of the file, will fail here or in the resize
+                Array.Resize(ref 添加效果, pageCount * 4096);
+                // The segment is copied from the imported project at block offset startPage * 4096. A
+                // negative pageCount, or an endPage past the end of the file, will fail here or in the resize
                 // above.
-                ByteCopy(添加效果, 0, 导入工程, x1 * 4096, len * 4096);
-                byte[] engname = new byte[28];
+                ByteCopy(添加效果, 0, 导入工程, startPage * 4096, pageCount * 4096);
+                byte[] nameBytes = new byte[28];
                 // The name field is the 26 bytes at offset 6 of the segment. It is padded with NUL
                 // bytes, which are stripped before the name is shown and written back.
-                ByteCopy(engname, 0, 添加效果, 6, 26);
-                string ss = System.Text.Encoding.Default.GetString(engname);
-                ss = ss.Replace("\0", "");
-                engname = System.Text.Encoding.Default.GetBytes(ss);
+                ByteCopy(nameBytes, 0, 添加效果, 6, 26);
+                string effectName = System.Text.Encoding.Default.GetString(nameBytes);
+                effectName = effectName.Replace("\0", "");
+                nameBytes = System.Text.Encoding.Default.GetBytes(effectName);
                 // The shorter name is written back over the front of the field. Any bytes beyond
                 // its new length keep their old contents.
-                ByteCopy(添加效果, 6, engname, 0, engname.Length);
+                ByteCopy(添加效果, 6, nameBytes, 0, nameBytes.Length);
 
                 ////////////////////////////////////////////////////////自动地址分组
-                x1 = ByteCopy(x1, this.总工程, 24576 + (tt + 2) * 2, 2);
-                // The master table entry tt+3 is set to x1 + len, which chains segment tt+1 to
-                // start right after the one appended now. This step and tt++ must stay in this
+                startPage = ByteCopy(startPage, this.总工程, 24576 + (imported + 2) * 2, 2);
+                // The master table entry imported+3 is set to startPage + pageCount, which chains segment imported+1 to
+                // start right after the one appended now. This step and imported++ must stay in this
                 // order, or the table entries will point at the wrong blocks.
-                ByteCopy(this.总工程, 24576 + (tt + 3) * 2, x1 + len, 2);
-                // The master project grows by exactly len blocks, and the copy below lands at x1 *
-                // 4096. This assumes x1 matches the old end of the master project.
-                Array.Resize(ref this.总工程, this.总工程.Length + len * 4096);
-                ByteCopy(this.总工程, x1 * 4096, 添加效果, 0, len * 4096);
-                tt++;
+                ByteCopy(this.总工程, 24576 + (imported + 3) * 2, startPage + pageCount, 2);
+                // The master project grows by exactly pageCount blocks, and the copy below lands at startPage *
+                // 4096. This assumes startPage matches the old end of the master project.
+                Array.Resize(ref this.总工程, this.总工程.Length + pageCount * 4096);
+                ByteCopy(this.总工程, startPage * 4096, 添加效果, 0, pageCount * 4096);
+                imported++;
 
                 /////////////////////////////////////////////////////////////自动地址分组
                 正在生成.BeginInvoke(
@@ -369,10 +369,10 @@ namespace WindowsFormsApplication1
                                   // Only the last row of the list is renamed. This relies on a row
                                   // for this segment already existing at the end of the list when
                                   // the queued call runs.
-                                  非音频列表.Items[this.非音频列表.Items.Count-1].SubItems[1].Text = ss ;
-                                  string a = "正在生成" + ss +" 效果 。。。";
-                                  正在生成.Text = a;
-                                  报幕.Text = 报幕.Text + a + "\r\n";
+                                  非音频列表.Items[this.非音频列表.Items.Count-1].SubItems[1].Text = effectName ;
+                                  string effectStatus = "正在生成" + effectName +" 效果 。。。";
+                                  正在生成.Text = effectStatus;
+                                  报幕.Text = 报幕.Text + effectStatus + "\r\n";
                                   报幕.SelectionStart = 报幕.TextLength;
                                   报幕.ScrollToCaret();
                               })); //非主线程委托界面线程的方法
@@ -389,15 +389,15 @@ namespace WindowsFormsApplication1
             #region  音频的导入流程
             for (int i = 20; i < 40; i++)
             {
-                if (f.LightGroup.Items[i].Text == "emptyspot") continue;
+                if (preset.LightGroup.Items[i].Text == "emptyspot") continue;
                 j++;
                 
-                string ts = "正在生成" + f.LightGroup.Items[i].Text + " 素材 。。。";
+                string status = "正在生成" + preset.LightGroup.Items[i].Text + " 素材 。。。";
                 正在生成.BeginInvoke(
                    new Action(delegate
                    {
-                       正在生成.Text = ts;
-                       报幕.Text = 报幕.Text + ts + "\r\n";
+                       正在生成.Text = status;
+                       报幕.Text = 报幕.Text + status + "\r\n";
                        报幕.SelectionStart = 报幕.TextLength;
                        报幕.ScrollToCaret();
                    })); //非主线程委托界面线程的方法
@@ -409,7 +409,7 @@ namespace WindowsFormsApplication1
                 using (FileStream fs = new FileStream(文件路径, FileMode.OpenOrCreate, System.IO.FileAccess.Read))
                 {
                     导入工程 = new byte[fs.Length];
-                    int r = fs.Read(导入工程, 0, (int)fs.Length);
+                    int readCount = fs.Read(导入工程, 0, (int)fs.Length);
                     fs.Close();
                     if (导入工程.Length == 0)
                         continue;
@@ -421,37 +421,37 @@ namespace WindowsFormsApplication1
                   continue;   
                 }
                 // Slots 20 to 39 read the same segment table as the light loop, shifted by 20
-                // entries. The master chain index tt carries on from where the light loop stopped.
-                x1 = ByteCopy(x1, 导入工程, 24578 + i * 2, 2);
-                x2 = ByteCopy(x2, 导入工程, 24578 + (i + 1) * 2, 2);
-                len = x2 - x1;
+                // entries. The master chain index imported carries on from where the light loop stopped.
+                startPage = ByteCopy(startPage, 导入工程, 24578 + i * 2, 2);
+                endPage = ByteCopy(endPage, 导入工程, 24578 + (i + 1) * 2, 2);
+                pageCount = endPage - startPage;
 
-                Array.Resize(ref 添加效果, len * 4096);
-                ByteCopy(添加效果, 0, 导入工程, x1 * 4096, len * 4096);
-                byte[] engname = new byte[28];
-                ByteCopy(engname, 0, 添加效果, 6, 26);
-                string ss = System.Text.Encoding.Default.GetString(engname);
-                ss = ss.Replace("\0", "");
-                engname = System.Text.Encoding.Default.GetBytes(ss);
-                ByteCopy(添加效果, 6, engname, 0, engname.Length);
+                Array.Resize(ref 添加效果, pageCount * 4096);
+                ByteCopy(添加效果, 0, 导入工程, startPage * 4096, pageCount * 4096);
+                byte[] nameBytes = new byte[28];
+                ByteCopy(nameBytes, 0, 添加效果, 6, 26);
+                string effectName = System.Text.Encoding.Default.GetString(nameBytes);
+                effectName = effectName.Replace("\0", "");
+                nameBytes = System.Text.Encoding.Default.GetBytes(effectName);
+                ByteCopy(添加效果, 6, nameBytes, 0, nameBytes.Length);
 
                 ////////////////////////////////////////////////////////自动地址分组
-                x1 = ByteCopy(x1, this.总工程, 24576 + (tt + 2) * 2, 2);
-                ByteCopy(this.总工程, 24576 + (tt + 3) * 2, x1 + len, 2);
-                Array.Resize(ref this.总工程, this.总工程.Length + len * 4096);
-                ByteCopy(this.总工程, x1 * 4096, 添加效果, 0, len * 4096);
-                tt++;
+                startPage = ByteCopy(startPage, this.总工程, 24576 + (imported + 2) * 2, 2);
+                ByteCopy(this.总工程, 24576 + (imported + 3) * 2, startPage + pageCount, 2);
+                Array.Resize(ref this.总工程, this.总工程.Length + pageCount * 4096);
+                ByteCopy(this.总工程, startPage * 4096, 添加效果, 0, pageCount * 4096);
+                imported++;
 
                 /////////////////////////////////////////////////////////////自动地址分组
                 正在生成.BeginInvoke(
                               new Action(delegate
                               {
-                                  string a = "正在生成" + ss + " 效果 。。。";
-                                  正在生成.Text = a;
-                                  报幕.Text = 报幕.Text + a + "\r\n";
+                                  string effectStatus = "正在生成" + effectName + " 效果 。。。";
+                                  正在生成.Text = effectStatus;
+                                  报幕.Text = 报幕.Text + effectStatus + "\r\n";
                                   报幕.SelectionStart = 报幕.TextLength;
                                   报幕.ScrollToCaret();
-                                  非音频列表.Items[this.非音频列表.Items.Count - 1].SubItems[1].Text = ss;
+                                  非音频列表.Items[this.非音频列表.Items.Count - 1].SubItems[1].Text = effectName;
                               })); //非主线程委托界面线程的方法
                 Thread.Sleep(200);
                 工程改变 = true;
