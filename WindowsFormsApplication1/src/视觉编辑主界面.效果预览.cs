@@ -172,20 +172,20 @@ namespace WindowsFormsApplication1
                         configweizhi = ByteCopy(configweizhi, 配置, 64 * (k + 1) + 16, 2);
                         if (buwei == configweizhi)
                         {
-                            for (int l = 15; l >= 0; l--)
+                            for (int 通道 = 15; 通道 >= 0; 通道--)
                             {
-                                if (waikongxiaoguo[l] == kong)
+                                if (waikongxiaoguo[通道] == kong)
                                 {
                                     for (int m = 0; m < 配置[64 * (k + 1) + 18]; m++)
                                     {
-                                        if (waikongxiaoguo[l] == 配置[64 * (k + 1) + 20 + m])
+                                        if (waikongxiaoguo[通道] == 配置[64 * (k + 1) + 20 + m])
                                         {
-                                            int 面板数据2 = 0;
-                                            面板数据2 = ListStep.SelectedItems[0].Index * 16;
+                                            int 步偏移 = 0;
+                                            步偏移 = ListStep.SelectedItems[0].Index * 16;
                                             // Dimmer values are scaled to 0.0–1.0 (255 gives 1.0)
                                             // and stored per step. The index is step×16/16, so it
                                             // is simply the selected step number.
-                                            tiaoguang[面板数据2 / 16] = (double)素材文件[1024 + l + 面板数据2] / 255;
+                                            tiaoguang[步偏移 / 16] = (double)素材文件[1024 + 通道 + 步偏移] / 255;
                                         }
                                     }
                                 }
@@ -195,10 +195,10 @@ namespace WindowsFormsApplication1
                 }
 
                 //演示
-                for (int l = 0; l < 素材文件[33]; l++)
+                for (int 灯号 = 0; 灯号 < 素材文件[33]; 灯号++)
                 {
                     int buwei = 0;
-                    buwei = ByteCopy(buwei, 素材文件, 48 + l * 2, 2);
+                    buwei = ByteCopy(buwei, 素材文件, 48 + 灯号 * 2, 2);
                     for (int k = 0; k < 配置[3]; k++)
                     {
                         int configweizhi = 0;
@@ -209,21 +209,21 @@ namespace WindowsFormsApplication1
                             // The temporary channel slots are used in order up to the first zero
                             // slot. continue moves to the next slot and break ends the scan at an
                             // empty one.
-                            for (int l2 = 0; l2 < 4; l2++)
+                            for (int 通道 = 0; 通道 < 4; 通道++)
                             {
-                                if (临时通道数组[l2] != 0)
+                                if (临时通道数组[通道] != 0)
                                 {
                                     for (int m = 0; m < 配置[64 * (k + 1) + 18]; m++)
                                     {
-                                        if (临时通道数组[l2] == 配置[64 * (k + 1) + 20 + m])
+                                        if (临时通道数组[通道] == 配置[64 * (k + 1) + 20 + m])
                                         {
-                                            int 面板数据2 = 0;
-                                            面板数据2 = ListStep.SelectedItems[0].Index * 16;
-                                            DMX512[buwei + m] = 临时通道数组值[l2];
+                                            int 步偏移 = 0;
+                                            步偏移 = ListStep.SelectedItems[0].Index * 16;
+                                            DMX512[buwei + m] = 临时通道数组值[通道];
                                             // Channel codes 1–4 are multiplied by the dimmer
                                             // factor. For example, a value of 200 with dimmer 128
                                             // gives 200×0.502 ≈ 100.
-                                            if (临时通道数组[l2] == 1 || 临时通道数组[l2] == 2 || 临时通道数组[l2] == 3 || 临时通道数组[l2] == 4) DMX512[buwei + m] = (byte)((double)临时通道数组值[l2] * tiaoguang[面板数据2 / 16]);
+                                            if (临时通道数组[通道] == 1 || 临时通道数组[通道] == 2 || 临时通道数组[通道] == 3 || 临时通道数组[通道] == 4) DMX512[buwei + m] = (byte)((double)临时通道数组值[通道] * tiaoguang[步偏移 / 16]);
                                         }
                                     }
                                     continue;
@@ -231,28 +231,28 @@ namespace WindowsFormsApplication1
                                 break;
                             }
 
-                            for (int l2 = 15; l2 >= 0; l2--)
+                            for (int 通道 = 15; 通道 >= 0; 通道--)
                             {
-                                if (waikongxiaoguo[l2] == 0) continue;
+                                if (waikongxiaoguo[通道] == 0) continue;
                                 for (int m = 0; m < 配置[64 * (k + 1) + 18]; m++)
                                 {
-                                    if (waikongxiaoguo[l2] == 配置[64 * (k + 1) + 20 + m])
+                                    if (waikongxiaoguo[通道] == 配置[64 * (k + 1) + 20 + m])
                                     {
-                                        int 面板数据2 = 0;
-                                        面板数据2 = ListStep.SelectedItems[0].Index * 16;
-                                        // Material lists 1 and 3 store data per fixture row (l×16)
+                                        int 步偏移 = 0;
+                                        步偏移 = ListStep.SelectedItems[0].Index * 16;
+                                        // Material lists 1 and 3 store data per fixture row (灯号×16)
                                         // and per step×64. The other lists store a single row per
                                         // step, so only the step offset applies.
                                         if (选中素材列表 == 1 || 选中素材列表 == 3)
                                         {
-                                            n = l2 + 面板数据2 * 64 + l * 16;
+                                            n = 通道 + 步偏移 * 64 + 灯号 * 16;
                                         }
                                         else
                                         {
-                                            n = l2 + 面板数据2;
+                                            n = 通道 + 步偏移;
                                         }
                                         DMX512[buwei + m] = 素材文件[1024 + n];
-                                        if (waikongxiaoguo[l2] == 1 || waikongxiaoguo[l2] == 2 || waikongxiaoguo[l2] == 3 || waikongxiaoguo[l2] == 4) DMX512[buwei + m] = (byte)((double)素材文件[1024 + n] * tiaoguang[面板数据2 / 16]);
+                                        if (waikongxiaoguo[通道] == 1 || waikongxiaoguo[通道] == 2 || waikongxiaoguo[通道] == 3 || waikongxiaoguo[通道] == 4) DMX512[buwei + m] = (byte)((double)素材文件[1024 + n] * tiaoguang[步偏移 / 16]);
                                     }
                                 }
 
@@ -300,23 +300,23 @@ namespace WindowsFormsApplication1
                 保存文件();
                 byte[] SendBuf = new byte[(1024 * 4) + 4];
                 SendBuf[0] = 0xe6;
-                byte[] tm = new byte[1024 * 4];
-                double sumpacket = 0;
-                sumpacket = 总工程.Length / (1024 * 4.0);
-                sumpacket = System.Math.Ceiling(sumpacket);
+                byte[] packetData = new byte[1024 * 4];
+                double packetCount = 0;
+                packetCount = 总工程.Length / (1024 * 4.0);
+                packetCount = System.Math.Ceiling(packetCount);
                 // The whole form is disabled during the upload and re-enabled on both the success
                 // and failure paths. The live-preview timer SendDate is stopped so its frames do
                 // not interleave with upload packets on the port.
                 this.Enabled = false;
                 panel3.Visible = true;
                 this.进度条.Value = 0;
-                进度条.Maximum = (int)sumpacket;
+                进度条.Maximum = (int)packetCount;
                 timer1.Enabled = true;
                 // The project buffer is padded with zeros to a whole number of 4096-byte packets,
                 // so the last packet's copy never reads past the end. For example, 10000 bytes
                 // becomes ceil(2.44) = 3 packets, or 12288 bytes.
-                Array.Resize(ref 总工程, (int)sumpacket * 4096);
-                for (int i = 0; i < sumpacket; i++)
+                Array.Resize(ref 总工程, (int)packetCount * 4096);
+                for (int i = 0; i < packetCount; i++)
                 {
                     // Each upload packet is 4096 + 4 bytes: 0xE6, a 2-byte packet index, 4096
                     // bytes of project data, and a checksum. The checksum is the low byte of the
@@ -400,113 +400,113 @@ namespace WindowsFormsApplication1
         #endregion
 
         #region 复制控件
-        private Label 复制控件(Control ctr)
+        private Label 复制控件(Control block)
         {
-            Label tm = new Label();
-            tm.BackColor = ctr.BackColor;
-            tm.Text = ctr.Text;
+            Label copy = new Label();
+            copy.BackColor = block.BackColor;
+            copy.Text = block.Text;
             // Block positions are stored unzoomed: the offset past the left header (动作预览.Width) is
             // divided by 放大倍率, and the same is done for the width.
-            tm.Left = (ctr.Left - 动作预览.Width) / 放大倍率 + 动作预览.Width;
-            tm.Top = ctr.Top;
-            tm.Width = ctr.Width / 放大倍率;
-            string lx;            
+            copy.Left = (block.Left - 动作预览.Width) / 放大倍率 + 动作预览.Width;
+            copy.Top = block.Top;
+            copy.Width = block.Width / 放大倍率;
+            string extension;            
             // The block colour selects the material file extension, and SOS is the fallback for
             // any other colour. The byte at offset 37 of that file is kept in Tag; a missing or
             // shorter file leaves Tag unset, and no empty file is created for it.
-            if (tm.BackColor == 动作颜色)
+            if (copy.BackColor == 动作颜色)
             {
-                lx = ".SOM";
+                extension = ".SOM";
             }
-            else if (tm.BackColor == 录制颜色)
+            else if (copy.BackColor == 录制颜色)
             {
-                lx = ".SOR";
+                extension = ".SOR";
             }
-            else if (tm.BackColor == 效果颜色)
+            else if (copy.BackColor == 效果颜色)
             {
-                lx = ".SOE";
+                extension = ".SOE";
             }
             else
             {
-                lx = ".SOS";
+                extension = ".SOS";
             }
             OpenFileDialog dialog = new OpenFileDialog();
-            dialog.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + tm.Text + lx;
+            dialog.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + copy.Text + extension;
             string path = dialog.FileName;
-            if (!File.Exists(path) || new FileInfo(path).Length < 38) return tm;
+            if (!File.Exists(path) || new FileInfo(path).Length < 38) return copy;
             {
                 using (FileStream fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Read))
                 {
-                    byte[] pcBuf = new byte[fs.Length];
-                    int readCount = fs.Read(pcBuf, 0, (int)fs.Length);
+                    byte[] material = new byte[fs.Length];
+                    int readCount = fs.Read(material, 0, (int)fs.Length);
                     fs.Close();
-                    tm.Tag = pcBuf[37];
+                    copy.Tag = material[37];
                 }
             }
-            return tm;
+            return copy;
         }
         #endregion
         #region 生成滑步预览   
         private void 生成滑步预览(Label block)
         {
-            byte[] fen = new byte[fsize];
+            byte[] frames = new byte[fsize];
             int count = 0;
             try
             {
                 if (block.Text != "")
                 {
                     int cols;
-                    string lx = ".SOS";
+                    string extension = ".SOS";
                     OpenFileDialog dialog = new OpenFileDialog();
-                    dialog.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + block.Text + lx;
-                    byte[] pcBuf = new byte[1];
-                    byte[] pcBuf2 = new byte[16];
-                    byte[] pcBuf3 = new byte[128];
+                    dialog.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + block.Text + extension;
+                    byte[] material = new byte[1];
+                    byte[] channelTypes = new byte[16];
+                    byte[] addresses = new byte[128];
                     int 演示步数;
                     string path = dialog.FileName;
                     {
                         using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
                         {
-                            pcBuf = new byte[fs.Length];
-                            int readCount = fs.Read(pcBuf, 0, (int)fs.Length);
+                            material = new byte[fs.Length];
+                            int readCount = fs.Read(material, 0, (int)fs.Length);
                             fs.Close();
                         }
                     }
-                    cols = pcBuf[32];
-                    演示步数 = pcBuf[34];
-                    ByteCopy(pcBuf2, 0, pcBuf, 176, 16);
-                    ByteCopy(pcBuf3, 0, pcBuf, 48, 128);
-                    int c = block.Top / 效果刻度.Height - 0 + 1;
-                    // Each 4-pixel column repeats pcBuf[37] frames. For example, a width of 40
+                    cols = material[32];
+                    演示步数 = material[34];
+                    ByteCopy(channelTypes, 0, material, 176, 16);
+                    ByteCopy(addresses, 0, material, 48, 128);
+                    int row = block.Top / 效果刻度.Height - 0 + 1;
+                    // Each 4-pixel column repeats material[37] frames. For example, a width of 40
                     // with a value of 3 gives ceil(10×3) = 30 frames.
-                    int hualenger = (int)Math.Ceiling(block.Width / 4.0 * pcBuf[37]);
-                    count = count + hualenger;
-                    Array.Resize(ref fen, count * fsize);
-                    for (int j = 0; j < pcBuf[33]; j++)//每个步数
+                    int blockFrames = (int)Math.Ceiling(block.Width / 4.0 * material[37]);
+                    count = count + blockFrames;
+                    Array.Resize(ref frames, count * fsize);
+                    for (int j = 0; j < material[33]; j++)//每个步数
                     {
-                        int woshou = 0;
-                        woshou = ByteCopy(woshou, pcBuf3, j * 2, 2);
-                        for (int l = 0; l < 配置[3]; l++)
+                        int address = 0;
+                        address = ByteCopy(address, addresses, j * 2, 2);
+                        for (int record = 0; record < 配置[3]; record++)
                         {
                             int peizhi = 0;
-                            peizhi = ByteCopy(peizhi, 配置, 64 * (l + 1) + 16, 2);
-                            if (woshou == peizhi)
+                            peizhi = ByteCopy(peizhi, 配置, 64 * (record + 1) + 16, 2);
+                            if (address == peizhi)
                             {
-                                for (int s = 0; s < 16; s++)
+                                for (int slot = 0; slot < 16; slot++)
                                 {
                                     // Channel slots are used up to the first zero code.
-                                    if (pcBuf2[s] == 0) break;
-                                    for (int m = 0; m < 配置[64 * (l + 1) + 18]; m++)
+                                    if (channelTypes[slot] == 0) break;
+                                    for (int m = 0; m < 配置[64 * (record + 1) + 18]; m++)
                                     {
-                                        if (pcBuf2[s] == 配置[64 * (l + 1) + 20 + m])
+                                        if (channelTypes[slot] == 配置[64 * (record + 1) + 20 + m])
                                         {
                                             for (int k = 0; k < block.Width / 4; k++)
                                             {
-                                                int c1 = k % pcBuf[32];
+                                                int strip = k % material[32];
                                                 int qidian = (block.Left - 效果预览.Width) / 4;
-                                                for (int fensize = 0; fensize < pcBuf[37]; fensize++)
+                                                for (int repeat = 0; repeat < material[37]; repeat++)
                                                 {
-                                                    fen[(count - hualenger) * fsize + k * fsize * pcBuf[37] + fensize * fsize + woshou + m] = pcBuf[1024 + s + c1 * 1024 + j * 16];
+                                                    frames[(count - blockFrames) * fsize + k * fsize * material[37] + repeat * fsize + address + m] = material[1024 + slot + strip * 1024 + j * 16];
                                                 }
                                             }
                                         }
@@ -521,8 +521,8 @@ namespace WindowsFormsApplication1
                 }
             }
             catch { }
-            Array.Resize(ref 滑步演示文件, fen.Length);
-            ByteCopy(滑步演示文件, 0, fen, 0, fen.Length);
+            Array.Resize(ref 滑步演示文件, frames.Length);
+            ByteCopy(滑步演示文件, 0, frames, 0, frames.Length);
         }
 
         private void 效果单独预览()
@@ -547,24 +547,24 @@ namespace WindowsFormsApplication1
             效果线1.Left = ((播放起始线2.Left - 75) / (4 * 放大倍率)) * (4 * 放大倍率) + 75;
             效果线1.Visible = true;
             工具栏.Enabled = false;
-            byte[] 滑步演示文件2 = new byte[fsize];
-            int name = 0;
-            List<Control> tempctr = new List<Control>();
+            byte[] 效果块 = new byte[fsize];
+            int effectIndex = 0;
+            List<Control> blockCopies = new List<Control>();
             滑步块 = new List<Control>();
             滑步颜色块 = new List<Control>();
 
-            foreach (Control ctr in 效果层背景.Controls)
+            foreach (Control control in 效果层背景.Controls)
             {
-                if (ctr is Label)
+                if (control is Label)
                 {
-                    Label temp = 复制控件(ctr);
-                    tempctr.Add(temp);
-                    if (temp.BackColor == 滑步颜色)
+                    Label copy = 复制控件(control);
+                    blockCopies.Add(copy);
+                    if (copy.BackColor == 滑步颜色)
                     {
-                        string lx = ".SOS";
+                        string extension = ".SOS";
                         OpenFileDialog dialog = new OpenFileDialog();
-                        dialog.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + ctr.Text + lx;
-                        byte[] pcBuffer = new byte[1];
+                        dialog.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + control.Text + extension;
+                        byte[] material = new byte[1];
                         string path = dialog.FileName;
                         // A slide block whose material is missing or shorter than 48 bytes takes no
                         // part in slide counting, and no empty file is created for it.
@@ -572,17 +572,17 @@ namespace WindowsFormsApplication1
                         {
                             using (FileStream fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Read))
                             {
-                                pcBuffer = new byte[fs.Length];
-                                int readCount = fs.Read(pcBuffer, 0, (int)fs.Length);
+                                material = new byte[fs.Length];
+                                int readCount = fs.Read(material, 0, (int)fs.Length);
                                 fs.Close();
                             }
                         }
                         // Only slide blocks whose material byte 47 is zero take part in slide
                         // counting.
-                        if (pcBuffer[47] == 0)
+                        if (material[47] == 0)
                         {
-                            滑步块.Add(temp);
-                            滑步颜色块.Add(ctr);
+                            滑步块.Add(copy);
+                            滑步颜色块.Add(control);
                         }
                     }
                 }
@@ -593,44 +593,44 @@ namespace WindowsFormsApplication1
             滑步块 = 滑步块.OrderByDescending(o => o.Left).ToList(); //先把列表按从右往左排序
             滑步颜色块 = 滑步颜色块.OrderByDescending(o => o.Top).ToList(); //先把列表按从下往上排序
             滑步颜色块 = 滑步颜色块.OrderBy(o => o.Left).ToList(); //再将列表从左往右稳定排序
-            tempctr = tempctr.OrderBy(o => o.Left).ToList();
-            tempctr = tempctr.OrderBy(o => o.Top).ToList();
+            blockCopies = blockCopies.OrderBy(o => o.Left).ToList();
+            blockCopies = blockCopies.OrderBy(o => o.Top).ToList();
 
-            foreach (Label kr in 滑步颜色块)
+            foreach (Label slideBlock in 滑步颜色块)
             {
                 // Every slide block that starts before the play line advances both the slide
                 // counter and the starting step, so playback resumes in the correct place.
-                if (播放起始线2.Left > kr.Left + 4 * 放大倍率)
+                if (播放起始线2.Left > slideBlock.Left + 4 * 放大倍率)
                 {
                     滑步次数++;
                     播放步数++;
                 }
             }
-            name = int.Parse(非音频列表.Tag.ToString());
-            int qidian = name;
+            effectIndex = int.Parse(非音频列表.Tag.ToString());
+            int qidian = effectIndex;
             // The entry offsets of the scene table are 2-byte values from offset 24 KiB + 2.
-            // Entries name and name+1 bound this scene's range in 4096-byte blocks.
-            qidian = ByteCopy(qidian, 总工程, 1024 * 24 * 1 + 2 + name * 2, 2);
+            // Entries effectIndex and effectIndex+1 bound this scene's range in 4096-byte blocks.
+            qidian = ByteCopy(qidian, 总工程, 1024 * 24 * 1 + 2 + effectIndex * 2, 2);
             int jieshu = 0;
-            jieshu = ByteCopy(jieshu, 总工程, 1024 * 24 * 1 + 2 + (name + 1) * 2, 2);
+            jieshu = ByteCopy(jieshu, 总工程, 1024 * 24 * 1 + 2 + (effectIndex + 1) * 2, 2);
             jieshu = jieshu - qidian;
-            滑步演示文件2 = new byte[jieshu * 1024 * 4];
-            byte[] pcBuf2 = new byte[fsize];
-            ByteCopy(滑步演示文件2, 0, 总工程, qidian * (1024 * 4), (int)滑步演示文件2.Length);
+            效果块 = new byte[jieshu * 1024 * 4];
+            byte[] frames = new byte[fsize];
+            ByteCopy(效果块, 0, 总工程, qidian * (1024 * 4), (int)效果块.Length);
 
-            double sumpacket = 0;
-            sumpacket = 滑步组.Length / (4096.0);
-            sumpacket = Math.Ceiling(sumpacket);
-            Array.Resize(ref 滑步组, (int)sumpacket * 4096);
+            double pageCount = 0;
+            pageCount = 滑步组.Length / (4096.0);
+            pageCount = Math.Ceiling(pageCount);
+            Array.Resize(ref 滑步组, (int)pageCount * 4096);
 
-            int strId = 0;
-            strId = ByteCopy(strId, 滑步演示文件2, 36, 2);
-            // The demo frames are taken from block strId (bytes 36–37 of the scene header), and
+            int framePage = 0;
+            framePage = ByteCopy(framePage, 效果块, 36, 2);
+            // The demo frames are taken from block framePage (bytes 36–37 of the scene header), and
             // byte 32 gives the frame count times fsize.
-            Array.Resize(ref pcBuf2, 滑步演示文件2[32] * fsize);
-            ByteCopy(pcBuf2, 0, 滑步演示文件2, strId * 4096, pcBuf2.Length);
-            Array.Resize(ref 演示文件, pcBuf2.Length);
-            ByteCopy(演示文件, 0, pcBuf2, 0, pcBuf2.Length);
+            Array.Resize(ref frames, 效果块[32] * fsize);
+            ByteCopy(frames, 0, 效果块, framePage * 4096, frames.Length);
+            Array.Resize(ref 演示文件, frames.Length);
+            ByteCopy(演示文件, 0, frames, 0, frames.Length);
 
             演示.Interval = 100;
             if (演示文件.Length != 0)
@@ -727,16 +727,16 @@ namespace WindowsFormsApplication1
 
         private void 生成渐变文件(String FileName, int leixin)
         {
-            byte[] 临时总工程2 = new byte[1];
-            byte[] 总工程数组 = new byte[1];
+            byte[] 素材数据 = new byte[1];
+            byte[] 步数据 = new byte[1];
             OpenFileDialog dialog = new OpenFileDialog();
             dialog.FileName = FileName;
-            String xx = dialog.FileName;
+            String path = dialog.FileName;
             {
-                using (FileStream fs = new FileStream(xx, FileMode.OpenOrCreate, FileAccess.Read))
+                using (FileStream fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Read))
                 {
-                    临时总工程2 = new byte[fs.Length];
-                    int n = fs.Read(临时总工程2, 0, (int)fs.Length);
+                    素材数据 = new byte[fs.Length];
+                    int readCount = fs.Read(素材数据, 0, (int)fs.Length);
                     fs.Close();
                 }
             }
@@ -746,157 +746,157 @@ namespace WindowsFormsApplication1
                 // Mode 0 produces chase frames: for every step, the rows are stretched into bytes
                 // [36] sub-steps of 16 channels each, and then written into 1024-byte frames with
                 // a per-step phase offset.
-                ByteCopy(临时步数, 0, 临时总工程2, 1 * 1024, 1024 * 临时总工程2[32]);
-                int h = 临时总工程2[33];//步数
-                int d = 临时总工程2[32];//行数
-                int jss = 临时总工程2[36];//滑步数
-                int scj = 临时总工程2[37];//跳次数             
-                int yss = int.Parse(渐变偏移.Text);
-                渐变演示 = new byte[h * scj * 1024];
-                byte[] tempc = new byte[临时步数.Length];
-                ByteCopy(tempc, 0, 临时步数, 0, 临时步数.Length);
+                ByteCopy(临时步数, 0, 素材数据, 1 * 1024, 1024 * 素材数据[32]);
+                int stepCount = 素材数据[33];//步数
+                int rowCount = 素材数据[32];//行数
+                int slideSteps = 素材数据[36];//滑步数
+                int jumpCount = 素材数据[37];//跳次数             
+                int fadeOffset = int.Parse(渐变偏移.Text);
+                渐变演示 = new byte[stepCount * jumpCount * 1024];
+                byte[] rows = new byte[临时步数.Length];
+                ByteCopy(rows, 0, 临时步数, 0, 临时步数.Length);
 
-                for (int k = 0; k < h; k++)//步数
+                for (int k = 0; k < stepCount; k++)//步数
                 {
-                    byte[] bnj = new byte[2 * jss * 16];
-                    for (int l = 0; l < 临时总工程2[32]; l++)//行数处理
+                    byte[] stepFrames = new byte[2 * slideSteps * 16];
+                    for (int row = 0; row < 素材数据[32]; row++)//行数处理
                     {
-                        ByteCopy(tempc, l * 16, 临时总工程2, 1024 + k * 16 + l * 1024, 16);
+                        ByteCopy(rows, row * 16, 素材数据, 1024 + k * 16 + row * 1024, 16);
                     }
-                    for (int l = 0; l < 临时总工程2[32]; l++)//遍历本步数处理
+                    for (int row = 0; row < 素材数据[32]; row++)//遍历本步数处理
                     {
-                        byte[] bnj4 = new byte[16];
-                        byte[] bnj5 = new byte[16];
+                        byte[] fromRow = new byte[16];
+                        byte[] toRow = new byte[16];
 
-                        int[] gmtz = new int[16];
-                        ByteCopy(bnj4, 0, tempc, l * 16, 16);
+                        int[] direction = new int[16];
+                        ByteCopy(fromRow, 0, rows, row * 16, 16);
                         // The last row blends back to row 0, so the fade wraps around.
-                        if (l == ListStep.Items.Count - 1)
+                        if (row == ListStep.Items.Count - 1)
                         {
-                            ByteCopy(bnj5, 0, tempc, 0, 16);
+                            ByteCopy(toRow, 0, rows, 0, 16);
                         }
                         else
                         {
-                            ByteCopy(bnj5, 0, tempc, (l + 1) * 16, 16);
+                            ByteCopy(toRow, 0, rows, (row + 1) * 16, 16);
                         }
-                        double[] xhl = new double[16];
+                        double[] rowDelta = new double[16];
                         for (int j = 0; j < 16; j++)
                         {
                             // The per-sub-step increment is the row difference divided by byte
                             // [36]. For example, going from 0 to 200 over 10 sub-steps gives +20
                             // per sub-step.
-                            xhl[j] = (double)(bnj5[j] - bnj4[j]) / (double)临时总工程2[36];
-                            if (xhl[j] < 0)
-                                gmtz[j] = -1;
+                            rowDelta[j] = (double)(toRow[j] - fromRow[j]) / (double)素材数据[36];
+                            if (rowDelta[j] < 0)
+                                direction[j] = -1;
                             else
-                                gmtz[j] = 1;
+                                direction[j] = 1;
                         }
-                        for (int m = 0; m < 临时总工程2[36]; m++)
+                        for (int m = 0; m < 素材数据[36]; m++)
                         {
-                            byte[] bnj7 = new byte[16];
+                            byte[] frameBytes = new byte[16];
                             for (int n = 0; n < 16; n++)
                             {
 
-                                // On gamma-corrected channels (code 23), the linear ramp p is
+                                // On gamma-corrected channels (code 23), the linear ramp eased is
                                 // squared and normalised by the total change, which gives a
                                 // quadratic curve. For example, at 0→200 over 10 sub-steps with
-                                // m=5, p=100 becomes 10000/200 = 50.
-                                if (伽马校准.Checked && 临时总工程2[176 + n] == 23)
+                                // m=5, eased=100 becomes 10000/200 = 50.
+                                if (伽马校准.Checked && 素材数据[176 + n] == 23)
                                 {
-                                    double p = 0;
-                                    if (gmtz[n] > 0)
-                                        p = xhl[n] * m;
+                                    double eased = 0;
+                                    if (direction[n] > 0)
+                                        eased = rowDelta[n] * m;
                                     else
-                                        p = xhl[n] * (临时总工程2[36] - m);
-                                    if (p != 0)
-                                        p = Math.Pow(p, 2) / Math.Abs((double)xhl[n] * (double)临时总工程2[36]);
-                                    if (gmtz[n] > 0)
-                                        bnj7[n] = (byte)(p + bnj4[n]);
+                                        eased = rowDelta[n] * (素材数据[36] - m);
+                                    if (eased != 0)
+                                        eased = Math.Pow(eased, 2) / Math.Abs((double)rowDelta[n] * (double)素材数据[36]);
+                                    if (direction[n] > 0)
+                                        frameBytes[n] = (byte)(eased + fromRow[n]);
                                     else
-                                        bnj7[n] = (byte)(p + bnj5[n]);
+                                        frameBytes[n] = (byte)(eased + toRow[n]);
                                 }
                                 else
-                                    bnj7[n] = (byte)((double)xhl[n] * m + bnj4[n]);
+                                    frameBytes[n] = (byte)((double)rowDelta[n] * m + fromRow[n]);
                             }
-                            ByteCopy(bnj, l * 临时总工程2[36] * 16 + m * 16, bnj7, 0, 16);
+                            ByteCopy(stepFrames, row * 素材数据[36] * 16 + m * 16, frameBytes, 0, 16);
                         }
                     }
 
-                    int sjpd = 0;
+                    int copyFrames = 0;
                     // At most 2×[36] sub-frames are copied for each step, which is the size of
-                    // bnj, and never more than h×scj frames in total.
-                    if (h * scj > 2 * jss)
-                        sjpd = 2 * jss;
+                    // stepFrames, and never more than stepCount×jumpCount frames in total.
+                    if (stepCount * jumpCount > 2 * slideSteps)
+                        copyFrames = 2 * slideSteps;
                     else
-                        sjpd = h * scj;
-                    for (int i = 0; i < sjpd; i++)
+                        copyFrames = stepCount * jumpCount;
+                    for (int i = 0; i < copyFrames; i++)
                     {
-                        int n = i + k * scj;
-                        // The frame index wraps modulo h×scj, so each step's start is shifted by
-                        // k×scj and the later frames fall back to the beginning.
-                        n %= h * scj;
-                        ByteCopy(渐变演示, k * 16 + n * 1024, bnj, i * 16, 16);
+                        int n = i + k * jumpCount;
+                        // The frame index wraps modulo stepCount×jumpCount, so each step's start is shifted by
+                        // k×jumpCount and the later frames fall back to the beginning.
+                        n %= stepCount * jumpCount;
+                        ByteCopy(渐变演示, k * 16 + n * 1024, stepFrames, i * 16, 16);
                     }
                     // For channel codes 13 and 14 in the first two slots, the last sub-step value
                     // of those bytes is held across every frame.
-                    if (临时总工程2[176] == 13 && 临时总工程2[177] == 14)
+                    if (素材数据[176] == 13 && 素材数据[177] == 14)
                     {
-                        for (int i = 0; i < h * scj; i++)
+                        for (int i = 0; i < stepCount * jumpCount; i++)
                         {
-                            int n = i + k * scj;
-                            n %= h * scj;
-                            ByteCopy(渐变演示, k * 16 + n * 1024, bnj, 临时总工程2[36] * 2 * 16 - 16, 2);
+                            int n = i + k * jumpCount;
+                            n %= stepCount * jumpCount;
+                            ByteCopy(渐变演示, k * 16 + n * 1024, stepFrames, 素材数据[36] * 2 * 16 - 16, 2);
                         }
                     }
-                    if ((临时总工程2[176] == 13 && 临时总工程2[177] != 14) || (临时总工程2[176] == 14 && 临时总工程2[177] != 13))
+                    if ((素材数据[176] == 13 && 素材数据[177] != 14) || (素材数据[176] == 14 && 素材数据[177] != 13))
                     {
-                        for (int i = 0; i < h * scj; i++)
+                        for (int i = 0; i < stepCount * jumpCount; i++)
                         {
-                            int n = i + k * scj;
-                            n %= h * scj;
-                            ByteCopy(渐变演示, k * 16 + n * 1024, bnj, 临时总工程2[36] * 2 * 16 - 16, 1);
+                            int n = i + k * jumpCount;
+                            n %= stepCount * jumpCount;
+                            ByteCopy(渐变演示, k * 16 + n * 1024, stepFrames, 素材数据[36] * 2 * 16 - 16, 1);
                         }
                     }
                 }
-                tempc = null;
+                rows = null;
             }
             else if (leixin == 1)
             {
                 // Mode 1 produces a single-step fade. Each row has [37] hold frames of the row,
                 // then [36] frames ramping linearly to the next row, in 16-byte frames.
-                总工程数组 = new byte[临时总工程2[32] * 16];
-                ByteCopy(总工程数组, 0, 临时总工程2, 1024, 临时总工程2[32] * 16);
-                渐变演示 = new byte[(临时总工程2[36] + 临时总工程2[37]) * 临时总工程2[32] * 16];
-                for (int i = 0; i < 临时总工程2[32]; i++)//行数处理
+                步数据 = new byte[素材数据[32] * 16];
+                ByteCopy(步数据, 0, 素材数据, 1024, 素材数据[32] * 16);
+                渐变演示 = new byte[(素材数据[36] + 素材数据[37]) * 素材数据[32] * 16];
+                for (int i = 0; i < 素材数据[32]; i++)//行数处理
                 {
-                    byte[] bnj5 = new byte[16];
-                    byte[] bnj4 = new byte[16];
-                    ByteCopy(bnj4, 0, 总工程数组, i * 16, 16);
-                    if (i == 临时总工程2[32] - 1)
+                    byte[] toRow = new byte[16];
+                    byte[] fromRow = new byte[16];
+                    ByteCopy(fromRow, 0, 步数据, i * 16, 16);
+                    if (i == 素材数据[32] - 1)
                     {
-                        ByteCopy(bnj5, 0, 总工程数组, 0, 16);
+                        ByteCopy(toRow, 0, 步数据, 0, 16);
                     }
                     else
                     {
-                        ByteCopy(bnj5, 0, 总工程数组, (i + 1) * 16, 16);
+                        ByteCopy(toRow, 0, 步数据, (i + 1) * 16, 16);
                     }
-                    double[] xhl = new double[16];
+                    double[] rowDelta = new double[16];
                     for (int j = 0; j < 16; j++)
                     {
-                        xhl[j] = (double)(bnj5[j] - bnj4[j]) / (double)临时总工程2[36];
+                        rowDelta[j] = (double)(toRow[j] - fromRow[j]) / (double)素材数据[36];
                     }
-                    for (int j = 0; j < 临时总工程2[37]; j++)
+                    for (int j = 0; j < 素材数据[37]; j++)
                     {
-                        ByteCopy(渐变演示, i * (临时总工程2[36] + 临时总工程2[37]) * 16 + j * 16, 总工程数组, i * 16, 16);
+                        ByteCopy(渐变演示, i * (素材数据[36] + 素材数据[37]) * 16 + j * 16, 步数据, i * 16, 16);
                     }
-                    for (int j = 0; j < 临时总工程2[36]; j++)
+                    for (int j = 0; j < 素材数据[36]; j++)
                     {
-                        byte[] bnj6 = new byte[16];
+                        byte[] frameBytes = new byte[16];
                         for (int n = 0; n < 16; n++)
                         {
-                            bnj6[n] = (byte)((double)xhl[n] * j + bnj4[n]);
+                            frameBytes[n] = (byte)((double)rowDelta[n] * j + fromRow[n]);
                         }
-                        ByteCopy(渐变演示, i * (临时总工程2[36] + 临时总工程2[37]) * 16 + (临时总工程2[37]) * 16 + j * 16, bnj6, 0, 16);
+                        ByteCopy(渐变演示, i * (素材数据[36] + 素材数据[37]) * 16 + (素材数据[37]) * 16 + j * 16, frameBytes, 0, 16);
                     }
                 }
             }
@@ -904,41 +904,41 @@ namespace WindowsFormsApplication1
             {
                 // The other modes do the same hold-then-ramp as mode 1, but for every step k,
                 // using 1024-byte frames with the step at offset k×16.
-                总工程数组 = new byte[临时总工程2[32] * 1024];
-                ByteCopy(总工程数组, 0, 临时总工程2, 1024, 临时总工程2[32] * 1024);
-                渐变演示 = new byte[(临时总工程2[36] + 临时总工程2[37]) * 临时总工程2[32] * 1024];
-                for (int k = 0; k < 临时总工程2[33]; k++)//步数
+                步数据 = new byte[素材数据[32] * 1024];
+                ByteCopy(步数据, 0, 素材数据, 1024, 素材数据[32] * 1024);
+                渐变演示 = new byte[(素材数据[36] + 素材数据[37]) * 素材数据[32] * 1024];
+                for (int k = 0; k < 素材数据[33]; k++)//步数
                 {
-                    for (int i = 0; i < 临时总工程2[32]; i++)//行数处理
+                    for (int i = 0; i < 素材数据[32]; i++)//行数处理
                     {
-                        byte[] bnj5 = new byte[16];
-                        byte[] bnj4 = new byte[16];
-                        ByteCopy(bnj4, 0, 总工程数组, i * 1024 + k * 16, 16);
-                        if (i == 临时总工程2[32] - 1)
+                        byte[] toRow = new byte[16];
+                        byte[] fromRow = new byte[16];
+                        ByteCopy(fromRow, 0, 步数据, i * 1024 + k * 16, 16);
+                        if (i == 素材数据[32] - 1)
                         {
-                            ByteCopy(bnj5, 0, 总工程数组, k * 16, 16);
+                            ByteCopy(toRow, 0, 步数据, k * 16, 16);
                         }
                         else
                         {
-                            ByteCopy(bnj5, 0, 总工程数组, (i + 1) * 1024 + k * 16, 16);
+                            ByteCopy(toRow, 0, 步数据, (i + 1) * 1024 + k * 16, 16);
                         }
-                        double[] xhl = new double[16];
+                        double[] rowDelta = new double[16];
                         for (int j = 0; j < 16; j++)//状态梯度除跳数
                         {
-                            xhl[j] = (double)(bnj5[j] - bnj4[j]) / (double)临时总工程2[36];
+                            rowDelta[j] = (double)(toRow[j] - fromRow[j]) / (double)素材数据[36];
                         }
-                        for (int j = 0; j < 临时总工程2[37]; j++)
+                        for (int j = 0; j < 素材数据[37]; j++)
                         {
-                            ByteCopy(渐变演示, i * (临时总工程2[36] + 临时总工程2[37]) * 1024 + j * 1024 + k * 16, 总工程数组, i * 1024 + k * 16, 16);
+                            ByteCopy(渐变演示, i * (素材数据[36] + 素材数据[37]) * 1024 + j * 1024 + k * 16, 步数据, i * 1024 + k * 16, 16);
                         }
-                        for (int j = 0; j < 临时总工程2[36]; j++)//滑步跳数处理
+                        for (int j = 0; j < 素材数据[36]; j++)//滑步跳数处理
                         {
-                            byte[] bnj6 = new byte[16];
+                            byte[] frameBytes = new byte[16];
                             for (int n = 0; n < 16; n++)
                             {
-                                bnj6[n] = (byte)((double)xhl[n] * j + bnj4[n]);
+                                frameBytes[n] = (byte)((double)rowDelta[n] * j + fromRow[n]);
                             }
-                            ByteCopy(渐变演示, i * (临时总工程2[36] + 临时总工程2[37]) * 1024 + (临时总工程2[37]) * 1024 + j * 1024 + k * 16, bnj6, 0, 16);
+                            ByteCopy(渐变演示, i * (素材数据[36] + 素材数据[37]) * 1024 + (素材数据[37]) * 1024 + j * 1024 + k * 16, frameBytes, 0, 16);
                         }
                     }
                 }
