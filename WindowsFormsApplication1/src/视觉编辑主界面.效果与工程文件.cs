@@ -20,106 +20,106 @@ namespace WindowsFormsApplication1
         {
             if (拖拽素材列表 == 2 || 拖拽素材列表 == 3 || 拖拽素材列表 == 1)
             {
-                Point p2 = 效果层背景.PointToClient(Control.MousePosition);
-                Label mylabel = new Label();
-                mylabel.Parent = 效果层背景;
-                效果层背景.Controls.Add(mylabel);
+                Point dropPoint = 效果层背景.PointToClient(Control.MousePosition);
+                Label block = new Label();
+                block.Parent = 效果层背景;
+                效果层背景.Controls.Add(block);
 
-                mylabel.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
-                mylabel.Height = 效果刻度.Height - 3;
-                mylabel.Left = p2.X;
+                block.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+                block.Height = 效果刻度.Height - 3;
+                block.Left = dropPoint.X;
 
-                object d = e.Data.GetData(typeof(ListViewItem));
-                mylabel.Text = ((System.Windows.Forms.ListViewItem)d).SubItems[1].Text;
+                object data = e.Data.GetData(typeof(ListViewItem));
+                block.Text = ((System.Windows.Forms.ListViewItem)data).SubItems[1].Text;
                 if (拖拽素材列表 == 3)
                 {
-                    mylabel.BackColor = 滑步颜色;
-                    string name = ".SOS";
+                    block.BackColor = 滑步颜色;
+                    string extension = ".SOS";
                     System.Windows.Forms.OpenFileDialog ofd = new System.Windows.Forms.OpenFileDialog();
-                    ofd.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + mylabel.Text + name;
-                    string filenamenow = ofd.FileName;
+                    ofd.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + block.Text + extension;
+                    string path = ofd.FileName;
                     // A missing file, or one too short to hold byte 47, keeps the stepping color;
                     // no empty file is created.
-                    if (File.Exists(filenamenow) && new FileInfo(filenamenow).Length >= 48)
-                        using (FileStream fs = new FileStream(filenamenow, FileMode.OpenOrCreate, FileAccess.Read))
+                    if (File.Exists(path) && new FileInfo(path).Length >= 48)
+                        using (FileStream fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Read))
                         {
-                            byte[] myByte = new byte[fs.Length];
-                            int fsLen = fs.Read(myByte, 0, (int)fs.Length);
+                            byte[] material = new byte[fs.Length];
+                            int readCount = fs.Read(material, 0, (int)fs.Length);
                             fs.Close();
                             // In a .SOS material, a nonzero byte 47 makes the block show in rhythm
                             // color rather than stepping color.
-                            if (myByte[47] > 0) mylabel.BackColor = 节奏颜色;
+                            if (material[47] > 0) block.BackColor = 节奏颜色;
                         }
                 }
-                else if (拖拽素材列表 == 2) mylabel.BackColor = 效果颜色; else mylabel.BackColor = 动作颜色;
+                else if (拖拽素材列表 == 2) block.BackColor = 效果颜色; else block.BackColor = 动作颜色;
                 // The drop is snapped to a row. For example, with rows 30 px high, Y=95 goes to
                 // row 3 with Top 92, the same +2 offset used when loading.
-                int tmp_TopNum = p2.Y / 效果刻度.Height;
-                mylabel.Top = tmp_TopNum * 效果刻度.Height + 2;
-                mylabel.Visible = true;
-                mylabel.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
-                int len = 加载素材长度(mylabel.Text, 0);
-                显示预埋步数(mylabel);
+                int row = dropPoint.Y / 效果刻度.Height;
+                block.Top = row * 效果刻度.Height + 2;
+                block.Visible = true;
+                block.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+                int len = 加载素材长度(block.Text, 0);
+                显示预埋步数(block);
                 // Integer steps truncate. A length of 7 gives 7*50=350, then 350/100=3, then ×4 =
                 // 12 px at zoom 1, rather than 14.
-                mylabel.Width = len * 50 / 100 * 4 * 放大倍率;
-                mylabel.MouseMove += 效果素材块_MouseMove;
-                mylabel.MouseDown += 效果素材块_MouseDown;
-                mylabel.MouseUp += 效果素材块_MouseUp;
-                mylabel.MouseLeave += 效果素材块_MouseLeave;
+                block.Width = len * 50 / 100 * 4 * 放大倍率;
+                block.MouseMove += 效果素材块_MouseMove;
+                block.MouseDown += 效果素材块_MouseDown;
+                block.MouseUp += 效果素材块_MouseUp;
+                block.MouseLeave += 效果素材块_MouseLeave;
 
-                mylabel.Show();
-                List<System.Windows.Forms.Control> lableList = new List<System.Windows.Forms.Control>();
+                block.Show();
+                List<System.Windows.Forms.Control> rowBlocks = new List<System.Windows.Forms.Control>();
                 //This filter takes lables that are in the same line
                 foreach (Control c in 效果层背景.Controls)
                 {
                     // Only labels already on the same row are compared, so overlap is checked per
                     // row.
-                    if (c is System.Windows.Forms.Label && c.Top == mylabel.Top && c != mylabel)
+                    if (c is System.Windows.Forms.Label && c.Top == block.Top && c != block)
                     {
-                        lableList.Add(c);
+                        rowBlocks.Add(c);
                     }
                 }
-                lableList = lableList.OrderBy(o => o.Left).ToList();
+                rowBlocks = rowBlocks.OrderBy(o => o.Left).ToList();
                 // With no neighbours the drop point stays as it is. Otherwise the block goes after
                 // the last block unless a gap below is found.
-                if (lableList.Count == 0) mylabel.Left = p2.X;
-                else if (lableList.Count == 1)
+                if (rowBlocks.Count == 0) block.Left = dropPoint.X;
+                else if (rowBlocks.Count == 1)
                 {
-                    if (p2.X + mylabel.Width <= lableList[0].Left) mylabel.Left = p2.X;
-                    else mylabel.Left = lableList[lableList.Count - 1].Left + lableList[lableList.Count - 1].Width;
+                    if (dropPoint.X + block.Width <= rowBlocks[0].Left) block.Left = dropPoint.X;
+                    else block.Left = rowBlocks[rowBlocks.Count - 1].Left + rowBlocks[rowBlocks.Count - 1].Width;
                 }
-                else mylabel.Left = lableList[lableList.Count - 1].Left + lableList[lableList.Count - 1].Width;
-                for (int i = 0; i < lableList.Count - 1; i++)
+                else block.Left = rowBlocks[rowBlocks.Count - 1].Left + rowBlocks[rowBlocks.Count - 1].Width;
+                for (int i = 0; i < rowBlocks.Count - 1; i++)
                 {
                     // A gap before the first block counts only from X 75, where the timeline
                     // starts after the preview column.
-                    if (p2.X + mylabel.Width <= lableList[0].Left && p2.X >= 75)
+                    if (dropPoint.X + block.Width <= rowBlocks[0].Left && dropPoint.X >= 75)
                     {
-                        mylabel.Left = p2.X;
+                        block.Left = dropPoint.X;
                         break;
                     }
                     // The block stays where it was dropped if it fits fully between two
                     // neighbours.
-                    if (p2.X + mylabel.Width <= lableList[i + 1].Left && p2.X >= (lableList[i].Left + lableList[i].Width))
+                    if (dropPoint.X + block.Width <= rowBlocks[i + 1].Left && dropPoint.X >= (rowBlocks[i].Left + rowBlocks[i].Width))
                     {
-                        mylabel.Left = p2.X;
+                        block.Left = dropPoint.X;
                         break;
                     }
-                    else if (lableList[i].Left + lableList[i].Width + mylabel.Width <= lableList[i + 1].Left &&
-                        p2.X <= lableList[i + 1].Left)
+                    else if (rowBlocks[i].Left + rowBlocks[i].Width + block.Width <= rowBlocks[i + 1].Left &&
+                        dropPoint.X <= rowBlocks[i + 1].Left)
                     {
-                        mylabel.Left = lableList[i].Left + lableList[i].Width;
+                        block.Left = rowBlocks[i].Left + rowBlocks[i].Width;
                         break;
                     }
                 }
 
-                if (lableList.Count != 0)
+                if (rowBlocks.Count != 0)
                 {
                     // Dropping past the right end of the last block keeps the drop point.
-                    if (p2.X >= (lableList[lableList.Count - 1].Left + lableList[lableList.Count - 1].Width))
+                    if (dropPoint.X >= (rowBlocks[rowBlocks.Count - 1].Left + rowBlocks[rowBlocks.Count - 1].Width))
                     {
-                        mylabel.Left = p2.X;
+                        block.Left = dropPoint.X;
                     }
                 }
             }
@@ -155,13 +155,13 @@ namespace WindowsFormsApplication1
         }
         private void NewProject_Click(object sender, EventArgs e)//创建新工程
         {
-            bool sta = false;
+            bool wasDetailed = false;
             // The checkbox is cleared during the operation and turned back on at the end, so its
             // handler does not run against a half-loaded project.
             if (checkBox2.Checked)
             {
                 checkBox2.Checked = false;
-                sta = true;
+                wasDetailed = true;
             }
             SaveFileDialog sfd = new SaveFileDialog();
             sfd.InitialDirectory = 根目录;
@@ -180,31 +180,31 @@ namespace WindowsFormsApplication1
                 // The new project is a fixed 10 MB buffer. It is written out whole at the end,
                 // after every loader has run on it.
                 总工程 = new byte[10485760];
-                byte[] byteData_1 = System.Text.Encoding.Default.GetBytes("ISD2048");
-                int byteLen_1 = byteData_1.Length;
-                if (byteLen_1 > 16) byteLen_1 = 16;
+                byte[] tagBytes = System.Text.Encoding.Default.GetBytes("ISD2048");
+                int tagLength = tagBytes.Length;
+                if (tagLength > 16) tagLength = 16;
                 // Byte 10 set to 20 marks the layered format. Opening a file whose byte 10 is 0
                 // runs the layer id conversion.
                 总工程[10] = 20;
-                ByteCopy(总工程, 0, byteData_1, 0, byteLen_1);
+                ByteCopy(总工程, 0, tagBytes, 0, tagLength);
                 // The first effect takes blocks 7 to 13. Blocks 0-6 are the header, settings and
                 // the pointer table.
                 ByteCopy(总工程, 24578, 7, 2);
                 ByteCopy(总工程, 24580, 14, 2);
-                System.IO.FileStream fs_1 = new System.IO.FileStream(sfd.FileName, System.IO.FileMode.Create,
+                System.IO.FileStream stream = new System.IO.FileStream(sfd.FileName, System.IO.FileMode.Create,
                     System.IO.FileAccess.Write, System.IO.FileShare.None);
                 label27.Text = sfd.FileName;
                 文件路径 = sfd.FileName;
                 非音频列表.Items.Clear();
-                List<System.Windows.Forms.Control> lableList = new List<System.Windows.Forms.Control>();
+                List<System.Windows.Forms.Control> blocks = new List<System.Windows.Forms.Control>();
                 foreach (Control c in 动作层背景.Controls)
                 {
                     if (c is System.Windows.Forms.Label)
                     {
-                        lableList.Add(c);
+                        blocks.Add(c);
                     }
                 }
-                foreach (Control c in lableList)
+                foreach (Control c in blocks)
                 {
                     动作层背景.Controls.Remove(c);
                 }
@@ -212,10 +212,10 @@ namespace WindowsFormsApplication1
                 {
                     if (c is System.Windows.Forms.Label)
                     {
-                        lableList.Add(c);
+                        blocks.Add(c);
                     }
                 }
-                foreach (Control c in lableList)
+                foreach (Control c in blocks)
                 {
                     效果层背景.Controls.Remove(c);
                 }
@@ -250,10 +250,10 @@ namespace WindowsFormsApplication1
                 场景循环模式.SelectedIndex = 1;
                 加载中心偏移配置();
                 效果倍率((int)总工程[153] + 1);
-                fs_1.Write(总工程, 0, 总工程.Length);
-                fs_1.Close();
+                stream.Write(总工程, 0, 总工程.Length);
+                stream.Close();
             }
-            if (sta) checkBox2.Checked = true;
+            if (wasDetailed) checkBox2.Checked = true;
         }
 
         private void 保存工程()
@@ -268,100 +268,100 @@ namespace WindowsFormsApplication1
 
         private void OpenProject_Click(object sender, EventArgs e)//打开工程
         {
-            bool sta = false;
+            bool wasDetailed = false;
             if (checkBox2.Checked)
             {
                 checkBox2.Checked = false;
-                sta = true;
+                wasDetailed = true;
             }
-            System.Windows.Forms.OpenFileDialog openFileDialog1 = new System.Windows.Forms.OpenFileDialog();
-            openFileDialog1.Title = "请选择要打开的文件";
-            openFileDialog1.Multiselect = false;
+            System.Windows.Forms.OpenFileDialog dialog = new System.Windows.Forms.OpenFileDialog();
+            dialog.Title = "请选择要打开的文件";
+            dialog.Multiselect = false;
 
             //设置文件类型  
-            openFileDialog1.Filter = "配置文件|*.ivd";
+            dialog.Filter = "配置文件|*.ivd";
 
             //设置默认文件类型显示顺序  
-            openFileDialog1.FilterIndex = 2;
+            dialog.FilterIndex = 2;
 
             //保存对话框是否记忆上次打开的目录  
-            openFileDialog1.RestoreDirectory = true;
+            dialog.RestoreDirectory = true;
 
             // Opening replaces the whole project buffer with the file contents. The buffer takes
             // the file's length, so later offsets assume the file is at least as large as the
             // layout.
-            if (openFileDialog1.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
 
-                label27.Text = filePath = openFileDialog1.FileName;
-                文件路径 = openFileDialog1.FileName;
-                fileName = openFileDialog1.SafeFileName;
+                label27.Text = filePath = dialog.FileName;
+                文件路径 = dialog.FileName;
+                fileName = dialog.SafeFileName;
                 type = Path.GetExtension(fileName);
                 using (FileStream fs = new FileStream(filePath, System.IO.FileMode.OpenOrCreate, FileAccess.Read))
                 {
                     总工程 = new byte[0];
                     System.Array.Resize<byte>(ref 总工程, (int)fs.Length);
-                    int fsLen = fs.Read(总工程, 0, (int)fs.Length);
-                    int 余数列数 = 0;//存储总文件中指针索引个数
+                    int readCount = fs.Read(总工程, 0, (int)fs.Length);
+                    int 效果数 = 0;//存储总文件中指针索引个数
                     int 第一个指针 = 0;//存储当前效果文件数据的起始位置
                     int 下一个指针 = 0;//存储当前文件数据结束位置
                     非音频列表.Items.Clear();
                     // Project layout: bytes 24576-24577 hold the effect count. From 24578 on there
                     // is a 2-byte block pointer per effect, plus one closing pointer that ends the
                     // last effect.
-                    余数列数 = ByteCopy(余数列数, 总工程, 24576, 2);
+                    效果数 = ByteCopy(效果数, 总工程, 24576, 2);
                     //展示存在的效果
-                    int tmp_EffetNum;
-                    byte[] tmpEffectData_1 = new byte[7];
-                    this.ByteCopy(tmpEffectData_1, 0, 总工程, 0, 7);
-                    string s_label_1 = System.Text.Encoding.Default.GetString(tmpEffectData_1);
+                    int 页数;
+                    byte[] 标签字节 = new byte[7];
+                    this.ByteCopy(标签字节, 0, 总工程, 0, 7);
+                    string 标签 = System.Text.Encoding.Default.GetString(标签字节);
                     // A file without the "ISD2048" tag is treated as the 5.0 format, and its
                     // effects are converted in place before anything reads them.
-                    if (s_label_1 != "ISD2048") 读取5_0效果文件();
+                    if (标签 != "ISD2048") 读取5_0效果文件();
                     // Layered conversion runs when byte 10 is 0. A 5.0 file can get both
                     // conversions in a row.
                     if (总工程[10] == 0) 读取加层效果文件();
-                    for (int i国 = 0; i国 < 余数列数; i国++)
+                    for (int 效果号 = 0; 效果号 < 效果数; 效果号++)
                     {
-                        string k = (非音频列表.Items.Count + 1).ToString();
-                        string name = "效果" + k;
-                        ListViewItem listItems = new ListViewItem();
-                        listItems = 非音频列表.Items.Add(k);
-                        listItems.SubItems.Add(name);
-                        第一个指针 = ByteCopy(第一个指针, 总工程, 24578 + i国 * 2, 2);
-                        下一个指针 = ByteCopy(下一个指针, 总工程, 24578 + (i国 + 1) * 2, 2);
-                        tmp_EffetNum = 下一个指针 - 第一个指针;
+                        string 序号 = (非音频列表.Items.Count + 1).ToString();
+                        string name = "效果" + 序号;
+                        ListViewItem 行 = new ListViewItem();
+                        行 = 非音频列表.Items.Add(序号);
+                        行.SubItems.Add(name);
+                        第一个指针 = ByteCopy(第一个指针, 总工程, 24578 + 效果号 * 2, 2);
+                        下一个指针 = ByteCopy(下一个指针, 总工程, 24578 + (效果号 + 1) * 2, 2);
+                        页数 = 下一个指针 - 第一个指针;
                         // Effect i covers the blocks from pointer i up to pointer i+1. Each block
                         // is 4096 bytes. With pointers 7 and 14, the effect is 7 blocks, from byte
                         // 28672 to byte 57343 of the project.
-                        Array.Resize<byte>(ref 效果文件, tmp_EffetNum * 4096);
-                        this.ByteCopy(效果文件, 0, 总工程, 第一个指针 * 4096, tmp_EffetNum * 4096);
+                        Array.Resize<byte>(ref 效果文件, 页数 * 4096);
+                        this.ByteCopy(效果文件, 0, 总工程, 第一个指针 * 4096, 页数 * 4096);
 
                         //加载每个效果数据的标题(备注)
-                        byte[] tmp_title = new byte[28];
-                        this.ByteCopy(tmp_title, 0, 效果文件, 6, 26);
-                        string tmp_equ = System.Text.Encoding.Default.GetString(tmp_title).Replace("\0", "");
-                        非音频列表.Items[i国].SubItems[1].Text = tmp_equ;
+                        byte[] 标题字节 = new byte[28];
+                        this.ByteCopy(标题字节, 0, 效果文件, 6, 26);
+                        string 标题 = System.Text.Encoding.Default.GetString(标题字节).Replace("\0", "");
+                        非音频列表.Items[效果号].SubItems[1].Text = 标题;
                     }
                     // Writes the count back unchanged, in the same 2-byte form it was read in.
-                    ByteCopy(总工程, 24576, 余数列数, 2);
+                    ByteCopy(总工程, 24576, 效果数, 2);
                     //展示工作区效果数据列表 
                     第一个指针 = ByteCopy(第一个指针, 总工程, 24578, 2);
                     下一个指针 = ByteCopy(下一个指针, 总工程, 24580, 2);
-                    tmp_EffetNum = 下一个指针 - 第一个指针;
-                    Array.Resize<byte>(ref 效果文件, tmp_EffetNum * 4096);
-                    this.ByteCopy(效果文件, 0, 总工程, 第一个指针 * 4096, tmp_EffetNum * 4096);
+                    页数 = 下一个指针 - 第一个指针;
+                    Array.Resize<byte>(ref 效果文件, 页数 * 4096);
+                    this.ByteCopy(效果文件, 0, 总工程, 第一个指针 * 4096, 页数 * 4096);
                     // The fixture settings are the 12288 bytes that start at 4096, the same area
                     // 保存工程 writes back.
                     this.ByteCopy(配置, 0, 总工程, 4096, 12288);
 
 
-                    if (s_label_1 != "ISD2048") 打开5_0灯具配置();
+                    if (标签 != "ISD2048") 打开5_0灯具配置();
                     素材修改保存 = false;
                     放大倍率 = 1;
                     打开灯具配置();
                     读取效果文件();
-                    if (s_label_1 != "ISD2048") 读取5_0继电器数据(); else 读取继电器数据();
+                    if (标签 != "ISD2048") 读取5_0继电器数据(); else 读取继电器数据();
                     加载效果到选择框();
                     场景读取效果(选中场景);
                     场景有内容字变红();
@@ -387,7 +387,7 @@ namespace WindowsFormsApplication1
                     非音频列表.Tag = 0;
                 }
             }
-            if (sta) checkBox2.Checked = true;
+            if (wasDetailed) checkBox2.Checked = true;
         }
 
         private async void 非音频列表_SelectedIndexChanged(object sender, EventArgs e)//选中效果
@@ -431,32 +431,32 @@ namespace WindowsFormsApplication1
 
         private void 读取加层效果文件()
         {
-            int 余数列数 = 0;//存储总文件中指针索引个数
+            int 效果数 = 0;//存储总文件中指针索引个数
             int 第一个指针 = 0;//存储当前效果文件数据的起始位置
             int 下一个指针 = 0;//存储当前文件数据结束位置
-            余数列数 = ByteCopy(余数列数, 总工程, 24576, 2);
+            效果数 = ByteCopy(效果数, 总工程, 24576, 2);
             //展示存在的效果
             int len;
-            byte[] tempdata = new byte[] { (byte)13 };
-            for (int i국 = 0; i국 < 余数列数; i국++)
+            byte[] 效果数据 = new byte[] { (byte)13 };
+            for (int 效果号 = 0; 效果号 < 效果数; 效果号++)
             {
-                第一个指针 = ByteCopy(第一个指针, 总工程, 24578 + i국 * 2, 2);
-                下一个指针 = ByteCopy(下一个指针, 总工程, 24578 + (i국 + 1) * 2, 2);
+                第一个指针 = ByteCopy(第一个指针, 总工程, 24578 + 效果号 * 2, 2);
+                下一个指针 = ByteCopy(下一个指针, 总工程, 24578 + (效果号 + 1) * 2, 2);
                 len = 下一个指针 - 第一个指针;
-                Array.Resize<byte>(ref tempdata, len * 4096);
-                this.ByteCopy(tempdata, 0, 总工程, 第一个指针 * 4096, len * 4096);
+                Array.Resize<byte>(ref 效果数据, len * 4096);
+                this.ByteCopy(效果数据, 0, 总工程, 第一个指针 * 4096, len * 4096);
 
-                int 素材数量 = tempdata[34];
+                int 素材数量 = 效果数据[34];
                 // Stores the item count back as a 2-byte value.
-                this.ByteCopy(tempdata, 34, 素材数量, 2);
+                this.ByteCopy(效果数据, 34, 素材数量, 2);
                 for (int i = 0; i < 素材数量; i++)
                 {
                     // An item record is 32 bytes long and starts at 4096. Byte 0 is the layer/row
                     // id, where 0 means an empty record.
-                    if (tempdata[4096 + 32 * i] != 0)
+                    if (效果数据[4096 + 32 * i] != 0)
                     {
-                        int n = tempdata[4096 + 32 * i];
-                        if (n < 11)
+                        int 层号 = 效果数据[4096 + 32 * i];
+                        if (层号 < 11)
                         {
 
                         }
@@ -465,73 +465,73 @@ namespace WindowsFormsApplication1
                             // The old format numbered effect-layer items from 11. Adding 20 moves
                             // them to 31 and up, where 读取效果文件 expects effect rows. Ids 1-10 stay
                             // on the action layer.
-                            n += 20;
-                            tempdata[4096 + 32 * i] = (byte)n;
+                            层号 += 20;
+                            效果数据[4096 + 32 * i] = (byte)层号;
                         }
                     }
                 }
                 // The converted block is copied back into the same place, so the effect's size in
                 // the table does not change.
-                this.ByteCopy(总工程, 第一个指针 * 4096, tempdata, 0, len * 4096);
+                this.ByteCopy(总工程, 第一个指针 * 4096, 效果数据, 0, len * 4096);
             }
         }
         private void 读取5_0效果文件()
         {
-            int 余数列数 = 0;//存储总文件中指针索引个数
+            int 效果数 = 0;//存储总文件中指针索引个数
             int 第一个指针 = 0;//存储当前效果文件数据的起始位置
             int 下一个指针 = 0;//存储当前文件数据结束位置
-            余数列数 = ByteCopy(余数列数, 总工程, 24576, 2);
+            效果数 = ByteCopy(效果数, 总工程, 24576, 2);
             //展示存在的效果
             int len;
-            byte[] tempdata = new byte[] { (byte)13 };
-            for (int i국 = 0; i국 < 余数列数; i국++)
+            byte[] 效果数据 = new byte[] { (byte)13 };
+            for (int 效果号 = 0; 效果号 < 效果数; 效果号++)
             {
-                第一个指针 = ByteCopy(第一个指针, 总工程, 24578 + i국 * 2, 2);
-                下一个指针 = ByteCopy(下一个指针, 总工程, 24578 + (i국 + 1) * 2, 2);
+                第一个指针 = ByteCopy(第一个指针, 总工程, 24578 + 效果号 * 2, 2);
+                下一个指针 = ByteCopy(下一个指针, 总工程, 24578 + (效果号 + 1) * 2, 2);
                 len = 下一个指针 - 第一个指针;
-                Array.Resize<byte>(ref tempdata, len * 4096);
-                this.ByteCopy(tempdata, 0, 总工程, 第一个指针 * 4096, len * 4096);
+                Array.Resize<byte>(ref 效果数据, len * 4096);
+                this.ByteCopy(效果数据, 0, 总工程, 第一个指针 * 4096, len * 4096);
 
-                int 素材数量 = tempdata[34];
-                this.ByteCopy(tempdata, 34, 素材数量, 2);
+                int 素材数量 = 效果数据[34];
+                this.ByteCopy(效果数据, 34, 素材数量, 2);
                 for (int i = 0; i < 素材数量; i++)
                 {
-                    if (tempdata[4096 + 32 * i] != 0)
+                    if (效果数据[4096 + 32 * i] != 0)
                     {
                         int sourceIndex = 0;
-                        sourceIndex = ByteCopy(sourceIndex, tempdata, 4096 + 32 * i + 1, 2);
+                        sourceIndex = ByteCopy(sourceIndex, 效果数据, 4096 + 32 * i + 1, 2);
                         // The 5.0 start position is scaled by 4. For example, a start of 25
                         // becomes 100.
-                        this.ByteCopy(tempdata, 4096 + 32 * i + 1, sourceIndex * 4, 2);
-                        int n = tempdata[4096 + 32 * i];
+                        this.ByteCopy(效果数据, 4096 + 32 * i + 1, sourceIndex * 4, 2);
+                        int 层号 = 效果数据[4096 + 32 * i];
                         // 5.0 ids from 5 up move by 5, so id 6 becomes 11. A later layered
                         // conversion can then shift it again, to 31.
-                        if (n < 5)
+                        if (层号 < 5)
                         {
 
                         }
                         else
                         {
-                            n += 5;
-                            tempdata[4096 + 32 * i] = (byte)n;
+                            层号 += 5;
+                            效果数据[4096 + 32 * i] = (byte)层号;
                         }
                     }
                 }
-                this.ByteCopy(总工程, 第一个指针 * 4096, tempdata, 0, len * 4096);
+                this.ByteCopy(总工程, 第一个指针 * 4096, 效果数据, 0, len * 4096);
             }
         }
 
         private void 读取效果文件()//选中效果
         {
-            List<System.Windows.Forms.Control> lableList = new List<System.Windows.Forms.Control>();
+            List<System.Windows.Forms.Control> blocks = new List<System.Windows.Forms.Control>();
             foreach (Control c in 动作层背景.Controls)
             {
                 if (c is System.Windows.Forms.Label)
                 {
-                    lableList.Add(c);
+                    blocks.Add(c);
                 }
             }
-            foreach (Control c in lableList)
+            foreach (Control c in blocks)
             {
                 动作层背景.Controls.Remove(c);
             }
@@ -539,18 +539,18 @@ namespace WindowsFormsApplication1
             {
                 if (c is System.Windows.Forms.Label)
                 {
-                    lableList.Add(c);
+                    blocks.Add(c);
                 }
             }
-            foreach (Control c in lableList)
+            foreach (Control c in blocks)
             {
                 效果层背景.Controls.Remove(c);
             }
 
-            int tmpEffectNumber = 0;
-            tmpEffectNumber = ByteCopy(tmpEffectNumber, 效果文件, 34, 2);
+            int recordCount = 0;
+            recordCount = ByteCopy(recordCount, 效果文件, 34, 2);
             int 不存在移除 = 0;
-            for (int j = 0; j < tmpEffectNumber; j++)
+            for (int j = 0; j < recordCount; j++)
             {
                 // Records are read in order, and the first empty id ends the loop. Any records
                 // after a gap are not shown.
@@ -559,24 +559,24 @@ namespace WindowsFormsApplication1
                     System.Windows.Forms.Label titleLabel = new System.Windows.Forms.Label();
                     titleLabel.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
                     titleLabel.Height = 效果刻度.Height - 3;
-                    int tmp_EffectStartNum = 0;
-                    tmp_EffectStartNum = ByteCopy(tmp_EffectStartNum, 效果文件, 4096 + 32 * j + 1, 2);
+                    int start = 0;
+                    start = ByteCopy(start, 效果文件, 4096 + 32 * j + 1, 2);
                     // Bytes 1-2 are the start in pixels. The preview column width is added so that
                     // blocks line up after it.
-                    titleLabel.Left = tmp_EffectStartNum + 效果预览.Width;
-                    int i = 效果文件[4096 + 32 * j];
+                    titleLabel.Left = start + 效果预览.Width;
+                    int rowId = 效果文件[4096 + 32 * j];
                     // Ids below 31 are action rows, placed at row id-1. Ids from 31 up are effect
                     // rows, placed at row id-31.
-                    if (i < 31)
+                    if (rowId < 31)
                     {
                         titleLabel.Parent = 动作层背景;
                         动作层背景.Controls.Add(titleLabel);
                         // The width is split between byte 3 (low) and byte 30 (high). For example,
                         // 44 and 1 give 300. Action blocks draw at 2 px per unit and effect blocks
                         // at 4 px.
-                        int tmp_Wigth = 效果文件[4096 + 32 * j + 3] + 256 * 效果文件[4096 + 32 * j + 30];
-                        titleLabel.Width = tmp_Wigth * 2;
-                        titleLabel.Top = (i - 1) * 效果刻度.Height + 2;
+                        int units = 效果文件[4096 + 32 * j + 3] + 256 * 效果文件[4096 + 32 * j + 30];
+                        titleLabel.Width = units * 2;
+                        titleLabel.Top = (rowId - 1) * 效果刻度.Height + 2;
                         titleLabel.MouseMove += label27_MouseMove;
                         titleLabel.MouseDown += label27_MouseDown;
                         titleLabel.MouseUp += label27_MouseUp;
@@ -586,9 +586,9 @@ namespace WindowsFormsApplication1
                     {
                         titleLabel.Parent = 效果层背景;
                         效果层背景.Controls.Add(titleLabel);
-                        int tmp_Wigth = 效果文件[4096 + 32 * j + 3] + 256 * 效果文件[4096 + 32 * j + 30];
-                        titleLabel.Width = tmp_Wigth * 4;
-                        titleLabel.Top = (i - 11 - 20) * 效果刻度.Height + 2;
+                        int units = 效果文件[4096 + 32 * j + 3] + 256 * 效果文件[4096 + 32 * j + 30];
+                        titleLabel.Width = units * 4;
+                        titleLabel.Top = (rowId - 11 - 20) * 效果刻度.Height + 2;
                         titleLabel.MouseMove += 效果素材块_MouseMove;
                         titleLabel.MouseDown += 效果素材块_MouseDown;
                         titleLabel.MouseUp += 效果素材块_MouseUp;
@@ -596,10 +596,10 @@ namespace WindowsFormsApplication1
                     }
                     titleLabel.Visible = true;
                     titleLabel.BorderStyle = BorderStyle.FixedSingle;
-                    byte[] tmpEffectData = new byte[28];
-                    this.ByteCopy(tmpEffectData, 0, 效果文件, 4096 + 32 * j + 4, 26);
-                    string tmpEquString = System.Text.Encoding.Default.GetString(tmpEffectData).Replace("\0", "");
-                    titleLabel.Text = tmpEquString;
+                    byte[] nameBytes = new byte[28];
+                    this.ByteCopy(nameBytes, 0, 效果文件, 4096 + 32 * j + 4, 26);
+                    string blockName = System.Text.Encoding.Default.GetString(nameBytes).Replace("\0", "");
+                    titleLabel.Text = blockName;
                     DirectoryInfo directory = new DirectoryInfo(Path.GetDirectoryName(文件路径) + "\\素材\\");
                     if (directory.Exists == false)
                     {
@@ -614,37 +614,37 @@ namespace WindowsFormsApplication1
                         // extension must match the item name exactly.
                         if (fi.Name.Length > 3)
                         {
-                            string deleteString = fi.Name.Substring(0, fi.Name.Length - 4);
-                            string sos = fi.Name.Substring(fi.Name.Length - 3, 3).ToUpper();
-                            if (tmpEquString == deleteString)
+                            string baseName = fi.Name.Substring(0, fi.Name.Length - 4);
+                            string fileType = fi.Name.Substring(fi.Name.Length - 3, 3).ToUpper();
+                            if (blockName == baseName)
                             {
-                                if (sos == "SOM")
+                                if (fileType == "SOM")
                                 {
                                     titleLabel.BackColor = 动作颜色;
                                 }
-                                else if (sos == "SOR")
+                                else if (fileType == "SOR")
                                 {
                                     titleLabel.BackColor = 录制颜色;
                                 }
-                                else if (sos == "SOE")
+                                else if (fileType == "SOE")
                                 {
                                     titleLabel.BackColor = 效果颜色;
                                 }
                                 else
                                 {
                                     titleLabel.BackColor = 滑步颜色;
-                                    string name = ".SOS";
+                                    string extension = ".SOS";
                                     System.Windows.Forms.OpenFileDialog ofd = new System.Windows.Forms.OpenFileDialog();
-                                    ofd.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + titleLabel.Text + name;
-                                    string filenamenow = ofd.FileName;
-                                    using (FileStream fs = new FileStream(filenamenow, FileMode.OpenOrCreate, FileAccess.Read))
+                                    ofd.FileName = Path.GetDirectoryName(文件路径) + "\\素材\\" + titleLabel.Text + extension;
+                                    string path = ofd.FileName;
+                                    using (FileStream fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Read))
                                     {
-                                        byte[] myByte = new byte[fs.Length];
-                                        int fsLen = fs.Read(myByte, 0, (int)fs.Length);
+                                        byte[] material = new byte[fs.Length];
+                                        int readCount = fs.Read(material, 0, (int)fs.Length);
                                         fs.Close();
                                         // On the action layer a stepping material keeps its own
                                         // color. Rhythm color is used only on the effect layer.
-                                        if (myByte[47] > 0 && i >= 31) titleLabel.BackColor = 节奏颜色;
+                                        if (material[47] > 0 && rowId >= 31) titleLabel.BackColor = 节奏颜色;
                                     }
                                 }
                                 exist = true;
@@ -657,7 +657,7 @@ namespace WindowsFormsApplication1
                     // counted for the count rewrite below.
                     if (!exist)
                     {
-                        if (i < 31) 动作层背景.Controls.Remove(titleLabel); else 效果层背景.Controls.Remove(titleLabel);
+                        if (rowId < 31) 动作层背景.Controls.Remove(titleLabel); else 效果层背景.Controls.Remove(titleLabel);
                         不存在移除++;
                     }
 
@@ -671,7 +671,7 @@ namespace WindowsFormsApplication1
             // Writes back the count minus the instances dropped because their material file is
             // missing, so the next save no longer holds them. This assumes the dropped records are
             // the last ones, because the records themselves are not moved.
-            ByteCopy(效果文件, 34, tmpEffectNumber - 不存在移除, 2);//自动移除不存在素材的实例
+            ByteCopy(效果文件, 34, recordCount - 不存在移除, 2);//自动移除不存在素材的实例
             播放起始线1.Left = 75;
             音乐起始线1.Left = 75 + 音乐区.AutoScrollPosition.X;
             播放起始线2.Left = 75;
@@ -705,23 +705,23 @@ namespace WindowsFormsApplication1
 
         private void 添加一个效果()
         {
-            string k = (非音频列表.Items.Count + 1).ToString();
-            string name = "效果" + k;
-            ListViewItem listItems = new ListViewItem();
-            listItems = 非音频列表.Items.Add(k);
-            listItems.SubItems.Add(name);
-            int len = 0;
-            len = ByteCopy(len, 总工程, 24576, 2);
+            string number = (非音频列表.Items.Count + 1).ToString();
+            string name = "效果" + number;
+            ListViewItem item = new ListViewItem();
+            item = 非音频列表.Items.Add(number);
+            item.SubItems.Add(name);
+            int effectCount = 0;
+            effectCount = ByteCopy(effectCount, 总工程, 24576, 2);
             int 指针数值 = 0;
-            len++;
+            effectCount++;
             // Reads the closing pointer of the last effect and writes a new closing pointer 7
             // blocks further on. Example: the count goes from 1 to 2, pointer 14 is read from
             // 24580, and 21 is written to 24582.
-            指针数值 = ByteCopy(指针数值, 总工程, 24576 + len * 2, 2);
+            指针数值 = ByteCopy(指针数值, 总工程, 24576 + effectCount * 2, 2);
             // The new effect's own start is the old closing pointer. Its 7 pages are written
             // empty there, and the project grows to hold them.
-            this.ByteCopy(总工程, 24576 + (len + 1) * 2, 指针数值 + 7, 2);
-            this.ByteCopy(总工程, 24576, len, 2);
+            this.ByteCopy(总工程, 24576 + (effectCount + 1) * 2, 指针数值 + 7, 2);
+            this.ByteCopy(总工程, 24576, effectCount, 2);
             System.Array.Resize(ref 总工程, Math.Max(总工程.Length, (指针数值 + 7) * 4096));
             ByteCopy(总工程, 指针数值 * 4096, new byte[7 * 4096], 0, 7 * 4096);
         }
@@ -734,9 +734,9 @@ namespace WindowsFormsApplication1
 
         private void 保存文件()
         {
-            foreach (Label l in 滑步颜色块)
+            foreach (Label block in 滑步颜色块)
             {
-                l.BackColor = 滑步颜色;
+                block.BackColor = 滑步颜色;
             }
             动作预览.BackColor = Color.Gainsboro;
             动作预览.Text = "预览";
@@ -764,12 +764,12 @@ namespace WindowsFormsApplication1
 
             fugai = new byte[fsize];
 
-            byte[] byteData = System.Text.Encoding.Default.GetBytes("ISD2048");
-            int byteLen = byteData.Length;
-            if (byteLen > 16) byteLen = 16;
+            byte[] tagBytes = System.Text.Encoding.Default.GetBytes("ISD2048");
+            int tagLength = tagBytes.Length;
+            if (tagLength > 16) tagLength = 16;
             // The tag and byte 10 are written on every save, so a converted 5.0 or non-layered
             // file is saved in the current format.
-            this.ByteCopy(总工程, 0, byteData, 0, byteLen);
+            this.ByteCopy(总工程, 0, tagBytes, 0, tagLength);
             总工程[10] = 20;
 
             保存块到工程();
@@ -777,21 +777,21 @@ namespace WindowsFormsApplication1
             保存继电器数据();
             保存滑步组();
             保存中心偏移配置();
-            int len = 总工程.Length;
+            int projectLength = 总工程.Length;
             // The stepping group is appended after the project, which 保存块到工程 has cut back to
             // the end of its last effect, so it replaces the group an earlier save appended.
             Array.Resize<byte>(ref 总工程, 总工程.Length + 滑步组.Length);
-            this.ByteCopy(总工程, len, 滑步组, 0, 滑步组.Length);
+            this.ByteCopy(总工程, projectLength, 滑步组, 0, 滑步组.Length);
             SaveFileDialog sfd = new SaveFileDialog();
             sfd.FileName = label27.Text;
-            string s_label = label27.Text.ToLower();
-            s_label = s_label.Substring(s_label.Length - 5, 5);
+            string ending = label27.Text.ToLower();
+            ending = ending.Substring(ending.Length - 5, 5);
             // A file ending in 4.ivd is written as visdata5.ivd in the same folder, so the file
             // that was opened is left unchanged.
-            if (s_label == "4.ivd")
+            if (ending == "4.ivd")
             {
-                string path_save = Path.GetDirectoryName(sfd.FileName);
-                sfd.FileName = path_save + "\\visdata5.ivd";//Only you can save it into this file
+                string folder = Path.GetDirectoryName(sfd.FileName);
+                sfd.FileName = folder + "\\visdata5.ivd";//Only you can save it into this file
             }
             System.IO.FileStream fs = new System.IO.FileStream(sfd.FileName, System.IO.FileMode.Create,
                     System.IO.FileAccess.Write, System.IO.FileShare.None);
@@ -808,17 +808,17 @@ namespace WindowsFormsApplication1
             // before then.
             if (label27.Text != ".")//打开的有调用时
             {
-                bool sta = false;
+                bool wasDetailed = false;
                 if (checkBox2.Checked)
                 {
                     checkBox2.Checked = false;
-                    sta = true;
+                    wasDetailed = true;
                 }
                 工程修改保存 = false;
                 保存文件();
                 MessageBox.Show("保存成功");
 
-                if (sta) checkBox2.Checked = true;
+                if (wasDetailed) checkBox2.Checked = true;
             }
         }
         private void 素材删除_Opening(object sender, CancelEventArgs e)
@@ -837,10 +837,10 @@ namespace WindowsFormsApplication1
             }
             else
             {
-                foreach (Label l in 素材选中表)
+                foreach (Label block in 素材选中表)
                 {
-                    效果层背景.Controls.Remove(l);
-                    动作层背景.Controls.Remove(l);
+                    效果层背景.Controls.Remove(block);
+                    动作层背景.Controls.Remove(block);
                 }
                 素材选中表.Clear();
             }
@@ -905,20 +905,20 @@ namespace WindowsFormsApplication1
 
         private void 重命名ToolStripMenuItem1_Click(object sender, EventArgs e)//重命名
         {
-            重命名 r = new 重命名(this);
-            r.ShowDialog();
+            重命名 dialog = new 重命名(this);
+            dialog.ShowDialog();
 
-            if (r.queren)
+            if (dialog.queren)
             {
                 // The new name is read from the menu Tag, where the rename dialog leaves it.
-                string s = contextMenuStrip2.Tag.ToString();
-                非音频列表.SelectedItems[0].SubItems[1].Text = s;
-                byte[] byteData = System.Text.Encoding.Default.GetBytes(s);
+                string newName = contextMenuStrip2.Tag.ToString();
+                非音频列表.SelectedItems[0].SubItems[1].Text = newName;
+                byte[] title = System.Text.Encoding.Default.GetBytes(newName);
                 // Resizing to 26 pads a short name with zeros and cuts a long one, which matches
                 // the 26-byte title at offset 6. A name cut in the middle of a multi-byte
                 // character can come out wrong.
-                Array.Resize<byte>(ref byteData, 26);
-                this.ByteCopy(效果文件, 6, byteData, 0, 26);
+                Array.Resize<byte>(ref title, 26);
+                this.ByteCopy(效果文件, 6, title, 0, 26);
             }
         }
 
