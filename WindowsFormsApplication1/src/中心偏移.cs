@@ -159,9 +159,9 @@ namespace WindowsFormsApplication1
         {
             if (加载中 || 灯具表.SelectedItems.Count == 0 || 配置选择.SelectedIndex == 0) return;
             ListViewItem it = 灯具表.SelectedItems[0];
-            int p = 配置选择.SelectedIndex * owner.fsize + (int)it.Tag;
-            owner.中心偏移[p] = (byte)偏移X.Value;
-            owner.中心偏移[p + 1] = (byte)偏移Y.Value;
+            int 下标 = 配置选择.SelectedIndex * owner.fsize + (int)it.Tag;
+            owner.中心偏移[下标] = (byte)偏移X.Value;
+            owner.中心偏移[下标 + 1] = (byte)偏移Y.Value;
             it.SubItems[1].Text = 偏移X.Value.ToString();
             it.SubItems[2].Text = 偏移Y.Value.ToString();
         }

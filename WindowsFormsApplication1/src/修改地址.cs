@@ -82,9 +82,9 @@ namespace WindowsFormsApplication1
 
         private void 确定_Click(object sender, EventArgs e)
         {
-            int a;
+            int 地址值;
             // The caller parses 地址 and adds the universe of 地址分组, so both must be valid.
-            if (!int.TryParse(地址.Text, out a) || a < 1 || a > 512 || 地址分组.Items.IndexOf(地址分组.Text) < 0)
+            if (!int.TryParse(地址.Text, out 地址值) || 地址值 < 1 || 地址值 > 512 || 地址分组.Items.IndexOf(地址分组.Text) < 0)
             {
                 MessageBox.Show("地址为1-512，分组为A-D");
                 return;

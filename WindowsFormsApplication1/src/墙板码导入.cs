@@ -37,13 +37,13 @@ namespace WindowsFormsApplication1
         private void 加载码表(DataGridView 表, byte[] 码值)
         {
             表.Rows.Clear();
-            for (int r = 0; r < 码值.Length / 16; r++)
+            for (int 行号 = 0; 行号 < 码值.Length / 16; 行号++)
             {
                 object[] 行 = new object[16];
-                for (int c = 0; c < 16; c++)
-                    行[c] = 码值[r * 16 + c].ToString("X2");
+                for (int 列号 = 0; 列号 < 16; 列号++)
+                    行[列号] = 码值[行号 * 16 + 列号].ToString("X2");
                 int n = 表.Rows.Add(行);
-                表.Rows[n].HeaderCell.Value = (r * 16).ToString("X3");
+                表.Rows[n].HeaderCell.Value = (行号 * 16).ToString("X3");
             }
         }
 
@@ -55,9 +55,9 @@ namespace WindowsFormsApplication1
 
         private string 编码(byte[] 码值, int 位置)
         {
-            string Encode = Encoding.Default.GetString(码值, 0, 3);
-            int sum = 码值[位置] + 码值[位置 + 1] * 256;
-            return Encode + " " + (sum * 100).ToString();
+            string 标签 = Encoding.Default.GetString(码值, 0, 3);
+            int 值 = 码值[位置] + 码值[位置 + 1] * 256;
+            return 标签 + " " + (值 * 100).ToString();
         }
 
         /// <summary>
@@ -68,9 +68,9 @@ namespace WindowsFormsApplication1
             DataGridView 表 = (DataGridView)sender;
             byte[] 码值 = 表 == 墙板码表 ? 墙板码值 : 串口码值;
             int i = e.RowIndex * 16 + e.ColumnIndex;
-            byte v;
-            if (byte.TryParse(Convert.ToString(表[e.ColumnIndex, e.RowIndex].Value), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out v))
-                码值[i] = v;
+            byte 新值;
+            if (byte.TryParse(Convert.ToString(表[e.ColumnIndex, e.RowIndex].Value), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out 新值))
+                码值[i] = 新值;
             表[e.ColumnIndex, e.RowIndex].Value = 码值[i].ToString("X2");
             加载编码();
         }
@@ -78,10 +78,10 @@ namespace WindowsFormsApplication1
         private DataGridView 新码表()
         {
             DataGridView 表 = new DataGridView();
-            for (int c = 0; c < 16; c++)
+            for (int 列号 = 0; 列号 < 16; 列号++)
             {
                 DataGridViewTextBoxColumn 列 = new DataGridViewTextBoxColumn();
-                列.HeaderText = c.ToString("X");
+                列.HeaderText = 列号.ToString("X");
                 列.Width = 32;
                 列.MaxInputLength = 2;
                 列.SortMode = DataGridViewColumnSortMode.NotSortable;

@@ -23,20 +23,20 @@ namespace WindowsFormsApplication1
 
         private void 确定_Click(object sender, EventArgs e)
         {
-            int q = int.Parse(owner.自定义删除.Tag.ToString());
+            int 起始列 = int.Parse(owner.自定义删除.Tag.ToString());
             byte[] 灯库 = new byte[255];
-            int n = owner.临时灯库[3] - q;
-            灯库[3] = (byte)n;
-            Array.Copy(owner.临时灯库, 4 + q, 灯库, 4, n);
+            int 通道数 = owner.临时灯库[3] - 起始列;
+            灯库[3] = (byte)通道数;
+            Array.Copy(owner.临时灯库, 4 + 起始列, 灯库, 4, 通道数);
 
-            SaveFileDialog F = new SaveFileDialog();
-            F.FileName = 灯库名.Text;
-            F.Filter = "灯库文件|*.dkf";//文件后缀名
-            F.FilterIndex = 2;
-            F.RestoreDirectory = true;
-            if (F.ShowDialog() == DialogResult.OK)
+            SaveFileDialog dialog = new SaveFileDialog();
+            dialog.FileName = 灯库名.Text;
+            dialog.Filter = "灯库文件|*.dkf";//文件后缀名
+            dialog.FilterIndex = 2;
+            dialog.RestoreDirectory = true;
+            if (dialog.ShowDialog() == DialogResult.OK)
             {
-                FileStream fs = new FileStream(F.FileName, FileMode.Create, System.IO.FileAccess.Write, FileShare.None);
+                FileStream fs = new FileStream(dialog.FileName, FileMode.Create, System.IO.FileAccess.Write, FileShare.None);
                 fs.Write(灯库, 0, 灯库.Length);
                 fs.Close();
                 DialogResult = DialogResult.OK;

@@ -66,11 +66,11 @@ namespace WindowsFormsApplication1
             string[] 名 = owner.lTrackBar1.通道名;
             for (int k = 0; k < 16 && owner.lTrackBar1.通道图[k] != 0; k++)
             {
-                int c = owner.lTrackBar1.通道图[k];
-                选择通道[k] = (byte)c;
+                int 代码 = owner.lTrackBar1.通道图[k];
+                选择通道[k] = (byte)代码;
                 临时通道数组值[k] = 255;
                 // Codes 1..通道名.Length-1 are built-in names; higher codes are custom (as LTrackBar draws them).
-                ListViewItem it = 临时.Items.Add(c < 名.Length ? 名[c - 1] : "自定义" + c);
+                ListViewItem it = 临时.Items.Add(代码 < 名.Length ? 名[代码 - 1] : "自定义" + 代码);
                 it.SubItems.Add("255");
             }
         }
@@ -305,18 +305,18 @@ namespace WindowsFormsApplication1
 
         private void 确定_Click(object sender, EventArgs e)
         {
-            byte b;
-            if (!byte.TryParse(tongMIN.Text, out b))
+            byte 灭灯值;
+            if (!byte.TryParse(tongMIN.Text, out 灭灯值))
             {
                 MessageBox.Show("灭灯值为0-255");
                 return;
             }
             // Row-major: row i, fixture j at i × fixture count + j.
-            int n = lstRead.Items.Count;
-            虚拟分组 = new byte[行.Count * n];
+            int 灯具数 = lstRead.Items.Count;
+            虚拟分组 = new byte[行.Count * 灯具数];
             for (int i = 0; i < 行.Count; i++)
             {
-                Array.Copy(行[i], 0, 虚拟分组, i * n, n);
+                Array.Copy(行[i], 0, 虚拟分组, i * 灯具数, 灯具数);
             }
             owner.滑步生成 = true;
             Close();

@@ -150,23 +150,23 @@ namespace WindowsFormsApplication1
             bool[] 占用 = new bool[列数 * 256];
             for (int k = 0; k < n; k++)
             {
-                int p = 64 + 64 * k;
-                int addr = 配置[p + 16] + 配置[p + 17] * 256;
-                string 名 = System.Text.Encoding.Default.GetString(配置, p, 13).Replace("\0", "");
-                int i = 名.IndexOf('-');
-                string 后面内容 = i >= 0 ? 名.Substring(i) : "";
-                int 格 = Math.Min(配置[p + 14], 列数 - 1) + 配置[p + 15] * 列数;
+                int 记录 = 64 + 64 * k;
+                int addr = 配置[记录 + 16] + 配置[记录 + 17] * 256;
+                string 名 = System.Text.Encoding.Default.GetString(配置, 记录, 13).Replace("\0", "");
+                int 横线位置 = 名.IndexOf('-');
+                string 后面内容 = 横线位置 >= 0 ? 名.Substring(横线位置) : "";
+                int 格 = Math.Min(配置[记录 + 14], 列数 - 1) + 配置[记录 + 15] * 列数;
                 while (格 < 占用.Length - 1 && 占用[格]) 格++;
                 占用[格] = true;
-                CheckBox c = new CheckBox();
-                c.Name = ((char)('A' + addr / 512)).ToString() + (addr % 512 + 1) + 后面内容;
-                c.Text = 详细 ? c.Name : ((char)('A' + addr / 512)).ToString() + (addr % 512 + 1);
-                c.Tag = k;
-                c.Font = 详细 ? new Font("宋体", 9) : new Font("宋体", 10.5f, FontStyle.Bold);
-                c.Location = new Point(格 % 列数 * 区.DW + 5, 格 / 列数 * 区.DH + 5);
-                c.Size = new Size(区.DW - 5, 区.DH - 5);
-                区.Controls.Add(c);
-                灯[k] = c;
+                CheckBox 框 = new CheckBox();
+                框.Name = ((char)('A' + addr / 512)).ToString() + (addr % 512 + 1) + 后面内容;
+                框.Text = 详细 ? 框.Name : ((char)('A' + addr / 512)).ToString() + (addr % 512 + 1);
+                框.Tag = k;
+                框.Font = 详细 ? new Font("宋体", 9) : new Font("宋体", 10.5f, FontStyle.Bold);
+                框.Location = new Point(格 % 列数 * 区.DW + 5, 格 / 列数 * 区.DH + 5);
+                框.Size = new Size(区.DW - 5, 区.DH - 5);
+                区.Controls.Add(框);
+                灯[k] = 框;
             }
             return 灯;
         }
@@ -184,13 +184,13 @@ namespace WindowsFormsApplication1
         // Also the main window's 灯具 label's picker: it fills whichever control was clicked.
         public static void 灯具_Click(object sender, EventArgs e)
         {
-            OpenFileDialog F = new OpenFileDialog();
-            F.Title = "请选择灯库";
-            F.Filter = "灯库文件|*.dkf";
-            if (F.ShowDialog() == DialogResult.OK)
+            OpenFileDialog dialog = new OpenFileDialog();
+            dialog.Title = "请选择灯库";
+            dialog.Filter = "灯库文件|*.dkf";
+            if (dialog.ShowDialog() == DialogResult.OK)
             {
-                ((Control)sender).Tag = F.FileName;
-                ((Control)sender).Text = Path.GetFileNameWithoutExtension(F.FileName);
+                ((Control)sender).Tag = dialog.FileName;
+                ((Control)sender).Text = Path.GetFileNameWithoutExtension(dialog.FileName);
             }
         }
 
@@ -218,34 +218,34 @@ namespace WindowsFormsApplication1
                 MessageBox.Show("灯具已满");
                 return;
             }
-            int tmpCX = e.X / 配置移动区.DW;
-            int tmpCY = e.Y / 配置移动区.DH;
+            int 列号 = e.X / 配置移动区.DW;
+            int 行号 = e.Y / 配置移动区.DH;
             foreach (Control c in 配置移动区.Controls)
             {
-                if (c.Left / 配置移动区.DW == tmpCX && c.Top / 配置移动区.DH == tmpCY) return;
+                if (c.Left / 配置移动区.DW == 列号 && c.Top / 配置移动区.DH == 行号) return;
             }
 
-            byte[] tmp灯库 = new byte[64];
+            byte[] 灯库数据 = new byte[64];
             using (FileStream fs = new FileStream(灯具.Tag.ToString(), FileMode.Open, FileAccess.Read))
             {
-                fs.Read(tmp灯库, 0, tmp灯库.Length);
+                fs.Read(灯库数据, 0, 灯库数据.Length);
             }
 
             // The record as 双击事件_Tick writes it: name "NNN--lib" (13 bytes kept), [13] universe
             // letter, [16..17] zero-based address with universe × 512, [18] channel count, [20..]
             // the library's channel types; here also [14]/[15] = the cell.
             byte[] 临时灯具文件 = new byte[64];
-            byte[] result = System.Text.Encoding.Default.GetBytes(地址值.ToString("D3") + "--" + 灯具.Text);
-            Array.Copy(result, 0, 临时灯具文件, 0, Math.Min(result.Length, 13));
+            byte[] 名字节 = System.Text.Encoding.Default.GetBytes(地址值.ToString("D3") + "--" + 灯具.Text);
+            Array.Copy(名字节, 0, 临时灯具文件, 0, Math.Min(名字节.Length, 13));
             临时灯具文件[13] = (byte)地址分组.Text[0];
-            临时灯具文件[14] = (byte)tmpCX;
-            临时灯具文件[15] = (byte)tmpCY;
-            int tmpaddr = (临时灯具文件[13] - 65) * 512 + 地址值 - 1;
-            临时灯具文件[16] = (byte)(tmpaddr % 256);
-            临时灯具文件[17] = (byte)(tmpaddr / 256);
-            int 通道数 = Math.Min((int)tmp灯库[3], 44);
+            临时灯具文件[14] = (byte)列号;
+            临时灯具文件[15] = (byte)行号;
+            int 零基地址 = (临时灯具文件[13] - 65) * 512 + 地址值 - 1;
+            临时灯具文件[16] = (byte)(零基地址 % 256);
+            临时灯具文件[17] = (byte)(零基地址 / 256);
+            int 通道数 = Math.Min((int)灯库数据[3], 44);
             临时灯具文件[18] = (byte)通道数;
-            Array.Copy(tmp灯库, 4, 临时灯具文件, 20, 通道数);
+            Array.Copy(灯库数据, 4, 临时灯具文件, 20, 通道数);
 
             配置[3] = (byte)(配置[3] + 1);
             Array.Copy(临时灯具文件, 0, 配置, 配置[3] * 64, 64);

@@ -35,13 +35,13 @@ namespace WindowsFormsApplication1
 
         private CheckBox 新选项(string text, int y)
         {
-            CheckBox c = new CheckBox();
-            c.AutoSize = true;
-            c.Location = new System.Drawing.Point(12, y);
-            c.Name = text;
-            c.Text = text;
-            this.Controls.Add(c);
-            return c;
+            CheckBox 选项 = new CheckBox();
+            选项.AutoSize = true;
+            选项.Location = new System.Drawing.Point(12, y);
+            选项.Name = text;
+            选项.Text = text;
+            this.Controls.Add(选项);
+            return 选项;
         }
 
         private void InitializeComponent()

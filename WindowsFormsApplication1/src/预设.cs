@@ -144,8 +144,8 @@ namespace WindowsFormsApplication1
             }
             for (int g = 0; g < 20; g++)
             {
-                string s = System.Text.Encoding.Default.GetString(配置, 9216 + 16 * g, 16).Replace("\0", "");
-                LightGroup.Items[g].Text = s == "" ? "emptyspot" : s;
+                string 组名 = System.Text.Encoding.Default.GetString(配置, 9216 + 16 * g, 16).Replace("\0", "");
+                LightGroup.Items[g].Text = 组名 == "" ? "emptyspot" : 组名;
             }
             LightGroup_SelectedIndexChanged(this, EventArgs.Empty);
         }
