@@ -736,21 +736,21 @@ namespace WindowsFormsApplication1
                         // with k = 71, 通道图 = 73 shows 自定义[1].
                         if (通道图[i]>k)
                         {
-                            string picname3 = "自定义";
-                            Object customIcon = Resources.Resource1.ResourceManager.GetObject(picname3);
-                            Bitmap btm3 = (Bitmap)customIcon;
-                            Bitmap wallpaper3 = new Bitmap((Image)btm3);
-                            TextureBrush customBrush = new TextureBrush((Image)wallpaper3, new Rectangle(0, 0, 20, 20));
+                            string customPicName = "自定义";
+                            Object customIcon = Resources.Resource1.ResourceManager.GetObject(customPicName);
+                            Bitmap customBitmap = (Bitmap)customIcon;
+                            Bitmap customWallpaper = new Bitmap((Image)customBitmap);
+                            TextureBrush customBrush = new TextureBrush((Image)customWallpaper, new Rectangle(0, 0, 20, 20));
 
                             customBrush.TranslateTransform(步宽 + margin, 40);//改变笔刷绘制起始位置
                             e.Graphics.FillRectangle(customBrush, new Rectangle(步宽 + margin, 40, _BarSize, 20));
                            
                             string customText = "自定义" + (通道图[i]-k-1).ToString();
-                            StringFormat stringFormat3 = new StringFormat();
-                            Rectangle rectangle3 = new Rectangle(步宽 + margin - 5, 75, 30, 25);
-                            stringFormat3.Alignment = StringAlignment.Center;
-                            using (Font f = new Font("黑体", 9, FontStyle.Bold)) g.DrawString(自定义[通道图[i] - k-1], f, sb, rectangle3, stringFormat3);
-                            customBrush.Dispose(); wallpaper3.Dispose(); btm3.Dispose(); stringFormat3.Dispose();
+                            StringFormat customFormat = new StringFormat();
+                            Rectangle customRect = new Rectangle(步宽 + margin - 5, 75, 30, 25);
+                            customFormat.Alignment = StringAlignment.Center;
+                            using (Font f = new Font("黑体", 9, FontStyle.Bold)) g.DrawString(自定义[通道图[i] - k-1], f, sb, customRect, customFormat);
+                            customBrush.Dispose(); customWallpaper.Dispose(); customBitmap.Dispose(); customFormat.Dispose();
                         }
                         else
                         {
@@ -795,32 +795,32 @@ namespace WindowsFormsApplication1
                 else
                 {
                     //绘制滑块
-                    StringFormat stringFormat1 = new StringFormat();
-                    Rectangle rectangle1 = default(Rectangle);
+                    StringFormat labelFormat = new StringFormat();
+                    Rectangle labelRect = default(Rectangle);
 
                     
 
-                    stringFormat1.Alignment = StringAlignment.Center;
-                    rectangle1 = new Rectangle(步宽 + margin, 0, _BarSize+5, 20);
-                    using (Font f = new Font("楷体", 9)) g.DrawString((i+1).ToString(), f, sb, rectangle1, stringFormat1);
-                    stringFormat1.Dispose();
-                    stringFormat1 = new StringFormat();
-                    rectangle1 = new Rectangle(步宽 + margin, 20, _BarSize + 5, 20);
-                    stringFormat1.Alignment = StringAlignment.Center;
-                    using (Font f = new Font("楷体", 9)) g.DrawString(_Value.ToString(), f, sb, rectangle1, stringFormat1);
+                    labelFormat.Alignment = StringAlignment.Center;
+                    labelRect = new Rectangle(步宽 + margin, 0, _BarSize+5, 20);
+                    using (Font f = new Font("楷体", 9)) g.DrawString((i+1).ToString(), f, sb, labelRect, labelFormat);
+                    labelFormat.Dispose();
+                    labelFormat = new StringFormat();
+                    labelRect = new Rectangle(步宽 + margin, 20, _BarSize + 5, 20);
+                    labelFormat.Alignment = StringAlignment.Center;
+                    using (Font f = new Font("楷体", 9)) g.DrawString(_Value.ToString(), f, sb, labelRect, labelFormat);
                     var valueBoxPen = new Pen(Color.DarkGreen);
 
-                    rectangle1 = new Rectangle(步宽 + margin - 2, 15, _BarSize+5, 20);
-                    g.DrawRectangle(valueBoxPen, rectangle1);
+                    labelRect = new Rectangle(步宽 + margin - 2, 15, _BarSize+5, 20);
+                    g.DrawRectangle(valueBoxPen, labelRect);
                     e.Graphics.DrawLine(PenSlider, 步宽 + margin + marginW, y + fMarginTop - 15, 步宽 + margin + marginW, this.Height - marginW - 15);
 
                     Object knob = Resources.Resource1.ResourceManager.GetObject("小推子绿色");
-                    Bitmap btm2 = (Bitmap)knob;
-                    Bitmap wallpaper2 = new Bitmap((Image)btm2);
-                    TextureBrush knobBrush = new TextureBrush(wallpaper2, new Rectangle(0, 0, 29, 20));
+                    Bitmap knobBitmap = (Bitmap)knob;
+                    Bitmap knobWallpaper = new Bitmap((Image)knobBitmap);
+                    TextureBrush knobBrush = new TextureBrush(knobWallpaper, new Rectangle(0, 0, 29, 20));
                     knobBrush.TranslateTransform(步宽 + margin - 4, (int)(y + fMarginTop + 15));//改变笔刷绘制起始位置
                     e.Graphics.FillRectangle(knobBrush, new Rectangle(步宽 + margin-5, (int)(y + fMarginTop - 25), 30, 20));
-                    knobBrush.Dispose(); wallpaper2.Dispose(); btm2.Dispose(); stringFormat1.Dispose(); valueBoxPen.Dispose();
+                    knobBrush.Dispose(); knobWallpaper.Dispose(); knobBitmap.Dispose(); labelFormat.Dispose(); valueBoxPen.Dispose();
                 }
             }
             PenBar.Dispose(); PenSlider.Dispose(); sb.Dispose(); pen.Dispose(); markPen.Dispose(); markBrush.Dispose();

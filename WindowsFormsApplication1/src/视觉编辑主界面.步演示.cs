@@ -422,15 +422,15 @@ namespace WindowsFormsApplication1
         /// </summary>
         private void 演示下一步()
         {
-            byte[] playtemp = new byte[fsize];
-            ByteCopy(playtemp, 0, 演示文件, 播放步数 * fsize, fsize);
+            byte[] stepFrame = new byte[fsize];
+            ByteCopy(stepFrame, 0, 演示文件, 播放步数 * fsize, fsize);
             效果线1.Left = 效果线1.Left + 4 * 放大倍率;
             // A frame whose byte 511 is 253 marks a chase slot and holds no output. It is skipped,
             // and the following frame is used instead.
-            if (playtemp[511] == 253)
+            if (stepFrame[511] == 253)
             {
                 播放步数 = 播放步数 + 1;
-                ByteCopy(playtemp, 0, 演示文件, 播放步数 * fsize, fsize);
+                ByteCopy(stepFrame, 0, 演示文件, 播放步数 * fsize, fsize);
             }
             if (同步预览.Checked)
             {
@@ -443,19 +443,19 @@ namespace WindowsFormsApplication1
                 {
                     syncChannels.Add(item);
                 }
-                playtemp = new byte[fsize];
+                stepFrame = new byte[fsize];
                 byte[] overlay = new byte[fsize];
                 ByteCopy(overlay, 0, this.fugai, actionFrame * fsize, fsize);
-                ByteCopy(playtemp, 0, 演示文件, 播放步数 * fsize, fsize);
+                ByteCopy(stepFrame, 0, 演示文件, 播放步数 * fsize, fsize);
                 for (int i = 0; i < fsize; i++)
                 {
                     // In sync preview, a channel is written from the timeline only where the
                     // overlay byte is 0. Non-zero overlay channels keep their current value.
                     if (overlay[i] == 0)
-                        DMX512[i] = playtemp[i];
+                        DMX512[i] = stepFrame[i];
                 }
             }
-            else ByteCopy(DMX512, 0, playtemp, 0, fsize);
+            else ByteCopy(DMX512, 0, stepFrame, 0, fsize);
             if (this.预埋倒计时 > 0)
             {
                 this.预埋_播放步 = new byte[2048];
