@@ -191,7 +191,7 @@ namespace WindowsFormsApplication1
                 this.已选灯具列表.SelectedIndexChanged -= 已选灯具列表_SelectedIndexChanged;
                 this.已选灯具列表.SelectedItems.Clear();
                 this.已选灯具列表.Items[0].Selected = true;
-                if (this.选中素材列表 == (int)1 || this.选中素材列表 == (int)3)
+                if (this.选中素材列表 == 1 || this.选中素材列表 == 3)
                 {
                     // For list types 1 and 3, the first 16 bytes of each step are gathered into
                     // 临时步数. Steps are 1024 bytes apart, starting at offset 1024, and 素材文件[32]

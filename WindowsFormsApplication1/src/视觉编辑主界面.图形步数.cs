@@ -385,7 +385,7 @@ namespace WindowsFormsApplication1
 			double R = 圆心距;
 			// The displayed radius is scaled so that 100 pixels reads as 90.
 			半径.Text = (R /100*90).ToString();
-			int 半程步数 = (int)(360/(int.Parse(Speed.Text)+1)/2);  //节拍完成一半
+			int 半程步数 = 360/(int.Parse(Speed.Text)+1)/2;  //节拍完成一半
 			总步数.Text = (半程步数*2).ToString();  
 			back.Checked = true;  //节拍完成转入原点
 
@@ -555,7 +555,7 @@ namespace WindowsFormsApplication1
 			Point 校正点= 坐标输出(qi);//取校正坐标
 			// The figure-eight uses the full 360/(speed+1) steps with no halving or return leg.
 			// Speed 9 gives 36 steps.
-			int 节拍步数 = (int)(360/(int.Parse(Speed.Text)+1));//计算字模
+			int 节拍步数 = 360/(int.Parse(Speed.Text)+1);//计算字模
 			Point[] 坐标 = new Point[节拍步数];
 			double R=Math.Sqrt((qi.X-120.0)*(qi.X-120.0)+(qi.Y-0x78)*(qi.Y-0x78));//降到0-1范围
 			double 比例=R/0x64;
@@ -626,7 +626,7 @@ namespace WindowsFormsApplication1
 			半径.Text = (圆心距 /100*90).ToString();   //赋于半径
 			
 			Point 校正点= 坐标输出(qi);//取校正坐标
-			int 节拍步数 = (int)(360/(int.Parse(Speed.Text)+1));//计算字模
+			int 节拍步数 = 360/(int.Parse(Speed.Text)+1);//计算字模
 			
 			Point[] 坐标 = new Point[节拍步数];
 			double R=Math.Sqrt((qi.X-120.0)*(qi.X-120.0)+(qi.Y-0x78)*(qi.Y-0x78));//降到0-1范围
@@ -718,7 +718,7 @@ namespace WindowsFormsApplication1
 			
 			半径.Text = (圆心距 /100*90).ToString();   //赋于半径
 			
-			int 节拍数 = (int)(360/(int.Parse(Speed.Text)+1)/2);//计算字模
+			int 节拍数 = 360/(int.Parse(Speed.Text)+1)/2;//计算字模
 			
 			Point[] 坐标 = new Point[节拍数];
 			

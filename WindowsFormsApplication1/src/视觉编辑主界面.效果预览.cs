@@ -616,7 +616,7 @@ namespace WindowsFormsApplication1
             jieshu = jieshu - qidian;
             效果块 = new byte[jieshu * 1024 * 4];
             byte[] frames = new byte[fsize];
-            ByteCopy(效果块, 0, 总工程, qidian * (1024 * 4), (int)效果块.Length);
+            ByteCopy(效果块, 0, 总工程, qidian * (1024 * 4), 效果块.Length);
 
             double pageCount = 0;
             pageCount = 滑步组.Length / (4096.0);
@@ -809,14 +809,14 @@ namespace WindowsFormsApplication1
                                     else
                                         eased = rowDelta[n] * (素材数据[36] - m);
                                     if (eased != 0)
-                                        eased = Math.Pow(eased, 2) / Math.Abs((double)rowDelta[n] * (double)素材数据[36]);
+                                        eased = Math.Pow(eased, 2) / Math.Abs(rowDelta[n] * (double)素材数据[36]);
                                     if (direction[n] > 0)
                                         frameBytes[n] = (byte)(eased + fromRow[n]);
                                     else
                                         frameBytes[n] = (byte)(eased + toRow[n]);
                                 }
                                 else
-                                    frameBytes[n] = (byte)((double)rowDelta[n] * m + fromRow[n]);
+                                    frameBytes[n] = (byte)(rowDelta[n] * m + fromRow[n]);
                             }
                             ByteCopy(stepFrames, row * 素材数据[36] * 16 + m * 16, frameBytes, 0, 16);
                         }
@@ -894,7 +894,7 @@ namespace WindowsFormsApplication1
                         byte[] frameBytes = new byte[16];
                         for (int n = 0; n < 16; n++)
                         {
-                            frameBytes[n] = (byte)((double)rowDelta[n] * j + fromRow[n]);
+                            frameBytes[n] = (byte)(rowDelta[n] * j + fromRow[n]);
                         }
                         ByteCopy(渐变演示, i * (素材数据[36] + 素材数据[37]) * 16 + (素材数据[37]) * 16 + j * 16, frameBytes, 0, 16);
                     }
@@ -936,7 +936,7 @@ namespace WindowsFormsApplication1
                             byte[] frameBytes = new byte[16];
                             for (int n = 0; n < 16; n++)
                             {
-                                frameBytes[n] = (byte)((double)rowDelta[n] * j + fromRow[n]);
+                                frameBytes[n] = (byte)(rowDelta[n] * j + fromRow[n]);
                             }
                             ByteCopy(渐变演示, i * (素材数据[36] + 素材数据[37]) * 1024 + (素材数据[37]) * 1024 + j * 1024 + k * 16, frameBytes, 0, 16);
                         }

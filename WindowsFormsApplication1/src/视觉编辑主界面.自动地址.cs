@@ -23,9 +23,9 @@ namespace WindowsFormsApplication1
             /// <summary>
             /// GB is 1073741824, which still fits in an int.
             /// </summary>
-            private const int GB = (int)1024 * (int)1024 * (int)1024;
-            private const int MB = (int)1024 * (int)1024;
-            private const int KB = (int)1024;
+            private const int GB = 1024 * 1024 * 1024;
+            private const int MB = 1024 * 1024;
+            private const int KB = 1024;
 
             public Mp3File(string fileName)
             {
@@ -381,7 +381,7 @@ namespace WindowsFormsApplication1
                 // Bytes 60 and 61 of the imported project form a little-endian count. Each unit is
                 // worth 2592 frames, so a count of 3 gives 7776 frames. The range is reset to
                 // cover the whole length.
-                this.总帧数 = (int)((导入工程[60] + 导入工程[61] * 256) * 2592);
+                this.总帧数 = (导入工程[60] + 导入工程[61] * 256) * 2592;
                 this.长度 = 总帧数;
                 this.起点 = 0; this.终点 = 总帧数;
             }
@@ -455,7 +455,7 @@ namespace WindowsFormsApplication1
                               })); //非主线程委托界面线程的方法
                 Thread.Sleep(200);
                 工程改变 = true;
-                this.总帧数 = (int)((导入工程[60] + 导入工程[61] * 256) * 2592);
+                this.总帧数 = (导入工程[60] + 导入工程[61] * 256) * 2592;
                 this.长度 = 总帧数;
                 this.起点 = 0; this.终点 = 总帧数;
             }
