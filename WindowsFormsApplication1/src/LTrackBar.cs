@@ -736,8 +736,7 @@ namespace WindowsFormsApplication1
                         // with k = 71, 通道图 = 73 shows 自定义[1].
                         if (通道图[i]>k)
                         {
-                            string customPicName = "自定义";
-                            Object customIcon = Resources.Resource1.ResourceManager.GetObject(customPicName);
+                            Object customIcon = Resources.Resource1.ResourceManager.GetObject("自定义");
                             Bitmap customBitmap = (Bitmap)customIcon;
                             Bitmap customWallpaper = new Bitmap((Image)customBitmap);
                             TextureBrush customBrush = new TextureBrush((Image)customWallpaper, new Rectangle(0, 0, 20, 20));

@@ -356,8 +356,7 @@ namespace WindowsFormsApplication1
                 }
                 else
                 {
-                    int 起始位置 = 录制计数;
-                    for (int j = 起始位置; j < 串口录制.Length; j++)
+                    for (int j = 录制计数; j < 串口录制.Length; j++)
                     {
                         // This tests the byte at 录制计数, not at j. The cursor moves forward together
                         // with j, so both walk to the next 0xAF or to the end.
@@ -483,8 +482,7 @@ namespace WindowsFormsApplication1
                 }
                 else
                 {
-                    int 起始位置 = 录制计数;
-                    for (int j = 起始位置; j < 串口录制.Length; j++)
+                    for (int j = 录制计数; j < 串口录制.Length; j++)
                     {
                         // Single status bytes between frames drive the search state. 0x0E means
                         // searching, 0x00 while searching means nothing was found, and 0x02 while

@@ -381,8 +381,7 @@ namespace WindowsFormsApplication1
 		{
 			ListStep.Items.Clear();  //清空列表
 			// The radius is the distance from the view centre 0x78 (120).
-			double 圆心距 = Math.Sqrt((qi.X-0x78)*(qi.X-0x78)+(qi.Y-0x78)*(qi.Y-0x78)) ;
-			double R = 圆心距;
+			double R = Math.Sqrt((qi.X-0x78)*(qi.X-0x78)+(qi.Y-0x78)*(qi.Y-0x78)) ;
 			// The displayed radius is scaled so that 100 pixels reads as 90.
 			半径.Text = (R /100*90).ToString();
 			int 半程步数 = 360/(int.Parse(Speed.Text)+1)/2;  //节拍完成一半

@@ -39,15 +39,9 @@ namespace WindowsFormsApplication1
                 tabPage1.Height = tabControl1.Height - 62;
                 panel1.Left = tabPage1.Width - panel1.Width;
                 panel1.Height = tabPage1.Height * 4 / 5;
-                TabPage ht2 = tabPage2;
-                TabPage ht3 = tabPage3;
-                TabPage ht4 = tabPage4;
-                TabPage ht5 = tabPage5;
-                TabPage ht6 = tabPage6;
-                TabPage ht7 = tabPage7;
 
               
-                ht7.Height = ht6.Height = ht5.Height = ht4.Height = ht3.Height = ht2.Height = tabPage1.Height;
+                tabPage7.Height = tabPage6.Height = tabPage5.Height = tabPage4.Height = tabPage3.Height = tabPage2.Height = tabPage1.Height;
                 int width = tabPage1.Width - panel1.Width;
                 int height = tabPage1.Height;
 

@@ -535,8 +535,7 @@ namespace WindowsFormsApplication1
 
             // The tick count per step is 600/bpm in integer division. For example, 60 gives 10,
             // 120 gives 5, 150 gives 4, and 600 gives 1.
-            int step = (int)(600 / bpm);
-            播放计数 = step;
+            播放计数 = (int)(600 / bpm);
             播放步数 = (播放起始线2.Left - 75) / 4 / 放大倍率;
             动作层.Enabled = false;
             动作预览.Enabled = false;

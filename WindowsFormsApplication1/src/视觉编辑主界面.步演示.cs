@@ -494,8 +494,7 @@ namespace WindowsFormsApplication1
             if (进入滑步 > 0)//滑步
             {
                 if (播放步数 >= 演示文件.Length / fsize) { 播放步数 = 0; 步数计数 = 0; 效果线1.Left = 效果预览.Width; }
-                int chaseSteps = 滑步步数;
-                if (进入滑步 <= chaseSteps)
+                if (进入滑步 <= 滑步步数)
                 {
                     // The chase block's colour is toggled once every 滑步间隔 ticks, so it flashes at
                     // the chase step rate.

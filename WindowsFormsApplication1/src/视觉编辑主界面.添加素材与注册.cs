@@ -52,8 +52,7 @@ namespace WindowsFormsApplication1
             {
                 加载自动素材列表(自动生成素材.动作.Checked, 自动生成素材.染色.Checked, 自动生成素材.调光.Checked,自动生成素材.zhenjia, 自动生成素材.颜色.Checked, 自动生成素材.图案.Checked, 自动生成素材.跑马类.Checked);
                 素材修改保存 = false;
-                string 工程路径 = label27.Text;
-                加载素材列表(Path.GetDirectoryName(工程路径) + "\\素材\\");
+                加载素材列表(Path.GetDirectoryName(label27.Text) + "\\素材\\");
             }
 
         }
@@ -297,8 +296,7 @@ namespace WindowsFormsApplication1
                     labelNew.BackColor = 效果颜色;
                 }
                 else labelNew.BackColor = 滑步颜色;
-                int layer = 添加选中层数;
-                labelNew.Top = layer * 动作刻度.Height + 2;
+                labelNew.Top = 添加选中层数 * 动作刻度.Height + 2;
                 labelNew.Visible = true;
                 labelNew.BorderStyle = BorderStyle.FixedSingle;
 
@@ -383,8 +381,7 @@ namespace WindowsFormsApplication1
                     labelNew.BackColor = 效果颜色;
                 }
                 else labelNew.BackColor = 滑步颜色;
-                int layer = 添加选中层数;
-                labelNew.Top = layer * 动作刻度.Height + 2;
+                labelNew.Top = 添加选中层数 * 动作刻度.Height + 2;
                 labelNew.Visible = true;
                 labelNew.BorderStyle = BorderStyle.FixedSingle;
                 object data = e.Data.GetData(typeof(ListViewItem));
@@ -491,8 +488,7 @@ namespace WindowsFormsApplication1
                             }
                     }
                     else if (拖拽素材列表 == 2) labelNew.BackColor = 效果颜色; else labelNew.BackColor = 动作颜色;
-                    int layer = 添加选中层数 - 30;
-                    labelNew.Top = layer * 效果刻度.Height + 2;
+                    labelNew.Top = (添加选中层数 - 30) * 效果刻度.Height + 2;
                     labelNew.Visible = true;
                     labelNew.BorderStyle = BorderStyle.FixedSingle;
                     int length = 加载素材长度(labelNew.Text, 0);
