@@ -700,9 +700,6 @@ namespace WindowsFormsApplication1
                 int tmpCX = clientPos.X / 配置移动区.DW;
                 int tmpCY = clientPos.Y / 配置移动区.DH;
 
-                Boolean tmpenable;
-                tmpenable = false;
-
                 ByteCopy(临时灯具文件, 0, result, 0, result.Length);//写入名称
 
 

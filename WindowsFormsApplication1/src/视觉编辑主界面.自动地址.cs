@@ -262,7 +262,6 @@ namespace WindowsFormsApplication1
             folderPath = folderPath + "\\" + preset.文件夹.Text + "\\素材\\";
             DirectoryInfo dir = new DirectoryInfo(folderPath);
             FileSystemInfo[] fileinfo = dir.GetFileSystemInfos();  //返回目录中所有文件和子目录
-            string groupName;
             int j = 0;
 
             byte[] 导入工程 = new byte[1];
