@@ -331,8 +331,7 @@ namespace WindowsFormsApplication1
                         pipeClient = new NamedPipeClientStream(".", PipeName, PipeDirection.In);
                         pipeClient.Connect(5000);
                         UpdateStatus("已连接到服务器");
-                        // This control is touched from the worker thread, not through Invoke.
-                        label71.ForeColor = Color.Green;
+                        Invoke((MethodInvoker)delegate { label71.ForeColor = Color.Green; });
                         // Blocks until the server disconnects or a read fails. The finally block
                         // then disposes the pipe and the loop reconnects.
                         ReadPipeData();
@@ -346,7 +345,7 @@ namespace WindowsFormsApplication1
                     {
                         if (pipeClient != null)
                         {
-                            label71.ForeColor = Color.Black;
+                            Invoke((MethodInvoker)delegate { label71.ForeColor = Color.Black; });
                             pipeClient.Dispose();
                             pipeClient = null;
                         }

@@ -457,13 +457,17 @@ namespace WindowsFormsApplication1.Tests
         }
 
         // J32: when the external beat program stops, the pipe loop goes back to connecting (it spun on 0-byte reads, as
-        // Mono keeps IsConnected true), and it connects again once the program is back.
+        // Mono keeps IsConnected true), and it connects again once the program is back. The loop shows its state on the
+        // window's own thread (set from the loop's thread, a paint could fail and Mono then closed the window), so a
+        // check of cross-thread control access lets it through.
         [Fact]
         public void ExternalBeatReconnectsAfterTheBeatProgramRestarts()
         {
             string args = "\"" + Path.Combine(Stubs(), "beat_pipe.py") + "\" 75";
             var beats = System.Diagnostics.Process.Start("python3", args);
             Label state = Get<Label>("label71");
+            bool checking = Control.CheckForIllegalCrossThreadCalls;
+            Control.CheckForIllegalCrossThreadCalls = true;
             try
             {
                 for (int i = 0; i < 100 && !File.Exists("/tmp/CoreFxPipe_DrumPipe"); i++) System.Threading.Thread.Sleep(50);
@@ -477,6 +481,7 @@ namespace WindowsFormsApplication1.Tests
             }
             finally
             {
+                Control.CheckForIllegalCrossThreadCalls = checking;
                 EndBeat(beats);
             }
         }
