@@ -105,6 +105,21 @@ namespace WindowsFormsApplication1.Tests
             return done();
         }
 
+        // Runs an async void handler (button36, button38) to its end, as the window's loop would: the rest of it comes
+        // back through the window's queue once its analysis is done, and the queue is pumped until then. Left to xunit,
+        // which waits for such a handler after the test with nothing pumping that queue, a test done first hung.
+        void CallToEnd(string handler)
+        {
+            var running = new Xunit.Sdk.AsyncTestSyncContext(new WindowsFormsSynchronizationContext());
+            var outer = System.Threading.SynchronizationContext.Current;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(running);
+            try { Call(handler, null, EventArgs.Empty); }
+            finally { System.Threading.SynchronizationContext.SetSynchronizationContext(outer); }
+            var ended = running.WaitForCompletionAsync();
+            Assert.True(Until(() => ended.IsCompleted, 20000), handler + " ended");
+            Assert.Null(ended.Result);
+        }
+
         static bool Drawn(PictureBox p, Color c)
         {
             var b = p.Image as Bitmap;
@@ -528,13 +543,13 @@ namespace WindowsFormsApplication1.Tests
             try
             {
                 var wave = Get<PictureBox>("waveDisplay");
-                Answer(() => Call("button36_Click", null, EventArgs.Empty), song);
+                Answer(() => CallToEnd("button36_Click"), song);
                 // The analysis runs in the background; 打开音乐 waits for it, as a second one would share its reader.
                 Assert.True(Until(() => Drawn(wave, Color.Yellow), 20000), "beat marks");
                 Assert.True(File.Exists(copy));
                 Assert.Equal("song120.mp3", Get<ListView>("非音频列表").Items[0].SubItems[1].Text);
 
-                Call("button38_Click", null, EventArgs.Empty);
+                CallToEnd("button38_Click");
                 Assert.True(Until(() => Drawn(wave, Color.Yellow), 20000), "beat marks");
                 Assert.True(Drawn(wave, Color.Green), "waveform");
                 Assert.Equal("120", Get<Label>("bpm1").Text);
@@ -981,11 +996,11 @@ namespace WindowsFormsApplication1.Tests
             try
             {
                 var wave = Get<PictureBox>("waveDisplay");
-                Answer(() => Call("button36_Click", null, EventArgs.Empty), song);
+                Answer(() => CallToEnd("button36_Click"), song);
                 Assert.True(Until(() => Drawn(wave, Color.Yellow), 20000), "beat marks");
                 Ui.OnDialog<重命名>(d => { Ui.Get<TextBox>(d, "名称").Text = "song120.mp3 live"; Ui.Raise(d, "确定_Click"); });
                 Call("非音频列表_MouseDoubleClick", Get<ListView>("非音频列表"), new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0));
-                Call("button38_Click", null, EventArgs.Empty);
+                CallToEnd("button38_Click");
                 Assert.True(Until(() => Drawn(wave, Color.Yellow), 20000), "beat marks");
                 Assert.Equal("song120.mp3", Get<Label>("歌名").Text);
                 Drop("动作层背景_DragDrop", Get<Control>("动作层背景"), Item("动作层素材1", "走"), 75, 10);
@@ -1041,7 +1056,7 @@ namespace WindowsFormsApplication1.Tests
             try
             {
                 var wave = Get<PictureBox>("waveDisplay");
-                Answer(() => Call("button36_Click", null, EventArgs.Empty), song);
+                Answer(() => CallToEnd("button36_Click"), song);
                 Assert.True(Until(() => Drawn(wave, Color.Yellow), 20000), "beat marks");
                 Assert.True(Drawn(wave, Color.Green), "waveform");
             }
