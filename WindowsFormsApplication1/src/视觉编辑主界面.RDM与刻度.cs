@@ -950,6 +950,13 @@ namespace WindowsFormsApplication1
             if (label27.Text.Length > 3)     //判断是否开启了同步模式
             {
                 DMX512 = new byte[fsize];//清空输出区
+                if (timeL >= 定点同步演示.Length / fsize)    //结束动作区自动回放
+                {
+                    timeL = 0;  //复位时间指针
+                    动作线1.Left = 动作预览.Width;
+                    动作背景线1.Left = 动作预览.Width;
+                    音乐线1.Left = 0;
+                }
                 if (timeE * fsize <= 定点演示文件.Length & 定点演示文件.Length > 2048) //判断帧是否超出界限
                 {
 
@@ -976,17 +983,9 @@ namespace WindowsFormsApplication1
                         DMX512[i] = effect_DATA[i];
                     }
                 }
-                timeL = (播放起始线1.Left - 效果预览.Width) / 2 / 放大倍率;//求出动作的帧位置
                 if (timeL * fsize <= 定点同步演示.Length & 定点同步演示.Length> 2048)//判断帧是否超出界限                  ---动作和效果有覆盖
                 {
 
-                    if (timeL >= 定点同步演示.Length / fsize)    //结束动作区自动回放
-                    {
-                        timeL = 0;  //复位时间指针
-                        动作线1.Left = 动作预览.Width;
-                        动作背景线1.Left = 动作预览.Width;
-                        音乐线1.Left = 0;
-                    }
 
 
                     byte[] action_DATA = new byte[fsize];

@@ -415,6 +415,24 @@ namespace WindowsFormsApplication1.Tests
             Assert.Equal(135, line.Left);
         }
 
+        // J31: a click on the action ruler past the last clip puts start line 1 at the clip's end and outputs frame 0
+        // there, as a drag to that end does, with the effect frame mixed in; a click inside the clip outputs its frame.
+        [Fact]
+        public void ActionRulerClickPastTheLastClipOutputsFrameZero()
+        {
+            Drop("动作层背景_DragDrop", Get<Control>("动作层背景"), Item("动作层素材1", "走"), 75, 10);   // ch 1: frames 0-9 100, 10-19 200
+            Get<TabControl>("素材列表").SelectedIndex = 1;
+            Drop("效果层背景_DragDrop", Get<Panel>("效果层背景"), Item("效果层素材1", "闪"), 75, 10);   // ch 2: steps 10, 20, 30
+            var ruler = Get<Panel>("动作刻度");
+            Call("动作刻度_MouseDown", ruler, new MouseEventArgs(MouseButtons.Left, 1, 700, 5, 0));
+            Call("动作刻度_MouseUp", ruler, new MouseEventArgs(MouseButtons.Left, 1, 700, 5, 0));
+            Assert.Equal(115, Get<Label>("播放起始线1").Left);
+            Assert.Equal(new byte[] { 100, 10 }, w.DMX512.Take(2));
+            Call("动作刻度_MouseDown", ruler, new MouseEventArgs(MouseButtons.Left, 1, 95, 5, 0));
+            Call("动作刻度_MouseUp", ruler, new MouseEventArgs(MouseButtons.Left, 1, 95, 5, 0));   // frame 10
+            Assert.Equal(new byte[] { 200, 10 }, w.DMX512.Take(2));
+        }
+
         // The gaps (ms) between the steps the effect preview of 闪 (channel 2: 10, 20, 30) made while it ran for `ms`,
         // from its first step after the one it starts on.
         List<long> EffectSteps(int ms)
