@@ -40,6 +40,8 @@ namespace WindowsFormsApplication1
         {
             device?.Dispose();
             reader?.Dispose();
+            // A song that does not decode leaves no reader behind, so a later seek (Schedule) has none to reach.
+            reader = null;
             reader = new Mp3FileReader(FileName, waveFormat => new NLayerMp3FrameDecompressor(waveFormat));
             reader.Position = (long)(schedule * reader.Length);
             // There is no Windows sound device under Mono: the stand-in takes the samples there.

@@ -586,6 +586,35 @@ namespace WindowsFormsApplication1.Tests
             finally { File.Delete(copy); }
         }
 
+        // J33/J30: a song that does not decode (歌名 says so) leaves no song behind: the action and effect previews
+        // start and stop without one.
+        [Fact]
+        public void PreviewsStopAfterASongFailedToLoad()
+        {
+            string song = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "song120.mp3"), bad = Path.Combine(dir, "bad.mp3");
+            File.WriteAllText(bad, "not a song");
+            try
+            {
+                Answer(() => CallToEnd("button36_Click"), song);
+                Assert.True(Until(() => Drawn(Get<PictureBox>("waveDisplay"), Color.Yellow), 20000), "beat marks");
+                Answer(() => CallToEnd("button36_Click"), bad);
+                Assert.StartsWith("音乐加载失败", Get<Label>("歌名").Text);
+                CheckBox action = Get<CheckBox>("动作预览"), effect = Get<CheckBox>("效果预览");
+                action.Checked = true;
+                action.Checked = false;
+                effect.Checked = true;
+                Call("效果预览_Click", effect, EventArgs.Empty);
+                effect.Checked = false;
+                Call("效果预览_Click", effect, EventArgs.Empty);
+                Assert.Equal(PlayStates.Stop, w.Music.PlayState);
+            }
+            finally
+            {
+                File.Delete(Path.Combine(w.根目录, "音乐", "song120.mp3"));
+                File.Delete(Path.Combine(w.根目录, "音乐", "bad.mp3"));
+            }
+        }
+
         // J28: the hover read-out, 坐标修改 and 确定 on an action clip whose material holds 0 (byte 37) count a step as
         // one frame; on a clip whose material file is gone they leave the clip as it is and make no empty file.
         [Fact]
