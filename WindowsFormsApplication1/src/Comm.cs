@@ -147,7 +147,6 @@ namespace WindowsFormsApplication1
                         try
                         {
                             // Any exception closes the port and ends the thread.
-                            Application.DoEvents();
                             serialPort.Write(bufSend, offSetSend, countSend);
                         }
                         catch (Exception) { Close(); return; }
@@ -177,7 +176,6 @@ namespace WindowsFormsApplication1
                         if (bytes > 0)
                         {
                             byte[] readBuffer = new byte[bytes];
-                            Application.DoEvents();
                             serialPort.Read(readBuffer, 0, bytes);
                             // Handlers run on this worker thread, not the UI thread. Forms code
                             // must marshal with Invoke before touching controls.
@@ -205,7 +203,6 @@ namespace WindowsFormsApplication1
                         if (bytes > 0)
                         {
                             byte[] readBuffer = new byte[bytes];
-                            Application.DoEvents();
                             if (DataReceived != null)
                                 DataReceived(readBuffer);
                         }
